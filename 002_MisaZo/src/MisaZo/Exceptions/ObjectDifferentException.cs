@@ -1,0 +1,11 @@
+using System;
+
+namespace MisaZo.Exceptions
+{
+	public class ObjectDifferentException : Exception
+	{
+		public ObjectDifferentException()
+		{
+		}
+	}
+}

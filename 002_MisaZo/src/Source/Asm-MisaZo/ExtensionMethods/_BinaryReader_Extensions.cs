@@ -1,0 +1,15 @@
+using System;
+using System.IO;
+
+public static class _BinaryReader_Extensions
+{
+    /// <summary>Reads the bytes of a BinaryReader.</summary>
+    /// <returns>Byte array that's gonna be read.</returns>
+    public static byte[] ReadBytes(this BinaryReader This)
+    {
+        int length = This.ReadInt32();
+        var bytes = new byte[length];
+        This.Read(bytes, 0, length);
+        return bytes;
+    }
+}

@@ -1,0 +1,9 @@
+namespace MisaZo.Enums {
+  public enum XmlObjectIdsMode : int
+  {
+    Off,
+    AutoRealTime,
+    AutoUsingReflection,
+    On
+  }
+}

@@ -1,0 +1,4 @@
+namespace MisaZo.Types
+{
+    public delegate void ResolvePlaceholderEventHandler(object sender, ResolvePlaceholderEventArgs e);
+}

@@ -1,0 +1,7 @@
+namespace MisaZo.Interfaces
+{
+    public interface IOrderedObject
+    {
+        int Ordering { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using MisaZo.Expression;
+using MisaZo.Interfaces;
+
+namespace MisaZo.Types
+{
+    public class NamedObjectStringGetter : IObjectStringGetter
+    {
+        public bool Handles(Type type) => typeof(INamedObject).IsAssignableFrom(type);
+        public IExpression<string> GetExpression(IExpression<object> objExpression) =>
+            objExpression.EnsureCast<INamedObject>().Property(_ => _.Name);
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Reflection;
+
+namespace MisaZo.Types
+{
+    public class ILMethodVoid<TArg0, TArg1, TArg2> : ILMethodTypedSyncBase<TArg0, TArg1, TArg2>
+    {
+        public ILMethodVoid() { }
+        public ILMethodVoid(string name) : base(name) { }
+        public ILMethodVoid(ILType type, string name, MethodAttributes methodAttributes) : base(type, name, methodAttributes) { }
+
+        public void Return()
+        {
+            CheckTryCatchReturn();
+        }
+
+        public Action<TArg0, TArg1, TArg2> CreateDelegate()
+        {
+            return CreateDelegate<Action<TArg0, TArg1, TArg2>>();
+        }
+    }
+}

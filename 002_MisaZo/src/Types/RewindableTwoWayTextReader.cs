@@ -1,0 +1,6 @@
+namespace MisaZo.Types
+{
+	public class RewindableTwoWayTextReader
+	{
+	}
+}

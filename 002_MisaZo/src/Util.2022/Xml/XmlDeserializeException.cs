@@ -1,0 +1,8 @@
+using System;
+
+namespace MisaZo.Xml {
+    public class XmlDeserializeException : Exception {
+        public XmlDeserializeException() { }
+        public XmlDeserializeException(string message) : base(message) { }
+    }
+}

@@ -1,0 +1,43 @@
+using TELLAVEL.Entities;
+
+namespace TELLAVEL.Databases.Objects;
+
+public class ObjectBase<TId> : NamedItem<TId> where TId : struct
+{
+    public ObjectBase()
+    {
+    }
+
+    public ObjectBase(string name) => Name = name;
+
+    public ObjectBase(ObjectBase<TId> source) : base(source) => this.System = source.System;
+
+    public bool System { get; set; }
+
+    public override bool Equals(object obj) => Equals(obj as ObjectBase<TId>);
+
+    public override int GetHashCode()
+    {
+        var id = base.GetType().GetHashCode();
+        if (!string.IsNullOrEmpty(Name))
+            id ^= Name.GetHashCode();
+        else if (!Equals(Id, default(TId)))
+            id ^= Id.GetHashCode();
+        return id;
+    }
+}
+
+public class ObjectBase : ObjectBase<int>
+{
+    public ObjectBase()
+    {
+    }
+
+    public ObjectBase(string name) : base(name)
+    {
+    }
+
+    public ObjectBase(ObjectBase source) : base(source)
+    {
+    }
+}

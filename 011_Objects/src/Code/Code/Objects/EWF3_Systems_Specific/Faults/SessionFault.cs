@@ -1,0 +1,12 @@
+using System;
+
+
+namespace MisaZo.Faults {
+
+    [Serializable]
+    public class SessionFault {
+        public SessionFault() {
+        }
+    }
+
+}

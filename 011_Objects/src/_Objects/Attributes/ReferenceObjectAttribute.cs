@@ -1,0 +1,11 @@
+namespace MisaZo.Attributes;
+
+using System;
+
+[AttributeUsage(AttributeTargets.Property)]
+public class ReferenceObjectAttribute : Attribute
+{
+    public ReferenceObjectAttribute()
+    {
+    }
+}

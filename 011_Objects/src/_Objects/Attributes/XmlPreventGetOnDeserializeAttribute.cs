@@ -1,0 +1,11 @@
+namespace MisaZo.Attributes;
+
+using System;
+
+[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+public class XmlPreventGetOnDeserializeAttribute : Attribute
+{
+    public XmlPreventGetOnDeserializeAttribute()
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace MisaZo.Enums;
+
+public enum DatabaseAuthType
+{
+    DBLogin = 0,
+    OS,
+    OSImpersonate
+}

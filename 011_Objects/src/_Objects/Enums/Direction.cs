@@ -1,0 +1,34 @@
+namespace MisaZo.Enums;
+
+/// <summary>
+/// Represents the direction of an operation.
+/// </summary>
+public enum Direction
+{
+	/// <summary>
+	/// No direction.
+	/// </summary>
+	None = 0,
+
+	/// <summary>
+	/// Towards the end.
+	/// </summary>
+	Forward = 1,
+
+	/// <summary>
+	/// Towards the end, from lowest to highest.
+	/// <para/>(Same as <see cref="Forward"/>.)
+	/// </summary>
+	Ascending = 1,
+
+	/// <summary>
+	/// Backwards towards the start.
+	/// </summary>
+	Backward = -1,
+
+	/// <summary>
+	/// Towards the start, from highest to lowest.
+	/// <para/>(Same as <see cref="Backward"/>.)
+	/// </summary>
+	Descending = -1,
+}

@@ -1,0 +1,7 @@
+namespace MisaZo.Enums;
+
+public enum InclusionMode
+{
+    OnlyIncluded = 0,
+    AllExceptExcluded
+}

@@ -1,0 +1,9 @@
+namespace MisaZo.Enums;
+
+public enum TimeSpanConversionType
+{
+    Seconds = 0,
+    Minutes,
+    Hours,
+    Days
+}

@@ -1,0 +1,7 @@
+namespace MisaZo.Enums;
+
+public enum WebMessageFormatEx
+{
+    Builtin = 0,
+    Form
+}

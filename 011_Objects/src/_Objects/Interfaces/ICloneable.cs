@@ -1,0 +1,6 @@
+namespace MisaZo.Interfaces;
+
+public interface ICloneable<out T>
+{
+    T Clone();
+}

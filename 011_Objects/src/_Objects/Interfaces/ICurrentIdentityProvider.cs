@@ -1,0 +1,9 @@
+using System.Security.Principal;
+
+
+namespace MisaZo.Interfaces;
+
+public interface ICurrentIdentityProvider
+{
+    IIdentity CurrentIdentity { get; }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace MisaZo.Interfaces;
+
+public interface IGuidObject
+{
+    Guid Guid { get; set; }
+}

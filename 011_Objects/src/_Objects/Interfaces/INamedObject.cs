@@ -1,0 +1,6 @@
+namespace MisaZo.Interfaces;
+
+public interface INamedObject
+{
+    string Name { get; set; }
+}

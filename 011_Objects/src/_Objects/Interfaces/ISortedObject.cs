@@ -1,0 +1,6 @@
+namespace MisaZo.Interfaces;
+
+public interface ISortedObject
+{
+	int SortIndex { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace MisaZo.Interfaces;
+
+public interface ISystemObject
+{
+    bool System { get; set; }
+}

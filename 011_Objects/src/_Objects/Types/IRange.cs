@@ -1,0 +1,7 @@
+namespace MisaZo.Types;
+
+public interface IRange
+{
+    object Start { get; }
+    object End { get; }
+}

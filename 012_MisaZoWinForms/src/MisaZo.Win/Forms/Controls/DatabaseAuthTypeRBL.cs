@@ -1,0 +1,10 @@
+using MisaZo.Enums;
+
+namespace MisaZo.Win.Forms.Controls
+{
+	public class DatabaseAuthTypeRBL : EnumRadioButtonListBase<DatabaseAuthType>
+	{
+		public DatabaseAuthTypeRBL()
+		{ }
+	}
+}

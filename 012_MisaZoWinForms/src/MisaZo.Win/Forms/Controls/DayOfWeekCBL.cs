@@ -1,0 +1,10 @@
+using System;
+
+namespace MisaZo.Win.Forms.Controls
+{
+	public class DayOfWeekCBL : EnumCheckBoxListBase<DayOfWeek>
+	{
+		public DayOfWeekCBL()
+		{ }
+	}
+}
