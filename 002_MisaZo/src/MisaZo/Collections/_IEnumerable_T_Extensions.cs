@@ -220,6 +220,16 @@ public static class _IEnumerable_T_Extensions
 		var orderedEnumerable = This as IOrderedEnumerable<T>;
 		return orderedEnumerable != null ? orderedEnumerable.ThenBy( keySelector, direction ) : This.OrderBy( keySelector, direction );
 	}
+
+	public static IOrderedEnumerable<T> ThenBy<T, TKey>(this IOrderedEnumerable<T> This, Func<T, TKey> keySelector, Direction direction)
+	{
+		switch (direction)
+		{
+			case Direction.Ascending: return This.ThenBy( keySelector );
+			case Direction.Descending: return This.ThenByDescending( keySelector );
+			default: throw new ArgumentOutOfRangeException( "direction" );
+		}
+	}
 	#endregion OrderOrThenBy
 
 	#region Reverse2

@@ -1,0 +1,17 @@
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace Tests
+{
+	/// <summary> Reaches a form's designer fields and raises control events the way a user's input does. </summary>
+	static class FormTest
+	{
+		public static T Field<T>(object owner, string name)
+			=> (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+
+		public static void Raise(Control control, string onEvent, System.EventArgs e)
+			=> typeof(Control).GetMethod(onEvent, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { e });
+	}
+}
