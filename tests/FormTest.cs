@@ -1,7 +1,7 @@
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
-
 using System.Reflection;
 using System.Windows.Forms;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests
 {
