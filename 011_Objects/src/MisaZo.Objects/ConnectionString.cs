@@ -30,7 +30,7 @@ public class ConnectionString : Interfaces.ICloneable<ConnectionString>
   public TimeSpan? Timeout { get; set; }
 
   public override string ToString() => Server + (Instance != null ? @"\" + Instance : "") + "." + Database +
-    " (" + (AuthType == Enums.DatabaseAuthType.SQL ? Username : "OS auth.") + ")";
+    " (" + (AuthType == Enums.DatabaseAuthType.DBLogin ? Username : "OS auth.") + ")";
 
   public override bool Equals(object obj)
     => Equals(obj as ConnectionString);

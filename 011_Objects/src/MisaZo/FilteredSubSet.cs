@@ -15,7 +15,7 @@ public class FilteredSubSet<T> : IList<T>, IList
 
   public static Ref<T> SingleItem(Func<IList<T>> getFullCollection, Func<T, bool> isMatch, Action<T> makeToMatch)
   {
-    Ref<T> res = new Ref<T>(get: () => getFullCollection() == null ? default(T) : getFullCollection().FirstOrDefault(isMatch), set: item =>
+    Ref<T> res = new Ref<T>(getValue: () => getFullCollection() == null ? default(T) : getFullCollection().FirstOrDefault(isMatch), setValue: item =>
     {
       ItemClear(getFullCollection, isMatch);
       if (!Equals(item, default(T)))

@@ -15,7 +15,7 @@ using Expr = MisaZo.Types.Expression;
 
 namespace MisaZo.Types
 {
-    public partial class Expression
+    namespace Expression
     {
         #region Inner types
         #region IExpression
@@ -185,7 +185,7 @@ namespace MisaZo.Types
 
             public virtual bool Equals(Base<TResult> obj)
             {
-                if (obj == null) return false;
+                if (obj is null) return false;
                 if (GetType() != obj.GetType()) return false;
                 var dependencies = Dependencies.ToList();
                 var otherDependencies = obj.Dependencies.ToList();
@@ -1071,7 +1071,7 @@ namespace MisaZo.Types
             protected override bool Equals_Other(Base<object> obj)
             {
                 var n = obj as NewObject;
-                if (n == null) return false;
+                if (n is null) return false;
                 return Properties.OrderBy(p => p.Name).SequenceEqual(n.Properties.OrderBy(p => p.Name));
             }
 
@@ -1679,7 +1679,7 @@ namespace MisaZo.Types
             protected override bool Equals_Other(Base<object> obj)
             {
                 var prop = obj as Property;
-                if (prop == null) return false;
+                if (prop is null) return false;
                 return Path.SequenceEqual(prop.Path);
             }
         }
@@ -1755,7 +1755,7 @@ namespace MisaZo.Types
             protected override bool Equals_Other(Base<TResult> obj)
             {
                 var prop = obj as Property<TObject, TResult>;
-                if (prop == null) return false;
+                if (prop is null) return false;
                 return Path.SequenceEqual(prop.Path);
             }
         }
@@ -2581,7 +2581,7 @@ namespace MisaZo.Types
             protected override bool Equals_Other(Base<TResult> obj)
             {
                 var s = obj as Switch<TResult>;
-                if (s == null) return false;
+                if (s is null) return false;
                 return CaseSensitive == s.CaseSensitive && Cases.SequenceEqual(s.Cases);
             }
 
@@ -3261,7 +3261,7 @@ namespace MisaZo.Types
 
             public override bool Equals(Base<DateTime> obj) => Equals((obj as Now));
 
-            public virtual bool Equals(Now obj) => obj != null;
+            public virtual bool Equals(Now obj) => obj is not null;
 
             protected override IEnumerable<IExpression> Dependencies => NoDependencies;
 
@@ -3492,7 +3492,7 @@ namespace MisaZo.Types
 
             public override bool Equals(Base<Date> obj) => Equals((obj as Today));
 
-            public virtual bool Equals(Today obj) => obj != null;
+            public virtual bool Equals(Today obj) => obj is not null;
 
             protected override IEnumerable<IExpression> Dependencies => NoDependencies;
 
@@ -3704,7 +3704,7 @@ namespace MisaZo.Types
             protected override bool Equals_Other(Base<string> obj)
             {
                 var o = obj as ToDelimitedString;
-                if (o == null) return false;
+                if (o is null) return false;
                 return Delimiter == o.Delimiter;
             }
         }

@@ -1,4 +1,3 @@
-using MisaZo.Extensions;
 
 namespace MisaZo.Interfaces;
 

@@ -19,7 +19,7 @@ public class Ref<T>
 
     public Ref(Expression<Func<T>> property)
     {
-        Expression body = property.Body;
+        System.Linq.Expressions.Expression body = property.Body;
         if (body is UnaryExpression unaryExpression)
         {
             body = unaryExpression.Operand;
@@ -31,9 +31,9 @@ public class Ref<T>
         
         _getValue = property.Compile();
 
-        var value = Expression.Parameter(typeof(T), "value");
-        var assignment = Expression.Lambda<Action<T>>(
-       Expression.Assign(memberExpression, value), value);
+        var value = System.Linq.Expressions.Expression.Parameter(typeof(T), "value");
+        var assignment = System.Linq.Expressions.Expression.Lambda<Action<T>>(
+       System.Linq.Expressions.Expression.Assign(memberExpression, value), value);
 
         _setValue = assignment.Compile();
     }
