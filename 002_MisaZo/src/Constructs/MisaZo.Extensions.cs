@@ -11,7 +11,7 @@ public static class _ICsvReader_Extensions
         string filePath)
     {
         return This.Enumerate(
-            FileHelper.EnumerateLines(filePath));
+            FileHelper.EnumerateLines(filePath)).Rows;
     }
 }
 

@@ -5,7 +5,7 @@ public static class _Direction_Extensions
 {
     public static Direction Reverse(this Direction This)
     {
-        return This == Direction.Asc ? Direction.Desc : Direction.Asc;
+        return This == Direction.Ascending ? Direction.Descending : Direction.Ascending;
     }
 
     public static int GetCoefficient(this Direction This)

@@ -35,11 +35,11 @@ public static class _InclusionMode_Extensions
             foreach (T item in list)
             {
                 if (comparer(item))
-                    return This == InclusionMode.IncludeInList;
+                    return This == InclusionMode.OnlyIncluded;
             }
         }
 
-        return This == InclusionMode.ExcludeAsList;
+        return This == InclusionMode.AllExceptExcluded;
     }
 
     /// <summary>
@@ -55,10 +55,10 @@ public static class _InclusionMode_Extensions
         List<T> result = new List<T>();
         switch (This)
         {
-            case InclusionMode.IncludeInList:
+            case InclusionMode.OnlyIncluded:
                 result.AddRange(list);
                 break;
-            case InclusionMode.ExcludeAsList:
+            case InclusionMode.AllExceptExcluded:
                 foreach (T v in completeList)
                 {
                     bool ok = false;

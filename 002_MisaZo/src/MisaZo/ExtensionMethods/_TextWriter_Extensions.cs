@@ -28,4 +28,17 @@ public static class _TextWriter_Extensions
 				This.Write(((PlaceHolderParser.LiteralPart)part).Value);
 		}
 	}
+
+	/// <summary> Writes the items separated by <paramref name="delimiter"/>, each by <paramref name="writeItem"/>. </summary>
+	public static void WriteDelimited<T>(this TextWriter This, IEnumerable<T> items, string delimiter, Action<T> writeItem)
+	{
+		var first = true;
+		foreach (var item in items)
+		{
+			if (!first)
+				This.Write(delimiter);
+			first = false;
+			writeItem(item);
+		}
+	}
 }

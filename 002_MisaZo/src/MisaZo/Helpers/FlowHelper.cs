@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
-using MisaZo.Classes;
 using MisaZo.Comparers;
 using MisaZo.Delegates;
 using MisaZo.Enums;
@@ -228,17 +227,17 @@ namespace MisaZo.Helpers {
         }
 
         /// <summary>Conditional logic operation.</summary>
-        public static bool If(params Tuple<InclusionMode, Func<bool>>[] conditions)
+        public static bool If(params Tuple<LogicalOperator, Func<bool>>[] conditions)
         {
-            var ret = !conditions.Any(t => t.Item1 == InclusionMode.Or);
+            var ret = !conditions.Any(t => t.Item1 == LogicalOperator.Or);
             foreach (var (item1, item2) in conditions) {
-                if (item1 == InclusionMode.Or) {
+                if (item1 == LogicalOperator.Or) {
                     ret = ret || item2();
                 }
             }
 
             foreach (var (item1, item2) in conditions) {
-                if (item1 == InclusionMode.And) {
+                if (item1 == LogicalOperator.And) {
                     ret = ret && item2();
                 }
             }

@@ -31,4 +31,16 @@ public enum Direction
 	/// <para/>(Same as <see cref="Backward"/>.)
 	/// </summary>
 	Descending = -1,
+
+	/// <summary>
+	/// (Same as <see cref="Forward"/>.)
+	/// </summary>
+	Forwards = Forward,
+	Next = Forward,
+
+	/// <summary>
+	/// (Same as <see cref="Backward"/>.)
+	/// </summary>
+	Backwards = Backward,
+	Previous = Backward,
 }

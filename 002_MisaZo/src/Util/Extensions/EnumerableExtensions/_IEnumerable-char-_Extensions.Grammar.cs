@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using MisaZo;
 using MisaZo.Helpers;
 
 public static partial class _IEnumerable_Char_Extensions

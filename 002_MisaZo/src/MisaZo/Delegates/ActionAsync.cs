@@ -1,0 +1,6 @@
+using System.Threading.Tasks;
+
+namespace MisaZo.Delegates
+{
+	public delegate Task ActionAsync<in T>(T obj);
+}

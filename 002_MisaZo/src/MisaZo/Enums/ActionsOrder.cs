@@ -1,0 +1,11 @@
+namespace MisaZo.Enums
+{
+	public enum ActionsOrder
+	{
+		None,
+		FirstOnly,
+		SecondOnly,
+		FirstThenSecond,
+		SecondThenFirst,
+	}
+}

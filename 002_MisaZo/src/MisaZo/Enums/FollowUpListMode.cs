@@ -1,0 +1,9 @@
+namespace MisaZo.Enums
+{
+	public enum FollowUpListMode
+	{
+		AbortAndRaiseException,
+		IgnoreAndContinue,
+		IgnoreAndContinueAndTryAgainLater,
+	}
+}

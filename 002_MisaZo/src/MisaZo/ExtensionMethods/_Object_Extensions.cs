@@ -1,0 +1,13 @@
+using System;
+
+/// <summary>
+/// Extension methods for any object.
+/// </summary>
+public static class _Object_Extensions
+{
+	public static T CastTo<T>(this object This) => (T)This;
+
+	/// <summary> The result of <paramref name="func"/> on this object, or the default when it is null. </summary>
+	public static TResult IfNotNull<T, TResult>(this T This, Func<T, TResult> func) where T : class
+		=> This == null ? default : func(This);
+}

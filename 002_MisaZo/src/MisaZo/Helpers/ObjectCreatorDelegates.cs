@@ -1,0 +1,6 @@
+namespace MisaZo.Helpers
+{
+	public delegate object ObjectCreatorDelegate();
+
+	public delegate object ObjectParameterizedCreatorDelegate(object[] parameters);
+}

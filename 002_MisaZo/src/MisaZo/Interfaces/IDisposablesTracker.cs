@@ -1,0 +1,9 @@
+using System;
+
+namespace MisaZo.Interfaces
+{
+	public interface IDisposablesTracker
+	{
+		void Add(IDisposable disposable);
+	}
+}

@@ -1,0 +1,7 @@
+namespace MisaZo.Enums;
+
+public enum LogicalOperator
+{
+    And,
+    Or
+}
