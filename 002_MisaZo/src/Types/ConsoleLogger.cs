@@ -75,19 +75,19 @@ namespace MisaZo.Types
             ConsoleColor colorBack = Console.ForegroundColor;
             switch ( entry.Verbosity )
             {
-                case LoggingVerbosity.Message:
+                case LoggingVerbosity.Information:
                     Console.ForegroundColor = ConsoleColor.White;
                     break;
 
-                case LoggingVerbosity.Progress:
+                case LoggingVerbosity.Details:
                     Console.ForegroundColor = ConsoleColor.Green;
                     break;
 
-                case LoggingVerbosity.Warning:
+                case LoggingVerbosity.Warnings:
                     Console.ForegroundColor = ConsoleColor.Yellow;
                     break;
 
-                case LoggingVerbosity.Error:
+                case LoggingVerbosity.Errors:
                     Console.ForegroundColor = ConsoleColor.Red;
                     break;
             }

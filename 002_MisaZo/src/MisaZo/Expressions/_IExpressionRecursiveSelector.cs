@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using MisaZo.Interfaces;
 using MisaZo.Types.Expression;
 
 namespace MisaZo.Expressions

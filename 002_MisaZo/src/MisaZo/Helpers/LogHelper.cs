@@ -334,12 +334,12 @@ namespace MisaZo.Helpers
 
     public static void Warning(FormattedString formattedString, IDictionary<String, Object> data = null, StackTrace stackTrace = null, LoggingStackTraceMode? loggingStackTraceMode = null)
     {
-      Log(formattedString, LoggingVerbosity.Warning, data, stackTrace, loggingStackTraceMode);
+      Log(formattedString, LoggingVerbosity.Warnings, data, stackTrace, loggingStackTraceMode);
     }
 
     public static void Error(FormattedString formattedString, IDictionary<String, Object> data = null, StackTrace stackTrace = null, LoggingStackTraceMode? loggingStackTraceMode = null)
     {
-      Log(formattedString, LoggingVerbosity.Error, data, stackTrace, loggingStackTraceMode);
+      Log(formattedString, LoggingVerbosity.Errors, data, stackTrace, loggingStackTraceMode);
     }
 
     /// <summary>

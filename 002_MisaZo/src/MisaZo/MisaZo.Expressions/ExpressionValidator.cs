@@ -1,6 +1,7 @@
 namespace MisaZo.Expressions {
     using System;
     using System.Collections.Generic;
+    using Interfaces;
     using Types.Expression;
 
     public class ExpressionValidator : IExpressionValidator {

@@ -1,5 +1,6 @@
 using System;
-using MisaZo.Expression;
+using MisaZo.Expressions;
+using MisaZo.Types.Expression;
 using MisaZo.Interfaces;
 
 namespace MisaZo.Types
