@@ -37,7 +37,7 @@ namespace MisaZo.Helpers
                 {
                     originalFilePath = e.FilePath;
                 }
-                if (e.Exception is IOException && e.Exception.Message.Contains("because it is being used by another process"))
+                if (e.Exception is IOException && (e.Exception.Message.Contains("because it is being used by another process") || e.Exception.HResult == unchecked((int)0x80070020)))
                 {
                     e.FilePath = Path.Combine(
                         Path.GetDirectoryName(originalFilePath),
@@ -114,6 +114,7 @@ namespace MisaZo.Helpers
             {
                 if (e.Exception is IOException)
                 {
+                    e.TryAgain = !Directory.Exists(Path.GetDirectoryName(e.FilePath));
                     DirectoryHelper.EnsurePathExists(Path.GetDirectoryName(e.FilePath));
                 }
                 if(nextHandler != null)

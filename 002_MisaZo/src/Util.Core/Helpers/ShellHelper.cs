@@ -80,6 +80,7 @@ namespace MisaZo.Helpers
 				{
 					while (!aevExited.WaitOne(1));
 					aevExited.Dispose();
+					proc.WaitForExit(); // lets the asynchronous readers deliver the last of the output
 				}
 				else
 					proc.WaitForExit();
