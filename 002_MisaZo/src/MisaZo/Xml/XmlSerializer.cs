@@ -1,5 +1,5 @@
 using MisaZo.Comparers;
-using MisaZo.Extensions;
+using MisaZo.Enums;
 using MisaZo.Types;
 using System;
 using System.Collections;

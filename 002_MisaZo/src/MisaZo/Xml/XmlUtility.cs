@@ -1,4 +1,3 @@
-using MisaZo.Extensions;
 using System;
 using System.Reflection;
 using System.Xml;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using MisaZo.Enums;
 
 namespace MisaZo.Xml
 {
