@@ -61,14 +61,14 @@ namespace MisaZo.Types
 
 			// Parameter list: (int p0, string p1)
 			var delegateParameters = invokeMethod.GetParameters()
-				.Select(p => Expression.Parameter(p.ParameterType))
+				.Select(p => System.Linq.Expressions.Expression.Parameter(p.ParameterType))
 				.ToArray();
 
 			// return _actions[index](p0, p1)
-			Execute = Expression.Lambda<TDelegate>(
-				Expression.Call(
-					Expression.Call(
-						Expression.Constant(this),
+			Execute = System.Linq.Expressions.Expression.Lambda<TDelegate>(
+				System.Linq.Expressions.Expression.Call(
+					System.Linq.Expressions.Expression.Call(
+						System.Linq.Expressions.Expression.Constant(this),
 						Helpers.Info.Of<RoundRobin<TDelegate>>().Method(_ => _.GetNext())),
 					invokeMethod,
 					delegateParameters), delegateParameters).Compile();

@@ -284,6 +284,19 @@ public static class _IEnumerable_T_Extensions
 
 	#region SelectRecursive
 
+	/// <summary> The items and, depth-first, the children of each, their children and so on. </summary>
+	public static IEnumerable<T> SelectRecursive<T>(this IEnumerable<T> This, Func<T, IEnumerable<T>> getChildren)
+	{
+		foreach (var item in This)
+		{
+			yield return item;
+			var children = getChildren( item );
+			if (children != null)
+				foreach (var child in children.SelectRecursive( getChildren ))
+					yield return child;
+		}
+	}
+
 	/// <summary>
 	/// 	Recursively selects items from the tree.
 	/// </summary>

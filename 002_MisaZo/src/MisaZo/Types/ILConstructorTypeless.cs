@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Reflection.Emit;
 using MisaZo.Enums;
-using MisaZo.Extensions;
 
 namespace MisaZo.Types
 {
@@ -49,7 +48,7 @@ namespace MisaZo.Types
 
             return new ILValue(_il, _parameterTypes[index], getValueMode =>
             {
-                if (getValueMode != ILGetValueMode.Value && _parameterTypes[index].IsValueType)
+                if (getValueMode != ILGetValueMode.ByValue && _parameterTypes[index].IsValueType)
                     _il.WriteGetArgumentAddress(ArgumentIndexOffset + index);
                 else
                     _il.WriteGetArgument(ArgumentIndexOffset + index);

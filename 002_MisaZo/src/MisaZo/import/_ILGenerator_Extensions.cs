@@ -822,7 +822,7 @@ namespace MisaZo
             }
         }
 
-        internal static void WriteArgumentsAndCallInstance(this ILGenerator This, Type objType, MethodInfo methodInfo, params ILValue[] arguments)
+        internal static void WriteArgumentsAndCallInstance(this ILGenerator This, Type objType, MethodInfo methodInfo, params IILValue[] arguments)
         {
             foreach (var a in arguments)
             {
@@ -833,7 +833,7 @@ namespace MisaZo
             This.Emit((objType.IsValueType && !objType.IsEnum) ? OpCodes.Call : OpCodes.Callvirt, methodInfo);
         }
 
-        internal static void WriteCallInstance(this ILGenerator This, Enums.ILGetValueMode getValueMode, ILValue obj, MethodInfo methodInfo, params ILValue[] arguments)
+        internal static void WriteCallInstance(this ILGenerator This, Enums.ILGetValueMode getValueMode, IILValue obj, MethodInfo methodInfo, params IILValue[] arguments)
         {
             obj.Action(Enums.ILGetValueMode.ByRef);
             This.WriteArgumentsAndCallInstance(obj.Type, methodInfo, arguments);

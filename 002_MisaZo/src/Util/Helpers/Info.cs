@@ -11,6 +11,17 @@ namespace MisaZo.Helpers
     /// </summary>
     public static class Info
     {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
+        public static
+            System.Linq.Expressions.Expression
+            StripUnary(System.Linq.Expressions.Expression expression)
+        {
+            if (expression is UnaryExpression expressionAsUnary)
+                return expressionAsUnary.Operand;
+            else
+                return expression;
+        }
+
         public class InfoGetter<TType>
         {
             internal InfoGetter() { }
@@ -53,7 +64,7 @@ namespace MisaZo.Helpers
             public PropertyInfo Property<TValue>(Expression<Func<TType, TValue>> property)
             {
                 var expr = property.Body;
-                expr = LinqHelper.StripUnary(expr);
+                expr = StripUnary(expr);
 
                 if (expr is MemberExpression mem3)
                 {
@@ -110,7 +121,7 @@ namespace MisaZo.Helpers
         public static PropertyInfo Of<TValue>(Expression<Func<TValue>> property)
         {
             var expr = property.Body;
-            expr = LinqHelper.StripUnary(expr);
+            expr = StripUnary(expr);
 
             if (expr is MemberExpression mem3)
             {
@@ -134,7 +145,7 @@ namespace MisaZo.Helpers
         public static PropertyInfo Of<TType>(Expression<Func<TType, object>> property)
         {
             var expr = property.Body;
-            expr = LinqHelper.StripUnary(expr);
+            expr = StripUnary(expr);
 
             if (expr is MemberExpression mem3)
             {

@@ -6,7 +6,7 @@ namespace MisaZo
 {
     internal class ILValue : IILValue
     {
-        public readonly Action<ILGetValueMode> Action;
+        public Action<ILGetValueMode> Action { get; }
         public readonly ILGenerator Owner;
         private readonly string _str;
 

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Reflection.Emit;
 using MisaZo.Helpers;
 using MisaZo.Types;
-using MisaZo.Types.Conversions;
 
 namespace MisaZo.Proxies
 {

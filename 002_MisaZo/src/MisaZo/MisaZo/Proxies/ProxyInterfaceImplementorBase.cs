@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using MisaZo.Types;
-using MisaZo.Types.Conversions;
 
 namespace MisaZo.Proxies
 {

@@ -92,7 +92,7 @@ namespace MisaZo.Types
                 _parameterTypes[index],
                 getValueMode =>
                 {
-                    if (getValueMode != ILGetValueMode.ValueForAssignment && _parameterTypes[index].IsValueType)
+                    if (getValueMode != ILGetValueMode.ByValue && _parameterTypes[index].IsValueType)
                         _il.WriteGetArgumentAddress(ArgumentIndexOffset + index);
                     else
                         _il.WriteGetArgument(ArgumentIndexOffset + index);

@@ -3071,17 +3071,6 @@ namespace MisaZo.Helpers
 			}
 		}
 
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
-		public static
-			System.Linq.Expressions.Expression
-			StripUnary(System.Linq.Expressions.Expression expression)
-		{
-			if (expression is UnaryExpression expressionAsUnary)
-				return expressionAsUnary.Operand;
-			else
-				return expression;
-		}
-
 		public static
 			System.Linq.Expressions.Expression
 			Substitute(System.Linq.Expressions.Expression expression)
