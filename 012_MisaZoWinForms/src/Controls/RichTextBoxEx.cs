@@ -1,4 +1,3 @@
-using MisaZo.Win.Utility;
 using MisaZo.Win.Forms.Helpers;
 using MisaZo.Enums;
 using MisaZo.Helpers;
@@ -6,7 +5,6 @@ using MisaZo.Types;
 using MisaZo.Win.Forms.Enums;
 using MisaZo.Win.Forms.Interfaces;
 using MisaZo.Win.Helpers;
-using MisaZo.Win.Types;
 
 using System;
 using System.Collections.Generic;

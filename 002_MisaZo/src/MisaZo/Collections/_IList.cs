@@ -16,6 +16,18 @@ public static class _IList_Extensions
 	}
 	#endregion AddRange
 
+	#region Assign
+
+	/// <summary> Makes the list hold the items of <paramref name="list"/> (in their order) instead of its own. </summary>
+	public static void Assign(this System.Collections.IList This, System.Collections.IEnumerable list)
+	{
+		var items = new System.Collections.ArrayList();
+		if (list != null) foreach (var item in list) items.Add( item );
+		This.Clear();
+		This.AddRange( items );
+	}
+	#endregion Assign
+
 	#region Ensure
 
 	/// <summary>

@@ -6,6 +6,14 @@ using MisaZo.Types;
 
 public static class _IList_T_Extensions
 {
+	/// <summary> Makes the list hold the items of <paramref name="items"/> (in their order) instead of its own. </summary>
+	public static void Assign<T>(this IList<T> This, IEnumerable<T> items)
+	{
+		var list = items?.ToList() ?? new List<T>();
+		This.Clear();
+		foreach (var item in list) This.Add( item );
+	}
+
 	#region BubbleSort
 	public static void BubbleSort<T>(this IList<T> This, Comparison<T> comparison = null)
 	{

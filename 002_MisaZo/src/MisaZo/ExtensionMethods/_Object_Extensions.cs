@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 
 /// <summary>
 /// Extension methods for any object.
@@ -13,4 +15,25 @@ public static class _Object_Extensions
 
 	/// <summary> Null when this equals <paramref name="value"/>, else this. </summary>
 	public static T NullIf<T>(this T This, T value) where T : class => Equals(This, value) ? null : This;
+
+	/// <summary> This object, then what <paramref name="getParent"/> gives for it, and so on while that is not null. </summary>
+	public static IEnumerable<T> SelectUpTree<T>(this T This, Func<T, T> getParent) where T : class
+	{
+		for (var item = This; item != null; item = getParent(item))
+			yield return item;
+	}
+
+	/// <summary> Handles the first raising of the named event only. </summary>
+	public static void HandleOnce(this object This, string eventName, EventHandler handler)
+	{
+		var eventInfo = This.GetType().GetEvent(eventName);
+		Delegate once = null;
+		Action<object, EventArgs> invoke = (s, e) =>
+		{
+			eventInfo.RemoveEventHandler(This, once);
+			handler(s, e);
+		};
+		once = Delegate.CreateDelegate(eventInfo.EventHandlerType, invoke.Target, invoke.Method);
+		eventInfo.AddEventHandler(This, once);
+	}
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using MisaZo.Helpers;
 
 /// <summary>
@@ -20,5 +22,29 @@ public static class _String_Extensions
 		var writer = new StringWriter();
 		writer.WriteFormatEx(This, field => values[field]);
 		return writer.ToString();
+	}
+
+	public static string Capitalize(this string This) => new string(((IEnumerable<char>)This).Capitalize().ToArray());
+
+	private static readonly Regex _rgxWordByCaps = new Regex(@"[A-Z]+(?![a-z])|[A-Z]?[a-z]+|\d+|[^A-Za-z\d]+");
+
+	/// <summary> The words of a name written in capitals: "LoginCredentials" gives "Login", "Credentials"; "IPAddress" gives "IP", "Address". </summary>
+	public static IEnumerable<string> SplitByCaps(this string This) => _rgxWordByCaps.Matches(This).Cast<Match>().Select(m => m.Value);
+
+	/// <summary> The text in lines of at most <paramref name="maxLength"/> characters, each broken at the last space past <paramref name="minLength"/> where there is one. </summary>
+	public static IEnumerable<string> SplitByLines(this string This, int minLength, int maxLength)
+	{
+		foreach (var paragraph in (This ?? "").Replace("\r\n", "\n").Split('\n'))
+		{
+			var rest = paragraph;
+			while (rest.Length > maxLength)
+			{
+				var cut = rest.LastIndexOf(' ', maxLength, maxLength - minLength + 1);
+				if (cut < minLength) cut = maxLength;
+				yield return rest.Substring(0, cut).TrimEnd();
+				rest = rest.Substring(cut).TrimStart();
+			}
+			yield return rest;
+		}
 	}
 }

@@ -49,6 +49,8 @@ public static class _Type_Extensions
 	public static bool IsImplementationOf(this Type This, Type type)
 		=> type.IsAssignableFrom(This) || type.IsGenericTypeDefinition && new[] { This }.Concat(This.GetInterfaces()).Any(i => type.IsGenericDefinitionOf(i));
 
+	public static T GetAttribute<T>(this Type This) where T : Attribute => (T)This.GetCustomAttributes(typeof(T), true).FirstOrDefault();
+
 	public static bool IsNullable(this Type This) => typeof(Nullable<>).IsGenericDefinitionOf(This);
 
 	public static Type GetTypeOrNullableType(this Type This) => This.IsNullable() ? This.GetGenericArguments()[0] : This;

@@ -8,8 +8,6 @@ using System.Reflection;
 using System.Security;
 using System.Windows.Forms;
 using MisaZo.Events;
-using MisaZo.Extensions;
-using MisaZo.Win.Extensions;
 using MisaZo.Win.Forms.Events;
 using MisaZo.Win.Forms.Forms;
 using MisaZo.Win.Forms.Helpers;

@@ -4,10 +4,8 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using MisaZo.Enums;
-using MisaZo.Extensions;
 using MisaZo.Helpers;
 using MisaZo.Types;
-using MisaZo.Win.Extensions;
 using MisaZo.Win.Settings;
 
 namespace MisaZo.Win.Forms.Controls

@@ -3,9 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using MisaZo.Extensions;
 using MisaZo.Helpers;
-using MisaZo.Win.Extensions;
 using MisaZo.Win.Settings;
 
 namespace MisaZo.Win.Forms.Controls

@@ -34,7 +34,7 @@ namespace MisaZo.Win.Forms.EditProperty
 
           comboBox.Items.Clear();
           var ce = ( e.Owner?.OwnerNestedControl?.OwnerNestedControl as IEditControl )?.CurrentObject as CallExpression;
-          if( ce != null )
+          if( ce is not null )
           {
             if( ce.Expression != null )
               comboBox.Items.AddRange( ce.Expression.Parameters.ToArray() );

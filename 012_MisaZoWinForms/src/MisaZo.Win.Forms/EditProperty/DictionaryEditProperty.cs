@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MisaZo.Interfaces;
 using MisaZo.Types;
-using MisaZo.Win.Forms.EditObject;
 using MisaZo.Win.Forms.Events;
 using MisaZo.Win.Forms.Forms;
 using MisaZo.Win.Forms.Helpers;

@@ -1,4 +1,3 @@
-using MisaZo.CodeQuality;
 using MisaZo.Events;
 using MisaZo.Win.Forms.Enums;
 using System;

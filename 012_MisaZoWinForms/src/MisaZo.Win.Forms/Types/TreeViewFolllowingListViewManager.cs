@@ -1,4 +1,3 @@
-using MisaZo.CodeQuality;
 using MisaZo.Events;
 using MisaZo.Types;
 using MisaZo.Win.Forms.Enums;

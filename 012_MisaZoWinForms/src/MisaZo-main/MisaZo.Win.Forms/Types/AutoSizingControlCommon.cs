@@ -6,7 +6,7 @@ namespace MisaZo.Win.Forms.Types
 {
   public static class AutoSizingControlCommon
   {
-    public static void SetAutoSize<T>(T control, Action callBase, Boolean value)
+    public static void SetAutoSize<T>(this T control, Action callBase, Boolean value)
        where T : Control, IAutoSizingControl
     {
       if (value && control.AutoSizeY != null)
@@ -14,7 +14,7 @@ namespace MisaZo.Win.Forms.Types
       callBase();
     }
 
-    public static void SetAutoSizeY<T>(T control, ref AutoSizeMode? field, AutoSizeMode? value)
+    public static void SetAutoSizeY<T>(this T control, ref AutoSizeMode? field, AutoSizeMode? value)
       where T : Control, IAutoSizingControl
     {
       if (value != null && control.AutoSize)
@@ -23,7 +23,7 @@ namespace MisaZo.Win.Forms.Types
       control.PerformLayout(); // force recalculation of size and height
     }
 
-    public static void OnLayout<T>(T control, Action callBase)
+    public static void OnLayout<T>(this T control, Action callBase)
       where T : Control, IAutoSizingControl
     {
       callBase();

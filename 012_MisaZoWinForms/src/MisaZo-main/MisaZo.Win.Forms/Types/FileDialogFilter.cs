@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing.Design;
-using MisaZo.Objects.Extensions;
 
 namespace MisaZo.Win.Forms.Types
 {

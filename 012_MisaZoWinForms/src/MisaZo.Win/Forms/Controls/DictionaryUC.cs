@@ -5,10 +5,8 @@ using System.ComponentModel;
 using System.Reflection;
 using System.Windows.Forms;
 using MisaZo.Enums;
-using MisaZo.Extensions;
 using MisaZo.Helpers;
 using MisaZo.Types;
-using MisaZo.Win.Forms.FormDialogs;
 
 namespace MisaZo.Win.Forms.Controls
 {

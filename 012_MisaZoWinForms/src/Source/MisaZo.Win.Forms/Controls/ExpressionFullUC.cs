@@ -14,12 +14,11 @@ using System.Reflection;
 using MisaZo.Win.Forms.Types;
 using MisaZo.Win.Forms.ExpressionEditors;
 using MisaZo.Win.Forms.PrimitiveValueTypes;
-using MisaZo.Win.Forms.Attributes;
 using MisaZo.Win.Helpers;
 
 namespace MisaZo.Win.Forms.Controls
 {
-    public partial class ExpressionFullUC : UserControl, IExpressionControl
+    public partial class ExpressionFullUC : UserControl, IExpressionControl, IAutoSizingControl
     {
         private IExpression _value;
         private readonly Dictionary<Type, IExpression> _valuesByType = new Dictionary<Type, IExpression>();

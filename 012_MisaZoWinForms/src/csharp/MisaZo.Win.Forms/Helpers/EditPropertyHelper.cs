@@ -9,7 +9,6 @@ using MisaZo.Win.Forms.Events;
 using MisaZo.Win.Forms.Forms;
 using MisaZo.Win.Forms.Interfaces;
 using MisaZo.Win.Forms.Types;
-using MisaZo.Win.Objects;
 
 namespace MisaZo.Win.Forms.Helpers
 {
@@ -55,7 +54,7 @@ namespace MisaZo.Win.Forms.Helpers
             }
         }
 
-        public static void TryEditProperty_Common(EditPropertyEventArgs e, Func<Type, bool> canBeEdited, Action<Type> edit)
+        public static void TryEditProperty_Common(this EditPropertyEventArgs e, Func<Type, bool> canBeEdited, Action<Type> edit)
         {
             var type = e.PropertyType;
             if (type == null || !canBeEdited(type))
@@ -414,7 +413,7 @@ namespace MisaZo.Win.Forms.Helpers
         }
 
         public static void TryEditProperty_InContainerOrInFormByButton(
-            EditPropertyEventArgs e, Action<Form> loadForm, Action<Control> editValue, Action saveValue)
+            this EditPropertyEventArgs e, Action<Form> loadForm, Action<Control> editValue, Action saveValue)
         {
             TryEditProperty_InContainerOrInFormByButton(
                 e,

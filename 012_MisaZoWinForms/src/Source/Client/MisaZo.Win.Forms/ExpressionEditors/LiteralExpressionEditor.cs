@@ -43,7 +43,7 @@ namespace MisaZo.Win.Forms.ExpressionEditors
 		{
 			base.EditFull(expression, container, fieldContainer, showFieldProperties);
 			var le_object = expression as Literal<object>;
-			if (le_object != null)
+			if (le_object is not null)
 			{
 				AnyPrimitiveValueUC anyPrimitiveValueUC = fieldContainer.Controls.OfType<AnyPrimitiveValueUC>().First();
 				Label lblNull = fieldContainer.Controls.OfType<Label>().First();

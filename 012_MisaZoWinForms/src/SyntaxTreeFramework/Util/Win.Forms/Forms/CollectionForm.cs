@@ -235,12 +235,12 @@ namespace MisaZo.Win.Forms.Forms
 
 		private void btnMoveUp_Click(object sender, EventArgs e)
 		{
-			this.MoveItems(Direction.Up);
+			this.MoveItems(Direction.Backward);
 		}
 
 		private void btnMoveDown_Click(object sender, EventArgs e)
 		{
-			this.MoveItems(Direction.Down);
+			this.MoveItems(Direction.Forward);
 		}
 
 		private void ucSingleObject_EditComplete(object sender, EventArgs e)

@@ -1,0 +1,10 @@
+using System;
+using System.Linq;
+
+namespace MisaZo.Helpers
+{
+	public static class EnumHelper
+	{
+		public static T[] GetValues<T>() where T : struct => Enum.GetValues(typeof(T)).Cast<T>().ToArray();
+	}
+}

@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace MisaZo.Win.Forms.Controls
+{
+	public class TreeViewEx : TreeView
+	{
+	}
+}
