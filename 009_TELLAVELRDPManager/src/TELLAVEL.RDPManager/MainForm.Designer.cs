@@ -61,7 +61,8 @@ namespace TELLAVEL.RDPManager
             // 
             // ilIcons
             // 
-            this.ilIcons.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("ilIcons.ImageStream")));
+            this.ilIcons.Images.Add("IconFolder.bmp", (System.Drawing.Image)resources.GetObject("IconFolder.bmp"));
+            this.ilIcons.Images.Add("IconConnection.bmp", (System.Drawing.Image)resources.GetObject("IconConnection.bmp"));
             this.ilIcons.TransparentColor = System.Drawing.Color.Transparent;
             this.ilIcons.Images.SetKeyName(0, "IconFolder.bmp");
             this.ilIcons.Images.SetKeyName(1, "IconConnection.bmp");
@@ -294,7 +295,7 @@ namespace TELLAVEL.RDPManager
         #endregion
         private System.Windows.Forms.ImageList ilIcons;
         private System.Windows.Forms.SplitContainer sc;
-        private Util.Win.Forms.Controls.TreeViewEx tv;
+        private MisaZo.Win.Forms.Controls.TreeViewEx tv;
         private System.Windows.Forms.Button btnSettings;
         private System.Windows.Forms.Timer tmrFocus;
         private System.Windows.Forms.Button btnDisconnect;

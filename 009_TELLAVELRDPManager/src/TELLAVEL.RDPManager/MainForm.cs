@@ -12,17 +12,15 @@ using MSTSCLib;
 using TELLAVEL.RDPManager.Controls;
 using TELLAVEL.RDPManager.Settings;
 using MisaZo;
-using MisaZo.Extensions;
 using MisaZo.Helpers;
 using MisaZo.Types;
-using MisaZo.Win.Extensions;
 using MisaZo.Win.Forms.Controls;
-using MisaZo.Win.Forms.Extensions;
 using MisaZo.Win.Forms.Forms;
 using MisaZo.Win.Helpers;
 using MisaZo.Win.Settings;
 using static System.Windows.Forms.AxHost;
 using NetworkCredential = System.Net.NetworkCredential;
+using TreeFolder = TELLAVEL.RDPManager.Settings.TreeFolder;
 
 namespace TELLAVEL.RDPManager
 {

@@ -36,4 +36,8 @@ public static class _Object_Extensions
 		once = Delegate.CreateDelegate(eventInfo.EventHandlerType, invoke.Target, invoke.Method);
 		eventInfo.AddEventHandler(This, once);
 	}
+
+	/// <summary> The field, created (and initialized) first when it is still empty. </summary>
+	public static T GetInitialized<T>(this object This, ref T field, Action<T> initialize = null) where T : new()
+		=> MisaZo.Helpers.FlowHelper.GetInitialized(ref field, initialize);
 }

@@ -5,7 +5,7 @@ using MisaZo.Helpers;
 
 namespace TELLAVEL.RDPManager.Settings;
 
-public class TreeFolder : Util.Types.TreeFolder
+public class TreeFolder : MisaZo.Types.TreeFolder
 {
     public TreeFolder()
     {

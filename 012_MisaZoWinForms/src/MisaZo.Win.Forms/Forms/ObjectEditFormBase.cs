@@ -20,6 +20,7 @@ namespace MisaZo.Win.Forms.Forms
 		protected Button btnOk;
 		protected Button btnCancel;
 		private object _state;
+		private bool _readOnly;
 
 		public ObjectEditFormBase()
 		{
@@ -39,8 +40,8 @@ namespace MisaZo.Win.Forms.Forms
 		/// <summary> Whether the object is only shown: OK is hidden. </summary>
 		public bool ReadOnly
 		{
-			get => !btnOk.Visible;
-			set => btnOk.Visible = !value;
+			get => _readOnly;
+			set => btnOk.Visible = !(_readOnly = value);
 		}
 
 		public Type BaseType { get; private set; }
