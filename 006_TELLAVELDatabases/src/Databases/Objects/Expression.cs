@@ -11,10 +11,11 @@ using MisaZo.Enums;
 using MisaZo.Helpers;
 using MisaZo.Interfaces;
 using MisaZo.Types;
+using MisaZo.Types.Expression;
 
 namespace TELLAVEL.Databases.Objects
 {
-	public class Expression : MisaZo.Types.Expression
+	namespace Expression
 	{
 		public class AliasedItem : MisaZo.Types.Expression.Base<Object>
 		{
@@ -528,7 +529,7 @@ namespace TELLAVEL.Databases.Objects
 			{
 				Distinct = source.Distinct;
 				Top = source.Top.IfNotNullClone();
-				From = source.From != null ? new AliasedItem(source.From) : null;
+				From = source.From is not null ? new AliasedItem(source.From) : null;
 				JoinedTables = source.JoinedTables.Clone();
 				Where = source.Where.IfNotNullClone();
 			}
@@ -616,7 +617,7 @@ namespace TELLAVEL.Databases.Objects
 					res.Append(", ");
 				}
 				res.Remove(res.Length - 2, 2);
-				if (From != null)
+				if (From is not null)
 				{
 					res.Append(" FROM ");
 					if (From.Item is Query)

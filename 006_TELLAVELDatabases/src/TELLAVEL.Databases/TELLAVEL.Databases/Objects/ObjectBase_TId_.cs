@@ -16,6 +16,12 @@ public class ObjectBase<TId> : NamedItem<TId> where TId : struct
 
     public override bool Equals(object obj) => Equals(obj as ObjectBase<TId>);
 
+    /// <summary> Equal by id where both have one, else by type and name. </summary>
+    public virtual bool Equals(ObjectBase<TId> obj) =>
+        obj is not null && (Equals(Id, default(TId)) && Equals(obj.Id, default(TId))
+            ? GetType() == obj.GetType() && Name == obj.Name
+            : base.Equals((IHasId<TId>)obj));
+
     public override int GetHashCode()
     {
         var id = base.GetType().GetHashCode();
