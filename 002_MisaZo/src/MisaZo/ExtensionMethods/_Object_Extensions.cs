@@ -9,6 +9,9 @@ public static class _Object_Extensions
 {
 	public static T CastTo<T>(this object This) => (T)This;
 
+	/// <summary> Whether this equals one of <paramref name="values"/>. </summary>
+	public static bool In<T>(this T This, params T[] values) => Array.IndexOf(values, This) >= 0;
+
 	/// <summary> The result of <paramref name="func"/> on this object, or the default when it is null. </summary>
 	public static TResult IfNotNull<T, TResult>(this T This, Func<T, TResult> func) where T : class
 		=> This == null ? default : func(This);

@@ -24,6 +24,15 @@ public static class _String_Extensions
 		return writer.ToString();
 	}
 
+	/// <summary> The text after the first <paramref name="value"/>, or "" when it does not occur. </summary>
+	public static string SubstringAfter(this string This, string value)
+	{
+		var index = This.IndexOf(value, StringComparison.Ordinal);
+		return index < 0 ? "" : This.Substring(index + value.Length);
+	}
+
+	public static bool Contains(this string This, string value, StringComparison comparison) => This.IndexOf(value, comparison) >= 0;
+
 	public static string Capitalize(this string This) => new string(((IEnumerable<char>)This).Capitalize().ToArray());
 
 	private static readonly Regex _rgxWordByCaps = new Regex(@"[A-Z]+(?![a-z])|[A-Z]?[a-z]+|\d+|[^A-Za-z\d]+");

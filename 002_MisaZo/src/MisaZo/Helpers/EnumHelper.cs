@@ -6,5 +6,7 @@ namespace MisaZo.Helpers
 	public static class EnumHelper
 	{
 		public static T[] GetValues<T>() where T : struct => Enum.GetValues(typeof(T)).Cast<T>().ToArray();
+
+		public static T Parse<T>(string value) where T : struct => (T)Enum.Parse(typeof(T), value);
 	}
 }

@@ -43,4 +43,9 @@ public enum Direction
 	/// </summary>
 	Backwards = Backward,
 	Previous = Backward,
+
+	/// <summary>
+	/// Both ways (a parameter passed in and back out).
+	/// </summary>
+	InOut = 2,
 }

@@ -14,6 +14,7 @@ namespace TELLAVEL.Databases.Service
 	using TELLAVEL.Databases.Objects;
 	using Expression = MisaZo.Types.Expression;
 	using Expressions = TELLAVEL.Databases.Objects.Expression;
+	using Common = TELLAVEL.GoodSql.Data.Sql.Sql;
 
 	public partial class CodeWriter : WriterBase, ICodeWriter
 	{
@@ -38,8 +39,8 @@ namespace TELLAVEL.Databases.Service
 		private static readonly Dictionary<JoinType, string> _joinsByType = new Dictionary<JoinType, string>
 		{
 			{JoinType.Inner, "INNER JOIN"},
-			{JoinType.Left, "LEFT JOIN"},
-			{JoinType.Right, "RIGHT JOIN"},
+			{JoinType.LeftOuter, "LEFT JOIN"},
+			{JoinType.RightOuter, "RIGHT JOIN"},
 			{JoinType.FullOuter, "FULL OUTER JOIN"},
 			{JoinType.CrossApply, "CROSS APPLY"},
 			{JoinType.OuterApply, "OUTER APPLY"},
@@ -305,7 +306,7 @@ namespace TELLAVEL.Databases.Service
 			Expression.IExpression<bool> where,
 			IEnumerable<Expressions.QueryBase.CTE> ctes = null)
 		{
-			if (table == null)
+			if (table is null)
 				throw new ArgumentNullException(nameof(table));
 			if (columns == null)
 				throw new ArgumentNullException(nameof(columns));
@@ -621,7 +622,7 @@ namespace TELLAVEL.Databases.Service
 
 		private void OutputFrom(Expressions.AliasedItem from, IEnumerable<JoinedTable> joinedTables)
 		{
-			if (from != null)
+			if (from is not null)
 			{
 				Append("FROM ");
 				Output(from);
@@ -718,11 +719,11 @@ namespace TELLAVEL.Databases.Service
 					Write(", ");
 				Output(ordering.By);
 				Write(" ");
-				Write(ordering.Direction == Util.Enums.Direction.Ascending ? "ASC" : "DESC");
+				Write(ordering.Direction == MisaZo.Enums.Direction.Ascending ? "ASC" : "DESC");
 			}
 		}
 
-		private void Cursor_Fetch(
+		protected void Cursor_Fetch(
 			Expressions.AssignQuery query,
 			Dictionary<string, object> dict)
 		{
@@ -811,7 +812,7 @@ namespace TELLAVEL.Databases.Service
 			else if (value is MisaZo.Types.Date)
 			{
 				Write("'");
-				Write(((Util.Types.Date)value).ToString("yyyy-MM-dd"));
+				Write(((MisaZo.Types.Date)value).ToString("yyyy-MM-dd"));
 				Write("'");
 			}
 			else if (value is TimeSpan)
@@ -966,7 +967,7 @@ namespace TELLAVEL.Databases.Service
 			Write("DATEADD(");
 			switch (dateAdd.Part)
 			{
-				case Util.Enums.DatePartType.Weekday:
+				case MisaZo.Enums.DatePartType.DayOfWeek:
 					Write("WEEKDAY");
 					break;
 				default:
@@ -985,7 +986,7 @@ namespace TELLAVEL.Databases.Service
 			Write("DATEDIFF(");
 			switch (dateDiff.Part)
 			{
-				case Util.Enums.DatePartType.Weekday:
+				case MisaZo.Enums.DatePartType.DayOfWeek:
 					Write("WEEKDAY");
 					break;
 				default:
@@ -1004,7 +1005,7 @@ namespace TELLAVEL.Databases.Service
 			Write("DATEPART(");
 			switch (datePart.Part)
 			{
-				case Util.Enums.DatePartType.Weekday:
+				case MisaZo.Enums.DatePartType.DayOfWeek:
 					Write("WEEKDAY");
 					break;
 				default:
@@ -1021,7 +1022,7 @@ namespace TELLAVEL.Databases.Service
 			Write("DATEADD(");
 			switch (dateTimeAdd.Part)
 			{
-				case Util.Enums.DateTimePartType.Weekday:
+				case MisaZo.Enums.DateTimePartType.DayOfWeek:
 					Write("WEEKDAY");
 					break;
 				default:
@@ -1040,7 +1041,7 @@ namespace TELLAVEL.Databases.Service
 			Write("DATEDIFF(");
 			switch (dateTimeDiff.Part)
 			{
-				case Util.Enums.DateTimePartType.Weekday:
+				case MisaZo.Enums.DateTimePartType.DayOfWeek:
 					Write("WEEKDAY");
 					break;
 				default:
@@ -1059,7 +1060,7 @@ namespace TELLAVEL.Databases.Service
 			Write("DATEPART(");
 			switch (dateTimePart.Part)
 			{
-				case Util.Enums.DateTimePartType.Weekday:
+				case MisaZo.Enums.DateTimePartType.DayOfWeek:
 					Write("WEEKDAY");
 					break;
 				default:
@@ -1155,7 +1156,7 @@ namespace TELLAVEL.Databases.Service
 		private void Output(Expressions.FunctionCall functionCall)
 		{
 			var windowFunctionCall = functionCall as Expressions.WindowFunctionCall;
-			if (windowFunctionCall != null)
+			if (windowFunctionCall is not null)
 			{
 				Output(windowFunctionCall);
 			}
@@ -1244,7 +1245,7 @@ namespace TELLAVEL.Databases.Service
 			Output(query, true);
 		}
 
-		private void Output(Expressions.Query query, bool parenthesize)
+		protected void Output(Expressions.Query query, bool parenthesize)
 		{
 			if ((query.CTEs?.Count ?? 0) > 0)
 			{
@@ -1324,7 +1325,7 @@ namespace TELLAVEL.Databases.Service
 								case Expressions.Query.Union.Types.All:
 									Append("UNION ALL");
 									break;
-								case Expressions.Query.Union.Types.Standard:
+								case Expressions.Query.Union.Types.Distinct:
 									Append("UNION");
 									break;
 								default:

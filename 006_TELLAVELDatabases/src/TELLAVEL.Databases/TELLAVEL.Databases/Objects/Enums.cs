@@ -44,3 +44,12 @@ public enum FunctionType
     Table,
     Aggregate,
 }
+
+/// <summary> Where a stored procedure writer stands: nothing written, parameters next, within them, in the body. </summary>
+public enum StoredProcState
+{
+    None,
+    ParametersStart,
+    Parameters,
+    Body,
+}

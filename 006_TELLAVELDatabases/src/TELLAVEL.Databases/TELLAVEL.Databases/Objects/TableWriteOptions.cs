@@ -13,6 +13,7 @@ public class TableWriteOptions
         InlineUniqueKeys = true;
         Defaults = TableObjectMode.Inline;
         ForeignKeys = TableObjectMode.Inline;
+        Checks = TableObjectMode.Inline;
     }
 
     public TableWriteOptions(TableWriteOptions source)
