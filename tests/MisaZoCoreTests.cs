@@ -64,7 +64,7 @@ namespace Tests
 			public readonly List<string> Calls = new List<string>();
 			void Draw_Circle() => Calls.Add("circle");
 			void Draw_Square() => Calls.Add("square");
-			public void Draw(Shape shape) => FlowHelper.CallEnumMethod<ShapeHandler, Shape, Action>(this, "Draw", shape, a => a(), () => Calls.Add("default"));
+			public void Draw(Shape shape) => FlowHelper.CallEnumMethod<ShapeHandler, Shape, Action>(this, "Draw_", shape, a => a(), () => Calls.Add("default"));
 		}
 
 		[Fact]

@@ -16,7 +16,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
 {
 	public class Base : Interfaces.IBase
 	{
-		public void ExecuteReader(ConnectionString connectionString, Database database, string query, Action<IDataReader> processReader)
+		public void ExecuteReader(ConnectionString connectionString, Database database, string query, Action<IDataReader> processReader = null)
 		{
 			connectionString = new ConnectionString(connectionString);
 
@@ -40,9 +40,9 @@ namespace TELLAVEL.GoodSql.Data.Sql
 		}
 		public void ExecuteReader(ConnectionString connectionString, string query, Action<IDataReader> processReader) => ExecuteReader(connectionString, null, query, processReader);
 
-		public DbConnection CreateConnection(ConnectionString connectionString) => new SqlConnection(Util.Helpers.ConnectionStringHelper.ToString(new ConnectionString(connectionString) { ApplicationName = "TELLAVEL.GoodSql", Timeout = TimeSpan.FromSeconds(1) }));
+		public DbConnection CreateConnection(ConnectionString connectionString) => new SqlConnection(ConnectionStringHelper.ToString(new ConnectionString(connectionString) { ApplicationName = "TELLAVEL.GoodSql", Timeout = TimeSpan.FromSeconds(1) }));
 
-		public async Task ExecuteReaderAsync(ConnectionString connectionString, Database database, string query, Util.Delegates.ActionAsync<DbDataReader> processReader)
+		public async Task ExecuteReaderAsync(ConnectionString connectionString, Database database, string query, MisaZo.Delegates.ActionAsync<DbDataReader> processReader)
 		{
 			connectionString = new ConnectionString(connectionString);
 
@@ -64,7 +64,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
 				}
 			}
 		}
-		public async Task ExecuteReaderAsync(ConnectionString connectionString, string query, Util.Delegates.ActionAsync<DbDataReader> processReader) => await ExecuteReaderAsync(connectionString, null, query, processReader);
+		public async Task ExecuteReaderAsync(ConnectionString connectionString, string query, MisaZo.Delegates.ActionAsync<DbDataReader> processReader) => await ExecuteReaderAsync(connectionString, null, query, processReader);
 
 		protected void EnsureObjectIdAndSchema(ConnectionString connectionString, Database database, ObjectBase obj, params string[] types)
 		{

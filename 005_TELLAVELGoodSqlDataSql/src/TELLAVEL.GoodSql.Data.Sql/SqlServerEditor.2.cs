@@ -33,7 +33,7 @@ namespace TELLAVEL.GoodSql.Data.Sql {
 			EnsureObjectIdAndSchema(connectionString, database, table, "U");
 			return table.Id == 0 ?
 				null :
-				DoGetTables(connectionString, database, true, table.Id).First();
+				DoGetTables(connectionString, database, true, new[] { table.Id }).First();
 		}//End of GetTable().
 	}//End of SqlServerEditor class.
 }//End of namespace TA.GoodSql.Data.Sql.

@@ -16,13 +16,13 @@ namespace TELLAVEL.GoodSql.Data.Sql {
 		private void GetTableCreateScript_Constraints(TCContext context) {
 			foreach (ConstraintBase constraint in context.Table.Constraints) {
 				if (constraint is ForeignKeyConstraint foreignKeyConstraint) {
-					if (context.Options.ForeignKeys != TableWriteForeignKeys.None)
+					if (context.Options.ForeignKeys != TableObjectMode.None)
 						GetTableScript_Constraints_ForeignKey_New(context.Table, context.StringBuilder, foreignKeyConstraint);
 				} else if (constraint is DefaultConstraint defaultConstraint) {
-					if (context.Options.Defaults != TableWriteOptions.DefaultUsage.None)
+					if (context.Options.Defaults != TableObjectMode.None)
 						GetTableScript_Constraints_Default_New(context.Table, context.StringBuilder, defaultConstraint);
 				} else if (constraint is CheckConstraint checkConstraint) {
-					if (context.Options.Defaults != TableWriteOptions.DefaultUsage.None)
+					if (context.Options.Checks != TableObjectMode.None)
 						GetTableScript_Constraints_Check_New(context.Table, context.StringBuilder, checkConstraint);
 				}
 			}

@@ -205,7 +205,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
             {
                 new AliasedItem(new Literal<object>(linkedServer.Name), "rmtsrvname"),
                 new AliasedItem(new Literal<object>("False"), "useself"),
-                new AliasedItem(new Literal<object>(null), "locallogin"),
+                new AliasedItem(new Literal<object>((object)null), "locallogin"),
                 new AliasedItem(new Literal<object>(linkedServer.Username), "rmtuser"),
                 new AliasedItem(new Literal<object>(linkedServer.Password ?? "########"), "rmtpassword")
             });
@@ -333,8 +333,8 @@ DROP TABLE {{{nameof(table)}}};", new Dictionary<string, object>()
                 ["new"] = index.Name,
                 [nameof(table)] = Sql.SchemaQualifiedName(table, false),
                 ["columns"] = cols,
-                ["unique"] = (index.Type == IndexType.Unique || index.Type == IndexType.UniqueNonClustered) ? "UNIQUE" : "",
-                ["type"] = (index.Type == IndexType.NonClustered || index.Type == IndexType.UniqueNonClustered) ? "NONCLUSTERED" : "CLUSTERED"
+                ["unique"] = (index.Type == IndexType.ClusteredUnique || index.Type == IndexType.NonClusteredUnique) ? "UNIQUE" : "",
+                ["type"] = (index.Type == IndexType.NonClusteredNonUnique || index.Type == IndexType.NonClusteredUnique) ? "NONCLUSTERED" : "CLUSTERED"
             };
             switch (index.Style)
             {
@@ -368,7 +368,7 @@ ALTER TABLE {{{nameof(table)}}}
 				{{columns}}
 			)", parameters);
                     break;
-                case IndexStyle.Unique:
+                case IndexStyle.Constraint:
                     sb.AppendFormatEx($@"
 ALTER TABLE {{{nameof(table)}}}
 	ADD CONSTRAINT {{new}} 

@@ -58,9 +58,7 @@ public class CheckConstraint : ConstraintBase
     {
     }
 
-    public CheckConstraint(CheckConstraint source) : base(source)
-    {
-    }
+    public CheckConstraint(CheckConstraint source) : base(source) => Definition = source.Definition;
 
     public string Definition { get; set; }
 

@@ -6,7 +6,9 @@ namespace TELLAVEL.Expressions.Business.Types
 	using System.Reflection;
     using TELLAVEL.Entities;
 	using TELLAVEL.Expressions.Objects;
+	using MisaZo.Enums;
 	using MisaZo.Events;
+	using MisaZo.Expressions;
 	using MisaZo.Helpers;
 	using MisaZo.Objects;
 	using MisaZo.Types;
@@ -25,6 +27,8 @@ namespace TELLAVEL.Expressions.Business.Types
         public event EventHandler<ParameterNeedValueEventArgs<string, IExpression>> ResolveVariableNeeded;
 
         protected override string EqualsSymbolText => "==";
+
+        protected override TokenizerBase<ExpressionTokenType> CreateTokenizer(TwoWayStringReader reader) => new ExpressionTokenizer(reader);
 
 		protected override IExpression Parse_CheckFollowing(Context context, IExpression left)
 		{
@@ -102,7 +106,7 @@ namespace TELLAVEL.Expressions.Business.Types
 						format = this.Parse(context).EnsureCast<string>();
 					}
 					context.Tokenizer.Expect(Direction.Forward, new ParseToken<ExpressionTokenType>(ExpressionTokenType.Symbol, ")"));
-					return this.Parse_CheckFollowing(context, new ToString(value.EnsureCast<object>(), format ?? new Literal<string>(null)));
+					return this.Parse_CheckFollowing(context, new ToString(value.EnsureCast<object>(), format ?? new Literal<string>((string)null)));
 				case "REPLACE":
 					var find = this.Parse(context).EnsureCast<string>();
 					context.Tokenizer.Expect(Direction.Forward, new ParseToken<ExpressionTokenType>(ExpressionTokenType.Symbol, ","));
@@ -303,10 +307,10 @@ namespace TELLAVEL.Expressions.Business.Types
 			switch (identifierToken.Text.ToUpper())
 			{
 				case "ROUND":
-					res = new Round { Operand = arguments[0], Decimals = ((Literal<int>)arguments[1]).Value };
+					res = new Round { Operand = arguments[0].EnsureCast<object>(), Decimals = ((Literal<int>)arguments[1]).Value };
 					return true;
 				case "FLOOR":
-					res = new Floor { Operand = arguments[0], Decimals = ((Literal<int>)arguments[1]).Value };
+					res = new Floor { Operand = arguments[0].EnsureCast<object>(), Decimals = ((Literal<int>)arguments[1]).Value };
 					return true;
 				case "RANGE":
 					res = new CollectionRange(arguments[0].EnsureCast<int>(), arguments[1].EnsureCast<int>());
@@ -315,7 +319,7 @@ namespace TELLAVEL.Expressions.Business.Types
 					res = new Today();
 					return true;
 				case "TOSTRING":
-					res = new ToString(arguments[0].EnsureCast<object>(), arguments.GetOrDefault(1)?.EnsureCast<string>() ?? new Literal<string>(null));
+					res = new ToString(arguments[0].EnsureCast<object>(), arguments.GetOrDefault(1)?.EnsureCast<string>() ?? new Literal<string>((string)null));
 					return true;
 				case "DATAENTRY":
 					res = new DataEntry();

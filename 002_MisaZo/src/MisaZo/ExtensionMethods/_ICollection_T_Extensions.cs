@@ -13,6 +13,12 @@ public static class _ICollection_T_Extensions
 			This.Add(item);
 	}
 
+	public static void RemoveRange<T>(this ICollection<T> This, IEnumerable<T> items)
+	{
+		foreach (var item in items.ToList())
+			This.Remove(item);
+	}
+
 	/// <summary> Removes the items that match; returns how many were removed. </summary>
 	public static int RemoveWhere<T>(this ICollection<T> This, Func<T, bool> predicate)
 	{

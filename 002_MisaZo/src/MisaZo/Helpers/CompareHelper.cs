@@ -6,6 +6,8 @@ namespace MisaZo.Helpers
 {
 	public static class CompareHelper
 	{
+		public static bool AreEqualCaseInsensitive(string a, string b) => string.Equals(a, b, StringComparison.InvariantCultureIgnoreCase);
+
 		/// <summary>
 		/// Pairs each source item with the target item that <paramref name="findTarget"/> gives for it (null for none), then calls
 		/// <paramref name="both"/> for each pair, <paramref name="sourceOnly"/> for the source items without one and

@@ -13,7 +13,7 @@ using MisaZo.Types;
 
 namespace MisaZo.Helpers {
     public static class FlowHelper {
-        /// <summary>Uses reflection to find and call a method for a particular enum value, uses defaultMethod if the method is not found: if the name is "MyMethod", and the namePrefix is "MyMethod", then the name of the called method will be "MyMethod_CaseName".</summary>
+        /// <summary>Uses reflection to find and call a method for a particular enum value, uses defaultMethod if the method is not found: if the name is "MyMethod", and the namePrefix is "MyMethod_", then the name of the called method will be "MyMethod_CaseName".</summary>
         public static void CallEnumMethod<TObject, TEnum, TDelegate>(TObject obj, string namePrefix, TEnum enumValue, Action<TDelegate> action, TDelegate defaultMethod = default)
             where TObject : class
             where TEnum : struct
@@ -27,13 +27,13 @@ namespace MisaZo.Helpers {
             }
         }
         
-        /// <summary>Uses reflection to find and call a method for a particular enum value, uses defaultMethod if the method is not found: if the name is "MyMethod", and the namePrefix is "MyMethod", then the name of the called method will be "MyMethod_CaseName".</summary>
+        /// <summary>Uses reflection to find and call a method for a particular enum value, uses defaultMethod if the method is not found: if the name is "MyMethod", and the namePrefix is "MyMethod_", then the name of the called method will be "MyMethod_CaseName".</summary>
         public static void CallEnumMethod<TObject, TEnum, TDelegate>(TObject obj, string namePrefix, TEnum enumValue, Action<TDelegate> action, ref Dictionary<TEnum, TDelegate>? actionDictionary, TDelegate defaultMethod = default)
             where TObject : class
             where TEnum : struct
             where TDelegate : Delegate
         {
-            var methodsByEnum = FlowHelper.EnumMethods<TObject, TEnum, TDelegate>._methodsByPrefixAndEnum.GetByKeyOrAdd(namePrefix, () => EnumMisc<TEnum>.Values.ToDictionary(x => x, x => typeof(TObject).GetMethod($"{namePrefix}_{x}", BindingFlags.Instance | BindingFlags.NonPublic)));
+            var methodsByEnum = FlowHelper.EnumMethods<TObject, TEnum, TDelegate>._methodsByPrefixAndEnum.GetByKeyOrAdd(namePrefix, () => EnumMisc<TEnum>.Values.ToDictionary(x => x, x => typeof(TObject).GetMethod($"{namePrefix}{x}", BindingFlags.Instance | BindingFlags.NonPublic)));
             if (actionDictionary == null) {
                 var actionDictionaryTemp = new Dictionary<TEnum, TDelegate>();
                 foreach (var kvp in methodsByEnum) {
@@ -45,7 +45,7 @@ namespace MisaZo.Helpers {
             action.Invoke(actionDictionary[enumValue]);
         }
 
-        /// <summary>Uses reflection to find and call a method for a particular enum value, uses defaultMethod if the method is not found: if the name is "MyMethod", and the namePrefix is "MyMethod", then the name of the called method will be "MyMethod_CaseName".</summary>
+        /// <summary>Uses reflection to find and call a method for a particular enum value, uses defaultMethod if the method is not found: if the name is "MyMethod", and the namePrefix is "MyMethod_", then the name of the called method will be "MyMethod_CaseName".</summary>
         public static async Task CallEnumMethodAsync<TObject, TEnum, TDelegate>(TObject obj, string namePrefix, TEnum enumValue, MisaZo.Delegates.ActionAsync<TDelegate> action, TDelegate defaultMethod = default)
             where TObject : class
             where TEnum : Enum
@@ -59,13 +59,13 @@ namespace MisaZo.Helpers {
             }
         }
         
-        /// <summary>Uses reflection to find and call a method for a particular enum value, uses defaultMethod if the method is not found: if the name is "MyMethod", and the namePrefix is "MyMethod", then the name of the called method will be "MyMethod_CaseName".</summary>
+        /// <summary>Uses reflection to find and call a method for a particular enum value, uses defaultMethod if the method is not found: if the name is "MyMethod", and the namePrefix is "MyMethod_", then the name of the called method will be "MyMethod_CaseName".</summary>
         public static async Task CallEnumMethodAsync<TObject, TEnum, TDelegate>(TObject obj, string namePrefix, TEnum enumValue, MisaZo.Delegates.ActionAsync<TDelegate> action, Ref<Dictionary<TEnum, TDelegate>> actionDictionary, TDelegate defaultMethod = default)
             where TObject : class
             where TEnum : Enum
             where TDelegate : Delegate
         {
-            var methodsByEnum = FlowHelper.EnumMethodsAsync<TObject, TEnum, TDelegate>._methodsByPrefixAndEnum.GetByKeyOrAdd(namePrefix, () => EnumMisc<TEnum>.Values.ToDictionary(x => x, x => typeof(TObject).GetMethod($"{namePrefix}_{x}", BindingFlags.Instance | BindingFlags.NonPublic)));
+            var methodsByEnum = FlowHelper.EnumMethodsAsync<TObject, TEnum, TDelegate>._methodsByPrefixAndEnum.GetByKeyOrAdd(namePrefix, () => EnumMisc<TEnum>.Values.ToDictionary(x => x, x => typeof(TObject).GetMethod($"{namePrefix}{x}", BindingFlags.Instance | BindingFlags.NonPublic)));
             if (actionDictionary.Value == null) {
                 var actionDictionaryTemp = new Dictionary<TEnum, TDelegate>();
                 foreach (var kvp in methodsByEnum) {

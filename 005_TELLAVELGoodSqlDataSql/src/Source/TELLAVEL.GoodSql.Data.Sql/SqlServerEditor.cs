@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using TELLAVEL.Databases.Interfaces;
 using TELLAVEL.Databases.Objects;
+using ForeignKeyConstraint = TELLAVEL.Databases.Objects.ForeignKeyConstraint;
 using TELLAVEL.Entities;
 using TELLAVEL.GoodSql.Data.Interfaces;
 using TELLAVEL.GoodSql.Objects;
@@ -206,7 +207,7 @@ ALTER TABLE {table}
 
     private void GetScript_AppendRename_Index(StringBuilder sb, ObjectBase obj, TableObjectBase subObject, string newName, SecureObjectBase secureObject, Index index, out string objectType, out string oldName)
     {
-      if (new[] { IndexStyle.PRIMARY_KEY, IndexStyle.UNIQUE_KEY }.Contains(index.Style))
+      if (new[] { IndexStyle.PrimaryKey, IndexStyle.Constraint }.Contains(index.Style))
       {
         GetScript_AppendRename_Constraint_Rename(secureObject, out objectType, out oldName);
       }
@@ -233,15 +234,16 @@ ALTER SCHEMA {schema} TRANSFER {original};", new Dictionary<string, object>
     private void GetTableSaveScript_Alter(TSContext context, Table originalTable, Table editedTable, TableCompareOptions options, StringBuilder sb)
     {
       this.GetTableSaveScript_Alter_Schema(originalTable, editedTable, sb);
-      this.GetTableSaveScript_Alter_Name(originalTable, editedTable, sb);
+      this.GetTableSaveScript_Alter_Name(new Table(originalTable.Name, editedTable.Schema), editedTable, sb);
+      context.Original = new Table(originalTable) { Schema = editedTable.Schema, Name = editedTable.Name };
       this.GetTableSaveScript_Alter_Identity(context);
       List<ConstraintBase> constraints = new List<ConstraintBase>(editedTable.Constraints);
       List<Index> indexes = new List<Index>(editedTable.Indexes);
-      this.GetTableSaveScript_Alter_Indexes(context, dropIndexesOnly: false);
-      this.GetTableSaveScript_Alter_Constraints(context, constraints, dropObjectsOnly: false);
+      this.GetTableSaveScript_Alter_Indexes(context, columnsProcessed: false);
+      this.GetTableSaveScript_Alter_Constraints(context, constraints, columnsProcessed: false);
       this.GetTableSaveScript_Alter_Columns(context, constraints);
-      this.GetTableSaveScript_Alter_Indexes(context, dropIndexesOnly: true);
-      this.GetTableSaveScript_Alter_Constraints(context, constraints, dropObjectsOnly: true);
+      this.GetTableSaveScript_Alter_Indexes(context, columnsProcessed: true);
+      this.GetTableSaveScript_Alter_Constraints(context, constraints, columnsProcessed: true);
     }
 
     private void GetTableSaveScript_Alter_Schema(Table originalTable, Table editedTable, StringBuilder sb)

@@ -96,14 +96,14 @@ namespace TELLAVEL.GoodSql.Data.Sql
 
         private void GetTableSaveScript_Alter_Indexes_Drop(TSContext context, Index originalIndex)
         {
-            if (new[] { IndexStyle.PrimaryKey, IndexStyle.UniqueKey }.Contains(originalIndex.Style))
+            if (new[] { IndexStyle.PrimaryKey, IndexStyle.Constraint }.Contains(originalIndex.Style))
             {
                 context.StringBuilder.AppendFormatEx(@"
 ALTER TABLE {table}
 	DROP CONSTRAINT {old};
-", new()
+", new Dictionary<string, object>()
 {
-    {"table", SchemaQualifiedName(context.Edited, false)},
+    {"table", Sql.SchemaQualifiedName(context.Edited, false)},
     {"old", originalIndex.Name}
 });
             }
@@ -111,10 +111,10 @@ ALTER TABLE {table}
             {
                 context.StringBuilder.AppendFormatEx(@"
 DROP INDEX {old} ON {table};
-", new()
+", new Dictionary<string, object>()
 {
     {"old", originalIndex.Name},
-    {"table", SchemaQualifiedName(context.Edited, false)}
+    {"table", Sql.SchemaQualifiedName(context.Edited, false)}
 });
             }
 
@@ -127,11 +127,11 @@ DROP INDEX {old} ON {table};
 
         private void GetTableSaveScript_Alter_Constraints(TSContext context, List<ConstraintBase> editedConstraints, bool columnsProcessed)
         {
-            if (context.Options.ForeignKeys != TableWriteFlags.None)
+            if (context.Options.ForeignKeys != TableObjectMode.None)
                 GetTableSaveScript_Alter_Constraints_ForeignKeys(context, context.Original.Constraints.OfType<ForeignKeyConstraint>(), editedConstraints.OfType<ForeignKeyConstraint>(), columnsProcessed);
-            if (context.Options.Defaults != TableWriteFlags.None)
+            if (context.Options.Defaults != TableObjectMode.None)
                 GetTableSaveScript_Alter_Constraints_Defaults(context, context.Original.Constraints.OfType<DefaultConstraint>(), editedConstraints.OfType<DefaultConstraint>(), columnsProcessed);
-            if (context.Options.Checks != TableWriteFlags.None)
+            if (context.Options.Checks != TableObjectMode.None)
                 GetTableSaveScript_Alter_Constraints_Checks(context, context.Original.Constraints.OfType<CheckConstraint>(), editedConstraints.OfType<CheckConstraint>(), columnsProcessed);
         }
 
@@ -441,14 +441,14 @@ DROP INDEX {old} ON {table};
             if (context.Edited.Identity != null)
                 context.StringBuilder.AppendFormatEx(@"
 
-	SET IDENTITY_INSERT {table} ON;", new()
+	SET IDENTITY_INSERT {table} ON;", new Dictionary<string, object>()
     {
-        {"table", SchemaQualifiedName(context.Edited, false)}
+        {"table", Sql.SchemaQualifiedName(context.Edited, false)}
     });
             context.StringBuilder.AppendFormatEx(@"
 
 	INSERT INTO {table} 
-			(", new() { { "table", SchemaQualifiedName(context.Edited, false) } });
+			(", new Dictionary<string, object>() { { "table", Sql.SchemaQualifiedName(context.Edited, false) } });
 
             List<Column> columns = new List<Column>();
             bool isFirst = true;
@@ -481,13 +481,13 @@ DROP INDEX {old} ON {table};
             }
 
             context.StringBuilder.AppendFormatEx(@"
-			FROM {table};", new() { { "table", SchemaQualifiedName(context.Original, false) } });
+			FROM {table};", new Dictionary<string, object>() { { "table", Sql.SchemaQualifiedName(context.Original, false) } });
             if (context.Edited.Identity != null)
                 context.StringBuilder.AppendFormatEx(@"
 
-	SET IDENTITY_INSERT {table} OFF;", new()
+	SET IDENTITY_INSERT {table} OFF;", new Dictionary<string, object>()
     {
-        {"table", SchemaQualifiedName(context.Edited, false)}
+        {"table", Sql.SchemaQualifiedName(context.Edited, false)}
     });
         }
 

@@ -1,18 +1,8 @@
 using System;
 using System.Collections.Generic;
-using TELLAVEL.Expressions.Business.Extensions;
 using TELLAVEL.Expressions.Business.Types;
-using TELLAVEL.GoodSql.Data.Expressions;
-using TELLAVEL.GoodSql.Data.Sql.Expressions;
-using TELLAVEL.GoodSql.Data.Sql.Extensions;
-using TELLAVEL.GoodSql.Data.Sql.Interfaces;
-using TELLAVEL.GoodSql.Objects.Extensions;
-using TELLAVEL.GoodSql.Objects.Types.Database;
 using MisaZo;
 using MisaZo.Enums;
-using MisaZo.Extensions;
-using MisaZo.Static;
-using MisaZo.Text;
 using MisaZo.Types;
 using MisaZo.Types.Expression;
 
@@ -78,6 +68,10 @@ namespace TELLAVEL.GoodSql.Data.Sql
             "waitfor", "delay", "time", "timeout", "print", "cast", "convert", "dateadd", "datediff", "datepart", "datename",
             "identity_insert",
         };
+
+        protected override string EqualsSymbolText => "=";
+
+        protected override TokenizerBase<TokenType> CreateTokenizer(TwoWayStringReader reader) => new Tokenizer(reader);
 
         protected bool Expect(string query, string keyword, ref int position)
         {

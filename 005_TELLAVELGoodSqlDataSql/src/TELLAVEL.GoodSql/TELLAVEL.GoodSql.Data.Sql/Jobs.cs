@@ -10,12 +10,10 @@ using System.Data;
 using System.Collections.Generic;
 
 using TELLAVEL.Databases.Interfaces;
-using TELLAVEL.Databases.SqlServer;
 using TELLAVEL.Databases.Objects.Expression;
 using TELLAVEL.Databases.Objects;
 using MisaZo.Interfaces;
 using TELLAVEL.GoodSql.Objects;
-using TELLAVEL.GoodSql.Objects.DTOs;
 using MisaZo.Types;
 using MisaZo.Helpers;
 using MisaZo.Types.Expression;
@@ -243,7 +241,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
 
         private void GetJobSaveScript_Steps(JSContext context)
         {
-            Util.Helpers.CompareHelper.CompareCollections(context.edited.Steps, context.original.Steps,
+            MisaZo.Helpers.CompareHelper.CompareCollections(context.edited.Steps, context.original.Steps,
              editedStep => (editedStep.Id - 1 < context.original.Steps.Count) ? context.original.Steps[editedStep.Id - 1] : null,
              (editedStep, originalStep) =>
              {
@@ -261,10 +259,10 @@ namespace TELLAVEL.GoodSql.Data.Sql
             context.DeletedSteps.Reverse();
             foreach (var step in context.DeletedSteps)
             {
-                context.CodeWriter.Execute(new StoredProc("sp_delete_jobstep", new Schema("dbo", (Database)"msdb")),
+                context.CodeWriter.Execute(new StoredProc("sp_delete_jobstep", new Schema("dbo", (Database)"msdb")), new[] {
                     GetJobScript_JobReference(context.original, context.Options.JobReferenceMode),
                     new AliasedItem(new Literal<object>(step.Id), "step_id")
-                    );
+                    });
                 context.CodeWriter.AppendRaw("\r\n---------------------------------------------\r\n\r\n\r\n");
             }
         }
@@ -442,7 +440,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
 
         private void GetJobSaveScript_Schedules(JSContext context)
         {
-            Util.Helpers.CompareHelper.CompareCollections(context.edited.Schedules, context.original.Schedules,
+            MisaZo.Helpers.CompareHelper.CompareCollections(context.edited.Schedules, context.original.Schedules,
              editedSchedule => { 
                  return context.original.Schedules.FirstOrDefault(s=>s.Id == editedSchedule.Id);
              },
@@ -476,7 +474,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
                 parameters.Add(new AliasedItem(new Literal<object>(editedSchedule.Enabled), "enabled"));
             }
 
-            if (!new Util.Types.ObjectComparer<Util.Types.Schedule>().Compare(originalSchedule.Schedule_, editedSchedule.Schedule_))
+            if (!new MisaZo.Types.ObjectComparer<MisaZo.Types.Schedule>().Compare(originalSchedule.Schedule_, editedSchedule.Schedule_))
             {
                 GetJobScript_Schedule_Details(parameters, editedSchedule);
             }
@@ -690,7 +688,7 @@ EXEC msdb.dbo.sp_help_jobschedule @job_id = '" + name.Id.ToString() + @"';
                         Id = dr.G<int>("schedule_id").Value,
                         Name = dr.GC<string>("schedule_name"),
                         Enabled = dr.G<bool>("enabled").Value,
-                        Schedule_ = new Util.Types.Schedule()
+                        Schedule_ = new MisaZo.Types.Schedule()
                     };
 
                     var freq_interval = dr.G<int>("freq_interval").Value;
@@ -701,22 +699,22 @@ EXEC msdb.dbo.sp_help_jobschedule @job_id = '" + name.Id.ToString() + @"';
                         case Job.Schedule.FrequencyTypes.Monthly:
                             throw new NotImplementedException();
                         case Job.Schedule.FrequencyTypes.Weekly:
-                            schedule.Schedule_.Week = new Util.Types.Schedule.Frequency<int>()
+                            schedule.Schedule_.Week = new MisaZo.Types.Schedule.Frequency<int>()
                             {
                                 RepeatInterval = dr.G<int>("freq_recurrence_factor").Value
                             };
-                            schedule.Schedule_.Day = new Util.Types.Schedule.Frequency<int>()
+                            schedule.Schedule_.Day = new MisaZo.Types.Schedule.Frequency<int>()
                             {
                                 RepeatInterval = 0
                             };
                             foreach (var dayv in EnumHelper.GetValues<DayOfWeek>())
                             {
                                 if ((freq_interval & (1 << (int)dayv)) != 0)
-                                    schedule.Schedule_.Day.Ranges.Add(new Util.Types.Range<int>((int)dayv));
+                                    schedule.Schedule_.Day.Ranges.Add(new MisaZo.Types.Range<int>((int)dayv));
                             }
                             break;
                         case Job.Schedule.FrequencyTypes.Daily:
-                            schedule.Schedule_.Day = new Util.Types.Schedule.Frequency<int>()
+                            schedule.Schedule_.Day = new MisaZo.Types.Schedule.Frequency<int>()
                             {
                                 RepeatInterval = freq_interval
                             };
@@ -724,18 +722,18 @@ EXEC msdb.dbo.sp_help_jobschedule @job_id = '" + name.Id.ToString() + @"';
                     }
 
 
-                    schedule.Schedule_.Time = new Util.Types.Schedule.Frequency<TimeSpan>();
+                    schedule.Schedule_.Time = new MisaZo.Types.Schedule.Frequency<TimeSpan>();
                     var freq_subday_interval = dr.G<int>("freq_subday_interval").Value;
                     var freq_subday_type = dr.G<int>("freq_subday_type").Value;
                     switch (freq_subday_type)
                     {
                         case 0x1:
                             schedule.Schedule_.Time.RepeatInterval = new TimeSpan(0);
-                            schedule.Schedule_.Time.Ranges.Add(new Util.Types.Range<TimeSpan>(GetTimeFromScheduleString(dr.GC<string>("active_start_time"))));
+                            schedule.Schedule_.Time.Ranges.Add(new MisaZo.Types.Range<TimeSpan>(GetTimeFromScheduleString(dr.GC<string>("active_start_time"))));
                             break;
 
                         default:
-                            schedule.Schedule_.Time.Ranges.Add(new Util.Types.Range<TimeSpan>(
+                            schedule.Schedule_.Time.Ranges.Add(new MisaZo.Types.Range<TimeSpan>(
                                 GetTimeFromScheduleString(dr.GC<string>("active_start_time")),
                                 GetTimeFromScheduleString(dr.GC<string>("active_end_time"))
                             ));

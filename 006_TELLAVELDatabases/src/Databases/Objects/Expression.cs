@@ -54,8 +54,10 @@ namespace TELLAVEL.Databases.Objects
 			protected override int GetHashCode_Other() => (Alias ?? "").GetHashCode();
 			protected override bool Equals_Other(Base<Object> obj) => Alias == ((AliasedItem)obj).Alias;
 		}
-		public class Between : Base<bool>
+		public class Between : Base<bool>, IGrouped
 		{
+			public int Precedence => 20;
+
 			public Between() { }
 			public Between(IExpression<Object> operand, IExpression<Object> lowerBound, IExpression<Object> upperBound)
 			{

@@ -4,11 +4,9 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using MisaZo.Enums;
-using MisaZo.Extensions;
 using MisaZo.Helpers;
 using MisaZo.Types;
 using MisaZo.Types.Expression;
-using MisaZo.Types.Expression.Generic;
 
 namespace TELLAVEL.Expressions.Business.Types
 {

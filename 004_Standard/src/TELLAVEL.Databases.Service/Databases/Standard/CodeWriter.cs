@@ -1314,7 +1314,6 @@ namespace TELLAVEL.Databases.Service
 					OutputFrom(query.From, query.JoinedTables);
 					OutputWhere(query.Where);
 					OutputGroup(query.Group);
-					OutputOrder(query.Order);
 
 					if (query.Unions != null)
 					{
@@ -1336,6 +1335,7 @@ namespace TELLAVEL.Databases.Service
 							Output(union.Query, false);
 						}
 					}
+					OutputOrder(query.Order);
 				});
 
 			}

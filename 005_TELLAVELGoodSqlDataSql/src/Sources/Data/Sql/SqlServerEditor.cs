@@ -204,7 +204,7 @@ SELECT r.principal_id, r.name
 						{
 							Id = dr.G<int>("principal_id").Value,
 							Name = dr.GC<string>("name"),
-							AuthType = dr.GC<string>("type") == "S" ? DatabaseAuthType.SqlServer : DatabaseAuthType.Windows
+							AuthType = dr.GC<string>("type") == "S" ? DatabaseAuthType.DBLogin : DatabaseAuthType.OS
 						};
 					}
 
@@ -238,7 +238,7 @@ SELECT *
 						{
 							Id = dr.G<int>("principal_id").Value,
 							Name = dr.GC<string>("name"),
-							AuthType = dr.GC<string>("type") == "S" ? DatabaseAuthType.SqlServer : DatabaseAuthType.Windows
+							AuthType = dr.GC<string>("type") == "S" ? DatabaseAuthType.DBLogin : DatabaseAuthType.OS
 						});
 					}
 				});
@@ -257,18 +257,18 @@ CREATE LOGIN [{name}]", new Dictionary<string, object>
 				{ "name", EscapeIdentifier(user.Name) }
 			});
 
-			if (user.AuthType == DatabaseAuthType.Windows)
+			if (user.AuthType == DatabaseAuthType.OS)
 				sb.Append(@"
 	FROM WINDOWS");
 
 			var first = true;
 
-			if (user.AuthType == DatabaseAuthType.SqlServer)
+			if (user.AuthType == DatabaseAuthType.DBLogin)
 				GetUserCreateScript_AppendWith(user, sb, ref first, "PASSWORD=N'{0}'", EscapeLiteral(user.Password));
 
 			GetUserCreateScript_AppendWith(user, sb, ref first, "DEFAULT_DATABASE=[{0}]", EscapeIdentifier(user.DefaultDatabase.Name));
 
-			if (!enforcePasswordPolicy && user.AuthType == DatabaseAuthType.SqlServer)
+			if (!enforcePasswordPolicy && user.AuthType == DatabaseAuthType.DBLogin)
 				GetUserCreateScript_AppendWith(user, sb, ref first, $"CHECK_POLICY=OFF");
 
 			sb.Append(@";
@@ -314,7 +314,7 @@ CREATE LOGIN [{name}]", new Dictionary<string, object>
 		void GetUserSaveScript_Name(UserSaveContext context)
 		{
 			if (!string.Equals(context.Original.Name, context.Edited.Name, StringComparison.InvariantCultureIgnoreCase))
-				GetScript_AppendRename(context.StringBuilder, context.Original, null, context.Edited.Name);
+				context.StringBuilder.Append(GetRenameScript(context.Original, context.Edited.Name));
 		}
 
 		void GetUserSaveScript_Alter(UserSaveContext context)

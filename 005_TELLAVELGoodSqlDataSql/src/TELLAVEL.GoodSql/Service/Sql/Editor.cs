@@ -3,25 +3,26 @@ using System.Collections.Generic;
 using TELLAVEL.Databases.Objects;
 using TELLAVEL.Entities;
 using TELLAVEL.GoodSql.Data.Interfaces;
+using MisaZo.Types;
 
 namespace TELLAVEL.GoodSql.Data.Sql
 {
 	public partial class SqlServerEditor : Base, IDatabaseEditor
 	{
-		protected void DescribeCallableObjects<T>(bool secureObject, bool getText, List<T> res)
+		protected void DescribeCallableObjects<T>(ConnectionString connectionString, Database database, string typeCode, bool secureObject, bool getText, List<T> res)
 			where T : ProgObjectBase, new()
 		{
-			ExecuteReader(Cmd(@"select o.name, s.name as schema_name, o.object_id, s.schema_id, m.definition, o.create_date, o.modify_date, ac.assembly_class
+			ExecuteReader(connectionString, database, $@"select o.name, s.name as schema_name, o.object_id, s.schema_id, m.definition, o.create_date, o.modify_date, ac.assembly_class
 from sys.objects as o
 inner join sys.schemas as s on o.schema_id = s.schema_id
 left join sys.sql_modules as m on m.object_id = o.object_id
 left join sys.assembly_modules as ac on ac.object_id = o.object_id
-where o.type = @type and o.is_ms_shipped = 0").AddParameter("type", TypeCode),
+where o.type = '{typeCode}' and o.is_ms_shipped = 0",
 			dr =>
 			{
 				while (dr.Read())
 				{
-					var	name = (string)dr["name"],
+					string name = (string)dr["name"],
 						schemaName = (string)dr["schema_name"];
 					var t = new T()
 						{

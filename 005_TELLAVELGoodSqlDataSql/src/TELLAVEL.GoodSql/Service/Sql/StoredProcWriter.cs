@@ -56,7 +56,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
 					{ "name", name },
 					{ "type", Sql.Type(typeWithLength) }
 				});
-			if (defaultValue != null)
+			if (defaultValue is not null)
 			{
 				Write(" = ", null);
 				new CodeWriter(this).Output(defaultValue);

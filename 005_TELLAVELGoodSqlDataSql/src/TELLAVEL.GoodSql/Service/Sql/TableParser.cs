@@ -265,8 +265,8 @@ namespace TELLAVEL.GoodSql.Data.Sql
 					Expect(context.query, "key", ref context.pos);
 					var i = new Index()
 						{
-							Style = IndexStyle.Statement,
-							Type = IndexType.Unique
+							Style = IndexStyle.PrimaryKey,
+							Type = IndexType.ClusteredUnique
 						};
 					i.Columns.Add(new Index.IndexedColumn()
 						{
@@ -317,8 +317,8 @@ namespace TELLAVEL.GoodSql.Data.Sql
 						Expect(context.query, "(", ref context.pos);
 						var i = new Index()
 							{
-								Style = IndexStyle.Statement,
-								Type = IndexType.Unique
+								Style = IndexStyle.PrimaryKey,
+								Type = IndexType.ClusteredUnique
 							};
 						context.table.Indexes.Add(i);
 						do
@@ -361,8 +361,8 @@ namespace TELLAVEL.GoodSql.Data.Sql
 						Expect(context.query, "(", ref context.pos);
 						var i = new Index()
 							{
-								Style = IndexStyle.Statement,
-								Type = IndexType.Unique
+								Style = IndexStyle.Constraint,
+								Type = IndexType.ClusteredUnique
 							};
 						context.table.Indexes.Add(i);
 						while (true)

@@ -9,11 +9,12 @@ using MisaZo.Enums;
 using MisaZo.Helpers;
 using System.Reflection;
 using System.IO;
-using TELLAVEL.Databases.Objects.Expression.Query_ForTSQL;
+using MisaZo.Expressions;
 using MisaZo.Types.Expression;
 using MisaZo;
 using Column = TELLAVEL.Databases.Objects.Expression.Column;
 using Table = TELLAVEL.Databases.Objects.Expression.Table;
+using Variable = TELLAVEL.Databases.Objects.Expression.Variable;
 
 namespace TELLAVEL.GoodSql.Data.Sql
 {
@@ -30,7 +31,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
         });
         protected static readonly Tuple<string, Func<IBinary>, bool>[] _binaryExpressions = Expressions.Business.Types.ExpressionParserBase<TokenType, Context>._binaryExpressions.Concat(new Tuple<string, Func<IBinary>, bool>[] {
             new Tuple<string, Func<IBinary>, bool>("LIKE", () => new Like(), false)
-        });
+        }).ToArray();
 
 
         private IEnumerable<AliasedItem> ExpandStar_StarTable(AliasedItem source, ConnectionString connectionString, Database database)
@@ -92,7 +93,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
         protected override IExpression Parse(Context context)
         {
             // HACK HACK HACK
-            var tr = (Util.Types.TwoWayStringReader)typeof(Expressions.Business.Types.TokenizerBase<TokenType>).GetField("_tr", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(context.Tokenizer);
+            var tr = (MisaZo.Types.TwoWayStringReader)typeof(Expressions.Business.Types.TokenizerBase<TokenType>).GetField("_tr", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(context.Tokenizer);
             var pos = (int)typeof(StringReader).GetField("_pos", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tr);
 
             var res = Parse(context.Query, ref pos, context.ContextType, context.Grouped.Count > 0 ? context.Grouped.Peek() : null);
@@ -104,7 +105,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
         protected override IExpression Parse_CheckFollowing(Context context, IExpression left)
         {
             // HACK HACK HACK
-            var tr = (Util.Types.TwoWayStringReader)typeof(Expressions.Business.Types.TokenizerBase<TokenType>).GetField("_tr", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(context.Tokenizer);
+            var tr = (MisaZo.Types.TwoWayStringReader)typeof(Expressions.Business.Types.TokenizerBase<TokenType>).GetField("_tr", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(context.Tokenizer);
             var pos = (int)typeof(StringReader).GetField("_pos", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tr);
 
             var res = Parse_TryExpression(context.Query, ref pos, context.ContextType, context.Grouped.Count > 0 ? context.Grouped.Peek() : null, left, pos);
@@ -164,7 +165,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
 
                 case "null":
                     position = pos;
-                    return new Literal<object>(null);
+                    return new Literal<object>((object)null);
 
                 case "not":
                     var not = Parse(query, ref pos, contextType);
@@ -518,10 +519,10 @@ namespace TELLAVEL.GoodSql.Data.Sql
                                 case "all":
                                     Read(query, Direction.Forwards, ref pos);
 
-                                    union.Type = Query.Union.Types.UnionAll;
+                                    union.Type = Query.Union.Types.All;
                                     break;
                                 default:
-                                    union.Type = Query.Union.Types.Union;
+                                    union.Type = Query.Union.Types.Distinct;
                                     break;
                             }
 
@@ -648,13 +649,13 @@ namespace TELLAVEL.GoodSql.Data.Sql
                                         jt = JoinType.Inner;
                                         break;
                                     case "left":
-                                        jt = JoinType.Left;
+                                        jt = JoinType.LeftOuter;
                                         break;
                                     case "right":
-                                        jt = JoinType.Right;
+                                        jt = JoinType.RightOuter;
                                         break;
                                     case "full":
-                                        jt = JoinType.Full;
+                                        jt = JoinType.FullOuter;
                                         break;
                                     default:
                                         return;
@@ -710,7 +711,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
             // look for ON clause
             var subFrom = ParseAliasedItem(query, ref pos, ContextType.From);
 
-            if (subFrom == null)
+            if (subFrom is null)
                 throw ThrowExpected("AliasedItem");
 
             // Check for NOLOCK
@@ -930,7 +931,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
                             var right = Parse(query, ref pos, ContextType.In).EnsureCast<object>();
 
                             position = pos;
-                            return new In(left.EnsureCast<object>(), right);
+                            return Parse_TryExpression(query, ref position, context, grouped, new In(left.EnsureCast<object>(), right), pos);
                     }
 
                     break;
@@ -1227,7 +1228,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
                 }
             }
             
-            if (fun == null)
+            if (fun is null)
                 fun = new FunctionCall();
 
             fun.Name = new Function();
@@ -1337,7 +1338,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
                         case "/":
                         case "like":
                                 
-                            var tempStringReader = new Util.Types.TwoWayStringReader(query, pos);
+                            var tempStringReader = new MisaZo.Types.TwoWayStringReader(query, pos);
 
                             Context ctx = new Context
                             {
@@ -1345,9 +1346,10 @@ namespace TELLAVEL.GoodSql.Data.Sql
                                 ContextType = contextType,
                                 Tokenizer = new Tokenizer(tempStringReader)
                             };
+                            if (grouped != null) ctx.Grouped.Push(grouped);
                             var res2 = Parse_CheckFollowing_Binary(ctx, left);
 
-                            if (res2 is IBinary)
+                            if (!ReferenceEquals(res2, left))
                                 position = tempStringReader.Position; // n.b. we allow +1 because of a use of Peek()
                             else
                                 position = pos;
@@ -1359,7 +1361,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
                         case "+":
                         case "*":
                             {
-                                var tempStringReader2 = new Util.Types.TwoWayStringReader(query, pos);
+                                var tempStringReader2 = new MisaZo.Types.TwoWayStringReader(query, pos);
 
                                 Context ctx2 = new Context
                                 {
@@ -1367,9 +1369,10 @@ namespace TELLAVEL.GoodSql.Data.Sql
                                     ContextType = contextType,
                                     Tokenizer = new Tokenizer(tempStringReader2)
                                 };
+                                if (grouped != null) ctx2.Grouped.Push(grouped);
                                 var res3 = Parse_CheckFollowing_Multiple(ctx2, left);
 
-                                if (res3 is IMultiple)
+                                if (!ReferenceEquals(res3, left))
                                     position = tempStringReader2.Position; // n.b. we allow +1 because of a use of Peek()
                                 else
                                     position = pos;
@@ -1462,13 +1465,14 @@ namespace TELLAVEL.GoodSql.Data.Sql
         }
         private IExpression Parse_TryExpression_Between(string query, ref int position, ContextType? context, IGrouped grouped, IExpression left, int pos)
         {
-            var min = Parse(query, ref pos, context);
+            var between = new Between();
+            var min = Parse(query, ref pos, context, between);
 
             Expect(query, "and", ref pos);
 
-            var max = Parse(query, ref pos, context);
+            var max = Parse(query, ref pos, context, between);
             position = pos;
-            return new Between((IExpression<object>)left, (IExpression<object>)min, (IExpression<object>)max);
+            return Parse_TryExpression(query, ref position, context, grouped, new Between((IExpression<object>)left, (IExpression<object>)min, (IExpression<object>)max), pos);
         }
         private IExpression Parse_TryExpression_In(string query, ref int position, ContextType? context, IGrouped grouped, IExpression left, int pos)
         {

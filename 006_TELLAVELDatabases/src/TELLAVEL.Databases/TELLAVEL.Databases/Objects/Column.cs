@@ -14,6 +14,7 @@ public class Column : TableObjectBase
     {
         TypeWithLength = new TypeDefinition(source.TypeWithLength);
         Nullable = source.Nullable;
+        Formula = source.Formula;
     }
 
     public TypeDefinition TypeWithLength { get; set; }

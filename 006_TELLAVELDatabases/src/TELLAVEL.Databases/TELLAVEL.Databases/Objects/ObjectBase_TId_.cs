@@ -16,10 +16,10 @@ public class ObjectBase<TId> : NamedItem<TId> where TId : struct
 
     public override bool Equals(object obj) => Equals(obj as ObjectBase<TId>);
 
-    /// <summary> Equal by id where both have one, else by type and name. </summary>
+    /// <summary> Equal when of the same type and with the same id, or with the same name where neither has an id. </summary>
     public virtual bool Equals(ObjectBase<TId> obj) =>
-        obj is not null && (Equals(Id, default(TId)) && Equals(obj.Id, default(TId))
-            ? GetType() == obj.GetType() && Name == obj.Name
+        obj is not null && GetType() == obj.GetType() && (Equals(Id, default(TId)) && Equals(obj.Id, default(TId))
+            ? Name == obj.Name
             : base.Equals((IHasId<TId>)obj));
 
     public override int GetHashCode()

@@ -8,19 +8,14 @@ using System.Data.SqlTypes;
 using TELLAVEL.Databases.Interfaces;
 using MisaZo.Exceptions;
 using MisaZo.Types;
-using MisaZo.Json.NewtonsoftJson;
 
-using TELLAVEL.Databases.Sql;
-using TELLAVEL.Databases.Sql.Objects;
-using TELLAVEL.Databases.Sql.Metadata;
-using TELLAVEL.Databases.Sql.Metadata.Cache;
-using TELLAVEL.Databases.Sql.Serializing;
 
 using TELLAVEL.GoodSql.Objects;
 using TELLAVEL.GoodSql.Data.Interfaces;
-using TELLAVEL.Databases.Sql.Debug;
 
 using TELLAVEL.Databases.Objects;
+using TELLAVEL.Entities;
+using ForeignKeyConstraint = TELLAVEL.Databases.Objects.ForeignKeyConstraint;
 
 using MisaZo;
 
@@ -314,7 +309,7 @@ SELECT
 						Table=t,
 						Id = dr.G<int>("index_id").Value,
 						Name = dr.GC<string>("name"),
-						Style = dr.G<bool>("is_primary_key").Value ? IndexStyle.PrimaryKey : dr.G<bool>("is_unique_constraint").Value ? IndexStyle.ContraintUnique : IndexStyle.Ordinary,
+						Style = dr.G<bool>("is_primary_key").Value ? IndexStyle.PrimaryKey : dr.G<bool>("is_unique_constraint").Value ? IndexStyle.Constraint : IndexStyle.Generic,
 						Filter = dr.Contains("has_filter") && dr.G<bool>("has_filter").Value ? dr.GC<string>("filter_definition"):null,
 					};
 					switch (dr.G<int>("Type").Value)
@@ -326,13 +321,13 @@ SELECT
 							if (dr.G<bool>("is_unique").Value)
 								i.Type = IndexType.ClusteredUnique;
 							else
-								i.Type = IndexType.ClusteredNotUnique;
+								i.Type = IndexType.ClusteredNonUnique;
 							break;
 						case 2:
 							if (dr.G<bool>("is_unique").Value)
-								i.Type = IndexType.NonclusteredUnique;
+								i.Type = IndexType.NonClusteredUnique;
 							else
-								i.Type = IndexType.NonclusteredNotUnique;
+								i.Type = IndexType.NonClusteredNonUnique;
 							break;
 					}
 					
@@ -357,7 +352,7 @@ SELECT
 								new Index.IndexedColumn
 								{
 									Column=c,
-									Direction = dr.G<bool>("is_descending_key").Value ? Util.Enums.Direction.Descending : Util.Enums.Direction.Ascending
+									Direction = dr.G<bool>("is_descending_key").Value ? MisaZo.Enums.Direction.Descending : MisaZo.Enums.Direction.Ascending
 								}
 							);
 				}
