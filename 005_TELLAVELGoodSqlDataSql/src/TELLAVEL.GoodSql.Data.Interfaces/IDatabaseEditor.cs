@@ -67,6 +67,26 @@ public interface IDatabaseEditor : IBase
 
     void RemoveColumn(Table table, Column column, bool removeColumn);
 
+    IEnumerable<Database> GetDatabases(ConnectionString connectionString, LinkedServer server = null);
+
+    IEnumerable<View> GetViews(ConnectionString connectionString, Database database, bool getText);
+
+    IEnumerable<StoredProc> GetStoredProcs(ConnectionString connectionString, Database database, bool getText);
+
+    IEnumerable<Function> GetFunctionsScalar(ConnectionString connectionString, Database database, bool getText);
+
+    IEnumerable<Function> GetFunctionsTable(ConnectionString connectionString, Database database, bool getText);
+
+    IEnumerable<Function> GetFunctionsAggregate(ConnectionString connectionString, Database database, bool getText);
+
+    IEnumerable<Trigger> GetTriggers(ConnectionString connectionString, Database database, Table table, bool getText);
+
+    IEnumerable<Synonym> GetSynonyms(ConnectionString connectionString, Database database);
+
+    T GetProgObject<T>(ConnectionString connectionString, Database database, T progObject) where T : ProgObjectBase, new();
+
+    string GetProgObjectSaveScript(ProgObjectBase original, ProgObjectBase edited);
+
     IEnumerable<Column> GetProgObjectColumns(ConnectionString connectionString, Database database, ProgObjectBase progObject);
 
     string GetProgObjectDropScript(ProgObjectBase progObject);

@@ -9,6 +9,87 @@ namespace TELLAVEL.GoodSql.Data.Sql
 {
     public partial class SqlServerEditor : Base, IDatabaseEditor
     {
+        public IEnumerable<Database> GetDatabases(ConnectionString connectionString, LinkedServer server = null)
+        {
+            var res = new List<Database>();
+            ExecuteReader(connectionString, $"SELECT name, database_id FROM {(server != null ? TELLAVEL.Databases.Service.Sql.EscapeName(server.Name) + ".master." : "")}sys.databases ORDER BY name", dr =>
+            {
+                while (dr.Read())
+                {
+                    var name = dr.GC<string>("name");
+                    res.Add(new Database(name) { Id = dr.G<int>("database_id").Value, System = _systemDBNames.Contains(name), Server = server });
+                }
+            });
+            return res;
+        }
+
+        public IEnumerable<View> GetViews(ConnectionString connectionString, Database database, bool getText) => GetProgObjects<View>(connectionString, database, getText, "V");
+
+        public IEnumerable<StoredProc> GetStoredProcs(ConnectionString connectionString, Database database, bool getText) => GetProgObjects<StoredProc>(connectionString, database, getText, "P");
+
+        public IEnumerable<Function> GetFunctionsScalar(ConnectionString connectionString, Database database, bool getText) => GetProgObjects<Function>(connectionString, database, getText, "FN");
+
+        public IEnumerable<Function> GetFunctionsTable(ConnectionString connectionString, Database database, bool getText) => GetProgObjects<Function>(connectionString, database, getText, "IF", "TF");
+
+        public IEnumerable<Function> GetFunctionsAggregate(ConnectionString connectionString, Database database, bool getText) => GetProgObjects<Function>(connectionString, database, getText, "AF");
+
+        /// <summary> The triggers of the database, or of the table (the table its header names). </summary>
+        public IEnumerable<Trigger> GetTriggers(ConnectionString connectionString, Database database, Table table, bool getText)
+        {
+            var res = GetProgObjects<Trigger>(connectionString, database, getText || table != null, "TR");
+            return table == null ? res : res.Where(t => _rgxTriggerHeader.Match(t.Text ?? "") is { Success: true } m
+                && string.Equals(m.Groups["Name"].Value.Trim('[', ']'), table.Name, System.StringComparison.InvariantCultureIgnoreCase)).ToList();
+        }
+
+        public IEnumerable<Synonym> GetSynonyms(ConnectionString connectionString, Database database)
+        {
+            var res = new List<Synonym>();
+            ExecuteReader(connectionString, database, $@"SELECT sn.object_id, sn.name, s.schema_id, s.name AS schema_name, sn.base_object_name
+	FROM {ServerDatabasePrefix(database)}sys.synonyms AS sn
+		INNER JOIN {ServerDatabasePrefix(database)}sys.schemas AS s ON s.schema_id = sn.schema_id", dr =>
+            {
+                while (dr.Read())
+                {
+                    var synonym = new Synonym
+                    {
+                        Id = dr.G<int>("object_id").Value,
+                        Name = dr.GC<string>("name"),
+                        Schema = new Schema { Id = dr.G<int>("schema_id").Value, Name = dr.GC<string>("schema_name") },
+                    };
+                    synonym.Text = "CREATE SYNONYM " + Sql.SchemaQualifiedName(synonym, false) + " FOR " + dr.GC<string>("base_object_name");
+                    res.Add(synonym);
+                }
+            });
+            return res;
+        }
+
+        /// <summary> The object (found by its id, or by its name and schema) with its text. </summary>
+        public T GetProgObject<T>(ConnectionString connectionString, Database database, T progObject) where T : ProgObjectBase, new()
+        {
+            var codes = progObject is View ? new[] { "V" } : progObject is StoredProc ? new[] { "P" } : progObject is Trigger ? new[] { "TR" } : new[] { "FN", "IF", "TF" };
+            EnsureObjectIdAndSchema(connectionString, database, progObject, codes);
+            return GetProgObjects<T>(connectionString, database, true, codes).FirstOrDefault(o => o.Id == progObject.Id);
+        }
+
+        private List<T> GetProgObjects<T>(ConnectionString connectionString, Database database, bool getText, params string[] typeCodes) where T : ProgObjectBase, new()
+        {
+            var res = new List<T>();
+            foreach (var typeCode in typeCodes)
+            {
+                var before = res.Count;
+                DescribeCallableObjects(connectionString, database, typeCode, true, getText, res);
+                foreach (var function in res.Skip(before).OfType<Function>())
+                    function.Type = typeCode == "FN" ? FunctionType.Scalar : typeCode == "AF" ? FunctionType.Aggregate : FunctionType.Table;
+            }
+            return res;
+        }
+
+        /// <summary> The script that changes the original into the edited object: its text as ALTER (a synonym is dropped and created). </summary>
+        public string GetProgObjectSaveScript(ProgObjectBase original, ProgObjectBase edited) =>
+            original == null ? edited.Text
+            : edited is Synonym ? GetProgObjectDropScript(original) + "\r\n" + edited.Text
+            : _rgxCreateAlter.Replace(edited.Text, "ALTER", 1);
+
         public IEnumerable<Column> GetProgObjectColumns(ConnectionString connectionString, Database database, ProgObjectBase progObject)
         {
             var types = GetSystemTypes(connectionString, database).ToDictionary(t => t.Id);
