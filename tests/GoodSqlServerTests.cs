@@ -261,6 +261,16 @@ namespace Tests
 			Assert.IsType<DateTime>(only[1]);
 			Assert.Equal(true, only[2]);
 			Assert.Equal(1, only[3]);
+
+			using (var connection = (SqlConnection)Editor.CreateConnection(new ConnectionString(_db.Server) { Database = _db.Database.Name }))
+			{
+				connection.Open();
+				var command = new SqlCommand("SELECT [Text] FROM dbo.Notes WHERE Id = @id AND [Text] = @text AND Done = @done", connection);
+				command.Parameters.AddWithValue("@id", 1);
+				command.Parameters.AddWithValue("@text", "it's");
+				command.Parameters.AddWithValue("@done", false);
+				Assert.Equal("it's", command.ExecuteScalar());
+			}
 		}
 
 		[Fact]

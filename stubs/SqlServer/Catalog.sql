@@ -100,6 +100,9 @@ CREATE VIEW sys.views AS SELECT object_id, name, schema_id, parent_object_id, 'V
 CREATE VIEW sys.procedures AS SELECT object_id, name, schema_id, parent_object_id, 'P '::char(2) AS type, create_date, modify_date, 0 AS is_ms_shipped FROM sys.modules WHERE rtrim(type) = 'P';
 CREATE VIEW sys.sql_modules AS SELECT object_id, definition, 1 AS uses_ansi_nulls, 1 AS uses_quoted_identifier, 0 AS is_schema_bound FROM sys.modules WHERE rtrim(type) <> 'SN';
 CREATE VIEW sys.assembly_modules AS SELECT NULL::int AS object_id, NULL::text AS assembly_class, NULL::text AS assembly_method WHERE false;
+-- procedures and functions are kept as text, not compiled: their parameters are not known
+CREATE VIEW sys.parameters AS SELECT NULL::int AS object_id, NULL::text AS name, NULL::int AS parameter_id, NULL::int AS system_type_id, NULL::int AS user_type_id,
+    NULL::int AS max_length, NULL::int AS precision, NULL::int AS scale, NULL::int AS is_output WHERE false;
 CREATE VIEW sys.synonyms AS SELECT object_id, name, schema_id, 'SN'::char(2) AS type, base_object_name, create_date, modify_date FROM sys.modules WHERE rtrim(type) = 'SN';
 CREATE VIEW sys.triggers AS SELECT object_id, name, parent_object_id AS parent_id, CASE WHEN parent_object_id = 0 THEN 0 ELSE 1 END AS parent_class,
     'TR'::char(2) AS type, create_date, modify_date, 0 AS is_ms_shipped, 0 AS is_disabled, 0 AS is_instead_of_trigger FROM sys.modules WHERE rtrim(type) = 'TR';

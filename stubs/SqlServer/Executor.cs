@@ -25,25 +25,31 @@ partial class Executor(Session session) : ITranslationContext
     public object Variable(string name) =>
         _variables.TryGetValue(name, out var value) ? value : throw new SqlError(137, $"Must declare the scalar variable \"{name}\".", 15);
 
-    public async Task ExecuteBatchAsync(string text, TokenWriter reply, CancellationToken cancel)
+    /// <summary> Runs a batch; with parameters, it is the statement of an sp_executesql call (its values are its variables). </summary>
+    public async Task ExecuteBatchAsync(string text, TokenWriter reply, CancellationToken cancel, Dictionary<string, object> parameters = null)
     {
         (_reply, _cancel, _text) = (reply, cancel, text);
         _variables.Clear();
+        foreach (var parameter in parameters ?? new Dictionary<string, object>())
+            _variables[parameter.Key] = parameter.Value;
         CaughtError = null;
+        ushort status = 0;
         try
         {
             await RunListAsync(new BatchParser(Lexer.Lex(text)).Parse());
-            reply.Done(0, 0, 0);
         }
         catch (SqlError e)
         {
             reply.Message(true, e.Number, e.State, e.Severity, e.Message, Session.ServerName, e.Line);
-            reply.Done(TokenWriter.DoneError, 0, 0);
+            status = TokenWriter.DoneError;
         }
         catch (ReturnSignal)
         {
-            reply.Done(0, 0, 0);
         }
+        if (parameters != null)
+            reply.ProcedureDone(status);
+        else
+            reply.Done(status, 0, 0);
     }
 
     private class ReturnSignal : Exception;

@@ -68,11 +68,24 @@ class Session : IDisposable
                         reply = new TokenWriter();
                     }
                     break;
+                case PacketType.Rpc when Rpc.ReadExecuteSql(message.Data) is var (statement, parameters):
+                    _running = new CancellationTokenSource();
+                    try
+                    {
+                        await executor.ExecuteBatchAsync(statement, reply, _running.Token, parameters);
+                    }
+                    catch (OperationCanceledException) when (_running.IsCancellationRequested)
+                    {
+                        if (!_client.Connected)
+                            return;
+                        reply = new TokenWriter();
+                    }
+                    break;
                 case PacketType.Attention:
                     reply.Done(TokenWriter.DoneAttention, 0, 0);
                     break;
                 default:
-                    reply.Message(true, 50000, 1, 16, "The SQL Server stand-in takes SQL batches only.", ServerName, 1);
+                    reply.Message(true, 50000, 1, 16, "The SQL Server stand-in takes SQL batches and sp_executesql only.", ServerName, 1);
                     reply.Done(TokenWriter.DoneError, 0, 0);
                     break;
             }

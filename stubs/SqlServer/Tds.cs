@@ -192,6 +192,17 @@ class TokenWriter
         _w.Write(rowCount);
     }
 
+    /// <summary> The end of a procedure call: its return status, then DONEPROC. </summary>
+    public void ProcedureDone(ushort status)
+    {
+        _w.Write((byte)0x79);
+        _w.Write(0);
+        _w.Write((byte)0xFE);
+        _w.Write(status);
+        _w.Write((ushort)0xE0);
+        _w.Write(0L);
+    }
+
     public void ColumnMetadata(IReadOnlyList<ResultColumn> columns)
     {
         _w.Write((byte)0x81);
