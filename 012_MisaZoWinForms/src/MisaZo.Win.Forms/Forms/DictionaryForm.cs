@@ -13,13 +13,7 @@ namespace MisaZo.Win.Forms.Forms
 		public DictionaryForm()
 		{
 			ClientSize = new System.Drawing.Size(640, 480);
-			_ucDictionary = new DictionaryUC
-			{
-				Location = new System.Drawing.Point(12, 12),
-				Size = new System.Drawing.Size(ClientSize.Width - 24, ClientSize.Height - 59),
-				Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right,
-			};
-			Controls.Add(_ucDictionary);
+			_ucDictionary = AddEditor(new DictionaryUC());
 		}
 
 		public override object CurrentObject => _ucDictionary.CurrentObject;

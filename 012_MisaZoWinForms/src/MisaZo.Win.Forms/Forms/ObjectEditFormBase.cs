@@ -37,6 +37,16 @@ namespace MisaZo.Win.Forms.Forms
 
 		public event EventHandler<NestedEventArgs> NestedEvent;
 
+		/// <summary> Adds the control that edits the object: over the form above the buttons, growing with it. </summary>
+		protected T AddEditor<T>(T editor) where T : Control
+		{
+			editor.Location = new System.Drawing.Point(12, 12);
+			editor.Size = new System.Drawing.Size(ClientSize.Width - 24, ClientSize.Height - 59);
+			editor.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+			Controls.Add(editor);
+			return editor;
+		}
+
 		/// <summary> Whether the object is only shown: OK is hidden. </summary>
 		public bool ReadOnly
 		{

@@ -13,13 +13,7 @@ namespace MisaZo.Win.Forms.Forms
 		public SingleObjectForm()
 		{
 			ClientSize = new System.Drawing.Size(600, 500);
-			_ucSingleObject = new SingleObjectUC
-			{
-				Location = new System.Drawing.Point(12, 12),
-				Size = new System.Drawing.Size(ClientSize.Width - 24, ClientSize.Height - 59),
-				Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right,
-			};
-			Controls.Add(_ucSingleObject);
+			_ucSingleObject = AddEditor(new SingleObjectUC());
 		}
 
 		public SingleObjectUC SingleObjectUC => _ucSingleObject;
