@@ -80,7 +80,7 @@ partial class Executor
         switch (t[1].Upper)
         {
             case "TABLE":
-                foreach (var (a, _) in Split(t, i, t.Count))
+                foreach (var (a, _) in Translator.Split(t, i, t.Count))
                 {
                     var table = Qualified(Name(t, a));
                     if (ifExists && await ScalarAsync($"SELECT to_regclass({L(table)})") == null)
@@ -107,7 +107,7 @@ partial class Executor
                 await ExecuteAsync($"DROP ROLE {Translator.Quote(Name(t, i).Name)}");
                 break;
             case "VIEW" or "PROC" or "PROCEDURE" or "FUNCTION" or "TRIGGER" or "SYNONYM":
-                foreach (var (a, _) in Split(t, i, t.Count))
+                foreach (var (a, _) in Translator.Split(t, i, t.Count))
                 {
                     var name = Name(t, a);
                     var id = await ModuleIdAsync(name.Schema, name.Name);
@@ -140,7 +140,7 @@ partial class Executor
         var open = name.Next;
         var close = Translator.Close(t, open);
         var items = new TableItems();
-        foreach (var (a, b) in Split(t, open + 1, close))
+        foreach (var (a, b) in Translator.Split(t, open + 1, close))
             TableItem(t, a, b, name, items, false);
         var temp = name.Name.StartsWith("#") ? "TEMP " : "";
         await ExecuteAsync($"CREATE {temp}TABLE {table} ({string.Join(", ", items.Definitions)})");
@@ -265,7 +265,7 @@ partial class Executor
         string Columns(ref int at)
         {
             var close = Translator.Close(t, at);
-            var list = Split(t, at + 1, close).Select(p => Translator.Quote(Name(t, p.A).Name)).ToList();
+            var list = Translator.Split(t, at + 1, close).Select(p => Translator.Quote(Name(t, p.A).Name)).ToList();
             at = close + 1;
             return "(" + string.Join(", ", list) + ")";
         }
@@ -336,7 +336,7 @@ partial class Executor
         switch (t[i].Upper)
         {
             case "ADD":
-                foreach (var (a, b) in Split(t, i + 1, t.Count))
+                foreach (var (a, b) in Translator.Split(t, i + 1, t.Count))
                 {
                     var before = items.Definitions.Count;
                     TableItem(t, a, b, name, items, noCheck);
@@ -356,7 +356,7 @@ partial class Executor
                 break;
             case "DROP":
                 var kind = "CONSTRAINT";
-                foreach (var (a, _) in Split(t, i + 1, t.Count))
+                foreach (var (a, _) in Translator.Split(t, i + 1, t.Count))
                 {
                     var at2 = a;
                     if (t[at2].Is("COLUMN", "CONSTRAINT"))
@@ -375,7 +375,7 @@ partial class Executor
             case "CHECK":
             case "NOCHECK":
                 var enable = t[i].Is("CHECK");
-                var names = t[i + 2].Is("ALL") ? null : Split(t, i + 2, t.Count).Select(p => Name(t, p.A).Name).ToList();
+                var names = t[i + 2].Is("ALL") ? null : Translator.Split(t, i + 2, t.Count).Select(p => Name(t, p.A).Name).ToList();
                 foreach (var constraintName in names ?? new List<string> { null })
                     sql.Add($"INSERT INTO standin.constraints SELECT oid, NULL, {(enable ? 0 : 1)} FROM pg_constraint WHERE conrelid = {RegClass(table)} AND contype IN ('f', 'c') "
                         + (constraintName != null ? $"AND conname = {L(constraintName)} " : "")
@@ -398,14 +398,14 @@ partial class Executor
         var table = Qualified(on);
         var open = on.Next;
         var close = Translator.Close(t, open);
-        var columns = Split(t, open + 1, close).Select(p => Translator.Quote(Name(t, p.A).Name) + (t[p.B - 1].Is("DESC") ? " DESC" : "")).ToList();
+        var columns = Translator.Split(t, open + 1, close).Select(p => Translator.Quote(Name(t, p.A).Name) + (t[p.B - 1].Is("DESC") ? " DESC" : "")).ToList();
         var sql = new StringBuilder($"CREATE {(unique ? "UNIQUE " : "")}INDEX {Translator.Quote(index)} ON {table} ({string.Join(", ", columns)})");
         i = close + 1;
         string filter = null;
         if (i < t.Count && t[i].Is("INCLUDE"))
         {
             var includeClose = Translator.Close(t, i + 1);
-            sql.Append(" INCLUDE (" + string.Join(", ", Split(t, i + 2, includeClose).Select(p => Translator.Quote(Name(t, p.A).Name))) + ")");
+            sql.Append(" INCLUDE (" + string.Join(", ", Translator.Split(t, i + 2, includeClose).Select(p => Translator.Quote(Name(t, p.A).Name))) + ")");
             i = includeClose + 1;
         }
         if (i < t.Count && t[i].Is("WHERE"))
@@ -554,7 +554,7 @@ partial class Executor
             sql.Add($"CREATE ROLE {role} LOGIN");
         }
         if (with >= 0)
-            foreach (var (a, b) in Split(t, with + 1, t.Count))
+            foreach (var (a, b) in Translator.Split(t, with + 1, t.Count))
             {
                 var value = t[a + 2].Kind == TokenKind.String ? t[a + 2].Value : Name(t, a + 2).Name;
                 switch (t[a].Upper)

@@ -157,7 +157,7 @@ partial class Executor(Session session) : ITranslationContext
             case "THROW":
                 if (t.Count == 1)
                     throw CaughtError ?? new SqlError(10704, "To rethrow an error, a THROW statement must be used inside a CATCH block.");
-                var parts = Split(t, 1, t.Count);
+                var parts = Translator.Split(t, 1, t.Count);
                 throw new SqlError(Convert.ToInt32(await EvalAsync(t, parts[0].A, parts[0].B)), Convert.ToString(await EvalAsync(t, parts[1].A, parts[1].B)),
                     16, Convert.ToByte(await EvalAsync(t, parts[2].A, parts[2].B)));
             case "EXEC" or "EXECUTE":
@@ -260,18 +260,11 @@ partial class Executor(Session session) : ITranslationContext
 
     private async Task SelectAssignAsync(List<Token> t)
     {
-        var from = -1;
-        var depth = 0;
-        for (var i = 1; i < t.Count && from < 0; i++)
-        {
-            depth += t[i].IsSymbol("(") ? 1 : t[i].IsSymbol(")") ? -1 : 0;
-            if (depth == 0 && t[i].Is("FROM"))
-                from = i;
-        }
+        var from = Translator.IndexOf(t, 1, "FROM");
         var end = from < 0 ? t.Count : from;
         var targets = new List<string>();
         var select = new List<Token> { t[0] };
-        foreach (var (a, b) in Split(t, 1, end))
+        foreach (var (a, b) in Translator.Split(t, 1, end))
         {
             targets.Add(t[a].Text);
             if (select.Count > 1)
@@ -310,7 +303,7 @@ partial class Executor(Session session) : ITranslationContext
 
     private async Task DeclareAsync(List<Token> t)
     {
-        foreach (var (a, b) in Split(t, 1, t.Count))
+        foreach (var (a, b) in Translator.Split(t, 1, t.Count))
         {
             if (t[a].Kind != TokenKind.Variable || t[a + 1].Is("CURSOR") || t[a + 1].Is("TABLE"))
                 throw new SqlError(50000, "The stand-in declares scalar variables only.");
@@ -322,7 +315,7 @@ partial class Executor(Session session) : ITranslationContext
     private async Task RaiseAsync(List<Token> t)
     {
         var close = t.FindLastIndex(x => x.IsSymbol(")"));
-        var args = Split(t, 2, close);
+        var args = Translator.Split(t, 2, close);
         var message = Convert.ToString(await EvalAsync(t, args[0].A, args[0].B)) ?? "";
         var severity = Convert.ToByte(await EvalAsync(t, args[1].A, args[1].B));
         var state = Convert.ToByte(await EvalAsync(t, args[2].A, args[2].B));
@@ -383,7 +376,7 @@ partial class Executor(Session session) : ITranslationContext
     {
         if (!t[1].Is("CHECKIDENT"))
             return;
-        var args = Split(t, 3, t.FindLastIndex(x => x.IsSymbol(")")));
+        var args = Translator.Split(t, 3, t.FindLastIndex(x => x.IsSymbol(")")));
         var table = Qualified(SplitName(Convert.ToString(await EvalAsync(t, args[0].A, args[0].B))));
         if (args.Count < 3)
             return;
@@ -411,7 +404,7 @@ partial class Executor(Session session) : ITranslationContext
         var procedure = nameParts[^1].ToLowerInvariant();
         var args = new Dictionary<string, object>();
         var position = 0;
-        foreach (var (a, b) in Split(t, i, t.Count))
+        foreach (var (a, b) in Translator.Split(t, i, t.Count))
         {
             var named = t[a].Kind == TokenKind.Variable && a + 1 < b && t[a + 1].IsSymbol("=");
             var from = named ? a + 2 : a;
@@ -424,26 +417,6 @@ partial class Executor(Session session) : ITranslationContext
     /// <summary> The argument by its name, or by its position. </summary>
     private static string Arg(Dictionary<string, object> args, string name, int position) =>
         Convert.ToString(args.TryGetValue(name, out var value) ? value : args.TryGetValue("#" + position, out value) ? value : null);
-
-    /// <summary> Splits tokens a to b at their top-level commas. </summary>
-    private static List<(int A, int B)> Split(List<Token> t, int a, int b)
-    {
-        var parts = new List<(int, int)>();
-        var depth = 0;
-        var start = a;
-        for (var i = a; i < b; i++)
-        {
-            depth += t[i].IsSymbol("(") ? 1 : t[i].IsSymbol(")") ? -1 : 0;
-            if (depth == 0 && t[i].IsSymbol(","))
-            {
-                parts.Add((start, i));
-                start = i + 1;
-            }
-        }
-        if (b > start)
-            parts.Add((start, b));
-        return parts;
-    }
 
     /// <summary> The text of tokens a to b as written in the batch. </summary>
     private string Source(List<Token> t, int a, int b) => b > a ? _text[t[a].Start..t[b - 1].End] : "";

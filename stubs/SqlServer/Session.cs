@@ -51,48 +51,44 @@ class Session : IDisposable
         await foreach (var message in _messages.Reader.ReadAllAsync())
         {
             reply = new TokenWriter();
-            switch (message.Type)
+            var request = message.Type switch
             {
-                case PacketType.SqlBatch:
-                    var headers = BinaryPrimitives.ReadInt32LittleEndian(message.Data);
-                    var text = Encoding.Unicode.GetString(message.Data, headers, message.Data.Length - headers);
-                    _running = new CancellationTokenSource();
-                    try
-                    {
-                        await executor.ExecuteBatchAsync(text, reply, _running.Token);
-                    }
-                    catch (OperationCanceledException) when (_running.IsCancellationRequested)
-                    {
-                        if (!_client.Connected)
-                            return;
-                        reply = new TokenWriter();
-                    }
-                    break;
-                case PacketType.Rpc when Rpc.ReadExecuteSql(message.Data) is var (statement, parameters):
-                    _running = new CancellationTokenSource();
-                    try
-                    {
-                        await executor.ExecuteBatchAsync(statement, reply, _running.Token, parameters);
-                    }
-                    catch (OperationCanceledException) when (_running.IsCancellationRequested)
-                    {
-                        if (!_client.Connected)
-                            return;
-                        reply = new TokenWriter();
-                    }
-                    break;
-                case PacketType.Attention:
-                    reply.Done(TokenWriter.DoneAttention, 0, 0);
-                    break;
-                default:
-                    reply.Message(true, 50000, 1, 16, "The SQL Server stand-in takes SQL batches and sp_executesql only.", ServerName, 1);
-                    reply.Done(TokenWriter.DoneError, 0, 0);
-                    break;
+                PacketType.SqlBatch => (BatchText(message.Data), null),
+                PacketType.Rpc => Rpc.ReadExecuteSql(message.Data),
+                _ => null,
+            };
+            if (request is var (text, parameters))
+            {
+                _running = new CancellationTokenSource();
+                try
+                {
+                    await executor.ExecuteBatchAsync(text, reply, _running.Token, parameters);
+                }
+                catch (OperationCanceledException) when (_running.IsCancellationRequested)
+                {
+                    if (!_client.Connected)
+                        return;
+                    reply = new TokenWriter();
+                }
+            }
+            else if (message.Type == PacketType.Attention)
+                reply.Done(TokenWriter.DoneAttention, 0, 0);
+            else
+            {
+                reply.Message(true, 50000, 1, 16, "The SQL Server stand-in takes SQL batches and sp_executesql only.", ServerName, 1);
+                reply.Done(TokenWriter.DoneError, 0, 0);
             }
             _running = null;
             if (reply.Length > 0)
                 await _tds.WriteAsync(reply.ToArray());
         }
+    }
+
+    /// <summary> The text of a SQL batch: UCS-2, after its headers. </summary>
+    private static string BatchText(byte[] data)
+    {
+        var headers = BinaryPrimitives.ReadInt32LittleEndian(data);
+        return Encoding.Unicode.GetString(data, headers, data.Length - headers);
     }
 
     /// <summary> Reads the client's messages as they come; an attention cancels the running batch at once. </summary>

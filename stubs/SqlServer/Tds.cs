@@ -94,16 +94,11 @@ class TokenWriter
 
     public int Length => (int)_s.Length;
 
-    private void BVarChar(string text)
+    /// <summary> Text with its length in characters in one byte. </summary>
+    private static void BVarChar(BinaryWriter w, string text)
     {
-        _w.Write((byte)text.Length);
-        _w.Write(Encoding.Unicode.GetBytes(text));
-    }
-
-    private void UsVarChar(string text)
-    {
-        _w.Write((ushort)text.Length);
-        _w.Write(Encoding.Unicode.GetBytes(text));
+        w.Write((byte)text.Length);
+        w.Write(Encoding.Unicode.GetBytes(text));
     }
 
     /// <summary> A token with a two-byte length before its body. </summary>
@@ -133,14 +128,15 @@ class TokenWriter
             _w.Write(value);
     }
 
-    public void EnvChangeDatabase(string newName, string oldName) => Sized(0xE3, w =>
+    /// <summary> An environment change of a text value (1: database, 4: packet size). </summary>
+    private void EnvChange(byte type, string newValue, string oldValue) => Sized(0xE3, w =>
     {
-        w.Write((byte)1);
-        w.Write((byte)newName.Length);
-        w.Write(Encoding.Unicode.GetBytes(newName));
-        w.Write((byte)oldName.Length);
-        w.Write(Encoding.Unicode.GetBytes(oldName));
+        w.Write(type);
+        BVarChar(w, newValue);
+        BVarChar(w, oldValue);
     });
+
+    public void EnvChangeDatabase(string newName, string oldName) => EnvChange(1, newName, oldName);
 
     public void EnvChangeCollation() => Sized(0xE3, w =>
     {
@@ -150,22 +146,13 @@ class TokenWriter
         w.Write((byte)0);
     });
 
-    public void EnvChangePacketSize(int size) => Sized(0xE3, w =>
-    {
-        var text = size.ToString();
-        w.Write((byte)4);
-        w.Write((byte)text.Length);
-        w.Write(Encoding.Unicode.GetBytes(text));
-        w.Write((byte)text.Length);
-        w.Write(Encoding.Unicode.GetBytes(text));
-    });
+    public void EnvChangePacketSize(int size) => EnvChange(4, size.ToString(), size.ToString());
 
     public void LoginAck(string programName) => Sized(0xAD, w =>
     {
         w.Write((byte)1);
         w.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 });
-        w.Write((byte)programName.Length);
-        w.Write(Encoding.Unicode.GetBytes(programName));
+        BVarChar(w, programName);
         w.Write(new byte[] { 15, 0, 0x07, 0xD0 });
     });
 
@@ -176,8 +163,7 @@ class TokenWriter
         w.Write(severity);
         w.Write((ushort)text.Length);
         w.Write(Encoding.Unicode.GetBytes(text));
-        w.Write((byte)server.Length);
-        w.Write(Encoding.Unicode.GetBytes(server));
+        BVarChar(w, server);
         w.Write((byte)0);
         w.Write(line);
     });
@@ -228,7 +214,7 @@ class TokenWriter
                 case ColumnKind.Date: _w.Write((byte)0x28); break;
                 case ColumnKind.Time: _w.Write((byte)0x29); _w.Write((byte)7); break;
             }
-            BVarChar(column.Name);
+            BVarChar(_w, column.Name);
         }
     }
 

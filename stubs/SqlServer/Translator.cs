@@ -219,7 +219,8 @@ class Translator(ITranslationContext context)
         return (target.Table + (target.Alias != null ? " AS " + Quote(target.Alias) : ""), others, conditions);
     }
 
-    private static int IndexOf(List<Token> t, int from, string word)
+    /// <summary> Where the keyword first stands outside brackets, from the position on; -1 for nowhere. </summary>
+    public static int IndexOf(List<Token> t, int from, string word)
     {
         var depth = 0;
         for (var i = from; i < t.Count; i++)
@@ -243,24 +244,24 @@ class Translator(ITranslationContext context)
         throw new SqlError(102, "Incorrect syntax near '('.", 15);
     }
 
-    /// <summary> The comma-separated arguments between the brackets at open and close. </summary>
-    private static List<(int A, int B)> Arguments(List<Token> t, int open, int close)
+    /// <summary> Splits tokens a to b at their top-level commas. </summary>
+    public static List<(int A, int B)> Split(List<Token> t, int a, int b)
     {
-        var args = new List<(int, int)>();
+        var parts = new List<(int, int)>();
         var depth = 0;
-        var start = open + 1;
-        for (var i = open + 1; i < close; i++)
+        var start = a;
+        for (var i = a; i < b; i++)
         {
             depth += t[i].IsSymbol("(") ? 1 : t[i].IsSymbol(")") ? -1 : 0;
             if (depth == 0 && t[i].IsSymbol(","))
             {
-                args.Add((start, i));
+                parts.Add((start, i));
                 start = i + 1;
             }
         }
-        if (close > open + 1)
-            args.Add((start, close));
-        return args;
+        if (b > start)
+            parts.Add((start, b));
+        return parts;
     }
 
     /// <summary> Tokens a to b as PostgreSQL; a query (scope) has its TOP made a LIMIT at its end. </summary>
@@ -419,7 +420,7 @@ class Translator(ITranslationContext context)
         if (i < b && t[i].IsSymbol("("))
         {
             var close = Close(t, i);
-            name += "(" + string.Join(", ", Arguments(t, i, close).Select(x => Range(t, x.A, x.B, false))) + ")";
+            name += "(" + string.Join(", ", Split(t, i + 1, close).Select(x => Range(t, x.A, x.B, false))) + ")";
             i = close + 1;
         }
         emit(name);
@@ -470,7 +471,7 @@ class Translator(ITranslationContext context)
     {
         var open = i + 1;
         end = Close(t, open);
-        var args = Arguments(t, open, end);
+        var args = Split(t, open + 1, end);
         string Arg(int n) => Range(t, args[n].A, args[n].B, true);
         string All() => string.Join(", ", args.Select(x => Range(t, x.A, x.B, true)));
         var error = context.CaughtError;
