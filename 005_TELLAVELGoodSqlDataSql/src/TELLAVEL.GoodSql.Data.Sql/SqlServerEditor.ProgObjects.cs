@@ -101,24 +101,24 @@ SELECT c.*
 	ORDER BY c.column_id", dr =>
             {
                 while (dr.Read())
-                {
-                    var type = types.TryGetValue(dr.G<int>("user_type_id").Value, out var t) ? t : types[dr.G<int>("system_type_id").Value];
-                    res.Add(new Column
-                    {
-                        Id = dr.G<int>("column_id").Value,
-                        Name = dr.GC<string>("name"),
-                        TypeWithLength = new TypeDefinition
-                        {
-                            Type = type,
-                            MaxLength = Sql.IsTypeVariableLength(type) ? Sql.MaxLengthForUI(dr.G<int>("max_length").Value, dr.G<int>("precision").Value, type) : 0,
-                            Precision = Sql.IsTypeVariablePrecision(type) ? dr.G<int>("scale") : null,
-                        },
-                        Nullable = dr.G<bool>("is_nullable").Value,
-                    });
-                }
+                    res.Add(ReadColumn(dr, types.TryGetValue(dr.G<int>("user_type_id").Value, out var t) ? t : types[dr.G<int>("system_type_id").Value]));
             });
             return res;
         }
+
+        /// <summary> A column as a row of sys.columns gives it, of the type given. </summary>
+        private static Column ReadColumn(System.Data.IDataRecord dr, SystemType type) => new Column
+        {
+            Id = dr.G<int>("column_id").Value,
+            Name = dr.GC<string>("name"),
+            TypeWithLength = new TypeDefinition
+            {
+                Type = type,
+                MaxLength = Sql.IsTypeVariableLength(type) ? Sql.MaxLengthForUI(dr.G<int>("max_length").Value, dr.G<int>("precision").Value, type) : 0,
+                Precision = Sql.IsTypeVariablePrecision(type) ? dr.G<int>("scale") : null,
+            },
+            Nullable = dr.G<bool>("is_nullable").Value,
+        };
 
         public string GetProgObjectDropScript(ProgObjectBase progObject)
         {

@@ -84,11 +84,9 @@ namespace TELLAVEL.Databases.Service
 			var result = "FOREIGN KEY (" + string.Join(", ", foreignKey.ColumnPairs.Select(p => p.Local.Name)) + ") REFERENCES "
 				+ Common.SchemaQualifiedName(foreignKey.ReferencedTable, false)
 				+ " (" + string.Join(", ", foreignKey.ColumnPairs.Select(p => p.Referenced.Name)) + ")";
-			if (foreignKey.UpdateAction != ForeignKeyConstraint.ActionType.NoAction)
-				result += " ON UPDATE " + string.Join(" ", foreignKey.UpdateAction.ToString().SplitByCaps()).ToUpper();
-			if (foreignKey.DeleteAction != ForeignKeyConstraint.ActionType.NoAction)
-				result += " ON DELETE " + string.Join(" ", foreignKey.DeleteAction.ToString().SplitByCaps()).ToUpper();
-			return result;
+			string On(string change, ForeignKeyConstraint.ActionType action) =>
+				action == ForeignKeyConstraint.ActionType.NoAction ? "" : " ON " + change + " " + string.Join(" ", action.ToString().SplitByCaps()).ToUpper();
+			return result + On("UPDATE", foreignKey.UpdateAction) + On("DELETE", foreignKey.DeleteAction);
 		}
 
 		private static string Take(Table table, ConstraintBase constraint, string definition)

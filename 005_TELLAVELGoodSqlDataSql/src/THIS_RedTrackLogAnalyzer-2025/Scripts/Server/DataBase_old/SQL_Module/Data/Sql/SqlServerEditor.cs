@@ -261,20 +261,9 @@ SELECT
 				{
 					Table t=dict[dr.G<int>("object_id").Value];
 					SystemType type=types[dr.G<int>("system_type_id").Value];
-					Column c = new Column
-					{
-						Table=t,
-						Id = dr.G<int>("column_id").Value,
-						Name = dr.GC<string>("name"),
-						TypeWithLength=new TypeDefinition
-						{
-							Type = type,
-							MaxLength =Sql.IsTypeVariableLength(type)?Sql.MaxLengthForUI(dr.G<int>("max_length").Value,dr.G<int>("precision").Value,type):0,
-							Precision=Sql.IsTypeVariablePrecision(type)?dr.G<int>("scale"):null
-						},
-						Nullable = dr.G<bool>("is_nullable").Value,
-						Formula=dr.GC<string>("definition")                    
-					};
+					Column c = ReadColumn(dr, type);
+					c.Table=t;
+					c.Formula=dr.GC<string>("definition");
 					columnsByIdByTableId
 						.GetByKeyOrAdd(t.Id)
 						[c.Id]=c;
