@@ -36,46 +36,54 @@ namespace Tests
 			}
 		}
 
-		private static TypeDefinition Type(string name, int? length = null, int? scale = null) => new TypeDefinition(new SystemType(name)) { MaxLength = length, Precision = scale };
+		internal static TypeDefinition Type(string name, int length = 0, int? scale = null) => new TypeDefinition(new SystemType(name)) { MaxLength = length, Precision = scale };
 
 		/// <summary> dbo.Orders: Id identity and primary key, Number unique, CustomerId foreign key, Status default and check, Total computed, an index with an included column and a filter. </summary>
-		private static Table Orders()
+		private static Table Orders() => Tables().Orders;
+
+		/// <summary> Customers (Id identity and primary key, Name) and Orders as <see cref="Orders"/> gives it, in the schema, their parts' names ending in the suffix. </summary>
+		internal static (Table Customers, Table Orders) Tables(string schema = "dbo", string suffix = "", bool computed = true)
 		{
-			var table = new Table("Orders", new Schema("dbo"));
-			Column Add(string name, TypeDefinition type)
+			var customers = new Table("Customers" + suffix, new Schema(schema));
+			var table = new Table("Orders" + suffix, new Schema(schema));
+			Column Add(Table owner, string name, TypeDefinition type)
 			{
-				var column = new Column { Id = table.Columns.Count + 1, Name = name, TypeWithLength = type, Table = table };
-				table.Columns.Add(column);
+				var column = new Column { Id = owner.Columns.Count + 1, Name = name, TypeWithLength = type, Table = owner };
+				owner.Columns.Add(column);
 				return column;
 			}
-			var id = Add("Id", Type("int"));
-			var number = Add("Number", Type("nvarchar", 20));
-			var customer = Add("CustomerId", Type("int"));
-			var status = Add("Status", Type("tinyint"));
-			Add("Price", Type("decimal", 10, 2));
-			Add("Total", Type("decimal", 13, 2)).Formula = "([Price]*(2))";
-			table.Identity = new Identity { Column = id };
-
-			Index AddIndex(string name, IndexStyle style, IndexType type, Column column, Direction direction = Direction.Ascending)
+			Index AddIndex(Table owner, string name, IndexStyle style, IndexType type, Column column, Direction direction = Direction.Ascending)
 			{
-				var index = new Index { Id = table.Indexes.Count + 1, Name = name, Style = style, Type = type, Table = table };
+				var index = new Index { Id = owner.Indexes.Count + 1, Name = name + suffix, Style = style, Type = type, Table = owner };
 				index.Columns.Add(new Index.IndexedColumn(column, direction));
-				table.Indexes.Add(index);
+				owner.Indexes.Add(index);
 				return index;
 			}
-			AddIndex("PK_Orders", IndexStyle.PrimaryKey, IndexType.ClusteredUnique, id);
-			AddIndex("UQ_Orders_Number", IndexStyle.Constraint, IndexType.NonClusteredUnique, number);
-			var ix = AddIndex("IX_Orders_Customer", IndexStyle.Generic, IndexType.NonClusteredNonUnique, customer, Direction.Descending);
+			var customerId = Add(customers, "Id", Type("int"));
+			Add(customers, "Name", Type("nvarchar", 50)).Nullable = true;
+			customers.Identity = new Identity { Column = customerId };
+			AddIndex(customers, "PK_Customers", IndexStyle.PrimaryKey, IndexType.ClusteredUnique, customerId);
+
+			var id = Add(table, "Id", Type("int"));
+			var number = Add(table, "Number", Type("nvarchar", 20));
+			var customer = Add(table, "CustomerId", Type("int"));
+			var status = Add(table, "Status", Type("tinyint"));
+			Add(table, "Price", Type("decimal", 10, 2));
+			if (computed)
+				Add(table, "Total", Type("decimal", 13, 2)).Formula = "([Price]*(2))";
+			table.Identity = new Identity { Column = id };
+			AddIndex(table, "PK_Orders", IndexStyle.PrimaryKey, IndexType.ClusteredUnique, id);
+			AddIndex(table, "UQ_Orders_Number", IndexStyle.Constraint, IndexType.NonClusteredUnique, number);
+			var ix = AddIndex(table, "IX_Orders_Customer", IndexStyle.Generic, IndexType.NonClusteredNonUnique, customer, Direction.Descending);
 			ix.IncludedColumns.Add(new Index.IncludedColumn { Column = status });
 			ix.Filter = "([Status]>(0))";
 
-			var customers = new Table("Customers", new Schema("dbo"));
-			var fk = new ForeignKeyConstraint { Id = 10, Name = "FK_Orders_Customers", Table = table, ReferencedTable = customers, DeleteAction = ForeignKeyConstraint.ActionType.Cascade };
-			fk.ColumnPairs.Add(new ForeignKeyConstraint.ColumnPair(customer, new Column { Name = "Id", Table = customers }));
+			var fk = new ForeignKeyConstraint { Id = 10, Name = "FK_Orders_Customers" + suffix, Table = table, ReferencedTable = customers, DeleteAction = ForeignKeyConstraint.ActionType.Cascade };
+			fk.ColumnPairs.Add(new ForeignKeyConstraint.ColumnPair(customer, customerId));
 			table.Constraints.Add(fk);
-			table.Constraints.Add(new DefaultConstraint { Id = 11, Name = "DF_Orders_Status", Column = status, Definition = "((1))", Table = table });
-			table.Constraints.Add(new CheckConstraint { Id = 12, Name = "CK_Orders_Status", Definition = "([Status]<(10))", Table = table });
-			return table;
+			table.Constraints.Add(new DefaultConstraint { Id = 11, Name = "DF_Orders_Status" + suffix, Column = status, Definition = "((1))", Table = table });
+			table.Constraints.Add(new CheckConstraint { Id = 12, Name = "CK_Orders_Status" + suffix, Definition = "([Status]<(10))", Table = table });
+			return (customers, table);
 		}
 
 		[Fact]

@@ -48,51 +48,13 @@ namespace Tests
 
 		public GoodSqlServerTests(StandInDatabase db) => _db = db;
 
-		private static TypeDefinition Type(string name, int length = 0, int? scale = null) => new TypeDefinition(new SystemType(name)) { MaxLength = length, Precision = scale };
-
-		/// <summary> sales.Customers and sales.Orders (identity, keys, an index with an included column and a filter, a default, a check, a foreign key). </summary>
-		private (Table Customers, Table Orders) Tables(string suffix)
+		/// <summary> sales.Customers and sales.Orders (identity from 5 by 2, keys, an index with an included column and a filter, a default, a check, a foreign key). </summary>
+		private static (Table Customers, Table Orders) Tables(string suffix)
 		{
-			var customers = new Table("Customers" + suffix, new Schema("sales"));
-			var customerId = new Column { Name = "Id", TypeWithLength = Type("int"), Table = customers };
-			customers.Columns.Add(customerId);
-			customers.Columns.Add(new Column { Name = "Name", TypeWithLength = Type("nvarchar", 50), Nullable = true, Table = customers });
-			customers.Identity = new Identity { Column = customerId };
-			var customersKey = new Index { Name = "PK_Customers" + suffix, Style = IndexStyle.PrimaryKey, Type = IndexType.ClusteredUnique, Table = customers };
-			customersKey.Columns.Add(new Index.IndexedColumn(customerId, Direction.Ascending));
-			customers.Indexes.Add(customersKey);
-
-			var orders = new Table("Orders" + suffix, new Schema("sales"));
-			Column Add(string name, TypeDefinition type)
-			{
-				var column = new Column { Name = name, TypeWithLength = type, Table = orders };
-				orders.Columns.Add(column);
-				return column;
-			}
-			var id = Add("Id", Type("int"));
-			var number = Add("Number", Type("nvarchar", 20));
-			var customer = Add("CustomerId", Type("int"));
-			var status = Add("Status", Type("tinyint"));
-			Add("Price", Type("decimal", 10, 2));
-			orders.Identity = new Identity { Column = id, Start = 5, Step = 2 };
-			Index AddIndex(string name, IndexStyle style, IndexType type, Column column, Direction direction)
-			{
-				var index = new Index { Name = name + suffix, Style = style, Type = type, Table = orders };
-				index.Columns.Add(new Index.IndexedColumn(column, direction));
-				orders.Indexes.Add(index);
-				return index;
-			}
-			AddIndex("PK_Orders", IndexStyle.PrimaryKey, IndexType.ClusteredUnique, id, Direction.Ascending);
-			AddIndex("UQ_Orders_Number", IndexStyle.Constraint, IndexType.NonClusteredUnique, number, Direction.Ascending);
-			var ix = AddIndex("IX_Orders_Customer", IndexStyle.Generic, IndexType.NonClusteredNonUnique, customer, Direction.Descending);
-			ix.IncludedColumns.Add(new Index.IncludedColumn { Column = status });
-			ix.Filter = "([Status]>(0))";
-			var fk = new ForeignKeyConstraint { Name = "FK_Orders_Customers" + suffix, Table = orders, ReferencedTable = customers, DeleteAction = ForeignKeyConstraint.ActionType.Cascade };
-			fk.ColumnPairs.Add(new ForeignKeyConstraint.ColumnPair(customer, customerId));
-			orders.Constraints.Add(fk);
-			orders.Constraints.Add(new DefaultConstraint { Name = "DF_Orders_Status" + suffix, Column = status, Definition = "((1))", Table = orders });
-			orders.Constraints.Add(new CheckConstraint { Name = "CK_Orders_Status" + suffix, Definition = "([Status]<(10))", Table = orders });
-			return (customers, orders);
+			var tables = GoodSqlScriptTests.Tables("sales", suffix, computed: false);
+			tables.Orders.Identity.Start = 5;
+			tables.Orders.Identity.Step = 2;
+			return tables;
 		}
 
 		private Table Create(Table table)
@@ -168,7 +130,7 @@ namespace Tests
 			Create(customers);
 			var original = Create(orders);
 			var edited = new Table(original);
-			edited.Columns.Add(new Column { Name = "Note", TypeWithLength = Type("nvarchar", -1), Nullable = true, Table = edited });
+			edited.Columns.Add(new Column { Name = "Note", TypeWithLength = GoodSqlScriptTests.Type("nvarchar", -1), Nullable = true, Table = edited });
 			edited.Columns.Single(c => c.Name == "Number").TypeWithLength.MaxLength = 40;
 			edited.Columns.Single(c => c.Name == "Price").Name = "UnitPrice";
 			edited.Constraints.Remove(edited.Constraints.OfType<CheckConstraint>().Single());
