@@ -77,9 +77,15 @@ namespace Tests
 			orders.Name.Columns.Add(new Column { Name = "Id" });
 			orders.Name.Columns.Add(new Column { Name = "CustomerId" });
 
-			var expanded = Editor.GetQueryParser().ExpandStars(query, new MisaZo.Types.ConnectionString(), new Database("db")).ToList();
+			IEnumerable<string> Expanded() => Editor.GetQueryParser().ExpandStars(query, new MisaZo.Types.ConnectionString(), new Database("db")).Select(i => ((X.Column)i.Item).Prefix + "." + ((X.Column)i.Item).Name);
 
-			Assert.Equal(new[] { "o.Id", "o.CustomerId", "c.Name" }, expanded.Select(i => ((X.Column)i.Item).Prefix + "." + ((X.Column)i.Item).Name));
+			Assert.Equal(new[] { "o.Id", "o.CustomerId", "c.Name" }, Expanded());
+
+			// T-SQL names are not case-sensitive; a prefix that names no table expands to nothing
+			query.SelectList[0].Item = new X.Column("O", "*");
+			Assert.Equal(new[] { "o.Id", "o.CustomerId", "c.Name" }, Expanded());
+			query.SelectList[0].Item = new X.Column("x", "*");
+			Assert.Equal(new[] { "c.Name" }, Expanded());
 		}
 
 		[Fact]

@@ -155,7 +155,7 @@ namespace Tests
 		public void Save_script_recreates_a_changed_index_renames_a_renamed_one_and_fills_a_new_not_null_column()
 		{
 			var original = Orders();
-			var edited = new Table(original);
+			var edited = new Table(original) { Schema = new Schema("dbo", new Database("x-b")) };
 			var ix = edited.Indexes.Single(i => i.Name == "IX_Orders_Customer");
 			ix.Filter = null;
 			edited.Indexes.Single(i => i.Name == "UQ_Orders_Number").Name = "UQ_Orders_Code";

@@ -37,6 +37,19 @@ namespace Tests
 			Assert.Equal(rows, content.Rows.Select(r => r.ToArray()).ToArray());
 		}
 
+		[Theory]
+		[InlineData(",", "x", "ends with \"quote\"\nnext")]
+		[InlineData(";", "a;b", "c")]
+		public void Csv_row_read_back_with_its_delimiter_and_an_escaped_quote_at_a_line_end(string delimiter, string first, string second)
+		{
+			var writer = new StringWriter();
+			new CsvWriter { Delimiter = delimiter }.WriteRow(writer, new[] { first, second });
+
+			var content = new CsvReader { HeaderRow = false, Delimiter = delimiter }.Enumerate(writer.ToString().Replace("\r\n", "\n").TrimEnd('\n').Split('\n'));
+
+			Assert.Equal(new[] { new[] { first, second } }, content.Rows.Select(r => r.ToArray()).ToArray());
+		}
+
 		[Fact]
 		public void EventJoiner_raises_once_for_updates_inside_an_update()
 		{

@@ -91,6 +91,11 @@ namespace Tests
 			second.Home.City = "Rome";
 			second.Others[0].City = "x";
 			Assert.True(comparer.Compare(first, second));
+
+			// an object met a second time on the left is compared again where the right differs
+			first.Others[0] = first.Home;
+			second.Others[0].City = "Oslo";
+			Assert.False(comparer.Compare(first, second));
 		}
 
 		[Fact]

@@ -120,6 +120,11 @@ namespace Tests
 			Click("miConnectionConnectAdmin");
 
 			Assert.EndsWith(" admin via gw.lab as GW\\gwuser", Shown.SessionText);
+
+			// the disconnected control is reused, without the gateway of its last session
+			FormTest.Field<Button>(_form, "btnDisconnect").PerformClick();
+			DoubleClick(Node("web1"));
+			Assert.DoesNotContain(" via ", Shown.SessionText);
 		}
 
 		[Fact]

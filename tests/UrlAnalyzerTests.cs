@@ -14,12 +14,12 @@ namespace Tests
 		public void Url_is_split_into_its_parts_with_unescaped_parameters()
 		{
 			using var form = new MainForm();
-			FormTest.Field<TextBox>(form, "tbUrl").Text = "https://ex.com/a/b?x=1&y=hello+w%20d#k=v";
+			FormTest.Field<TextBox>(form, "tbUrl").Text = "https://ex.com/a/b?x=1&y=hello+w%20d%2B1#k=v";
 
 			Assert.Equal("https", FormTest.Field<TextBox>(form, "txtScheme").Text);
 			Assert.Equal("ex.com", FormTest.Field<TextBox>(form, "txtDomain").Text);
 			Assert.Equal("/a/b", FormTest.Field<TextBox>(form, "txtPath").Text);
-			Assert.Equal(new[] { new[] { "x", "1" }, new[] { "y", "hello w d" } }, Rows(FormTest.Field<ListView>(form, "lvQueryString")));
+			Assert.Equal(new[] { new[] { "x", "1" }, new[] { "y", "hello w d+1" } }, Rows(FormTest.Field<ListView>(form, "lvQueryString")));
 			Assert.Equal(new[] { new[] { "k", "v" } }, Rows(FormTest.Field<ListView>(form, "lvHashString")));
 		}
 

@@ -94,7 +94,7 @@ namespace AxMSTSCLib
 		public string SessionText =>
 			$"{Server} as {Domain}\\{UserName} {DesktopWidth}x{DesktopHeight}" +
 			(_settings.ConnectToAdministerServer ? " admin" : "") +
-			(string.IsNullOrEmpty(_settings.GatewayHostname) ? "" : $" via {_settings.GatewayHostname} as {_settings.GatewayDomain}\\{_settings.GatewayUsername}");
+			(_settings.GatewayUsageMethod == 0 ? "" : $" via {_settings.GatewayHostname} as {_settings.GatewayDomain}\\{_settings.GatewayUsername}");
 
 		public void Connect()
 		{

@@ -224,6 +224,7 @@ namespace TELLAVEL.RDPManager
                 {
                     Connect_Gateway(connection, rdp);
                 }
+                else rdp.TransportSettings3.GatewayUsageMethod = 0; // a reused control may hold the gateway of its last session
                 // if host credential is null try to find it walking up the tree.
                 if (credential == null)
                 {

@@ -32,7 +32,7 @@ namespace TELLAVEL.UrlAnalyzer
 
             foreach (Match match in matches)
                 listView.Items.Add(new ListViewItem(
-                    new[] {match.Groups["Name"].Value, Uri.UnescapeDataString(match.Groups["Value"].Value).Replace('+', ' ')}));
+                    new[] {match.Groups["Name"].Value, Uri.UnescapeDataString(match.Groups["Value"].Value.Replace('+', ' '))}));
         }
 
         private void txtUrl_TextChanged(object sender, EventArgs e)

@@ -147,7 +147,7 @@ namespace MisaZo.Types
                     string nextLine = getNextLine();
                     if (nextLine != null)
                     {
-                        if (quoted.Value && (line.Length == 0 || !(line[Math.Min(pos - 1, line.Length - 1)] == quoteCharacter)))
+                        if (quoted.Value && pos > line.Length)
                         {
                             // We are in a quoted cell but not finished, so set up the next row
                             sbValue.AppendLine();

@@ -25,7 +25,7 @@ namespace MisaZo.Types
         {
             writer.WriteDelimited(values, Delimiter, c =>
             {
-                if (c != null && (c.Contains(",") || c.Contains("\n") || c.Contains("\"")))
+                if (c != null && (c.Contains(Delimiter) || c.Contains("\n") || c.Contains("\"")))
                 {
                     writer.Write("\"");
                     writer.Write(c.Replace("\"", "\"\""));

@@ -263,7 +263,7 @@ ALTER SCHEMA {schema} TRANSFER {original};", new Dictionary<string, object>
         context.StringBuilder.AppendFormatEx(@"
 DBCC CHECKIDENT ('{table}', RESEED, {start});", new Dictionary<string, object>
 {
-  ["table"] = Sql.SchemaQualifiedName(context.Edited),
+  ["table"] = Sql.SchemaQualifiedName(context.Edited, false),
   ["start"] = context.Edited.Identity.Start
 });
       }
@@ -355,7 +355,7 @@ DBCC CHECKIDENT ('{table}', RESEED, {start});", new Dictionary<string, object>
 	WHERE {column} IS NULL;
 ", new Dictionary<string, object>
 {
-  ["table"] = Sql.SchemaQualifiedName(context.Edited),
+  ["table"] = Sql.SchemaQualifiedName(context.Edited, false),
   ["column"] = editedColumn.Name,
   ["defaultExpression"] = editedColumn.Name switch
   {
@@ -374,7 +374,7 @@ DBCC CHECKIDENT ('{table}', RESEED, {start});", new Dictionary<string, object>
 	ALTER COLUMN {column} {type} {null};
 ", new Dictionary<string, object>
 {
-  ["table"] = Sql.SchemaQualifiedName(context.Edited),
+  ["table"] = Sql.SchemaQualifiedName(context.Edited, false),
   ["column"] = editedColumn.Name,
   ["type"] = Sql.Type(editedColumn.TypeWithLength),
   ["null"] = Sql.Nullable(editedColumn.Nullable),
@@ -389,7 +389,7 @@ ALTER TABLE {table}
 	ADD {column} {type} {null};
 ", new Dictionary<string, object>
 {
-  ["table"] = Sql.SchemaQualifiedName(context.Edited),
+  ["table"] = Sql.SchemaQualifiedName(context.Edited, false),
   ["column"] = editedColumn.Name,
   ["type"] = Sql.Type(editedColumn.TypeWithLength),
   ["null"] = Sql.Nullable(editedColumn.Nullable),
@@ -432,7 +432,7 @@ ALTER TABLE {table}
 	DROP COLUMN {column};
 ", new Dictionary<string, object>
 {
-  ["table"] = Sql.SchemaQualifiedName(context.Edited),
+  ["table"] = Sql.SchemaQualifiedName(context.Edited, false),
   ["column"] = originalColumn.Name
 });
     }
@@ -471,7 +471,7 @@ ALTER TABLE {table}
 ALTER TABLE {table}
 	ADD {column} {type} {null}", new Dictionary<string, object>
 {
-  ["table"] = Sql.SchemaQualifiedName(context.Edited),
+  ["table"] = Sql.SchemaQualifiedName(context.Edited, false),
   ["column"] = editedColumn.Name,
   ["type"] = Sql.Type(editedColumn.TypeWithLength),
   ["null"] = Sql.Nullable(addAsNullable)
@@ -490,7 +490,7 @@ UPDATE {table}
 ALTER TABLE {table}
 	ALTER COLUMN {column} {type} NOT NULL", new Dictionary<string, object>
 {
-  ["table"] = Sql.SchemaQualifiedName(context.Edited),
+  ["table"] = Sql.SchemaQualifiedName(context.Edited, false),
   ["column"] = editedColumn.Name,
   ["type"] = Sql.Type(editedColumn.TypeWithLength),
   ["value"] = this.GetTableSaveScript_Alter_Columns_New_DefaultValue(context, editedColumn).Replace("'", "''"),

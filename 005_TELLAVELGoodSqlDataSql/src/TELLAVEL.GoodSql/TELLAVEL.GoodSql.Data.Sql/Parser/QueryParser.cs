@@ -1679,8 +1679,9 @@ namespace TELLAVEL.GoodSql.Data.Sql
             }
             else
             {
-                var qualifiedTable = fromTables.FirstOrDefault(a => a.Alias == column.Prefix) ?? fromTables.FirstOrDefault(a => (a.Item as Table)?.Name.Name == column.Prefix);
-                tempRes = tempRes.Concat(ExpandStar_StarTable(qualifiedTable, connectionString, defaultDatabase));
+                var qualifiedTable = fromTables.FirstOrDefault(a => string.Equals(a.Alias, column.Prefix, StringComparison.OrdinalIgnoreCase)) ?? fromTables.FirstOrDefault(a => string.Equals((a.Item as Table)?.Name.Name, column.Prefix, StringComparison.OrdinalIgnoreCase));
+                if (qualifiedTable is not null)
+                    tempRes = tempRes.Concat(ExpandStar_StarTable(qualifiedTable, connectionString, defaultDatabase));
             }
 
             return tempRes;;

@@ -25,7 +25,7 @@ namespace MisaZo.Types
         {
             try
             {
-                HashSet<object> processed = new HashSet<object>(new DelegateEqualityComparer<object>((x, y) => x == y, x => x.GetHashCode()));
+                HashSet<object> processed = NewProcessedSet();
                 Compare_Recursive(processed, null, null, first, second);
                 return true;
             }
@@ -36,12 +36,14 @@ namespace MisaZo.Types
         }
         public IEnumerable<ObjectComparisonDifference> CompareComplete(T first, T second)
         {
-            HashSet<object> processed = new HashSet<object>(new DelegateEqualityComparer<object>((x, y) => x == y, x => x.GetHashCode()));
+            HashSet<object> processed = NewProcessedSet();
             List<ObjectComparisonDifference> comparisonResults = new List<ObjectComparisonDifference>();
             List<string> path = new List<string>();
             Compare_Recursive(processed, comparisonResults, path, first, second);
             return comparisonResults;
         }
+        // Objects already compared, as (left, right) pairs of references: a left object met again beside another right one is compared again
+        private static HashSet<object> NewProcessedSet() => new HashSet<object>(new DelegateEqualityComparer<object>((x, y) => ((Tuple<object, object>)x).Item1 == ((Tuple<object, object>)y).Item1 && ((Tuple<object, object>)x).Item2 == ((Tuple<object, object>)y).Item2, x => ((Tuple<object, object>)x).Item1.GetHashCode()));
         private void Compare_Recursive(HashSet<object> processed, List<ObjectComparisonDifference> res, List<string> path, object first, object second)
         {
             void CompareObject(object left, object right, string propName)
@@ -63,9 +65,10 @@ namespace MisaZo.Types
 
             if (first != null && first.GetType().IsClass)
             {
-                if (processed.Contains(first))
+                var pair = Tuple.Create(first, second);
+                if (processed.Contains(pair))
                     return;
-                processed.Add(first);
+                processed.Add(pair);
             }
 
             if (first == null ^ second == null)
