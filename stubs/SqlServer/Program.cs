@@ -1,4 +1,4 @@
-// Stand-in for SQL Server: listens for TDS clients on 127.0.0.1 and runs their T-SQL on PostgreSQL.
+// Stand-in for SQL Server: listens for TDS clients on 127.0.0.1 and runs their T-SQL on PostgreSQL; its Browser answers SSRP on UDP 1434.
 // Usage: SqlServerStandIn <port> [PostgreSQL host[:port]]
 using System.Collections.Concurrent;
 using System.Net;
@@ -27,6 +27,7 @@ static class Program
                 PostgresPort = int.Parse(parts[1]);
         }
 
+        _ = Browser.RunAsync(port).ContinueWith(t => Console.Error.WriteLine($"browser: {t.Exception?.InnerException?.Message}"), TaskContinuationOptions.OnlyOnFaulted);
         var listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
         Console.WriteLine($"SQL Server stand-in listening on 127.0.0.1:{port}, running on PostgreSQL at {PostgresHost}:{PostgresPort}");

@@ -1,6 +1,7 @@
 #!/bin/bash
 # Starts the SQL Server stand-in: Debian's PostgreSQL cluster, a SQL login sa (password $GOODSQL_SA_PASSWORD, or the one below),
 # SQL Server's fixed server roles and a master database, then the stand-in itself on 127.0.0.1:<port> (default 14330).
+# It also answers the SQL Server Browser protocol on 127.0.0.1 UDP 1434, as instance STANDIN on that port.
 # Does nothing that is already done; run as root.
 set -euo pipefail
 cd "$(dirname "$0")"

@@ -118,4 +118,43 @@ namespace WinApi.Types
 		public int Right;
 		public int Bottom;
 	}
+
+	/// <summary> What WM_NCCALCSIZE's lParam points to when its wParam is TRUE: the proposed new window rectangle first, then the old window and client rectangles. </summary>
+	[StructLayout(LayoutKind.Sequential)]
+	public struct NCCALCSIZE_PARAMS
+	{
+		public RECT rect0;
+		public RECT rect1;
+		public RECT rect2;
+		public IntPtr lppos;
+	}
+}
+
+namespace MisaZo.Win.Forms.Helpers
+{
+	/// <summary> Window messages the text boxes send or handle. </summary>
+	public enum WM
+	{
+		SETREDRAW = 0x000B,
+		PAINT = 0x000F,
+		LBUTTONDBLCLK = 0x0203,
+	}
+
+	/// <summary> Virtual-key codes the text boxes send in WM_KEYDOWN. </summary>
+	public enum VK
+	{
+		PRIOR = 0x21,
+		NEXT = 0x22,
+		LEFT = 0x25,
+		UP = 0x26,
+		RIGHT = 0x27,
+		DOWN = 0x28,
+	}
+
+	/// <summary> Edit control messages. </summary>
+	public enum EM
+	{
+		GETSCROLLPOS = 0x04DD,
+		SETSCROLLPOS = 0x04DE,
+	}
 }

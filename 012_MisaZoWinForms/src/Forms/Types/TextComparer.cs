@@ -122,21 +122,21 @@ public class TextComparer<TTextBox> where TTextBox: TextBoxBase, IScrollableCont
   private bool LinesMatch(string leftText, Range<int> leftLineRange, string rightText, Range<int> rightLineRange) {
     int leftPos = leftLineRange.Start;
     int rightPos = rightLineRange.Start;
-    leftText.SkipWhitespace(leftLineRange.End, Direction.Forward, ref leftPos);
-    rightText.SkipWhitespace(rightLineRange.End, Direction.Forward, ref rightPos);
+    StringHelper.SkipWhitespace(leftText, leftLineRange.End, Direction.Forward, ref leftPos);
+    StringHelper.SkipWhitespace(rightText, rightLineRange.End, Direction.Forward, ref rightPos);
 
     int leftEnd = leftLineRange.End - 1;
     int rightEnd = rightLineRange.End -1 ;
-    leftText.SkipWhitespace(leftPos, Direction.Back, ref leftEnd);
-    rightText.SkipWhitespace(rightPos, Direction.Back, ref rightEnd);
+    StringHelper.SkipWhitespace(leftText, leftPos, Direction.Backward, ref leftEnd);
+    StringHelper.SkipWhitespace(rightText, rightPos, Direction.Backward, ref rightEnd);
     
     while(leftPos < leftEnd || rightPos < rightEnd) {
       char left = leftText[leftPos];
       char right = rightText[rightPos];
 
       if(char.IsWhiteSpace(left) && char.IsWhiteSpace(right)) {
-        leftText.SkipWhitespace(leftEnd, Direction.Forward, ref leftPos);
-        rightText.SkipWhitespace(rightEnd, Direction.Forward, ref rightPos);
+        StringHelper.SkipWhitespace(leftText, leftEnd, Direction.Forward, ref leftPos);
+        StringHelper.SkipWhitespace(rightText, rightEnd, Direction.Forward, ref rightPos);
         continue;
       }
 

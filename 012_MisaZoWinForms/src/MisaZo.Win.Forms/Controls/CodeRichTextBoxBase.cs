@@ -353,7 +353,7 @@ namespace MisaZo.Win.Forms.Controls
         public bool ProcessCommand(CodeCommand command)
         {
             bool result = false;
-            this.CallEnumMethod<CodeRichTextBoxBase, CodeCommand, Func<bool>>("ProcessCommand_", command, action =>
+            FlowHelper.CallEnumMethod<CodeRichTextBoxBase, CodeCommand, Func<bool>>(this, "ProcessCommand_", command, action =>
             {
                 result = action();
             }, null);
@@ -562,12 +562,12 @@ namespace MisaZo.Win.Forms.Controls
 
         private bool ProcessCommand_IncreaseIndent()
         {
-            return Indent(Direction.Inc);
+            return Indent(Direction.Forward);
         }
 
         private bool ProcessCommand_DecreaseIndent()
         {
-            return Indent(Direction.Dec);
+            return Indent(Direction.Backward);
         }
 
         private bool ProcessCommand_NewLine()

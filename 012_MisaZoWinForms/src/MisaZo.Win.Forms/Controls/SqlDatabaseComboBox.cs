@@ -95,11 +95,14 @@ namespace MisaZo.Win.Forms.Controls
                     Items.AddRange(GetDatabasesByInstance().ToArray());
                 }));
 
+                var bound = DataBindings["Text"]?.BindingManagerBase?.Current as ConnectionString; // the login of the connection string edited with this box
                 var dbs = SqlServerHelper.GetDatabases(new ConnectionString
                 {
                     Server = _server,
                     Instance = _instance,
-                    AuthType = DatabaseAuthType.Sql
+                    AuthType = bound?.AuthType ?? DatabaseAuthType.OS,
+                    Username = bound?.Username,
+                    Password = bound?.Password
                 });
 
                 var databaseNames = dbs.Select(db => db.Name);

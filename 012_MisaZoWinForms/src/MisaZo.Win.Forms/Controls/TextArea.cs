@@ -335,7 +335,7 @@ namespace MisaZo.Win.Forms.Controls
 				_lines.Clear();
 				_lines.Add(new StringBuilder());
 				_selection = new Range<SelectionPoint>(new SelectionPoint(0, 0), new SelectionPoint(0, 0));
-			}, refreshDisplay: false);
+			}, suppress: true);
 		}
 		public void AppendText(IEnumerable<char> text)
 		{
@@ -369,7 +369,7 @@ namespace MisaZo.Win.Forms.Controls
 		public void PerformUpdate(Action action)
 		{
 			// Control drawing of this TextArea while updating.
-			_ejUpdateDisplay.Update(action, refreshDisplay: false);
+			_ejUpdateDisplay.Update(action, suppress: true);
 		}
 
 		public void Copy()

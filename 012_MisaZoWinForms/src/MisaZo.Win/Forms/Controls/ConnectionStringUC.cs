@@ -98,7 +98,7 @@ namespace MisaZo.Win.Forms.Controls
 
 		private void UpdateUsernamePassword()
 		{
-			txtUsername.Enabled = ucPassword.Enabled = (rblDatabaseAuthType.Value != DatabaseAuthType.Windows);
+			txtUsername.Enabled = ucPassword.Enabled = (rblDatabaseAuthType.Value != DatabaseAuthType.OS);
 		}
 
 		protected virtual void OnValueChanged(EventArgs e)
@@ -345,7 +345,7 @@ namespace MisaZo.Win.Forms.Controls
 			this.rblDatabaseAuthType.Name = "rblDatabaseAuthType";
 			this.rblDatabaseAuthType.Size = new System.Drawing.Size(210, 20);
 			this.rblDatabaseAuthType.TabIndex = 145;
-			this.rblDatabaseAuthType.Value = MisaZo.Enums.DatabaseAuthType.SqlServer;
+			this.rblDatabaseAuthType.Value = MisaZo.Enums.DatabaseAuthType.DBLogin;
 			this.rblDatabaseAuthType.ValueChanged += new System.EventHandler(this.rblDatabaseAuthType_ValueChanged);
 			// 
 			// cmbInstance

@@ -77,7 +77,7 @@ namespace MisaZo.Win.Forms.Forms
 		{
 			if(!String.IsNullOrEmpty(this.tbFind.Text))
 			{
-				this.DoFind(Direction.Forward);
+				this.DoFind(Direction.Backward);
 			}
 			else
 			{
@@ -129,7 +129,7 @@ namespace MisaZo.Win.Forms.Forms
 			this.bs.WriteAllValues();
 			this.Options.Find = this.Options.Find.Replace("\r\n", "\n");
 			this.tbFind.AutoCompleteCustomSource.Ensure(this.Options.Find);
-			this.UserSettings.FindMRU.Ensure(this.Options.Find);
+			((System.Collections.IList)this.UserSettings.FindMRU).Ensure(this.Options.Find);
 			SettingsProvider.Save(SettingsStorageMode.ForNextInstance);
 			if(this.Operation.Find(direction))
 			{
@@ -148,13 +148,18 @@ namespace MisaZo.Win.Forms.Forms
 
 		private void btnReplace_Click(object sender, EventArgs e)
 		{
+			this.DoReplace(() => this.Operation.Replace());
+		}
+
+		private void DoReplace(Func<bool> replace)
+		{
 			this.bs.WriteAllValues();
 			this.Options.Find = this.Options.Find.Replace("\r\n", "\n");
 			this.Options.Replace = this.Options.Replace.Replace("\r\n", "\n");
 			this.tbReplace.AutoCompleteCustomSource.Ensure(this.Options.Replace);
-			this.UserSettings.ReplaceMRU.Ensure(this.Options.Replace);
+			((System.Collections.IList)this.UserSettings.ReplaceMRU).Ensure(this.Options.Replace);
 			SettingsProvider.Save(SettingsStorageMode.ForNextInstance);
-			if(this.Operation.Replace())
+			if(replace())
 			{
 				this.lblResult.Text = "";
 			}
@@ -166,7 +171,7 @@ namespace MisaZo.Win.Forms.Forms
 
 		private void btnReplaceAll_Click(object sender, EventArgs e)
 		{
-
+			this.DoReplace(() => this.Operation.ReplaceAll());
 		}
 
 		private void rbText_CheckedChanged(object sender, EventArgs e)
