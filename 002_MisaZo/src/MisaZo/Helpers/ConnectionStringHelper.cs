@@ -1,4 +1,5 @@
 using System.Data.SqlClient;
+using System.Net;
 using MisaZo.Enums;
 using MisaZo.Types;
 
@@ -26,6 +27,16 @@ namespace MisaZo.Helpers
 			if (connectionString.Timeout != null)
 				builder.ConnectTimeout = (int)System.Math.Ceiling(connectionString.Timeout.Value.TotalSeconds);
 			return builder.ConnectionString;
+		}
+
+		/// <summary> The Windows login to open the connection as, for <see cref="DatabaseAuthType.OSImpersonate"/> (user name as DOMAIN\user); null for the other kinds, which open as the program's user or with their SQL login. </summary>
+		public static NetworkCredential GetImpersonateCredential(ConnectionString connectionString)
+		{
+			if (connectionString.AuthType != DatabaseAuthType.OSImpersonate)
+				return null;
+			var user = connectionString.Username ?? "";
+			var slash = user.IndexOf('\\');
+			return slash < 0 ? new NetworkCredential(user, connectionString.Password) : new NetworkCredential(user.Substring(slash + 1), connectionString.Password, user.Substring(0, slash));
 		}
 	}
 }

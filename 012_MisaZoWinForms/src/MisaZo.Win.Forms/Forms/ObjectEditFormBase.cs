@@ -15,25 +15,10 @@ namespace MisaZo.Win.Forms.Forms
 	/// A dialog that edits an object of a base type (or of one of its subclasses): OK and Cancel buttons, the types that can be created,
 	/// a window state kept between uses, and the nesting that lets editors inside it raise their events to its owner.
 	/// </summary>
-	public class ObjectEditFormBase : FormBase, IEditControl
+	public class ObjectEditFormBase : DialogFormBase, IEditControl
 	{
-		protected Button btnOk;
-		protected Button btnCancel;
 		private object _state;
 		private bool _readOnly;
-
-		public ObjectEditFormBase()
-		{
-			btnOk = new Button { Text = "OK", DialogResult = DialogResult.OK, Anchor = AnchorStyles.Bottom | AnchorStyles.Right, Size = new System.Drawing.Size(75, 23), Name = "btnOk" };
-			btnCancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Bottom | AnchorStyles.Right, Size = new System.Drawing.Size(75, 23), Name = "btnCancel" };
-			btnOk.Location = new System.Drawing.Point(ClientSize.Width - 168, ClientSize.Height - 35);
-			btnCancel.Location = new System.Drawing.Point(ClientSize.Width - 87, ClientSize.Height - 35);
-			Controls.Add(btnOk);
-			Controls.Add(btnCancel);
-			AcceptButton = btnOk;
-			CancelButton = btnCancel;
-			StartPosition = FormStartPosition.CenterParent;
-		}
 
 		public event EventHandler<NestedEventArgs> NestedEvent;
 
