@@ -163,7 +163,7 @@ namespace TELLAVEL.GoodSql
             this.uc.Size = new System.Drawing.Size(367, 189);
             this.uc.TabIndex = 3;
             connectionString1.ApplicationName = "";
-            connectionString1.AuthType = MisaZo.Enums.DatabaseAuthType.Windows;
+            connectionString1.AuthType = MisaZo.Enums.DatabaseAuthType.OS;
             connectionString1.Database = "";
             connectionString1.Instance = "";
             connectionString1.Password = "";

@@ -1,4 +1,4 @@
-public static class _TreeNode_Extensions
+public static class _GoodSqlTreeNode_Extensions
 {
     public static TELLAVEL.GoodSql.NodeTag GetTag(this System.Windows.Forms.TreeNode This)
     {

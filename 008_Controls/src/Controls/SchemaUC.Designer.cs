@@ -1,6 +1,5 @@
 using TELLAVEL.GoodSql.Objects;
 using MisaZo.Win.Forms;
-using MisaZo.Win.Forms.Extensions;
 
 namespace TELLAVEL.GoodSql.Controls
 {

@@ -10,8 +10,6 @@ using MisaZo.Win.Settings;
 using TELLAVEL.Databases.Objects;
 
 using TELLAVEL.GoodSql.Objects;
-using TELLAVEL.GoodSql.Util.Types;
-using TELLAVEL.GoodSql.Properties;
 using TELLAVEL.GoodSql.Win.Forms;
 using TELLAVEL.GoodSql.Win.Forms.Controls;
 

@@ -11,29 +11,19 @@ using System.Windows.Forms;
 using TELLAVEL.GoodSql.Controls;
 using TELLAVEL.GoodSql.Data;
 using TELLAVEL.GoodSql.Enums;
-using TELLAVEL.GoodSql.Helpers;
 using TELLAVEL.GoodSql.Objects;
-using TELLAVEL.GoodSql.Win.Controls;
 using TELLAVEL.GoodSql.Win.Forms;
-using TELLAVEL.GoodSql.Win.Helpers;
-using TELLAVEL.GoodSql.Win.Settings;
-using TELLAVEL.GoodSql.Win.Utility;
 using MisaZo;
 using MisaZo.Delegates;
-using MisaZo.Win.Objects;
 using MisaZo.Win.Forms;
 using MisaZo.Win.Forms.Controls;
 using MisaZo.Win.Forms.Forms;
 using MisaZo.Win.Settings;
-using MisaZo.Extensions;
 using MisaZo.Helpers;
 using MisaZo.Types;
-using MisaZo.Win.Extensions;
 using MisaZo.Win.Helpers;
-using MisaZo.Win.Utility;
 using ColumnHeader = System.Windows.Forms.ColumnHeader;
 using TextBox = System.Windows.Forms.TextBox;
-using TELLAVEL.GoodSql.Controls.Sql;
 using MisaZo.Win.Forms.Settings;
 using TELLAVEL.Databases.Objects;
 using TELLAVEL.Databases.Interfaces;
@@ -283,7 +273,7 @@ namespace TELLAVEL.GoodSql
         #region ProcessCommand_...
         void ProcessCommand_NewQuery()
         {
-            AddQueryTab().Edit();
+            AddQueryTab().NewFile();
         }
 
         void ProcessCommand_CloseTab()
@@ -522,15 +512,15 @@ namespace TELLAVEL.GoodSql
             {
                 items.Add(connection);
                 SettingsProvider.Save(SettingsStorageMode.Default);
-                TreeNode node = CreateNode(connection);
+                TreeNode node = CreateNode(connection, true);
                 node.Expand();
                 nodes.Add(node);
             }
         }
 
-        private void ModifyProgObject<TObject>(ToolStripItem toolStripMenuItem) where TObject : ProgObjectBase
+        private void ModifyProgObject<TObject>(ToolStripItem toolStripMenuItem) where TObject : ProgObjectBase, new()
         {
-            PerformForContextMenuNode(fc<TObject>);
+            PerformForContextMenuNode(node => AddQueryTab(node).Edit(GetNodeProgObject<TObject>(node)));
         }
 
         private void ObjectsGoto(TreeNode node)
@@ -608,6 +598,225 @@ namespace TELLAVEL.GoodSql
                 _contextMenuNode = null;
             }
         }
+        #endregion
+
+        #region Nodes
+
+        /// <summary> The connection of the node's server: its own, or its nearest ancestor's. </summary>
+        private static Connection GetNodeConnection(TreeNode node)
+            => node?.SelectUpTree(n => n.Parent).Select(n => n.GetTag()?.Data).OfType<Connection>().FirstOrDefault();
+
+        /// <summary> The database the node stands in, if any. </summary>
+        private static Database GetNodeDatabase(TreeNode node)
+            => node?.SelectUpTree(n => n.Parent).Select(n => n.GetTag()?.Data).OfType<Database>().FirstOrDefault();
+
+        /// <summary> The object the node stands for. </summary>
+        private static T GetNodeObject<T>(TreeNode node) => (T)node.GetTag().Data;
+
+        /// <summary> The database editor of the node's server. </summary>
+        private static TELLAVEL.GoodSql.Data.Interfaces.IDatabaseEditor GetNodeDatabaseEditor(TreeNode node) => GetDatabaseEditor(GetNodeConnection(node).Type);
+
+        /// <summary> The node's programmable object, read again with its text. </summary>
+        private static T GetNodeProgObject<T>(TreeNode node) where T : ProgObjectBase, new()
+            => GetNodeDatabaseEditor(node).GetProgObject(GetNodeConnection(node).String, GetNodeDatabase(node), GetNodeObject<T>(node));
+
+        /// <summary> The node's table, read again with its columns, keys, indexes and constraints. </summary>
+        private static Table GetNodeTable(TreeNode node)
+            => GetNodeDatabaseEditor(node).GetTable(GetNodeConnection(node).String, GetNodeDatabase(node), GetNodeObject<Table>(node));
+
+        /// <summary> The items of the folder node, or of the tree's top when the node is null. </summary>
+        private IList<TreeItemBase> GetFolderItems(TreeNode folderNode) => folderNode == null ? UserSettings.Items : ((TreeFolder)folderNode.GetTag().Data).Items;
+
+        /// <summary> The node the object commands act on: the list view's selected item where it has the focus, else the focused tree's selected node. </summary>
+        private TreeNode GetCommandNode()
+            => lv.ContainsFocus ? (lv.SelectedItems.Count == 1 ? lv.SelectedItems[0].GetNode() : null) : tvServer.ContainsFocus ? tvServer.SelectedNode : tvConnections.SelectedNode;
+
+        /// <summary> Runs the script on the node's server, in the node's database. </summary>
+        private void RunScript(TreeNode node, string script)
+        {
+            var connection = GetNodeConnection(node);
+            GetDatabaseEditor(connection.Type).ExecuteReader(connection.String, GetNodeDatabase(node), script);
+        }
+
+        /// <summary> A new query tab, on the server and database of the node (of the selected connection when no node is given). </summary>
+        private QueryUC AddQueryTab(TreeNode node = null)
+        {
+            var queryUC = AddTab<QueryUC>();
+            node ??= tvConnections.SelectedNode;
+            if (GetNodeConnection(node) is Connection connection)
+                queryUC.Connect(connection, GetNodeDatabase(node));
+            return queryUC;
+        }
+
+        /// <summary> Shows the children of the Objects tab's node that contain the search text. </summary>
+        private void RefreshListViewContents()
+        {
+            _listViewContentsStale = false;
+            lv.BeginUpdate();
+            lv.Items.Clear();
+            var node = _objectsHistory?.Current.Node;
+            if (node != null)
+            {
+                var search = _objectsHistory.Current.Search ?? "";
+                foreach (TreeNode child in node.Nodes)
+                    if (child.Text.IndexOf(search, StringComparison.InvariantCultureIgnoreCase) >= 0)
+                        lv.Items.Add(new ListViewItem(child.Text) { Tag = child, ImageKey = child.ImageKey });
+            }
+            lv.EndUpdate();
+        }
+
+        private void HandleBeforeLabelEdit(TreeNode node, ref bool cancel)
+        {
+            cancel = node?.GetTag() is not NodeTag tag || !tag.Type.CanBeRenamed();
+            _labelEditActive = !cancel;
+        }
+
+        /// <summary> Renames what the node (or list view item) stands for: a folder or connection in the settings, a server object by its rename script. </summary>
+        private void HandleAfterLabelEdit(object item, string label, bool cancel)
+        {
+            _labelEditActive = false;
+            var listViewItem = item as ListViewItem;
+            var node = listViewItem?.GetNode() ?? (TreeNode)item;
+            var tag = node.GetTag();
+            if (cancel || string.IsNullOrEmpty(label) || label == node.Text)
+            {
+                HandleAfterLabelEdit_Cancel(node, listViewItem, tag);
+                return;
+            }
+            try
+            {
+                switch (tag.Data)
+                {
+                    case Connection connection:
+                        connection.Name = label;
+                        SettingsProvider.Save();
+                        BeginInvoke(new Action(() => node.Text = GetNodeText(connection)));
+                        break;
+                    case TreeItemBase treeItem:
+                        treeItem.Name = label;
+                        SettingsProvider.Save();
+                        break;
+                    case Job job:
+                        RunScript(node, GetDatabaseEditor(GetNodeConnection(node).Type).GetJobs().GetJobSaveScript(job, new Job(job) { Name = label }, new JobCompareOptions()));
+                        job.Name = label;
+                        break;
+                    case User user:
+                        RunScript(node, GetDatabaseEditor(GetNodeConnection(node).Type).GetRenameScript(user, label));
+                        user.Name = label;
+                        break;
+                    case SecureObjectBase obj:
+                        RunScript(node, GetDatabaseEditor(GetNodeConnection(node).Type).GetRenameScript(obj, label));
+                        obj.Name = label;
+                        break;
+                }
+                node.Text = label;
+                if (listViewItem != null)
+                    listViewItem.Text = label;
+            }
+            catch (Exception ex)
+            {
+                if (listViewItem != null)
+                    BeginInvoke(new Action(() => listViewItem.Text = node.Text));
+                else
+                    BeginInvoke(new Action(() => node.Text = tag.Data is Connection c ? GetNodeText(c) : node.Text));
+                ExceptionForm.Show(ex, " while renaming.");
+            }
+        }
+
+        /// <summary> Deletes what the selected node stands for, after asking: a folder or connection from the settings, a server object by its drop script. </summary>
+        private void ProcessCommand_Delete()
+        {
+            var node = GetCommandNode();
+            if (node?.GetTag() is not NodeTag tag || !tag.Type.CanBeDeleted())
+                return;
+            if (MessageBox.Show(this, $"Delete {tag.Type} '{node.Text}'?", "Delete", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.Yes)
+                return;
+            try
+            {
+                if (tag.Data is TreeItemBase item)
+                {
+                    GetFolderItems(node.Parent).Remove(item);
+                    SettingsProvider.Save();
+                }
+                else
+                {
+                    var editor = GetDatabaseEditor(GetNodeConnection(node).Type);
+                    RunScript(node, tag.Data switch
+                    {
+                        Table table => editor.GetTableDropScript(table),
+                        ProgObjectBase progObject => editor.GetProgObjectDropScript(progObject),
+                        Schema schema => editor.GetSchemaDropScript(schema),
+                        User user => editor.GetUserDropScript(user),
+                        LinkedServer linkedServer => editor.GetLinkedServerDropScript(linkedServer),
+                        Job job => editor.GetJobs().GetJobDropScript(job, JobReferenceMode.Id),
+                        Database database => $"DROP DATABASE [{database.Name.Replace("]", "]]")}];",
+                        _ => throw new NotSupportedException($"{tag.Type} cannot be deleted."),
+                    });
+                }
+                node.Remove();
+                if (_objectsHistory != null)
+                    RefreshListViewContents();
+            }
+            catch (Exception ex)
+            {
+                ExceptionForm.Show(ex, " while deleting.");
+            }
+        }
+
+        /// <summary> Opens a query tab that executes the selected procedure or function. </summary>
+        private void ProcessCommand_Execute()
+        {
+            var node = GetCommandNode();
+            if (node?.GetTag() is not NodeTag tag || !tag.Type.CanBeExecuted())
+                return;
+            var name = GetDatabaseEditor(GetNodeConnection(node).Type).GetSchemaQualifiedName((SecureObjectBase)tag.Data);
+            AddQueryTab(node).Edit(tag.Type switch
+            {
+                NodeType.StoredProc => $"EXEC {name}",
+                NodeType.FunctionTable => $"SELECT * FROM {name}()",
+                _ => $"SELECT {name}()",
+            });
+        }
+
+        private void miFolderNewConnection_Click(object sender, EventArgs e)
+        {
+            PerformForContextMenuNode(node => ShowNewConnectionForm(GetFolderItems(node), node.Nodes));
+        }
+
+        private void tvConnections_ItemDrag(object sender, ItemDragEventArgs e)
+        {
+            if (e.Item is TreeNode node && node.GetTag()?.Data is TreeItemBase item)
+                tvConnections.DoDragDrop(new DataObject(typeof(DraggedNodeInfo).FullName, new DraggedNodeInfo { Item = item, IndexPath = node.GetIndexPath() }), DragDropEffects.Move | DragDropEffects.Copy);
+        }
+
+        /// <summary> Moves (or, with Ctrl, copies) the dragged folder or connection into the folder dropped on, or to the top; the settings follow. </summary>
+        private void tvConnections_DragDrop(object sender, DragEventArgs e)
+        {
+            if (e.Data.GetData(typeof(DraggedNodeInfo).FullName) is not DraggedNodeInfo info)
+            {
+                OnDragDrop(e);
+                return;
+            }
+            var target = tvConnections.GetNodeAt(new Point(e.X, e.Y) - new Size(tvConnections.GetLocationRelativeTo(null)));
+            var source = info.IndexPath.Aggregate((TreeNode)null, (n, i) => (n?.Nodes ?? tvConnections.Nodes)[i]);
+            if (target != null && target.GetTag().Type != NodeType.Folder || target != null && target.SelectUpTree(n => n.Parent).Contains(source))
+                return;
+            if (e.Effect == DragDropEffects.Copy)
+            {
+                var copy = (TreeItemBase)info.Item.Clone();
+                GetFolderItems(target).Add(copy);
+                OnLoad_CreateNodes_Recursive(new[] { copy }, target?.Nodes ?? tvConnections.Nodes);
+            }
+            else
+            {
+                GetFolderItems(source.Parent).Remove(info.Item);
+                source.Remove();
+                GetFolderItems(target).Add(info.Item);
+                (target?.Nodes ?? tvConnections.Nodes).Add(source);
+            }
+            SettingsProvider.Save();
+        }
+
         #endregion
     }
 }

@@ -3,6 +3,8 @@ using System.Threading.Tasks;
 namespace MisaZo.Delegates
 {
 	public delegate Task ActionAsync<in T>(T obj);
+
+	public delegate Task<TResult> FuncAsync<in T, TResult>(T obj);
 }
 
 /// <summary>

@@ -24,6 +24,15 @@ public static class _String_Extensions
 		return writer.ToString();
 	}
 
+	/// <summary> The bytes written in hexadecimal digits, two a byte, in the <paramref name="length"/> characters from <paramref name="start"/>. </summary>
+	public static byte[] ToByteArray(this string This, int start, int length)
+	{
+		var bytes = new byte[length / 2];
+		for (var i = 0; i < bytes.Length; i++)
+			bytes[i] = Convert.ToByte(This.Substring(start + 2 * i, 2), 16);
+		return bytes;
+	}
+
 	/// <summary> The text after the first <paramref name="value"/>, or "" when it does not occur. </summary>
 	public static string SubstringAfter(this string This, string value)
 	{

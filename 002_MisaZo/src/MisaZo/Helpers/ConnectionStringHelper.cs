@@ -12,7 +12,7 @@ namespace MisaZo.Helpers
 		{
 			var builder = new SqlConnectionStringBuilder
 			{
-				DataSource = connectionString.Server + (string.IsNullOrEmpty(connectionString.Instance) ? "" : @"\" + connectionString.Instance),
+				DataSource = ToServerAndInstanceString(connectionString),
 				IntegratedSecurity = connectionString.AuthType != DatabaseAuthType.DBLogin,
 			};
 			if (!string.IsNullOrEmpty(connectionString.Database))
@@ -28,6 +28,10 @@ namespace MisaZo.Helpers
 				builder.ConnectTimeout = (int)System.Math.Ceiling(connectionString.Timeout.Value.TotalSeconds);
 			return builder.ConnectionString;
 		}
+
+		/// <summary> The server and instance as a data source names them: server\instance, or the server alone for the default instance. </summary>
+		public static string ToServerAndInstanceString(ConnectionString connectionString)
+			=> connectionString.Server + (string.IsNullOrEmpty(connectionString.Instance) ? "" : @"\" + connectionString.Instance);
 
 		/// <summary> The Windows login to open the connection as, for <see cref="DatabaseAuthType.OSImpersonate"/> (user name as DOMAIN\user); null for the other kinds, which open as the program's user or with their SQL login. </summary>
 		public static NetworkCredential GetImpersonateCredential(ConnectionString connectionString)

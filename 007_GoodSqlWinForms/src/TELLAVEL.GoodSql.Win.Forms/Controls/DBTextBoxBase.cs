@@ -8,6 +8,7 @@ using MisaZo;
 using MisaZo.Types;
 using MisaZo.Win.Forms.Controls;
 using TELLAVEL.Databases.Objects;
+using View = TELLAVEL.GoodSql.Objects.View;
 
 namespace TELLAVEL.GoodSql.Win.Forms.Controls
 {

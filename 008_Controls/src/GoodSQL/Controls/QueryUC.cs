@@ -18,28 +18,17 @@ using TELLAVEL.Databases.Objects.Expression;
 using TELLAVEL.GoodSql.Data;
 using TELLAVEL.GoodSql.Data.Helpers;
 using TELLAVEL.GoodSql.Data.Interfaces;
-using TELLAVEL.GoodSql.Win.Entities;
-using TELLAVEL.GoodSql.Win.Helpers;
-using TELLAVEL.GoodSql.Win.Settings;
-using TELLAVEL.GoodSql.Win.Types;
 using MisaZo.Enums;
 using MisaZo.Helpers;
 using MisaZo.Interfaces;
 using MisaZo.Types;
 using MisaZo.Types.Expression;
 using MisaZo.Comparers;
-using MisaZo.Win.Extensions;
 using MisaZo.Win.Forms.Types;
 using MisaZo.Win.Forms.Controls;
 using MisaZo.Win.Settings;
 using TELLAVEL.GoodSql.Win.Forms.Controls;
 using TELLAVEL.GoodSql.Win.Forms.Sql.Controls;
-using MisaZo.Win.Settings.Types;
-using MisaZo.Win.Types;
-using GoodSql.Collections;
-using MisaZo.Win.Utility;
-using TELLAVEL.GoodSql.Win.Types.Scripts;
-using TELLAVEL.GoodSql.Win.Properties;
 using MisaZo;
 using Table = TELLAVEL.Databases.Objects.Table;
 using ExpressionTable = TELLAVEL.Databases.Objects.Expression.Table;
@@ -1166,7 +1155,7 @@ namespace TELLAVEL.GoodSql.Controls
 			return true;
 		}
 
-		protected override void _fileSavingManager_FilePathChanged(object sender, Util.Events.ParameterEventArgs<string> e)
+		protected override void _fileSavingManager_FilePathChanged(object sender, MisaZo.Events.ParameterEventArgs<string> e)
 		{
 			base._fileSavingManager_FilePathChanged(sender, e);
 
@@ -1178,7 +1167,7 @@ namespace TELLAVEL.GoodSql.Controls
 			if (_fileSavingManager.Edited != null) _fileSavingManager.Edited.Text = rtbQuery.Text;
 		}
 
-		private void _fileSavingManager_ModificationStatusNeeded(object s, Util.Win.Forms.Types.ModificationStatusNeededEventArgs<QueryUCState> e)
+		private void _fileSavingManager_ModificationStatusNeeded(object s, ModificationStatusNeededEventArgs<QueryUCState> e)
 		{
 			e.Value = !string.Equals(e.Original.Text.Replace("\r\n", "\n"), e.Edited.Text.Replace("\r\n", "\n"));
 		}
@@ -1261,9 +1250,9 @@ namespace TELLAVEL.GoodSql.Controls
 		private Index GetScript_GetUniqueIndex(Table table)
 		{
 			return
-				table.Indexes.FirstOrDefault(i => i.Style == IndexStyle.Unique)
+				table.Indexes.FirstOrDefault(i => i.Style == IndexStyle.Constraint)
 				?? table.Indexes.FirstOrDefault(i => i.Type == IndexType.Clustered)
-				?? table.Indexes.FirstOrDefault(i => i.Type == IndexType.Nonclustered);
+				?? table.Indexes.FirstOrDefault(i => i.Type == IndexType.NonClustered);
 		}
 
 		private string ucSave_GetSaveScript(object sender, out List<object[]> resultRows, out List<Action<IDataReader>> readerProcessors)
@@ -2347,7 +2336,7 @@ namespace TELLAVEL.GoodSql.Controls
 			// 
 			// ilTabs
 			// 
-			this.ilTabs.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("ilTabs.ImageStream")));
+			this.ilTabs.Images.AddStrip((System.Drawing.Image)resources.GetObject("ilTabs.Images"));
 			this.ilTabs.TransparentColor = System.Drawing.Color.Transparent;
 			this.ilTabs.Images.SetKeyName(0, "TabQueryResults.bmp");
 			this.ilTabs.Images.SetKeyName(1, "TabQueryMessages.bmp");

@@ -7,29 +7,20 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using MisaZo.Interfaces;
 using MisaZo.Types;
-using MisaZo.Objects.Extensions;
 using MisaZo.Win.Forms.Forms;
 using MisaZo.Win.Settings;
-using MisaZo.Win.Forms.Utility.Extensions;
 using MisaZo.Win.Forms.Types;
 using MisaZo.Win.Forms.Controls;
-using Reconcile;
 using System.IO;
 using System.Threading.Tasks;
 using TELLAVEL.Databases.Interfaces;
 using TELLAVEL.Databases.Objects;
 using TELLAVEL.GoodSql.Controls;
 using TELLAVEL.GoodSql.Data.Interfaces;
-using TELLAVEL.GoodSql.Objects.QueryBox;
-using TELLAVEL.GoodSql.Utility;
-using MisaZo.Win.Types;
-using MisaZo.Win.Utility;
-using TELLAVEL.GoodSql.Objects.Keyboard;
 using MisaZo.Events;
 using System.Reflection;
 using MisaZo.Objects;
 using TELLAVEL.GoodSql.Enums;
-using MisaZo.Win.Forms.Utility;
 
 namespace TELLAVEL.GoodSql
 {
@@ -109,7 +100,7 @@ namespace TELLAVEL.GoodSql
                                                 SearchOption.TopDirectoryOnly
                                             ).Select(
                                                 filePath => Assembly.LoadFile(filePath)
-                                            )
+                                            ).ToArray()
                                          );
 
             foreach (Type databaseEditorType in databaseEditorTypes)
@@ -134,7 +125,7 @@ namespace TELLAVEL.GoodSql
                 OnLoad_Upgrade_Recursive(tree.GetSubTreeOrAdd(nodeName), folder.Items);
             }
 
-            foreach (Connection connection in tree.GetValue())
+            foreach (Connection connection in tree.Value)
             {
                 items.Add(connection);
             }
@@ -191,7 +182,7 @@ namespace TELLAVEL.GoodSql
 
             foreach (KeyValuePair<string, IList<ICloneable>> kvp in UserSettings.TabsState)
             {
-                Type minft = Type.GetType("TA.GoodSql.Controls." + kvp.Key + ", TA.GoodSql");
+                Type minft = typeof(UserControlBase).Assembly.GetType(typeof(UserControlBase).Namespace + "." + kvp.Key);
                 foreach (ICloneable clone in kvp.Value)
                 {
                     UserControlBase uc = (UserControlBase)minf.MakeGenericMethod(minft).Invoke(this, new object[0]);
@@ -287,7 +278,7 @@ namespace TELLAVEL.GoodSql
                     _findReplaceForm = new FindReplaceForm(
                         () => (SelectedUserControl as QueryUC)?.QueryBox?.Text,
                         t => (SelectedUserControl as QueryUC).QueryBox.Text = t,
-                        () => (SelectedUserControl as QueryUC).QueryBox.Selected,
+                        () => (SelectedUserControl as QueryUC).QueryBox.GetSelection(),
                         r =>
                         {
                             (SelectedUserControl as QueryUC).QueryBox.Select(r);

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using TELLAVEL.Databases.Objects;
 using TELLAVEL.GoodSql.Data.Interfaces;
 using TELLAVEL.GoodSql.Objects;
-using TELLAVEL.GoodSql.Objects.DTOs;
 using TELLAVEL.GoodSql.Win.Forms.Controls;
 using TELLAVEL.GoodSql.Win.Forms.Sql.Controls;
 using MisaZo;
@@ -15,7 +14,6 @@ using MisaZo.Win.Forms.Events;
 using MisaZo.Win.Forms.Helpers;
 using MisaZo.Win.Forms.Types;
 using MisaZo.Win.Settings;
-using MisaZo.Win.Types;
 
 namespace TELLAVEL.GoodSql.Controls
 {
@@ -185,8 +183,8 @@ namespace TELLAVEL.GoodSql.Controls
 		private void UpdateDisplay()
 		{
 			ucSingleObject.SelectedObject = _state.Edited;
-			ucSteps.SelectedObject = _state.Edited.Steps;
-			ucSchedules.SelectedObject = _state.Edited.Schedules;
+			ucSteps.SelectedObject = (System.Collections.IList)_state.Edited.Steps;
+			ucSchedules.SelectedObject = (System.Collections.IList)_state.Edited.Schedules;
 
 			UpdateTabPageText();
 		}
@@ -248,10 +246,10 @@ namespace TELLAVEL.GoodSql.Controls
 					tb.Parent.Height = 450;
 					tb.Anchor |= AnchorStyles.Bottom | AnchorStyles.Right;
 
-					textBox.CodeKeyboard = SettingsProvider<Settings.Settings>.Settings.Keyboard2.GetByKeyOrAdd(Keyboard.Category.Code, () => new ObservableList<KeyboardCommand>());
-					textBox.TextBoxKeyboard = SettingsProvider<Settings.Settings>.Settings.Keyboard2.GetByKeyOrAdd(Keyboard.Category.TextBox, () => new ObservableList<KeyboardCommand>());
-					textBox.TabSize = SettingsProvider<Settings.Settings>.Settings.SqlEditor.TabSize;
-					textBox.AutoCompleteCommitChars = SettingsProvider<Settings.Settings>.Settings.SqlEditor.AutoCompleteCommitChars;
+					textBox.CodeKeyboard = SettingsProvider<Settings>.Settings.Keyboard2.GetByKeyOrAdd(Keyboard.Category.Code, () => new ObservableList<KeyboardCommand>());
+					textBox.TextBoxKeyboard = SettingsProvider<Settings>.Settings.Keyboard2.GetByKeyOrAdd(Keyboard.Category.TextBox, () => new ObservableList<KeyboardCommand>());
+					textBox.TabSize = SettingsProvider<Settings>.Settings.SqlEditor.TabSize;
+					textBox.AutoCompleteCommitChars = SettingsProvider<Settings>.Settings.SqlEditor.AutoCompleteCommitChars;
 				},
 				() =>
 				{
@@ -281,7 +279,7 @@ namespace TELLAVEL.GoodSql.Controls
 					comboBox.ItemTextNeeded += comboBox_ItemTextNeeded;
 
 					comboBox.AddItem(null);
-					comboBox.AddItemRange(e.Owner.GetOwnerEditControl().CurrentObject.Cast<object>().ToArray());
+					comboBox.AddItemRange(((System.Collections.IEnumerable)e.Owner.GetOwnerEditControl().CurrentObject).Cast<object>().ToArray());
 					comboBox.SelectedIndex = 0;
 				},
 				() =>

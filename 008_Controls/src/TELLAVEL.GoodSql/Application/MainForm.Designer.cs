@@ -9,22 +9,15 @@ namespace TELLAVEL.GoodSql
 
     using System.Windows.Forms;
     using MisaZo;
-    using Business = TELLAVEL.GoodSql.Business;
     using Controls = MisaZo.Win.Forms.Controls;
     using Data = TELLAVEL.GoodSql.Data;
     using Entities = TELLAVEL.Entities;
-    using EntityDesigners = TELLAVEL.GoodSql.Entities.Designers;
     using Events = MisaZo.Win.Forms.Events;
     using Forms = MisaZo.Win.Forms.Forms;
-    using Handlers = TELLAVEL.GoodSql.Handlers;
     using Interfaces = TELLAVEL.Databases.Interfaces;
     using Objects = TELLAVEL.GoodSql.Objects;
-    using Options = TELLAVEL.GoodSql.Options;
-    using ScriptWriters = TELLAVEL.GoodSql.Business.ScriptWriters;
     using TELLAVEL.GoodSql.Controls;
-    using TELLAVEL.GoodSql.Entities;
     using TELLAVEL.GoodSql.Objects;
-    using TELLAVEL.GoodSql.Business;
     using System.Xml.Serialization;
 
     public partial class MainForm
@@ -361,7 +354,7 @@ namespace TELLAVEL.GoodSql
             // 
             // ilIcons
             // 
-            this.ilIcons.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("ilIcons.ImageStream")));
+            this.ilIcons.Images.AddStrip((System.Drawing.Image)resources.GetObject("ilIcons.Images"));
             this.ilIcons.TransparentColor = System.Drawing.Color.Transparent;
             this.ilIcons.Images.SetKeyName(0, "IconFolder.bmp");
             this.ilIcons.Images.SetKeyName(1, "IconConnection.bmp");
@@ -669,7 +662,6 @@ namespace TELLAVEL.GoodSql
             this.miNewDataComparison.Name = "miNewDataComparison";
             this.miNewDataComparison.Size = new System.Drawing.Size(182, 22);
             this.miNewDataComparison.Text = "&Data comparison";
-            this.miNewDataComparison.Click += new System.EventHandler(this.miNewDataComparison_Click);
             // 
             // miOptions
             // 

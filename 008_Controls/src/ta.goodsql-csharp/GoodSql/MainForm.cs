@@ -8,16 +8,11 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using TELLAVEL.Databases.Objects;
 using TELLAVEL.Entities;
-using TELLAVEL.Entities.Sql;
-using TELLAVEL.GoodSql.Business;
 using TELLAVEL.GoodSql.Controls;
-using TELLAVEL.GoodSql.Dialogs;
 using TELLAVEL.GoodSql.Enums;
-using TELLAVEL.GoodSql.Helpers;
 using TELLAVEL.GoodSql.Objects;
 using TELLAVEL.GoodSql.Win.Forms.Sql.Controls;
 using MisaZo;
-using MisaZo.Data;
 using MisaZo.Delegates;
 using MisaZo.Events;
 using MisaZo.Types;
@@ -26,7 +21,6 @@ using MisaZo.Win.Forms;
 using MisaZo.Win.Forms.Controls;
 using MisaZo.Win.Forms.Forms;
 using MisaZo.Win.Settings;
-using MisaZo.Win.Utility;
 using Trigger = TELLAVEL.GoodSql.Objects.Trigger;
 using View = TELLAVEL.GoodSql.Objects.View;
 
@@ -224,7 +218,7 @@ namespace TELLAVEL.GoodSql
         private async void miFolderNewFolder_Click(object sender, EventArgs e)
         {
             PerformForContextMenuNode(async node =>
-                await AddNewFolder(((TreeFolder) node.Tag).Items, node.Nodes));
+                await AddNewFolder(((TreeFolder) node.GetTag().Data).Items, node.Nodes));
         }
 
         private async void miFolderRename_Click(object sender, EventArgs e)
@@ -289,39 +283,48 @@ namespace TELLAVEL.GoodSql
 
         private void miAgentStartStop_Click(object sender, EventArgs e)
         {
-            PerformForContextMenuNode(node => node.Parent.Parent.GetConnection<SqlClrServerConnection>().ToggleAgent());
+            PerformForContextMenuNode(node =>
+            {
+                var connection = GetNodeConnection(node);
+                var editor = GetDatabaseEditor(connection.Type).GetJobs();
+                if (editor.IsAgentRunning(connection.String)) editor.AgentStop(connection.String);
+                else editor.AgentStart(connection.String);
+            });
         }
 
         private void miJobsNew_Click(object sender, EventArgs e)
         {
-            PerformForContextMenuNode(node => ShowJobForm(node.Parent.GetConnection<SqlClrServerConnection>()));
+            PerformForContextMenuNode(node => AddTab<JobUC>().Edit(GetNodeConnection(node), null));
         }
 
         private void miJobStart_Click(object sender, EventArgs e)
         {
-            PerformForContextMenuNode(node => ShowJobForm(node.Parent.GetConnection<SqlClrServerConnection>(),
-                node.GetProgObject<Job>(), JobForm.TabKind.Schedules));
+            PerformForContextMenuNode(node => RunScript(node, GetNodeDatabaseEditor(node).GetJobs().GetJobStartScript(GetNodeObject<Job>(node))));
         }
 
         private void miJobStop_Click(object sender, EventArgs e)
         {
-            PerformForContextMenuNode(node => node.Parent.GetConnection<SqlClrServerConnection>().StopJob(node.Text));
+            PerformForContextMenuNode(node => RunScript(node, GetNodeDatabaseEditor(node).GetJobs().GetJobStopScript(GetNodeObject<Job>(node))));
         }
 
         private void miJobEnableDisable_Click(object sender, EventArgs e)
         {
-            PerformForContextMenuNode(node => node.Parent.GetConnection<SqlClrServerConnection>().EnableDisableJob(node.Text));
+            PerformForContextMenuNode(node =>
+            {
+                var job = GetNodeObject<Job>(node);
+                RunScript(node, GetNodeDatabaseEditor(node).GetJobs().GetJobSaveScript(job, new Job(job) { Enabled = !job.Enabled }, new JobCompareOptions()));
+                job.Enabled = !job.Enabled;
+            });
         }
 
         private void miJobHistory_Click(object sender, EventArgs e)
         {
             PerformForContextMenuNode(node =>
             {
-                var conn = node.Parent.GetConnection<SqlClrServerConnection>();
                 var currentQueryTab = tcTabs.SelectedTab.GetUserControl() as QueryUC;
                 var queryTab = currentQueryTab ?? AddTab<QueryUC>();
-                queryTab.Connect(conn, null);
-                queryTab.Edit(conn.GetJobHistory(node.GetProgObject<Job>().sJobID), $"History: {node.Text}");
+                queryTab.Connect(GetNodeConnection(node), new Database("msdb"));
+                queryTab.Edit($"-- History: {node.Text}{Environment.NewLine}SELECT * FROM msdb.dbo.sysjobhistory WHERE job_id = '{GetNodeObject<Job>(node).Id}' ORDER BY instance_id DESC;");
             });
         }
 
@@ -337,53 +340,47 @@ namespace TELLAVEL.GoodSql
 
         private void miJobProperties_Click(object sender, EventArgs e)
         {
-            PerformForContextMenuNode(node =>
-                ShowJobForm(node.Parent.GetConnection<SqlClrServerConnection>(), node.GetProgObject<Job>()));
+            PerformForContextMenuNode(node => AddTab<JobUC>().Edit(GetNodeConnection(node), GetNodeObject<Job>(node)));
         }
 
         private void miJobStartStep_Click(object sender, EventArgs e)
         {
             PerformForContextMenuNode(node =>
             {
-                var conn = node.Parent.Parent.GetConnection<SqlClrServerConnection>();
-                var job = node.Parent.GetProgObject<Job>();
-                var js = node.GetProgObject<JobStep>();
-                ShowJobStepResultForm(conn, node, () => conn.StartJob(job.Name, js.Name));
+                var job = GetNodeObject<Job>(node.Parent);
+                var step = GetNodeObject<Job.Step>(node);
+                RunScript(node, GetNodeDatabaseEditor(node).GetJobs().GetJobStartScript(job, step));
+                MessageBox.Show(this, $"Job '{job.Name}' started at step '{step.Name}'.", "Start job");
             });
         }
 
         private void miJobScriptCreate_Click(ScriptTo scriptTo)
         {
             PerformForContextMenuNode(node =>
-            {
-                var conn = node.Parent.GetConnection<SqlClrServerConnection>();
-                var s = conn.GetJobScriptCreate(node.GetProgObject<Job>().sJobID);
-                ScriptTo(scriptTo, s, $"Create: {node.Text}");
-            });
+                DoOutputScriptTo(GetNodeDatabaseEditor(node).GetJobs().GetJobCreateScript(GetNodeObject<Job>(node), new JobCompareOptions { JobReferenceMode = JobScriptReferenceMode }), scriptTo, node));
         }
 
         private void miJobScriptDrop_Click(ScriptTo scriptTo)
         {
             PerformForContextMenuNode(node =>
-            {
-                var conn = node.Parent.GetConnection<SqlClrServerConnection>();
-                var s = conn.GetJobScriptDrop(node.GetProgObject<Job>().sJobID);
-                ScriptTo(scriptTo, s, $"Drop: {node.Text}");
-            });
+                DoOutputScriptTo(GetNodeDatabaseEditor(node).GetJobs().GetJobDropScript(GetNodeObject<Job>(node), JobScriptReferenceMode), scriptTo, node));
         }
 
         private void miJobScriptDropCreate_Click(ScriptTo scriptTo)
         {
             PerformForContextMenuNode(node =>
             {
-                var conn = node.Parent.GetConnection<SqlClrServerConnection>();
-                var jobId = node.GetProgObject<Job>().sJobID;
+                var jobs = GetNodeDatabaseEditor(node).GetJobs();
+                var job = GetNodeObject<Job>(node);
                 var s = new StringBuilder();
-                s.AppendLine(conn.GetJobScriptDrop(jobId));
-                s.AppendLine(conn.GetJobScriptCreate(jobId));
-                ScriptTo(scriptTo, s.ToString(), $"DropCreate: {node.Text}");
+                s.AppendLine(jobs.GetJobDropScript(job, JobScriptReferenceMode));
+                s.AppendLine(jobs.GetJobCreateScript(job, new JobCompareOptions { JobReferenceMode = JobScriptReferenceMode }));
+                DoOutputScriptTo(s.ToString(), scriptTo, node);
             });
         }
+
+        /// <summary> Whether the job script menu chosen is "By ID" or "By Name". </summary>
+        private JobReferenceMode JobScriptReferenceMode => cmJobScript.Tag == miJobScriptByName ? JobReferenceMode.Name : JobReferenceMode.Id;
 
         private void miAnyJobScript_Item_DropDownOpened(object sender, EventArgs e)
         {
@@ -404,26 +401,30 @@ namespace TELLAVEL.GoodSql
         {
             await PerformForContextMenuNodeAsync(async node =>
             {
-                var conn = node.GetConnection<SqlClrServerConnection>();
-                var serverProperties = conn.GetServerProperties();
-                ShowConnectionForm(conn, conn.ConnectionName, serverProperties);
+                var connection = GetNodeConnection(node);
+                if (ConnectForm.Edit(connection))
+                {
+                    SettingsProvider.Save();
+                    node.Text = GetNodeText(connection);
+                }
+                await Task.CompletedTask;
             });
         }
 
         private void miDatabasesNew_Click(object sender, EventArgs e)
         {
-            PerformForContextMenuNode(node => ShowDatabaseForm(node.Parent.GetConnection<SqlClrServerConnection>()));
+            PerformForContextMenuNode(node => AddQueryTab(node).Edit("CREATE DATABASE <Database_Name, sysname, Database_Name>;"));
         }
 
         private void miDatabasesRestore_Click(object sender, EventArgs e)
         {
-            PerformForContextMenuNode(node => ShowDatabaseRestoreForm(node.Parent.GetConnection<SqlClrServerConnection>()));
+            PerformForContextMenuNode(node => AddQueryTab(node).Edit("RESTORE DATABASE <Database_Name, sysname, Database_Name> FROM DISK = N'<Backup_File, nvarchar(260), Backup_File>' WITH REPLACE;"));
         }
 
         private void miDatabaseBackup_Click(object sender, EventArgs e)
         {
             PerformForContextMenuNode(node =>
-                ShowDatabaseBackupForm(node.Parent.GetConnection<SqlClrServerConnection>(), node.Text));
+                AddQueryTab(node).Edit($"BACKUP DATABASE [{node.Text}] TO DISK = N'<Backup_File, nvarchar(260), Backup_File>' WITH INIT;"));
         }
 
         private async void miDatabaseRename_Click(object sender, EventArgs e)
@@ -440,31 +441,28 @@ namespace TELLAVEL.GoodSql
         {
             PerformForContextMenuNode(node =>
             {
-                var conn = node.Parent.GetConnection<SqlClrServerConnection>();
-                ShowDatabaseForm(conn, node.GetProgObject<SqlDatabase>());
+                object database = GetNodeObject<Database>(node);
+                OptionsForm.ReadOnly = true;
+                try
+                {
+                    OptionsForm.Edit(ref database, typeof(Database));
+                }
+                finally
+                {
+                    OptionsForm.ReadOnly = false;
+                }
             });
         }
 
         private void miDatabaseScriptCreate_Click(ScriptTo scriptTo)
         {
             PerformForContextMenuNode(node =>
-            {
-                var conn = node.Parent.GetConnection<SqlClrServerConnection>();
-                var db = node.GetProgObject<SqlDatabase>();
-                var s = conn.GetDatabaseScriptCreate(db.sName);
-                ScriptTo(scriptTo, s, $"Create: database {db.sName}");
-            });
+                DoOutputScriptTo($"CREATE DATABASE [{GetNodeObject<Database>(node).Name.Replace("]", "]]")}];", scriptTo, node));
         }
 
         private void miSchemasNew_Click(object sender, EventArgs e)
         {
-            PerformForContextMenuNode(node =>
-            {
-                var conn = node.Parent.Parent.GetConnection<SqlClrServerConnection>();
-                var expressionResult = conn.GetExpressionResult("select PRINCIPAL_ID, SERVER_PRINCIPAL_ID from sys.server_principals");
-                var serverPrincipals = expressionResult.Rows.Cast<DataRow>().ToDictionary(dr => (int) dr[0], dr => (int?) dr[1]);
-                ShowSchemaForm(conn, node.Parent.Text, serverPrincipals);
-            });
+            PerformForContextMenuNode(node => AddTab<SchemaUC>().Edit(GetNodeConnection(node), GetNodeDatabase(node), null));
         }
 
         private async void miSchemaDelete_Click(object sender, EventArgs e)
@@ -474,7 +472,15 @@ namespace TELLAVEL.GoodSql
 
         private void miUsersNew_Click(object sender, EventArgs e)
         {
-            PerformForContextMenuNode(node => ShowUserForm(node.Parent.Parent.GetConnection<SqlClrServerConnection>(), node.Parent.Text));
+            PerformForContextMenuNode(node =>
+            {
+                object user = null;
+                if (OptionsForm.Edit(ref user, typeof(User)))
+                {
+                    RunScript(node, GetNodeDatabaseEditor(node).GetUserCreateScript((User) user, true));
+                    node.Nodes.Add(CreateNode((User) user));
+                }
+            });
         }
 
         private async void miUserRename_Click(object sender, EventArgs e)
@@ -489,44 +495,52 @@ namespace TELLAVEL.GoodSql
 
         private void miUserProperties_Click(object sender, EventArgs e)
         {
-            PerformForContextMenuNode(node => ShowUserForm(node.Parent.Parent.GetConnection<SqlClrServerConnection>(), node.Parent.Text, true));
+            PerformForContextMenuNode(node =>
+            {
+                var connection = GetNodeConnection(node);
+                var editor = GetDatabaseEditor(connection.Type);
+                var original = editor.GetUser(connection.String, GetNodeObject<User>(node));
+                object edited = original;
+                if (OptionsForm.Edit(ref edited, typeof(User)))
+                    RunScript(node, editor.GetUserSaveScript(original, (User) edited));
+            });
         }
 
         private void miLinkedServersNew_Click(object sender, EventArgs e)
         {
-            PerformForContextMenuNode(node => ShowLinkedServerForm(node.Parent.GetConnection<SqlClrServerConnection>()));
+            PerformForContextMenuNode(node =>
+            {
+                object linkedServer = null;
+                if (OptionsForm.Edit(ref linkedServer, typeof(LinkedServer)))
+                {
+                    RunScript(node, GetNodeDatabaseEditor(node).GetLinkedServerCreateScript((LinkedServer) linkedServer));
+                    node.Nodes.Add(CreateNode((LinkedServer) linkedServer));
+                }
+            });
         }
 
         private void miLinkedServerScriptCreate_Click(ScriptTo scriptTo)
         {
             PerformForContextMenuNode(node =>
-            {
-                var conn = node.Parent.GetConnection<SqlClrServerConnection>();
-                var s = conn.GetLinkedServerScriptCreate(node.GetProgObject<SqlLinkedServer>().Name);
-                ScriptTo(scriptTo, s, $"Create: linked server {node.GetProgObject<SqlLinkedServer>().Name}");
-            });
+                DoOutputScriptTo(GetNodeDatabaseEditor(node).GetLinkedServerCreateScript(GetNodeObject<LinkedServer>(node)), scriptTo, node));
         }
 
         private void miLinkedServerScriptDrop_Click(ScriptTo scriptTo)
         {
             PerformForContextMenuNode(node =>
-            {
-                var conn = node.Parent.GetConnection<SqlClrServerConnection>();
-                var s = conn.GetLinkedServerScriptDrop(node.GetProgObject<SqlLinkedServer>().Name);
-                ScriptTo(scriptTo, s, $"Drop: linked server {node.GetProgObject<SqlLinkedServer>().Name}");
-            });
+                DoOutputScriptTo(GetNodeDatabaseEditor(node).GetLinkedServerDropScript(GetNodeObject<LinkedServer>(node)), scriptTo, node));
         }
 
         private void miLinkedServerScriptDropCreate_Click(ScriptTo scriptTo)
         {
             PerformForContextMenuNode(node =>
             {
-                var conn = node.Parent.GetConnection<SqlClrServerConnection>();
-                var serverName = node.GetProgObject<SqlLinkedServer>().Name;
+                var editor = GetNodeDatabaseEditor(node);
+                var linkedServer = GetNodeObject<LinkedServer>(node);
                 var s = new StringBuilder();
-                s.AppendLine(conn.GetLinkedServerScriptDrop(serverName));
-                s.AppendLine(conn.GetLinkedServerScriptCreate(serverName));
-                ScriptTo(scriptTo, s.ToString(), $"DropCreate: linked server {serverName}");
+                s.AppendLine(editor.GetLinkedServerDropScript(linkedServer));
+                s.AppendLine(editor.GetLinkedServerCreateScript(linkedServer));
+                DoOutputScriptTo(s.ToString(), scriptTo, node);
             });
         }
 
@@ -534,9 +548,15 @@ namespace TELLAVEL.GoodSql
         {
             PerformForContextMenuNode(node =>
             {
-                var conn = node.Parent.GetConnection<SqlClrServerConnection>();
-                var name = node.GetProgObject<SqlLinkedServer>().Name;
-                ShowLinkedServerForm(conn, name);
+                var editor = GetNodeDatabaseEditor(node);
+                var original = GetNodeObject<LinkedServer>(node);
+                object edited = original;
+                if (OptionsForm.Edit(ref edited, typeof(LinkedServer)))
+                {
+                    RunScript(node, editor.GetLinkedServerDropScript(original) + Environment.NewLine + editor.GetLinkedServerCreateScript((LinkedServer) edited));
+                    node.GetTag().Data = edited;
+                    node.Text = ((LinkedServer) edited).Name;
+                }
             });
         }
 
@@ -626,13 +646,9 @@ SELECT <Columns>
         {
             PerformForContextMenuNode(node =>
             {
-                var connNode = node.FindParentConnectionNode();
-                var db = node.Parent.Parent;
-                var (schema, view) = node.Text.SplitToSequence(".").ConsumeAll();
-                var conn = connNode.GetConnection();
-                var queryTab = AddQueryTab(conn, new SqlDatasetMetadata {Catalog = db.Text, Schema = schema, Name = view});
+                var queryTab = AddQueryTab(node);
                 queryTab.Edit($@"
-{conn.GetViewScriptCreate(db.Text, schema, view)}");
+{GetNodeProgObject<View>(node).Text}");
             });
         }
 
@@ -882,27 +898,15 @@ END");
         }
 
         private void miProgObjectScriptCreate_Click<T>(ScriptTo scriptTo)
-            where T : ProgObjectBase
+            where T : ProgObjectBase, new()
         {
-            PerformForContextMenuNode(node =>
-            {
-                var conn = node.Parent.GetConnection<SqlClrServerConnection>();
-                var (schema, name) = node.Text.SplitToSequence(".").ConsumeAll();
-                var so = conn.GetProgObject<T>(schema, name);
-                ScriptTo(scriptTo, so.OriginalScriptCreate, $"Create: {node.Parent.Text} '{node.Text}'");
-            });
+            PerformForContextMenuNode(node => DoOutputScriptTo(GetNodeProgObject<T>(node).Text, scriptTo, node));
         }
 
         private void miProgObjectScriptDrop_Click<T>(ScriptTo scriptTo)
-            where T : ProgObjectBase
+            where T : ProgObjectBase, new()
         {
-            PerformForContextMenuNode(node =>
-            {
-                var conn = node.Parent.GetConnection<SqlClrServerConnection>();
-                var (schema, name) = node.Text.SplitToSequence(".").ConsumeAll();
-                var so = conn.GetProgObject<T>(schema, name);
-                ScriptTo(scriptTo, so.OriginalScriptDrop, $"Drop: {node.Parent.Text} '{node.Text}'");
-            });
+            PerformForContextMenuNode(node => DoOutputScriptTo(GetNodeDatabaseEditor(node).GetProgObjectDropScript(GetNodeObject<T>(node)), scriptTo, node));
         }
     }
 }

@@ -19,6 +19,10 @@ namespace MisaZo.Win.Forms.EditProperty
 				type =>
 				{
 					var singleObjectUC = new SingleObjectUC { Dock = DockStyle.Fill, ReadOnly = e.ReadOnly };
+					var excluded = new ExcludedPropertiesEventArgs(e);
+					e.Owner?.RaiseEventUpTree("ExcludedPropertiesNeeded", excluded);
+					if (excluded.Value != null)
+						singleObjectUC.ExcludedProperties.AddRange(excluded.Value);
 					EditPropertyHelper.TryEditProperty_InContainerOrInFormByButton(e,
 						form => form.Size = new System.Drawing.Size(500, 400),
 						container =>

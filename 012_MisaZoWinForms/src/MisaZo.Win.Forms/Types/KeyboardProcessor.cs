@@ -39,9 +39,10 @@ namespace MisaZo.Types
 		/// <summary> Whether the key was used: a command handled, or a chord that a longer command goes on from. </summary>
 		public bool ProcessKeyDown(Keys modifiers, Keys keyCode)
 		{
-			if (keyCode == Keys.ShiftKey || keyCode == Keys.ControlKey || keyCode == Keys.Menu)
+			var chord = modifiers | keyCode;
+			if ((chord & Keys.KeyCode) == Keys.ShiftKey || (chord & Keys.KeyCode) == Keys.ControlKey || (chord & Keys.KeyCode) == Keys.Menu)
 				return false;
-			if (!_node.TryGetValue(modifiers | keyCode, out var next))
+			if (!_node.TryGetValue(chord, out var next))
 			{
 				if (_node == _root)
 					return false;

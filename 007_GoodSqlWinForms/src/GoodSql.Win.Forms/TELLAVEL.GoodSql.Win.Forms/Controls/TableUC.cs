@@ -8,7 +8,6 @@ using TELLAVEL.Databases.Objects;
 using TELLAVEL.GoodSql.Data.Helpers;
 using TELLAVEL.GoodSql.Data.Interfaces;
 using TELLAVEL.GoodSql.Win.Forms.Forms;
-using TELLAVEL.GoodSql.Win.Forms.Properties;
 using MisaZo.Enums;
 using MisaZo.Events;
 using MisaZo.Helpers;
@@ -386,10 +385,10 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 				case nameof(ForeignKeyConstraint) + "." + nameof(ForeignKeyConstraint.ReferencedTable):
 					_cfConstraints_EditProperty_ForeignKeyConstraint_ReferencedTable(e);
 					break;
-				case nameof(ColumnPair) + "." + nameof(ColumnPair.Local):
+				case nameof(ForeignKeyConstraint.ColumnPair) + "." + nameof(ForeignKeyConstraint.ColumnPair.Local):
 					_cfConstraints_EditProperty_ColumnPair_Local(e);
 					break;
-				case nameof(ColumnPair) + "." + nameof(ColumnPair.Referenced):
+				case nameof(ForeignKeyConstraint.ColumnPair) + "." + nameof(ForeignKeyConstraint.ColumnPair.Referenced):
 					_cfConstraints_EditProperty_ColumnPair_Referenced(e);
 					break;
 			}
@@ -403,7 +402,7 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 				cb.DisplayMember = nameof(Table.Name);
 				cb.DropDownStyle = ComboBoxStyle.DropDownList;
 				cb.Items.AddRange(_tables.OrderBy(t => t.Name).ToArray());
-			});
+			}, null);
 		}
 
 		private void _cfConstraints_EditProperty_ColumnPair_Local(EditPropertyEventArgs e)
@@ -414,7 +413,7 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 				cb.DisplayMember = nameof(Column.Name);
 				cb.DropDownStyle = ComboBoxStyle.DropDownList;
 				cb.Items.AddRange(_table.Columns);
-			});
+			}, null);
 		}
 
 		private void _cfConstraints_EditProperty_ColumnPair_Referenced(EditPropertyEventArgs e)
@@ -437,7 +436,7 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 				cb.DisplayMember = nameof(Column.Name);
 				cb.DropDownStyle = ComboBoxStyle.DropDownList;
 				cb.Items.AddRange(table.Columns);
-			});
+			}, null);
 		}
 
 		private void _cfConstraints_NestedEvent(object sender, NestedEventArgs e)
@@ -482,7 +481,7 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 		private void miPrimaryKeySet_Click(object sender, EventArgs e)
 		{
 			_table.Indexes.RemoveWhere(i => i.Style == IndexStyle.PrimaryKey);
-			Index index = new Index { Table = _table, Type = IndexType.Unique, Style = IndexStyle.PrimaryKey };
+			Index index = new Index { Table = _table, Type = IndexType.ClusteredUnique, Style = IndexStyle.PrimaryKey };
 			index.Columns.AddRange(dgv.SelectedRows.Cast<DataGridViewRow>().DefaultIfEmpty(dgv.CurrentRow).Select(r => (Column) r.DataBoundItem).Select(c => new Index.IndexedColumn { Column = c, Direction = Direction.Ascending }));
 			_table.Indexes.Add(index);
 			IndexHelper.EnsureIndexNames(_table);

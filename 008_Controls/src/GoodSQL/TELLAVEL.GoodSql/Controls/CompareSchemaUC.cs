@@ -404,7 +404,7 @@ namespace TELLAVEL.GoodSql.Controls
 			var uc = tc.SelectedTab.Controls[0] as CompareSchemaObjectsUC;
 			if (uc.SelectedObject != null)
 			{
-				if (string.IsNullOrEmpty(Settings.Settings.TextCompareFilePath))
+				if (string.IsNullOrEmpty(SettingsProvider<Settings>.Settings.TextCompareFilePath))
 				{
 					MessageBox.Show(@"Comparer not configured.");
 				}
@@ -421,8 +421,8 @@ namespace TELLAVEL.GoodSql.Controls
 					{ "leftTitle", _state.Edited.Compare.Left.ToString() },
 					{ "rightTitle", _state.Edited.Compare.Right.ToString() },
 				};
-					var textCompareArguments = Settings.Settings.TextCompareArguments.Select(a => a.Format(formatArguments)).ToArray();
-					Async.Call(() => { try { ShellHelper.Run(Settings.Settings.TextCompareFilePath, textCompareArguments); } catch { } });
+					var textCompareArguments = SettingsProvider<Settings>.Settings.TextCompareArguments.Select(a => a.Format(formatArguments)).ToArray();
+					Async.Call(() => { try { ShellHelper.Run(SettingsProvider<Settings>.Settings.TextCompareFilePath, textCompareArguments); } catch { } });
 				}
 			}
 		}

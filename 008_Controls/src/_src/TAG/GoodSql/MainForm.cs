@@ -10,39 +10,26 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using TELLAVEL.Databases.Core;
 using TELLAVEL.Databases.Interfaces;
 using TELLAVEL.Databases.Objects;
-using TELLAVEL.Databases.Objects.Extensions;
 using TELLAVEL.GoodSql.Controls;
-using TELLAVEL.GoodSql.Controls.Sql;
 using TELLAVEL.GoodSql.Enums;
 using TELLAVEL.GoodSql.Objects;
-using TELLAVEL.GoodSql.Win.Forms.Sql.Objects;
 using MisaZo;
-using MisaZo.Data;
 using MisaZo.Delegates;
 using MisaZo.Events;
-using MisaZo.Extensions;
 using MisaZo.Helpers;
 using MisaZo.Objects;
 using MisaZo.Types;
-using MisaZo.Win.Dialogs;
 using MisaZo.Win.Forms;
 using MisaZo.Win.Forms.Controls;
-using MisaZo.Win.Forms.Data;
-using MisaZo.Win.Forms.Data.Enums;
-using MisaZo.Win.Forms.Data.SqlParser.ScriptParsing;
 using MisaZo.Win.Forms.Enums;
 using MisaZo.Win.Forms.Events;
-using MisaZo.Win.Forms.Extensions;
 using MisaZo.Win.Forms.Forms;
 using MisaZo.Win.Forms.Settings;
 using MisaZo.Win.Forms.Types;
 using MisaZo.Win.Settings;
 using TELLAVEL.GoodSql.Data;
-using TELLAVEL.GoodSql.Data.Engine;
-using TELLAVEL.GoodSql.Objects.Extensions;
 
 #endregion
 
@@ -53,11 +40,12 @@ namespace TELLAVEL.GoodSql
     #region Private methods
 
     void miProgObjectScriptDropCreate_Click<T>(ScriptTo scriptTo)
-      where T : ProgObjectBase
+      where T : ProgObjectBase, new()
     {
       PerformForContextMenuNode(node =>
       {
-        ShowScriptDropCreate(DB.SqlObjectManager.GetNodeObject<T>(node), scriptTo);
+        var progObject = GetNodeProgObject<T>(node);
+        DoOutputScriptTo(GetNodeDatabaseEditor(node).GetProgObjectDropScript(progObject) + Environment.NewLine + "GO" + Environment.NewLine + progObject.Text, scriptTo, node);
       });
     }
 
@@ -67,13 +55,7 @@ namespace TELLAVEL.GoodSql
     {
       PerformForContextMenuNode(node =>
       {
-        Database node_db = DB.Database(node);
-        using(var form = node_db.CreateTableForm<Table>())
-        {
-          form.SqlConnection = node_db.Connection;
-          form.New(node_db);
-          form.Scripter.SetFunction(node, this);
-        }
+        AddTab<TableDesignerUC>().Edit(GetNodeConnection(node), GetNodeDatabase(node), null);
       });
     }
 
@@ -81,30 +63,14 @@ namespace TELLAVEL.GoodSql
     {
       PerformForContextMenuNode(node =>
       {
-        Table table = Tables_GetNodeTable(node);
-
-        Database node_db = DB.Database(node);
-        var tables_folder = DB.TablesFolder(node);
-        Table tbl = DB.Tables_GetExisting(tables_folder, table);
-        using(var form = node_db.CreateTableForm<Table>())
-        {
-          form.SqlConnection = node_db.Connection;
-          form.Edit(node_db, tbl);
-          form.Scripter.SetFunction(node, this);
-        }
+        AddTab<TableDesignerUC>().Edit(GetNodeConnection(node), GetNodeDatabase(node), GetNodeObject<Table>(node));
       });
 
     }
 
     private void miTableProperties_Click(object sender, EventArgs e)
     {
-      PerformForContextMenuNode(node =>
-      {
-        if(GetStandardCommandInfo(node, ActionType.Properties) is BaseInfo baseInfo && baseInfo is IShowFormNodeCommandInfo showFormInfo)
-        {
-          showFormInfo.ShowForm?.Invoke(node);
-        }
-      });
+      miTableEdit_Click(sender, e);
     }
 
     private async void miTableRename_Click(object sender, EventArgs e)
@@ -121,7 +87,7 @@ namespace TELLAVEL.GoodSql
     {
       PerformForContextMenuNode(node =>
       {
-        ShowScriptCreate(DB.Database_GetNodeObject<Table>(node), scriptTo, true);
+        DoOutputScriptTo(GetNodeDatabaseEditor(node).GetTableCreateScript(GetNodeTable(node), UserSettings.TableCreateOptions), scriptTo, node);
       });
     }
 
@@ -129,7 +95,7 @@ namespace TELLAVEL.GoodSql
     {
       PerformForContextMenuNode(node =>
       {
-        ShowScriptDrop(DB.Database_GetNodeObject<Table>(node), scriptTo);
+        DoOutputScriptTo(GetNodeDatabaseEditor(node).GetTableDropScript(GetNodeTable(node)), scriptTo, node);
       });
     }
 
@@ -137,7 +103,9 @@ namespace TELLAVEL.GoodSql
     {
       PerformForContextMenuNode(node =>
       {
-        ShowScriptDropCreate(DB.Database_GetNodeObject<Table>(node), scriptTo);
+        var table = GetNodeTable(node);
+        var editor = GetNodeDatabaseEditor(node);
+        DoOutputScriptTo(editor.GetTableDropScript(table) + Environment.NewLine + "GO" + Environment.NewLine + editor.GetTableCreateScript(table, UserSettings.TableCreateOptions), scriptTo, node);
       });
     }
 
@@ -145,7 +113,10 @@ namespace TELLAVEL.GoodSql
     {
       PerformForContextMenuNode(node =>
       {
-        ShowScriptInsert(DB.Database_GetNodeObject<Table>(node), scriptTo);
+        var table = GetNodeTable(node);
+        var editor = GetNodeDatabaseEditor(node);
+        var columns = table.Columns.Where(c => c.Formula == null && (table.Identity == null || table.Identity.Column.Name != c.Name)).ToList();
+        DoOutputScriptTo($"INSERT INTO {editor.GetSchemaQualifiedName(table)}{Environment.NewLine}           ({string.Join(", ", columns.Select(c => c.Name))}){Environment.NewLine}     VALUES{Environment.NewLine}           ({string.Join(", ", columns.Select(c => $"<{c.Name}, {editor.GetTypeString(c.TypeWithLength)},>"))});", scriptTo, node);
       });
     }
 
@@ -501,28 +472,23 @@ namespace TELLAVEL.GoodSql
         return;
       }
 
+      _contextMenuNode = node;
       switch(((NodeTag)node.Tag).Type)
       {
-        case NodeType.Function:
-          miFunctionEdit_Click(this, EventArgs.Empty);
+        case NodeType.FunctionScalar:
+          miFunctionScalarModify_Click(this, EventArgs.Empty);
           break;
-        case NodeType.Procedure:
-          miProcedureExecute_Click(this, EventArgs.Empty);
+        case NodeType.FunctionTable:
+          miFunctionTableModify_Click(this, EventArgs.Empty);
+          break;
+        case NodeType.StoredProc:
+          miStoredProcExecute_Click(this, EventArgs.Empty);
           break;
         case NodeType.Trigger:
-          miTriggerEdit_Click(this, EventArgs.Empty);
+          miTriggerModify_Click(this, EventArgs.Empty);
           break;
         case NodeType.Table:
           miTableEdit_Click(this, EventArgs.Empty);
-          break;
-        case NodeType.Column:
-          miColumnEdit_Click(this, EventArgs.Empty);
-          break;
-        case NodeType.Index:
-          miIndexEdit_Click(this, EventArgs.Empty);
-          break;
-        case NodeType.Constraint:
-          miConstraintEdit_Click(this, EventArgs.Empty);
           break;
         default:
           break;
@@ -781,7 +747,7 @@ namespace TELLAVEL.GoodSql
 
       // Recursion, while loading and expanding.
       // Causes calls to PopulateNode, depending on the object's NeedsPopulation flag
-      if(child.GetTag().IfNotNullStruct(a => a.NeedsPopulation) == true && child.Nodes.Count == 0)
+      if(child.GetTag().IfNotNull(a => a.NeedsPopulation) == true && child.Nodes.Count == 0)
       {
         try
         {

@@ -28,6 +28,14 @@ namespace MisaZo.Win.Forms.Forms
 
 		private System.ComponentModel.IContainer components;
 
+		/// <summary> The name under which NestedEvent asks for the properties that an item's editor leaves out (<see cref="ExcludedPropertiesEventArgs"/>). </summary>
+		public const string ExcludedPropertiesNeeded = nameof(ExcludedPropertiesNeeded);
+
+		/// <summary> Raised before an item, or a property of it, is edited (RaiseEventUpTree calls OnEditProperty): a handler may edit it itself. </summary>
+		public event EventHandler<EditPropertyEventArgs> EditProperty;
+
+		protected virtual void OnEditProperty(EditPropertyEventArgs e) => EditProperty?.Invoke(this, e);
+
 		protected CollectionFormBase()
 		{
 			this.InitializeComponent();

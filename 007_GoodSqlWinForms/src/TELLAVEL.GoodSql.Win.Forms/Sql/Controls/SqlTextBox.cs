@@ -1,0 +1,111 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using MisaZo.Types;
+using TELLAVEL.Databases.Objects;
+using TELLAVEL.GoodSql.Win.Forms.Controls;
+
+namespace TELLAVEL.GoodSql.Win.Forms.Sql.Controls
+{
+	/// <summary>
+	/// The T-SQL editor: keywords not case-sensitive, -- line comments, and auto-completion of the objects the editor reads:
+	/// tables, views, synonyms and table functions after FROM, JOIN, INTO, UPDATE; procedures after EXEC;
+	/// elsewhere keywords, scalar and aggregate functions, and after "alias." the columns of the table the alias names.
+	/// </summary>
+	public class SqlTextBox : DBTextBoxBase
+	{
+		private static readonly string[] _keywords =
+		{
+			"ADD", "ALL", "ALTER", "AND", "ANY", "AS", "ASC", "BEGIN", "BETWEEN", "BREAK", "BY", "CASCADE", "CASE", "CAST", "CATCH", "CHECK",
+			"CLOSE", "COLUMN", "COMMIT", "CONSTRAINT", "CONTINUE", "CONVERT", "CREATE", "CROSS", "CURSOR", "DATABASE", "DEALLOCATE",
+			"DECLARE", "DEFAULT", "DELETE", "DESC", "DISTINCT", "DROP", "ELSE", "END", "EXCEPT", "EXEC", "EXECUTE", "EXISTS", "FETCH",
+			"FOREIGN", "FROM", "FULL", "FUNCTION", "GO", "GROUP", "HAVING", "IDENTITY", "IF", "IN", "INDEX", "INNER", "INSERT", "INTERSECT",
+			"INTO", "IS", "JOIN", "KEY", "LEFT", "LIKE", "NOCOUNT", "NOLOCK", "NOT", "NULL", "OFF", "ON", "OPEN", "OR", "ORDER", "OUTER",
+			"OUTPUT", "OVER", "PARTITION", "PRIMARY", "PRINT", "PROCEDURE", "RAISERROR", "REFERENCES", "RETURN", "RETURNS", "RIGHT",
+			"ROLLBACK", "SCHEMA", "SELECT", "SET", "TABLE", "THEN", "THROW", "TOP", "TRAN", "TRANSACTION", "TRIGGER", "TRUNCATE", "TRY",
+			"UNION", "UNIQUE", "UPDATE", "USE", "VALUES", "VIEW", "WHEN", "WHERE", "WHILE", "WITH",
+		};
+
+		private static readonly HashSet<string> _tableKeywords = new HashSet<string> { "FROM", "JOIN", "INTO", "UPDATE", "TABLE", "APPLY" };
+
+		private static readonly HashSet<string> _procedureKeywords = new HashSet<string> { "EXEC", "EXECUTE" };
+
+		/// <summary> The last word before a dotted name that ends at the match's start (searched right to left). </summary>
+		private static readonly Regex _keywordBeforeRegex = new Regex(@"\b(?<Keyword>[A-Za-z]+)\s+(?:[\w@#$\[\]]+\s*\.\s*)*\G", RegexOptions.RightToLeft);
+
+		public SqlTextBox()
+		{
+			GlobalKeywords.AddRange(new[] { "GETDATE", "ISNULL", "COALESCE", "COUNT", "SUM", "MIN", "MAX", "AVG", "LEN", "SUBSTRING", "DATEADD", "DATEDIFF" });
+		}
+
+		protected override Regex PrecedingIdentifierRegex { get; } = new Regex(@"(?:\[(?<Identifier>[^\]]+)\]|(?<Identifier>[\w@#$]+))\s*\.\s*", RegexOptions.RightToLeft);
+
+		protected override Regex TextTokenRegex { get; } = new Regex(@"'(?:[^']|'')*'|--[^\n]*|/\*.*?\*/", RegexOptions.Singleline);
+
+		protected override Regex SymbolTokenRegex { get; } = new Regex(@"[(),;.=<>!+\-*/%&|^~]");
+
+		protected override IEnumerable<string> Keywords => _keywords;
+
+		protected override bool CaseSensitive => false;
+
+		protected override bool IsForceAutoCompleteKey(Keys keyCode, Keys modifiers) => keyCode == Keys.OemPeriod && modifiers == Keys.None;
+
+		protected override bool TryForceAutoCompleteSelf(Range<int> position) => false;
+
+		/// <summary> A dot typed after a name offers what that name holds. </summary>
+		protected override bool NeedForceAutoComplete(Range<int> position)
+			=> position.End > 0 && position.End <= Text.Length && IsIdentifierChar(Text[position.End - 1]);
+
+		protected override bool IsAutoCompleteKey_SpecialChars(char keyChar) => keyChar == '@' || keyChar == '#' || keyChar == '_' || keyChar == '[';
+
+		protected override AutoCompleteResult CheckAutoComplete(string text, Keys keyCode, Keys modifiers, char keyChar, Range<int> range)
+		{
+			var start = System.Math.Min(range.End, text.Length);
+			while (start > 0 && IsIdentifierChar(text[start - 1]))
+				start--;
+			var word = new Range<int>(start);
+			var keyword = _keywordBeforeRegex.Match(text, start).Groups["Keyword"].Value.ToUpperInvariant();
+			if (_tableKeywords.Contains(keyword))
+				return CheckAutoComplete_DBObjects(text, word, null, (database, schema, _) =>
+					AutoCompleteGetTables(database).Cast<SecureObjectBase>().Concat(AutoCompleteGetViews(database)).Concat(AutoCompleteGetSynonyms(database)).Concat(AutoCompleteGetFunctionsTable(database)));
+			if (_procedureKeywords.Contains(keyword))
+				return CheckAutoComplete_DBObjects(text, word, null, (database, schema, _) => AutoCompleteGetStoredProcs(database));
+			return CheckAutoComplete_DBObjects(text, word, Keywords,
+				(database, schema, _) => AutoCompleteGetFunctionsScalar(database).Cast<SecureObjectBase>().Concat(AutoCompleteGetFunctionsAggregate(database)),
+				getOtherObjectsAfterPrefix: prefix => GetAliasColumns(text, prefix.Last()));
+		}
+
+		/// <summary> The columns of the table that the alias (or table name) stands for in the text: "FROM [schema.]table [AS] alias". </summary>
+		private IEnumerable<ObjectBase> GetAliasColumns(string text, string alias)
+		{
+			var match = Regex.Match(text, @"(?:(?:\[(?<Schema>[^\]]+)\]|(?<Schema>\w+))\s*\.\s*)?(?:\[(?<Table>[^\]]+)\]|(?<Table>\w+))(?:\s+(?:AS\s+)?" + Regex.Escape(alias) + @")?\b",
+				RegexOptions.IgnoreCase);
+			for (; match.Success; match = match.NextMatch())
+			{
+				var name = match.Groups["Table"].Value;
+				if (!text.Substring(match.Index, match.Length).TrimEnd().EndsWith(alias, System.StringComparison.OrdinalIgnoreCase) || _keywords.Contains(name.ToUpperInvariant()))
+					continue;
+				var schema = match.Groups["Schema"].Success ? new Schema(match.Groups["Schema"].Value, Database) : null;
+				var table = AutoCompleteGetTable(new Table(name, schema));
+				if (table != null)
+					return table.Columns;
+			}
+			return Enumerable.Empty<ObjectBase>();
+		}
+
+		protected override bool ProcessCommand_Comment()
+		{
+			InsertBeforeEachLine("--", this.GetSelectionDirected());
+			return true;
+		}
+
+		protected override bool ProcessCommand_Uncomment()
+		{
+			RemoveBeforeEachLine("--", this.GetSelectionDirected());
+			return true;
+		}
+
+		private static bool IsIdentifierChar(char c) => char.IsLetterOrDigit(c) || c == '_' || c == '@' || c == '#' || c == '$';
+	}
+}
