@@ -113,7 +113,7 @@ namespace TELLAVEL.GoodSql
             if (_nameFollowsServer)
             {
                 this.tbName.TextChanged -= new System.EventHandler(this.txtName_TextChanged);
-                this.tbName.Text = this.uc.Value.Server;
+                this.tbName.Text = this.uc.ServerComboBox.Text;
                 this.tbName.TextChanged += new System.EventHandler(this.txtName_TextChanged);
             }
         }

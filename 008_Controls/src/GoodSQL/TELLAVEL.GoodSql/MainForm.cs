@@ -160,7 +160,7 @@ namespace TELLAVEL.GoodSql
                 {
                     Connection connection = (Connection)item;
 
-                    TreeNode connectionNode = CreateNode(connection, false);
+                    TreeNode connectionNode = CreateNode(connection, true);
                     //collapse node
                     connectionNode.Collapse();
 
@@ -382,6 +382,59 @@ namespace TELLAVEL.GoodSql
 
             return Task.FromResult(nodes.AsEnumerable());
         }
+        /// <summary> Reads the objects under a folder node through its server's database editor, off the window's thread. </summary>
+        private static Task<T> PopulateNode_Read<T>(TreeNode node, Func<IDatabaseEditor, ConnectionString, Database, T> read)
+        {
+            var connection = GetNodeConnection(node);
+            var database = GetNodeDatabase(node);
+            return Task.Run(() => read(GetDatabaseEditor(connection.Type), connection.String, database));
+        }
+
+        private async Task<IEnumerable<TreeNode>> PopulateNode_Databases(TreeNode node)
+            => PopulateNode_ObjectsWithSystemFolder((await PopulateNode_Read(node, (e, cs, db) => e.GetDatabases(cs))).Select(CreateDatabaseTuple));
+
+        private async Task<IEnumerable<TreeNode>> PopulateNode_Tables(TreeNode node)
+            => PopulateNode_ObjectsWithSystemFolder((await PopulateNode_Read(node, (e, cs, db) => e.GetTables(cs, db))).Select(t => Tuple.Create<ObjectBase<int>, TreeNode>(t, CreateTableNode(t))));
+
+        private async Task<IEnumerable<TreeNode>> PopulateNode_Views(TreeNode node)
+            => PopulateNode_ObjectsWithSystemFolder((await PopulateNode_Read(node, (e, cs, db) => e.GetViews(cs, db, false))).Select(v => Tuple.Create<ObjectBase<int>, TreeNode>(v, CreateViewNode(v))));
+
+        private async Task<IEnumerable<TreeNode>> PopulateNode_Synonyms(TreeNode node)
+            => (await PopulateNode_Read(node, (e, cs, db) => e.GetSynonyms(cs, db))).Select(CreateSynonymNode).ToList();
+
+        private async Task<IEnumerable<TreeNode>> PopulateNode_StoredProcs(TreeNode node)
+            => PopulateNode_ObjectsWithSystemFolder((await PopulateNode_Read(node, (e, cs, db) => e.GetStoredProcs(cs, db, false))).Select(CreateStoredProcTuple));
+
+        private async Task<IEnumerable<TreeNode>> PopulateNode_FunctionsScalar(TreeNode node)
+            => PopulateNode_ObjectsWithSystemFolder((await PopulateNode_Read(node, (e, cs, db) => e.GetFunctionsScalar(cs, db, false))).Select(CreateScalarFunctionTuple));
+
+        private async Task<IEnumerable<TreeNode>> PopulateNode_FunctionsTable(TreeNode node)
+            => PopulateNode_ObjectsWithSystemFolder((await PopulateNode_Read(node, (e, cs, db) => e.GetFunctionsTable(cs, db, false))).Select(CreateFunctionTuple));
+
+        private async Task<IEnumerable<TreeNode>> PopulateNode_TableTriggers(TreeNode node)
+            => PopulateNode_ObjectsWithSystemFolder((await PopulateNode_Read(node, (e, cs, db) => e.GetTriggers(cs, db, null, false))).Select(CreateTriggerTuple));
+
+        private async Task<IEnumerable<TreeNode>> PopulateNode_Triggers(TreeNode node)
+            => PopulateNode_ObjectsWithSystemFolder((await PopulateNode_Read(node, (e, cs, db) => e.GetTriggers(cs, db, GetNodeObject<Table>(node.Parent), false))).Select(CreateTriggerItemTuple));
+
+        private async Task<IEnumerable<TreeNode>> PopulateNode_Schemas(TreeNode node)
+            => (await PopulateNode_Read(node, (e, cs, db) => e.GetSchemas(cs, db))).Select(CreateSchemaNode).ToList();
+
+        private async Task<IEnumerable<TreeNode>> PopulateNode_Users(TreeNode node)
+            => (await PopulateNode_Read(node, (e, cs, db) => e.GetUsers(cs))).Select(CreateUserNode).ToList();
+
+        private async Task<IEnumerable<TreeNode>> PopulateNode_Roles(TreeNode node)
+            => (await PopulateNode_Read(node, (e, cs, db) => e.GetServerRoles(cs))).Select(CreateRoleNode).ToList();
+
+        private async Task<IEnumerable<TreeNode>> PopulateNode_LinkedServers(TreeNode node)
+            => (await PopulateNode_Read(node, (e, cs, db) => e.GetLinkedServers(cs))).Select(CreateLinkedServerNode).ToList();
+
+        private async Task<IEnumerable<TreeNode>> PopulateNode_Types(TreeNode node)
+            => (await PopulateNode_Read(node, (e, cs, db) => e.GetUserTypes(cs, db))).Select(CreateNode).ToList();
+
+        private async Task<IEnumerable<TreeNode>> PopulateNode_Jobs(TreeNode node)
+            => PopulateNode_ObjectsWithSystemFolder((await PopulateNode_Read(node, (e, cs, db) => e.GetJobs().GetJobs(cs))).Select(CreateJobTuple));
+
         #endregion private Task<IEnumerable<TreeNode>> PopulateNode_*
 
         protected override void Dispose(bool disposing) {

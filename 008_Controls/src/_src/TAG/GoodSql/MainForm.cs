@@ -576,7 +576,7 @@ namespace TELLAVEL.GoodSql
     {
       if(expandable)
       {
-        return CreateExpandedNode(GetNodeText(connection), NodeType.Connection, connection);
+        return CreateExpandableNode(GetNodeText(connection), NodeType.Connection, connection);
       }
       else
       {
@@ -690,10 +690,8 @@ namespace TELLAVEL.GoodSql
         {
           // For connections, we need to freshly retrieve the Database list whenever the connection node is expanded.
           node.Nodes.Clear();
-          node.GetTag().NeedsPopulation = false;
           node.GetTag().Population = null;
         }
-        else
         {
           if(tag.Population != null)
           {
