@@ -26,15 +26,6 @@ namespace Tests
 
 		private static void Click(Form form, string button) => FormTest.Field<Button>(form, button).PerformClick();
 
-		/// <summary> Lets the form's timers and BeginInvoke calls run until the condition holds. </summary>
-		private static void WaitFor(Func<bool> condition)
-		{
-			var watch = Stopwatch.StartNew();
-			while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(10))
-				Application.DoEvents();
-			Assert.True(condition());
-		}
-
 		[Fact]
 		public void Find_replace_form_finds_forward_and_back_replaces_one_and_all()
 		{
@@ -122,11 +113,11 @@ namespace Tests
 			FormTest.Field<PasswordUC>(uc, "ucPassword").Value = Environment.GetEnvironmentVariable("GOODSQL_SA_PASSWORD") ?? "GoodSql.Stand-in1";
 			uc.ValidateChildren();
 			server.DroppedDown = true;
-			WaitFor(() => server.Items.Contains("127.0.0.1"));
+			FormTest.WaitFor(() => server.Items.Contains("127.0.0.1"));
 			server.Text = "127.0.0.1";
-			WaitFor(() => instance.Items.Contains("STANDIN"));
+			FormTest.WaitFor(() => instance.Items.Contains("STANDIN"));
 			instance.Text = "STANDIN";
-			WaitFor(() => database.Items.Contains("master"));
+			FormTest.WaitFor(() => database.Items.Contains("master"));
 			database.Text = "master";
 			uc.ValidateChildren();
 

@@ -513,8 +513,8 @@ namespace TELLAVEL.GoodSql
                 items.Add(connection);
                 SettingsProvider.Save(SettingsStorageMode.Default);
                 TreeNode node = CreateNode(connection, true);
-                node.Expand();
                 nodes.Add(node);
+                node.Expand();
             }
         }
 

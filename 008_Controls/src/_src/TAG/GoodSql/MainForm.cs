@@ -686,7 +686,7 @@ namespace TELLAVEL.GoodSql
       NodeTag tag = node.GetTag();
       if(tag != null && tag.NeedsPopulation)
       {
-        if(tag.Type == NodeType.Connection && node.TreeView == tvConnections)
+        if(tag.Type == NodeType.Connection && node.TreeView == tvConnections && tag.Population == null)
         {
           // For connections, we need to freshly retrieve the Database list whenever the connection node is expanded.
           node.Nodes.Clear();
@@ -750,12 +750,12 @@ namespace TELLAVEL.GoodSql
         try
         {
           await EnsurePopulated(child);
+          child.Expand();
         }
         catch(Exception ex)
         {
           ExceptionForm.One.ShowDialog(ex, "Error adding node");
         }
-        child.Expand();
       }
     }
 
