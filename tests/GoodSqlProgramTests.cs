@@ -10,19 +10,25 @@ using MisaZo.Types;
 using MisaZo.Win.Forms.Controls;
 using MisaZo.Win.Forms.Forms;
 using MisaZo.Win.Settings;
+using TELLAVEL.Databases.Objects;
 using TELLAVEL.GoodSql;
+using TELLAVEL.GoodSql.Controls;
+using TELLAVEL.GoodSql.Enums;
+using TELLAVEL.GoodSql.Objects;
 using Xunit;
 
 namespace Tests
 {
 	/// <summary> GoodSql's main window as the program opens it, against the SQL Server stand-in: connections, folders, options, restart. </summary>
-	public class GoodSqlProgramTests : IDisposable
+	public class GoodSqlProgramTests : IDisposable, IClassFixture<StandInDatabase>
 	{
 		private static readonly string Password = Environment.GetEnvironmentVariable("GOODSQL_SA_PASSWORD") ?? "GoodSql.Stand-in1";
+		private readonly StandInDatabase _db;
 		private MainForm _form;
 
-		public GoodSqlProgramTests()
+		public GoodSqlProgramTests(StandInDatabase db)
 		{
+			_db = db;
 			SqlServerHelper.BrowserAddresses = new[] { "127.0.0.1" };
 			SettingsProvider.Load(SettingsStorageMode.AppDataFolder);
 			File.Delete(SettingsProvider.GetFilePath(typeof(Settings)));
@@ -244,6 +250,113 @@ namespace Tests
 
 			FormTest.WaitFor(() => errors.Count != 0);
 			Assert.All(errors, error => Assert.Contains("Login failed for user 'sa'", error));
+		}
+
+		/// <summary> The stand-in connection in the tree, expanded to the fixture's database, with shop.Customers and shop.Orders (a foreign key), a view, a procedure with a parameter, a scalar and a table function, a trigger and a synonym. </summary>
+		private TreeNode OpenDatabase()
+		{
+			if (!_db.Editor.GetSchemas(_db.Server, _db.Database).Any(s => s.Name == "shop"))
+			{
+				var (customers, orders) = GoodSqlScriptTests.Tables("shop", "", computed: false);
+				_db.Run(_db.Editor.GetSchemaCreateScript(customers.Schema));
+				_db.Run(_db.Editor.GetTableCreateScript(customers, new TableCreateOptions()));
+				_db.Run(_db.Editor.GetTableCreateScript(orders, new TableCreateOptions()));
+				_db.Run("CREATE VIEW shop.BigOrders AS SELECT Id, Price FROM shop.Orders WHERE Price > 100");
+				_db.Run("CREATE PROCEDURE shop.GetOrders @CustomerId INT AS SELECT * FROM shop.Orders WHERE CustomerId = @CustomerId");
+				_db.Run("CREATE FUNCTION shop.Twice (@x INT) RETURNS INT AS BEGIN RETURN @x * 2 END");
+				_db.Run("CREATE FUNCTION shop.OrdersOf (@c INT) RETURNS TABLE AS RETURN SELECT Id FROM shop.Orders WHERE CustomerId = @c");
+				_db.Run("CREATE TRIGGER shop.OrdersChanged ON shop.Orders AFTER INSERT AS SET NOCOUNT ON");
+				_db.Run("CREATE SYNONYM shop.Clients FOR shop.Customers");
+			}
+			SettingsProvider<Settings>.Settings.Items.Add(new Connection { Name = "stand-in", String = new ConnectionString(_db.Server) { Database = null } });
+			Start();
+			return Expand(Expand(Expand(Tree.Nodes[0], "Databases"), _db.Database.Name), null);
+		}
+
+		/// <summary> Expands the child (the node itself when no text is given) and waits for its objects. </summary>
+		private TreeNode Expand(TreeNode parent, string text)
+		{
+			var node = text == null ? parent : parent.Nodes.Cast<TreeNode>().First(n => n.Text == text);
+			node.Expand();
+			FormTest.WaitFor(() => !node.GetTag().NeedsPopulation && node.GetTag().Population == null);
+			return node;
+		}
+
+		private static string[] Texts(TreeNode node) => node.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+
+		[Fact]
+		public void Tables_folder_lists_the_tables_and_databases_keep_system_ones_in_a_system_folder()
+		{
+			var database = OpenDatabase();
+			var databases = database.Parent;
+
+			Assert.Contains("master", Texts(databases.Nodes.Cast<TreeNode>().Single(n => n.Text == "System")));
+			Assert.DoesNotContain("master", Texts(databases));
+			Assert.Equal(new[] { "Customers", "Orders" }, Texts(Expand(database, "Tables")).OrderBy(n => n));
+
+			// the Objects tab follows the selection; search, Up, Back and Forward
+			var tables = database.Nodes.Cast<TreeNode>().Single(n => n.Text == "Tables");
+			Tree.SelectedNode = tables;
+			FormTest.WaitFor(() => FormTest.Field<ListView>(_form, "lv").Items.Count == 2);
+			FormTest.Field<ToolStripTextBox>(_form, "tbSearch").Text = "ord";
+			Assert.Equal(new[] { "Orders" }, FormTest.Field<ListView>(_form, "lv").Items.Cast<ListViewItem>().Select(i => i.Text));
+			Call("ProcessCommand_GoUp");
+			FormTest.WaitFor(() => FormTest.Field<ListView>(_form, "lv").Items.Cast<ListViewItem>().Any(i => i.Text == "Views"));
+			Call("ProcessCommand_GoBack");
+			FormTest.WaitFor(() => FormTest.Field<ListView>(_form, "lv").Items.Cast<ListViewItem>().Select(i => i.Text).SequenceEqual(new[] { "Orders" }));
+		}
+
+		[Fact]
+		public void Programmability_folders_list_views_procedures_functions_triggers_and_synonyms()
+		{
+			var database = OpenDatabase();
+			var programmability = Expand(database, "Programmability");
+
+			Assert.Equal(new[] { "BigOrders" }, Texts(Expand(database, "Views")));
+			Assert.Equal(new[] { "Clients" }, Texts(Expand(database, "Synonyms")));
+			Assert.Equal(new[] { "GetOrders" }, Texts(Expand(programmability, "Stored Procs")));
+			Assert.Equal(new[] { "Twice" }, Texts(Expand(programmability, "Scalar Functions")));
+			Assert.Equal(new[] { "OrdersOf" }, Texts(Expand(programmability, "Table Functions")));
+			Assert.Equal(new[] { "OrdersChanged" }, Texts(Expand(programmability, "Table Triggers")));
+		}
+
+		[Fact]
+		public void Script_to_writes_the_object_scripts_into_a_query_tab_or_on_the_clipboard()
+		{
+			var database = OpenDatabase();
+			var orders = Expand(database, "Tables").Nodes.Cast<TreeNode>().Single(n => n.Text == "Orders");
+			var view = Expand(database, "Views").Nodes[0];
+
+			ClickFor(orders, "miTableScript");
+			Call("miTableScriptCreate_Click", ScriptTo.QueryTab);
+			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+			Assert.Contains("CREATE TABLE shop.Orders", queryUC.QueryBox.Text);
+			ClickFor(view, "miViewScript");
+			Call("miViewScriptDrop_Click", ScriptTo.Clipboard);
+			Assert.Contains("DROP VIEW shop.BigOrders", Clipboard.GetText());
+			ClickFor(orders, "miTableScript");
+			Call("miTableScriptSelect_Click", ScriptTo.Clipboard);
+			_db.Run(Clipboard.GetText());
+		}
+
+		[Fact]
+		public void Rename_runs_the_rename_script_and_delete_the_drop_script_after_asking()
+		{
+			_db.Run("CREATE TABLE dbo.Scratch (Id INT NOT NULL)");
+			_db.Run("CREATE VIEW dbo.ScratchView AS SELECT Id FROM dbo.Scratch");
+			var database = OpenDatabase();
+			var table = Expand(database, "Tables").Nodes.Cast<TreeNode>().Single(n => n.Text == "Scratch");
+			FormTest.Raise(Tree, "OnAfterLabelEdit", new NodeLabelEditEventArgs(table, "Scratch2"));
+			Assert.Contains(_db.Editor.GetTables(_db.Server, _db.Database), t => t.Name == "Scratch2");
+
+			var view = Expand(database, "Views").Nodes.Cast<TreeNode>().Single(n => n.Text == "ScratchView");
+			Answer(DialogResult.Yes);
+			Tree.SelectedNode = view;
+			_form.Activate();
+			Tree.Focus();
+			ClickFor(view, "miViewDelete");
+			FormTest.WaitFor(() => view.TreeView == null);
+			Assert.DoesNotContain(_db.Editor.GetViews(_db.Server, _db.Database, false), v => v.Name == "ScratchView");
 		}
 	}
 }

@@ -1,6 +1,7 @@
 /* Stand-in for the user32 entry points that Mono does not provide and the programs reach
    (mapped to this library only for those entry points by MisaZo.Win.Forms.dll.config).
-   MapVirtualKey converts between Windows virtual-key codes and set 1 scan codes of a US keyboard. */
+   MapVirtualKey converts between Windows virtual-key codes and set 1 scan codes of a US keyboard;
+   SendMessage, GetKeyboardState and SetKeyboardState serve the code editor (RichTextBoxEx). */
 
 static const unsigned char vk_to_scan[256] = {
   [0x08] = 0x0E, [0x09] = 0x0F, [0x0D] = 0x1C, [0x10] = 0x2A, [0x11] = 0x1D, [0x12] = 0x38, [0x14] = 0x3A,
@@ -37,4 +38,30 @@ unsigned int MapVirtualKey(unsigned int code, unsigned int map_type)
   default:
     return 0;
   }
+}
+
+/* Mono's controls are drawn by Mono itself, with no native window behind them to take a message:
+   SendMessage reaches no window and answers 0. */
+long SendMessage(void *hwnd, unsigned int msg, long wparam, void *lparam)
+{
+  return 0;
+}
+
+/* The keyboard state the program sets is the one it reads back (no hardware state under Mono's X11 driver). */
+static unsigned char keyboard_state[256];
+
+int GetKeyboardState(unsigned char *state)
+{
+  int i;
+  for (i = 0; i < 256; i++)
+    state[i] = keyboard_state[i];
+  return 1;
+}
+
+int SetKeyboardState(const unsigned char *state)
+{
+  int i;
+  for (i = 0; i < 256; i++)
+    keyboard_state[i] = state[i];
+  return 1;
 }

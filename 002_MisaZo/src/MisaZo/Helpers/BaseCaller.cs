@@ -23,7 +23,8 @@ namespace MisaZo.Helpers
         {
             TDelegate del = (TDelegate)(object)Delegate.CreateDelegate(typeof(TDelegate), _dummy, _methodInfo);
 
-            del.GetType().BaseType.BaseType.GetField("_target", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(del, obj);
+            var delegateType = del.GetType().BaseType.BaseType;
+            (delegateType.GetField("_target", BindingFlags.Instance | BindingFlags.NonPublic) ?? delegateType.GetField("m_target", BindingFlags.Instance | BindingFlags.NonPublic)).SetValue(del, obj); // .NET Framework, Mono
             return del;
         }
 

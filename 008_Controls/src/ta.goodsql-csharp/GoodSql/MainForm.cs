@@ -460,6 +460,21 @@ namespace TELLAVEL.GoodSql
                 DoOutputScriptTo($"CREATE DATABASE [{GetNodeObject<Database>(node).Name.Replace("]", "]]")}];", scriptTo, node));
         }
 
+        private void miDatabaseScriptDrop_Click(ScriptTo scriptTo)
+        {
+            PerformForContextMenuNode(node =>
+                DoOutputScriptTo($"DROP DATABASE [{GetNodeObject<Database>(node).Name.Replace("]", "]]")}];", scriptTo, node));
+        }
+
+        private void miDatabaseScriptDropCreate_Click(ScriptTo scriptTo)
+        {
+            PerformForContextMenuNode(node =>
+            {
+                var name = GetNodeObject<Database>(node).Name.Replace("]", "]]");
+                DoOutputScriptTo($"DROP DATABASE [{name}];{Environment.NewLine}GO{Environment.NewLine}CREATE DATABASE [{name}];", scriptTo, node);
+            });
+        }
+
         private void miSchemasNew_Click(object sender, EventArgs e)
         {
             PerformForContextMenuNode(node => AddTab<SchemaUC>().Edit(GetNodeConnection(node), GetNodeDatabase(node), null));
@@ -860,6 +875,12 @@ END");
         private void miFunctionScalarScriptDropCreate_Click(ScriptTo scriptTo)
         {
             this.miProgObjectScriptDropCreate_Click<Function>(scriptTo);
+        }
+
+        private void miFunctionScalarScriptSelect_Click(ScriptTo scriptTo)
+        {
+            PerformForContextMenuNode(node =>
+                DoOutputScriptTo($"SELECT {GetNodeDatabaseEditor(node).GetSchemaQualifiedName(GetNodeObject<Function>(node))}()", scriptTo, node));
         }
 
         private async void miFunctionTableExecute_Click(object sender, EventArgs e)

@@ -120,6 +120,32 @@ namespace TELLAVEL.GoodSql
       });
     }
 
+    private void miTableScriptSelect_Click(ScriptTo scriptTo)
+    {
+      PerformForContextMenuNode(node =>
+      {
+        var table = GetNodeTable(node);
+        DoOutputScriptTo($"SELECT {string.Join(", ", table.Columns.Select(c => c.Name))}{Environment.NewLine}  FROM {GetNodeDatabaseEditor(node).GetSchemaQualifiedName(table)};", scriptTo, node);
+      });
+    }
+
+    private void miTableScriptUpdate_Click(ScriptTo scriptTo)
+    {
+      PerformForContextMenuNode(node =>
+      {
+        var table = GetNodeTable(node);
+        var editor = GetNodeDatabaseEditor(node);
+        var columns = table.Columns.Where(c => c.Formula == null && (table.Identity == null || table.Identity.Column.Name != c.Name));
+        DoOutputScriptTo($"UPDATE {editor.GetSchemaQualifiedName(table)}{Environment.NewLine}   SET {string.Join("," + Environment.NewLine + "      ", columns.Select(c => $"{c.Name} = <{c.Name}, {editor.GetTypeString(c.TypeWithLength)},>"))}{Environment.NewLine} WHERE <Search Conditions,,>;", scriptTo, node);
+      });
+    }
+
+    private void miTableScriptDelete_Click(ScriptTo scriptTo)
+    {
+      PerformForContextMenuNode(node =>
+        DoOutputScriptTo($"DELETE FROM {GetNodeDatabaseEditor(node).GetSchemaQualifiedName(GetNodeTable(node))}{Environment.NewLine}      WHERE <Search Conditions,,>;", scriptTo, node));
+    }
+
     #endregion
 
     #region ListView events
