@@ -38,7 +38,10 @@ namespace Tests
 		public void Dispose()
 		{
 			if (_form != null && !_form.IsDisposed)
+			{
+				_form.Close(); // as the user does: the tabs close their connections
 				_form.Dispose();
+			}
 			File.Delete(SettingsProvider.GetFilePath(typeof(Settings)));
 		}
 
@@ -357,6 +360,21 @@ namespace Tests
 			ClickFor(view, "miViewDelete");
 			FormTest.WaitFor(() => view.TreeView == null);
 			Assert.DoesNotContain(_db.Editor.GetViews(_db.Server, _db.Database, false), v => v.Name == "ScratchView");
+		}
+
+		[Fact]
+		public void Modify_opens_the_procedure_as_an_alter_script_that_runs_from_the_query_tab()
+		{
+			var database = OpenDatabase();
+			var procedure = Expand(Expand(database, "Programmability"), "Stored Procs").Nodes[0];
+
+			ClickFor(procedure, "miStoredProcModify");
+			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+			Assert.StartsWith("ALTER PROCEDURE [shop].[GetOrders] @CustomerId INT AS SELECT *", queryUC.QueryBox.Text);
+			queryUC.QueryBox.Text = queryUC.QueryBox.Text.Replace("SELECT *", "SELECT Id");
+			queryUC.ProcessCommand(Command.Query.Execute);
+
+			FormTest.WaitFor(() => _db.Editor.GetStoredProcs(_db.Server, _db.Database, true).Single(p => p.Name == "GetOrders").Text.Contains("SELECT Id"));
 		}
 	}
 }

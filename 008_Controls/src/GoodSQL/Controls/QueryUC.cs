@@ -193,6 +193,7 @@ namespace TELLAVEL.GoodSql.Controls
 		{
 			base.Close();
 			_connectWorker.Remove(this);
+			_connection?.Close(); // the worker closes only the connections of the tabs it still serves
 			if (_executeWorker != null && _executeWorker.State != WorkerState.Finished)
 				_executeWorker.Stop();
 		}
@@ -200,8 +201,8 @@ namespace TELLAVEL.GoodSql.Controls
 		{
 			Async.Call(() =>
 			{
-				for (int i = 0; _state.ConnectionString == null && i < 30; i++) Thread.Sleep(100);
-				if (_state.ConnectionString != null)
+				for (int i = 0; _connectionString == null && i < 30; i++) Thread.Sleep(100);
+				if (_connectionString != null)
 				{
 					this.BeginInvoke(new Action(() =>
 					{

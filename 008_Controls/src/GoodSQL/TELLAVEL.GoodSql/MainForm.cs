@@ -441,6 +441,9 @@ namespace TELLAVEL.GoodSql
 			if (disposing && components != null) {
 				components.Dispose();
 			}
+			if (disposing) {
+				foreach (var tabPage in _unusedTabs.Values.SelectMany(tabs => tabs)) tabPage.Dispose(); // the closed tabs kept for reuse
+			}
 			base.Dispose(disposing);
 		}
 	}
