@@ -376,5 +376,24 @@ namespace Tests
 
 			FormTest.WaitFor(() => _db.Editor.GetStoredProcs(_db.Server, _db.Database, true).Single(p => p.Name == "GetOrders").Text.Contains("SELECT Id"));
 		}
+
+		[Fact]
+		public void Query_tab_runs_the_query_and_shows_its_rows_and_messages()
+		{
+			var database = OpenDatabase();
+			_db.Run("INSERT INTO shop.Customers (Name) VALUES (N'Ann'), (N'Bob')");
+			Tree.SelectedNode = database;
+			Call("ProcessCommand_NewQuery");
+			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+			queryUC.QueryBox.Text = "SELECT Name FROM shop.Customers ORDER BY Name; PRINT 'done'";
+
+			queryUC.ProcessCommand(Command.Query.Execute);
+
+			var results = FormTest.Field<TabControl>(queryUC, "tcResults");
+			FormTest.WaitFor(() => results.TabPages.Count == 1 && results.TabPages[0].Controls.Cast<Control>().SelectRecursive(c => c.Controls.Cast<Control>()).OfType<DataGridView>().Single().RowCount >= 2);
+			var grid = results.TabPages[0].Controls.Cast<Control>().SelectRecursive(c => c.Controls.Cast<Control>()).OfType<DataGridView>().Single();
+			Assert.Equal(new[] { "Ann", "Bob" }, Enumerable.Range(0, 2).Select(i => grid[0, i].FormattedValue));
+			FormTest.WaitFor(() => new string(FormTest.Field<TextArea>(queryUC, "rtbMessages").Value.ToArray()).Contains("done"));
+		}
 	}
 }

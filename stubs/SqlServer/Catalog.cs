@@ -6,7 +6,7 @@ namespace SqlServerStandIn;
 static class Catalog
 {
     /// <summary> Raised with each change to Catalog.sql, so that databases made with an older one get it again. </summary>
-    private const int Version = 3;
+    private const int Version = 4;
 
     private static readonly string Script = new StreamReader(typeof(Catalog).Assembly.GetManifestResourceStream("Catalog.sql")).ReadToEnd();
 

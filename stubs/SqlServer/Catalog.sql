@@ -192,7 +192,7 @@ FROM pg_index x JOIN sys.tables t ON t.object_id = x.indrelid::int CROSS JOIN LA
 CREATE VIEW sys.databases AS
 SELECT d.datname::text AS name, d.oid::int AS database_id, NULL::int AS source_database_id, pg_postmaster_start_time()::timestamp AS create_date,
     150 AS compatibility_level, 'SQL_Latin1_General_CP1_CI_AS' AS collation_name, 0 AS user_access, 0 AS is_read_only, 0 AS state, 'ONLINE' AS state_desc
-FROM pg_database d WHERE NOT d.datistemplate;
+FROM pg_database d WHERE NOT d.datistemplate AND d.datname <> 'postgres';
 
 CREATE VIEW sys.servers AS
 SELECT server_id, name, product, provider, data_source, NULL::text AS location, NULL::text AS provider_string, catalog, 1 AS is_linked,
