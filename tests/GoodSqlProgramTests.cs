@@ -310,17 +310,20 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Programmability_folders_list_views_procedures_functions_triggers_and_synonyms()
+		public void Folders_list_views_procedures_functions_triggers_synonyms_logins_and_roles()
 		{
 			var database = OpenDatabase();
 			var programmability = Expand(database, "Programmability");
 
-			Assert.Equal(new[] { "BigOrders" }, Texts(Expand(database, "Views")));
+			Assert.Contains("BigOrders", Texts(Expand(database, "Views")));
 			Assert.Equal(new[] { "Clients" }, Texts(Expand(database, "Synonyms")));
 			Assert.Equal(new[] { "GetOrders" }, Texts(Expand(programmability, "Stored Procs")));
 			Assert.Equal(new[] { "Twice" }, Texts(Expand(programmability, "Scalar Functions")));
 			Assert.Equal(new[] { "OrdersOf" }, Texts(Expand(programmability, "Table Functions")));
 			Assert.Equal(new[] { "OrdersChanged" }, Texts(Expand(programmability, "Table Triggers")));
+			var security = Expand(Tree.Nodes[0], "Security");
+			Assert.Contains("sa", Texts(Expand(security, "Users")));
+			Assert.Contains("sysadmin", Texts(Expand(security, "Roles")));
 		}
 
 		[Fact]
@@ -328,7 +331,7 @@ namespace Tests
 		{
 			var database = OpenDatabase();
 			var orders = Expand(database, "Tables").Nodes.Cast<TreeNode>().Single(n => n.Text == "Orders");
-			var view = Expand(database, "Views").Nodes[0];
+			var view = Expand(database, "Views").Nodes.Cast<TreeNode>().Single(n => n.Text == "BigOrders");
 
 			ClickFor(orders, "miTableScript");
 			Call("miTableScriptCreate_Click", ScriptTo.QueryTab);
@@ -343,16 +346,27 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Rename_runs_the_rename_script_and_delete_the_drop_script_after_asking()
+		public void Rename_runs_the_rename_script_of_tables_views_and_logins_and_delete_the_drop_script_after_asking()
 		{
 			_db.Run("CREATE TABLE dbo.Scratch (Id INT NOT NULL)");
 			_db.Run("CREATE VIEW dbo.ScratchView AS SELECT Id FROM dbo.Scratch");
+			_db.Run("CREATE VIEW dbo.OldView AS SELECT Id FROM dbo.Scratch");
 			var database = OpenDatabase();
 			var table = Expand(database, "Tables").Nodes.Cast<TreeNode>().Single(n => n.Text == "Scratch");
 			FormTest.Raise(Tree, "OnAfterLabelEdit", new NodeLabelEditEventArgs(table, "Scratch2"));
 			Assert.Contains(_db.Editor.GetTables(_db.Server, _db.Database), t => t.Name == "Scratch2");
 
-			var view = Expand(database, "Views").Nodes.Cast<TreeNode>().Single(n => n.Text == "ScratchView");
+			var views = Expand(database, "Views");
+			FormTest.Raise(Tree, "OnAfterLabelEdit", new NodeLabelEditEventArgs(views.Nodes.Cast<TreeNode>().Single(n => n.Text == "OldView"), "NewView"));
+			Assert.Contains(_db.Editor.GetViews(_db.Server, _db.Database, false), v => v.Name == "NewView");
+			var login = "login_" + _db.Database.Name;
+			_db.Run(_db.Editor.GetUserCreateScript(new User { Name = login, AuthType = DatabaseAuthType.DBLogin, Password = "pw1", DefaultDatabase = new Database("master") }, true));
+			var users = Expand(Expand(Tree.Nodes[0], "Security"), "Users");
+			FormTest.Raise(Tree, "OnAfterLabelEdit", new NodeLabelEditEventArgs(users.Nodes.Cast<TreeNode>().Single(n => n.Text == login), login + "_2"));
+			Assert.Contains(_db.Editor.GetUsers(_db.Server), u => u.Name == login + "_2");
+			_db.Run(_db.Editor.GetUserDropScript(new User { Name = login + "_2" }));
+
+			var view = views.Nodes.Cast<TreeNode>().Single(n => n.Text == "ScratchView");
 			Answer(DialogResult.Yes);
 			Tree.SelectedNode = view;
 			_form.Activate();
@@ -360,6 +374,8 @@ namespace Tests
 			ClickFor(view, "miViewDelete");
 			FormTest.WaitFor(() => view.TreeView == null);
 			Assert.DoesNotContain(_db.Editor.GetViews(_db.Server, _db.Database, false), v => v.Name == "ScratchView");
+			_db.Run("DROP VIEW dbo.NewView");
+			_db.Run("DROP TABLE dbo.Scratch2");
 		}
 
 		[Fact]
