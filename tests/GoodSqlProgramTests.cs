@@ -401,7 +401,7 @@ namespace Tests
 			Tree.SelectedNode = database;
 			Call("ProcessCommand_NewQuery");
 			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
-			queryUC.QueryBox.Text = "SELECT Name FROM shop.Customers ORDER BY Name; PRINT 'done'";
+			queryUC.QueryBox.Text = "SELECT NAME FROM SHOP.CUSTOMERS ORDER BY name; PRINT 'done'"; // names compare without case, as under SQL Server's default collation
 
 			queryUC.ProcessCommand(Command.Query.Execute);
 

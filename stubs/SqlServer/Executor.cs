@@ -22,6 +22,38 @@ partial class Executor(Session session) : ITranslationContext
 
     private Translator Translator => new(this);
 
+    private HashSet<string> _names;
+    private Dictionary<string, List<(string Stored, string Relation)>> _namesWithoutCase;
+
+    public string Identifier(string name)
+    {
+        if (_names == null)
+        {
+            (_names, _namesWithoutCase) = (new HashSet<string>(), new Dictionary<string, List<(string, string)>>(StringComparer.OrdinalIgnoreCase));
+            // the names of the database's own schemas and objects and of the sys views (a column with its table), not PostgreSQL's catalogs
+            using var command = new NpgsqlCommand(@"WITH n AS (SELECT oid, nspname FROM pg_namespace WHERE nspname NOT IN ('pg_catalog', 'information_schema', 'pg_toast'))
+                SELECT nspname::text, NULL FROM n UNION SELECT relname::text, NULL FROM pg_class JOIN n ON n.oid = relnamespace
+                UNION SELECT attname::text, relname::text FROM pg_attribute JOIN pg_class c ON c.oid = attrelid JOIN n ON n.oid = c.relnamespace WHERE attnum > 0 AND NOT attisdropped
+                UNION SELECT proname::text, NULL FROM pg_proc JOIN n ON n.oid = pronamespace", session.Connection);
+            using var reader = command.ExecuteReader();
+            while (reader.Read())
+            {
+                var stored = reader.GetString(0);
+                _names.Add(stored);
+                if (!_namesWithoutCase.TryGetValue(stored, out var variants))
+                    _namesWithoutCase[stored] = variants = new List<(string, string)>();
+                variants.Add((stored, reader.IsDBNull(1) ? null : reader.GetString(1)));
+            }
+        }
+        if (!_namesWithoutCase.TryGetValue(name, out var found))
+            return name;
+        // a column name that several tables spell differently: the spelling of a table the batch names
+        var named = found.Where(v => v.Relation != null && _text.IndexOf(v.Relation, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+        if (named.Count > 0)
+            return named.Any(v => v.Stored == name) ? name : named[0].Stored;
+        return _names.Contains(name) ? name : found[0].Stored;
+    }
+
     public object Variable(string name) =>
         _variables.TryGetValue(name, out var value) ? value : throw new SqlError(137, $"Must declare the scalar variable \"{name}\".", 15);
 
@@ -29,6 +61,7 @@ partial class Executor(Session session) : ITranslationContext
     public async Task ExecuteBatchAsync(string text, TokenWriter reply, CancellationToken cancel, Dictionary<string, object> parameters = null)
     {
         (_reply, _cancel, _text) = (reply, cancel, text);
+        _names = null;
         _variables.Clear();
         foreach (var parameter in parameters ?? new Dictionary<string, object>())
             _variables[parameter.Key] = parameter.Value;

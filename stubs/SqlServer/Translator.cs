@@ -9,6 +9,8 @@ interface ITranslationContext
 {
     string Database { get; }
     int Spid { get; }
+    /// <summary> The name as the database stores it: names compare without case, as under SQL Server's default collation. </summary>
+    string Identifier(string name);
     object Variable(string name);
     SqlError CaughtError { get; }
     long RowCount { get; }
@@ -416,7 +418,7 @@ class Translator(ITranslationContext context)
         }
         if (parts.Count == 2 && string.Equals(parts[0], "sys", StringComparison.OrdinalIgnoreCase))
             parts = parts.Select(p => p.ToLowerInvariant()).ToList();
-        var name = string.Join(".", parts.Select(p => p == "*" ? p : Quote(p)));
+        var name = string.Join(".", parts.Select(p => p == "*" || p == "" ? p : Quote(context.Identifier(p))));
         if (i < b && t[i].IsSymbol("("))
         {
             var close = Close(t, i);
