@@ -379,7 +379,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Modify_opens_the_procedure_as_an_alter_script_that_runs_from_the_query_tab()
+		public void Modify_opens_the_procedure_as_an_alter_script_that_runs_from_the_query_tab_and_execute_its_call()
 		{
 			var database = OpenDatabase();
 			var procedure = Expand(Expand(database, "Programmability"), "Stored Procs").Nodes[0];
@@ -391,6 +391,15 @@ namespace Tests
 			queryUC.ProcessCommand(Command.Query.Execute);
 
 			FormTest.WaitFor(() => _db.Editor.GetStoredProcs(_db.Server, _db.Database, true).Single(p => p.Name == "GetOrders").Text.Contains("SELECT Id"));
+
+			// Execute opens the call with its parameters
+			Tree.SelectedNode = procedure;
+			_form.Activate();
+			Tree.Focus();
+			Call("ProcessCommand_Execute");
+			var execute = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+			Assert.Equal("EXEC shop.GetOrders @CustomerId = <CustomerId, INT,>", execute.QueryBox.Text);
+			FormTest.WaitFor(() => FormTest.Field<System.Data.IDbConnection>(execute, "_connection")?.State == System.Data.ConnectionState.Open);
 		}
 
 		[Fact]

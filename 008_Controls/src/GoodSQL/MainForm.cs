@@ -763,18 +763,22 @@ namespace TELLAVEL.GoodSql
             }
         }
 
-        /// <summary> Opens a query tab that executes the selected procedure or function. </summary>
+        /// <summary> Opens a query tab that executes the selected procedure or function, with a placeholder for each parameter its header declares. </summary>
         private void ProcessCommand_Execute()
         {
             var node = GetCommandNode();
             if (node?.GetTag() is not NodeTag tag || !tag.Type.CanBeExecuted())
                 return;
             var name = GetDatabaseEditor(GetNodeConnection(node).Type).GetSchemaQualifiedName((SecureObjectBase)tag.Data);
+            var text = tag.Type == NodeType.StoredProc ? GetNodeProgObject<StoredProc>(node).Text : GetNodeProgObject<Function>(node).Text;
+            var header = System.Text.RegularExpressions.Regex.Split(text ?? "", @"\bAS\b|\bRETURNS\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase)[0];
+            var parameters = System.Text.RegularExpressions.Regex.Matches(header, @"@(\w+)\s+(\w+(?:\s*\([^)]*\))?)").Cast<System.Text.RegularExpressions.Match>()
+                .Select(m => (Name: m.Groups[1].Value, Value: $"<{m.Groups[1].Value}, {m.Groups[2].Value},>")).ToList();
             AddQueryTab(node).Edit(tag.Type switch
             {
-                NodeType.StoredProc => $"EXEC {name}",
-                NodeType.FunctionTable => $"SELECT * FROM {name}()",
-                _ => $"SELECT {name}()",
+                NodeType.StoredProc => $"EXEC {name} {string.Join(", ", parameters.Select(p => $"@{p.Name} = {p.Value}"))}",
+                NodeType.FunctionTable => $"SELECT * FROM {name}({string.Join(", ", parameters.Select(p => p.Value))})",
+                _ => $"SELECT {name}({string.Join(", ", parameters.Select(p => p.Value))})",
             });
         }
 

@@ -130,7 +130,7 @@ namespace TELLAVEL.GoodSql
             SaveTabsState();
             SettingsProvider<Settings>.Settings.SplitterDistance = sc.SplitterDistance;
 
-            foreach (var tabPage in AllTabs)
+            foreach (var tabPage in AllTabs.ToList()) // closing a tab removes it
             {
                 tabPage.GetUserControl().Close();
             }
