@@ -403,22 +403,27 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Query_tab_runs_the_query_and_shows_its_rows_and_messages()
+		public void Query_tab_runs_the_query_and_shows_each_result_set_and_the_messages_with_the_error_line()
 		{
 			var database = OpenDatabase();
-			_db.Run("INSERT INTO shop.Customers (Name) VALUES (N'Ann'), (N'Bob')");
+			_db.Run("DELETE FROM shop.Orders; DELETE FROM shop.Customers; INSERT INTO shop.Customers (Name) VALUES (N'Ann'), (N'Bob')");
 			Tree.SelectedNode = database;
 			Call("ProcessCommand_NewQuery");
 			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
-			queryUC.QueryBox.Text = "SELECT NAME FROM SHOP.CUSTOMERS ORDER BY name; PRINT 'done'"; // names compare without case, as under SQL Server's default collation
+			queryUC.QueryBox.Text = "SELECT NAME FROM SHOP.CUSTOMERS ORDER BY name; SELECT 42 AS Answer;\nPRINT 'done'\nSELECT 1/0"; // names compare without case, as under SQL Server's default collation
 
 			queryUC.ProcessCommand(Command.Query.Execute);
 
 			var results = FormTest.Field<TabControl>(queryUC, "tcResults");
-			FormTest.WaitFor(() => results.TabPages.Count == 1 && results.TabPages[0].Controls.Cast<Control>().SelectRecursive(c => c.Controls.Cast<Control>()).OfType<DataGridView>().Single().RowCount >= 2);
-			var grid = results.TabPages[0].Controls.Cast<Control>().SelectRecursive(c => c.Controls.Cast<Control>()).OfType<DataGridView>().Single();
-			Assert.Equal(new[] { "Ann", "Bob" }, Enumerable.Range(0, 2).Select(i => grid[0, i].FormattedValue));
-			FormTest.WaitFor(() => new string(FormTest.Field<TextArea>(queryUC, "rtbMessages").Value.ToArray()).Contains("done"));
+			DataGridView Grid(int i) => results.TabPages[i].Controls.Cast<Control>().SelectRecursive(c => c.Controls.Cast<Control>()).OfType<DataGridView>().Single();
+			string Messages() => new string(FormTest.Field<TextArea>(queryUC, "rtbMessages").Value.ToArray());
+			FormTest.WaitFor(() => Messages().Contains("Divide by zero"));
+			Assert.Equal(2, results.TabPages.Count);
+			Assert.Equal(new[] { "Ann", "Bob" }, Enumerable.Range(0, 2).Select(i => Grid(0)[0, i].FormattedValue));
+			Assert.Equal("42", Grid(1)[0, 0].FormattedValue);
+			Assert.Contains("done", Messages());
+			Assert.Contains("on line 3", Messages());
+			Assert.Single(Messages().Split(new[] { "done" }, StringSplitOptions.None).Skip(1));
 		}
 	}
 }

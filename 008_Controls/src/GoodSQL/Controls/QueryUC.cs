@@ -2010,7 +2010,7 @@ namespace TELLAVEL.GoodSql.Controls
 				if (e.Message.StartsWith("Changed database context"))
 					return;
 
-				if (e.Errors.Count != 1 || e.Errors[0].Message != e.Message)
+				if (!e.Errors.Cast<SqlError>().Any(x => e.Message.Contains(x.Message))) // the message of the errors below (Mono's repeats it)
 				{
 					lock (_sbInfoMessage)
 					{
