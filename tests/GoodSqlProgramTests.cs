@@ -425,5 +425,25 @@ namespace Tests
 			Assert.Contains("on line 3", Messages());
 			Assert.Single(Messages().Split(new[] { "done" }, StringSplitOptions.None).Skip(1));
 		}
+
+		[Fact]
+		public void Cancel_stops_a_running_query_within_seconds()
+		{
+			var database = OpenDatabase();
+			Tree.SelectedNode = database;
+			Call("ProcessCommand_NewQuery");
+			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+			queryUC.QueryBox.Text = "WAITFOR DELAY '00:01:00'";
+			queryUC.ProcessCommand(Command.Query.Execute);
+			var cancel = FormTest.Field<ToolStripButton>(queryUC, "btnCancel");
+			FormTest.WaitFor(() => FormTest.Field<object>(queryUC, "_executeWorker") != null);
+			System.Threading.Thread.Sleep(500);
+
+			var watch = Stopwatch.StartNew();
+			cancel.PerformClick();
+			FormTest.WaitFor(() => !FormTest.Field<bool>(queryUC, "_executing"));
+
+			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), watch.Elapsed.ToString());
+		}
 	}
 }
