@@ -445,5 +445,24 @@ namespace Tests
 
 			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), watch.Elapsed.ToString());
 		}
+
+		[Fact]
+		public void Open_query_tabs_come_back_with_their_text_and_connection_at_the_next_start()
+		{
+			var database = OpenDatabase();
+			Tree.SelectedNode = database;
+			Call("ProcessCommand_NewQuery");
+			((QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0]).QueryBox.Text = "SELECT 7";
+			_form.Close();
+			SettingsProvider.Load(SettingsStorageMode.AppDataFolder);
+
+			Start();
+
+			var tabs = FormTest.Field<TabControl>(_form, "tcTabs");
+			FormTest.WaitFor(() => tabs.TabPages.Count == 2);
+			var queryUC = (QueryUC)tabs.TabPages[1].Controls[0];
+			Assert.Equal("SELECT 7", queryUC.QueryBox.Text);
+			Assert.Equal(_db.Database.Name, queryUC.ContextDatabase.Name);
+		}
 	}
 }
