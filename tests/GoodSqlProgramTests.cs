@@ -444,6 +444,8 @@ namespace Tests
 			FormTest.WaitFor(() => !FormTest.Field<bool>(queryUC, "_executing"));
 
 			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), watch.Elapsed.ToString());
+			_form.Close();
+			System.Data.SqlClient.SqlConnection.ClearAllPools(); // the killed session's connection goes back to the pool
 		}
 
 		[Fact]
