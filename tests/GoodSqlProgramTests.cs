@@ -466,5 +466,30 @@ namespace Tests
 			Assert.Equal("SELECT 7", queryUC.QueryBox.Text);
 			Assert.Equal(_db.Database.Name, queryUC.ContextDatabase.Name);
 		}
+
+		[Fact]
+		public void Code_editor_indents_outdents_comments_and_uncomments_the_selected_lines_from_its_keyboard()
+		{
+			Start();
+			Call("ProcessCommand_NewQuery");
+			var box = ((QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0]).QueryBox;
+			void Key(Keys keys) => box.GetType().GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { new Message(), keys });
+			box.Text = "SELECT 1\nSELECT 2\nSELECT 3";
+			box.SelectAll();
+
+			Key(Keys.Tab);
+			Assert.Equal("\tSELECT 1\n\tSELECT 2\n\tSELECT 3", box.Text);
+			box.SelectAll();
+			Key(Keys.Tab | Keys.Shift);
+			Assert.Equal("SELECT 1\nSELECT 2\nSELECT 3", box.Text);
+			box.SelectAll();
+			Key(Keys.E | Keys.Control);
+			Key(Keys.C);
+			Assert.Equal("--SELECT 1\n--SELECT 2\n--SELECT 3", box.Text);
+			box.SelectAll();
+			Key(Keys.E | Keys.Control);
+			Key(Keys.U | Keys.Control);
+			Assert.Equal("SELECT 1\nSELECT 2\nSELECT 3", box.Text);
+		}
 	}
 }

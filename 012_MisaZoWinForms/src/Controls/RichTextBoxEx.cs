@@ -292,6 +292,13 @@ public class RichTextBoxEx : RichTextBox, ITextBoxEx
 
 	public Direction SelectionDirection => _selectionDirection;
 
+	/// <summary> The selection's length in characters of Text (Mono's TextBoxBase counts each line break in it twice). </summary>
+	public override int SelectionLength
+	{
+		get => SelectedText.Length;
+		set => base.SelectionLength = value;
+	}
+
 	public override string Text
 	{
 		get => base.Text;
