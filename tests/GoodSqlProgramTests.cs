@@ -491,5 +491,24 @@ namespace Tests
 			Key(Keys.U | Keys.Control);
 			Assert.Equal("SELECT 1\nSELECT 2\nSELECT 3", box.Text);
 		}
+
+		[Fact]
+		public void Autocomplete_lists_a_schemas_tables_and_an_alias_columns()
+		{
+			var database = OpenDatabase();
+			Tree.SelectedNode = database;
+			Call("ProcessCommand_NewQuery");
+			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+			FormTest.WaitFor(() => FormTest.Field<System.Data.IDbConnection>(queryUC, "_connection")?.State == System.Data.ConnectionState.Open);
+			string[] Choices(string text)
+			{
+				var check = typeof(CodeRichTextBoxBase).GetMethod("CheckAutoComplete", BindingFlags.Instance | BindingFlags.NonPublic);
+				var result = (CodeRichTextBoxBase.AutoCompleteResult)check.Invoke(queryUC.QueryBox, new object[] { text, Keys.None, Keys.None, '.', new Range<int>(text.Length) });
+				return result.Choices.Select(c => c.Text).ToArray();
+			}
+
+			Assert.Equal(new[] { "BigOrders", "Clients", "Customers", "Orders", "OrdersOf" }, Choices("SELECT * FROM shop.").Intersect(new[] { "BigOrders", "Clients", "Customers", "Orders", "OrdersOf", "Twice" }).OrderBy(c => c));
+			Assert.Contains("CustomerId", Choices("SELECT * FROM shop.Orders o WHERE o."));
+		}
 	}
 }

@@ -16,9 +16,9 @@ public class ObjectBase<TId> : NamedItem<TId> where TId : struct
 
     public override bool Equals(object obj) => Equals(obj as ObjectBase<TId>);
 
-    /// <summary> Equal when of the same type and with the same id, or with the same name where neither has an id. </summary>
+    /// <summary> Equal when of the same type and with the same id, or with the same name where one has no id (a name that refers to an object read from the server). </summary>
     public virtual bool Equals(ObjectBase<TId> obj) =>
-        obj is not null && GetType() == obj.GetType() && (Equals(Id, default(TId)) && Equals(obj.Id, default(TId))
+        obj is not null && GetType() == obj.GetType() && (Equals(Id, default(TId)) || Equals(obj.Id, default(TId))
             ? Name == obj.Name
             : base.Equals((IHasId<TId>)obj));
 
