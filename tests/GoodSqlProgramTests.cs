@@ -285,6 +285,17 @@ namespace Tests
 			return node;
 		}
 
+		/// <summary> A new query tab (Ctrl+N) on the node's server and database, once connected. </summary>
+		private QueryUC NewQuery(TreeNode node)
+		{
+			Tree.SelectedNode = node;
+			Call("ProcessCommand_NewQuery");
+			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+			if (node != null)
+				FormTest.WaitFor(() => FormTest.Field<System.Data.IDbConnection>(queryUC, "_connection")?.State == System.Data.ConnectionState.Open);
+			return queryUC;
+		}
+
 		private static string[] Texts(TreeNode node) => node.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
 
 		[Fact]
@@ -407,9 +418,7 @@ namespace Tests
 		{
 			var database = OpenDatabase();
 			_db.Run("DELETE FROM shop.Orders; DELETE FROM shop.Customers; INSERT INTO shop.Customers (Name) VALUES (N'Ann'), (N'Bob')");
-			Tree.SelectedNode = database;
-			Call("ProcessCommand_NewQuery");
-			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+			var queryUC = NewQuery(database);
 			queryUC.QueryBox.Text = "SELECT NAME FROM SHOP.CUSTOMERS ORDER BY name; SELECT 42 AS Answer;\nPRINT 'done'\nSELECT 1/0"; // names compare without case, as under SQL Server's default collation
 
 			queryUC.ProcessCommand(Command.Query.Execute);
@@ -430,9 +439,7 @@ namespace Tests
 		public void Cancel_stops_a_running_query_within_seconds()
 		{
 			var database = OpenDatabase();
-			Tree.SelectedNode = database;
-			Call("ProcessCommand_NewQuery");
-			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+			var queryUC = NewQuery(database);
 			queryUC.QueryBox.Text = "WAITFOR DELAY '00:01:00'";
 			queryUC.ProcessCommand(Command.Query.Execute);
 			var cancel = FormTest.Field<ToolStripButton>(queryUC, "btnCancel");
@@ -452,9 +459,7 @@ namespace Tests
 		public void Open_query_tabs_come_back_with_their_text_and_connection_at_the_next_start()
 		{
 			var database = OpenDatabase();
-			Tree.SelectedNode = database;
-			Call("ProcessCommand_NewQuery");
-			((QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0]).QueryBox.Text = "SELECT 7";
+			NewQuery(database).QueryBox.Text = "SELECT 7";
 			_form.Close();
 			SettingsProvider.Load(SettingsStorageMode.AppDataFolder);
 
@@ -471,8 +476,7 @@ namespace Tests
 		public void Code_editor_indents_outdents_comments_and_uncomments_the_selected_lines_from_its_keyboard()
 		{
 			Start();
-			Call("ProcessCommand_NewQuery");
-			var box = ((QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0]).QueryBox;
+			var box = NewQuery(null).QueryBox;
 			void Key(Keys keys) => box.GetType().GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { new Message(), keys });
 			box.Text = "SELECT 1\nSELECT 2\nSELECT 3";
 			box.SelectAll();
@@ -496,10 +500,7 @@ namespace Tests
 		public void Autocomplete_lists_a_schemas_tables_and_an_alias_columns()
 		{
 			var database = OpenDatabase();
-			Tree.SelectedNode = database;
-			Call("ProcessCommand_NewQuery");
-			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
-			FormTest.WaitFor(() => FormTest.Field<System.Data.IDbConnection>(queryUC, "_connection")?.State == System.Data.ConnectionState.Open);
+			var queryUC = NewQuery(database);
 			string[] Choices(string text)
 			{
 				var check = typeof(CodeRichTextBoxBase).GetMethod("CheckAutoComplete", BindingFlags.Instance | BindingFlags.NonPublic);
