@@ -511,5 +511,36 @@ namespace Tests
 			Assert.Equal(new[] { "BigOrders", "Clients", "Customers", "Orders", "OrdersOf" }, Choices("SELECT * FROM shop.").Intersect(new[] { "BigOrders", "Clients", "Customers", "Orders", "OrdersOf", "Twice" }).OrderBy(c => c));
 			Assert.Contains("CustomerId", Choices("SELECT * FROM shop.Orders o WHERE o."));
 		}
+
+		[Fact]
+		public void Sql_file_opens_in_a_query_tab_saves_and_reopens_from_the_recent_files()
+		{
+			var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sql");
+			File.WriteAllText(path, "SELECT 1");
+			try
+			{
+				Start();
+				Call("OpenFile", path);
+				var tabs = FormTest.Field<TabControl>(_form, "tcTabs");
+				var queryUC = (QueryUC)tabs.SelectedTab.Controls[0];
+				Assert.Equal("SELECT 1", queryUC.QueryBox.Text);
+				Assert.Equal(path, queryUC.GetToolTipText());
+
+				queryUC.QueryBox.Text = "SELECT 2";
+				Assert.True(queryUC.Modified);
+				Call("ProcessCommand_Save");
+				Assert.Equal("SELECT 2", File.ReadAllText(path));
+				Assert.False(queryUC.Modified);
+				queryUC.ProcessCommand_Close();
+
+				var recent = FormTest.Field<ToolStripMenuItem>(_form, "miFileRecentFiles");
+				recent.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == path).PerformClick();
+				Assert.Equal("SELECT 2", ((QueryUC)tabs.SelectedTab.Controls[0]).QueryBox.Text);
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
 	}
 }
