@@ -15,6 +15,7 @@ using TELLAVEL.GoodSql;
 using TELLAVEL.GoodSql.Controls;
 using TELLAVEL.GoodSql.Enums;
 using TELLAVEL.GoodSql.Objects;
+using TELLAVEL.GoodSql.Win.Forms.Controls;
 using Xunit;
 
 namespace Tests
@@ -541,6 +542,35 @@ namespace Tests
 			{
 				File.Delete(path);
 			}
+		}
+
+		[Fact]
+		public void Grid_of_a_single_table_saves_an_edited_an_added_and_a_deleted_row()
+		{
+			var database = OpenDatabase();
+			_db.Run("DELETE FROM shop.Orders; DELETE FROM shop.Customers; INSERT INTO shop.Customers (Name) VALUES (N'Ann'), (N'Bob')");
+			var queryUC = NewQuery(database);
+			queryUC.QueryBox.Text = "SELECT * FROM shop.Customers";
+			queryUC.ProcessCommand(Command.Query.Execute);
+			var results = FormTest.Field<TabControl>(queryUC, "tcResults");
+			FormTest.WaitFor(() => results.TabPages.Count == 1 && results.TabPages[0].Controls.Cast<Control>().SelectRecursive(c => c.Controls.Cast<Control>()).OfType<DataGridView>().Single().RowCount >= 2);
+			var grid = results.TabPages[0].Controls.Cast<Control>().SelectRecursive(c => c.Controls.Cast<Control>()).OfType<DataGridView>().Single();
+			void Push(int column, int row, object value) => FormTest.Raise(grid, "OnCellValuePushed", new DataGridViewCellValueEventArgs(column, row) { Value = value });
+
+			Push(1, 0, "Anna");
+			Push(1, 2, "Cy");
+			FormTest.Raise(grid, "OnUserDeletingRow", new DataGridViewRowCancelEventArgs(grid.Rows[1]));
+			var save = results.TabPages[0].Controls.OfType<SaveButtonUC>().Single();
+			Assert.True(save.Enabled);
+			FormTest.Raise(save.Controls.Cast<Control>().Single(c => c.Name == "btnSave"), "OnClick", EventArgs.Empty);
+
+			var names = new System.Collections.Generic.List<string>();
+			FormTest.WaitFor(() =>
+			{
+				names.Clear();
+				_db.Editor.ExecuteReader(_db.Server, _db.Database, "SELECT Name FROM shop.Customers ORDER BY Name", r => { while (r.Read()) names.Add(r.GetString(0)); });
+				return names.SequenceEqual(new[] { "Anna", "Cy" });
+			});
 		}
 	}
 }

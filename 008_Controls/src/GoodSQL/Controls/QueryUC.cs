@@ -470,7 +470,7 @@ namespace TELLAVEL.GoodSql.Controls
 				&& !t.Name.Name.StartsWith("#")
 				&& !t.Name.Name.StartsWith("@"))
 			{
-				t.Name = _state.DatabaseEditor.GetTable(_state.ConnectionString, t.Name.Schema?.Database ?? _state.Database, t.Name);
+				t.Name = _state.DatabaseEditor.GetTable(_connectionString, t.Name.Schema?.Database ?? _state.Database, t.Name);
 			}
 			return source;
 		}
@@ -1251,7 +1251,7 @@ namespace TELLAVEL.GoodSql.Controls
 		private Index GetScript_GetUniqueIndex(Table table)
 		{
 			return
-				table.Indexes.FirstOrDefault(i => i.Style == IndexStyle.Constraint)
+				table.Indexes.FirstOrDefault(i => i.Style == IndexStyle.PrimaryKey || i.Style == IndexStyle.Constraint)
 				?? table.Indexes.FirstOrDefault(i => i.Type == IndexType.Clustered)
 				?? table.Indexes.FirstOrDefault(i => i.Type == IndexType.NonClustered);
 		}
