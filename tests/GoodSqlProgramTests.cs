@@ -297,6 +297,17 @@ namespace Tests
 			return queryUC;
 		}
 
+		/// <summary> Runs the query in the tab and waits for the grid of its first result set to hold the rows. </summary>
+		private static DataGridView RunForGrid(QueryUC queryUC, string query, int rows)
+		{
+			queryUC.QueryBox.Text = query;
+			queryUC.ProcessCommand(Command.Query.Execute);
+			var results = FormTest.Field<TabControl>(queryUC, "tcResults");
+			DataGridView Grid() => results.TabPages[0].Controls.Cast<Control>().SelectRecursive(c => c.Controls.Cast<Control>()).OfType<DataGridView>().Single();
+			FormTest.WaitFor(() => results.TabPages.Count == 1 && Grid().RowCount >= rows);
+			return Grid();
+		}
+
 		private static string[] Texts(TreeNode node) => node.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
 
 		[Fact]
@@ -550,11 +561,8 @@ namespace Tests
 			var database = OpenDatabase();
 			_db.Run("DELETE FROM shop.Orders; DELETE FROM shop.Customers; INSERT INTO shop.Customers (Name) VALUES (N'Ann'), (N'Bob')");
 			var queryUC = NewQuery(database);
-			queryUC.QueryBox.Text = "SELECT * FROM shop.Customers";
-			queryUC.ProcessCommand(Command.Query.Execute);
+			var grid = RunForGrid(queryUC, "SELECT * FROM shop.Customers", 2);
 			var results = FormTest.Field<TabControl>(queryUC, "tcResults");
-			FormTest.WaitFor(() => results.TabPages.Count == 1 && results.TabPages[0].Controls.Cast<Control>().SelectRecursive(c => c.Controls.Cast<Control>()).OfType<DataGridView>().Single().RowCount >= 2);
-			var grid = results.TabPages[0].Controls.Cast<Control>().SelectRecursive(c => c.Controls.Cast<Control>()).OfType<DataGridView>().Single();
 			void Push(int column, int row, object value) => FormTest.Raise(grid, "OnCellValuePushed", new DataGridViewCellValueEventArgs(column, row) { Value = value });
 
 			Push(1, 0, "Anna");
@@ -571,6 +579,26 @@ namespace Tests
 				_db.Editor.ExecuteReader(_db.Server, _db.Database, "SELECT Name FROM shop.Customers ORDER BY Name", r => { while (r.Read()) names.Add(r.GetString(0)); });
 				return names.SequenceEqual(new[] { "Anna", "Cy" });
 			});
+		}
+
+		[Fact]
+		public void Generate_inserts_writes_an_insert_for_each_selected_row()
+		{
+			var database = OpenDatabase();
+			_db.Run("DELETE FROM shop.Orders; DELETE FROM shop.Customers; INSERT INTO shop.Customers (Name) VALUES (N'Ann'), (N'Bob'), (N'Cy')");
+			var queryUC = NewQuery(database);
+			var grid = RunForGrid(queryUC, "SELECT * FROM shop.Customers", 3);
+			grid.ClearSelection();
+			grid.Rows[0].Selected = grid.Rows[2].Selected = true;
+
+			typeof(QueryUC).GetMethod("dgv_RowContextMenuStripNeeded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(queryUC, new object[] { grid, new DataGridViewRowContextMenuStripNeededEventArgs(0) });
+			typeof(QueryUC).GetMethod("miAnyGenerate_DropDownOpened", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(queryUC, new object[] { FormTest.Field<ToolStripMenuItem>(queryUC, "miGenerateInserts"), EventArgs.Empty });
+			var script = (string)typeof(QueryUC).GetMethod("GetSaveScript", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(queryUC, null);
+
+			Assert.Equal(2, script.Split(new[] { "INSERT INTO" }, StringSplitOptions.None).Length - 1);
+			Assert.Contains("'Ann'", script);
+			Assert.Contains("'Cy'", script);
+			Assert.DoesNotContain("'Bob'", script);
 		}
 	}
 }
