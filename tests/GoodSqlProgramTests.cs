@@ -600,5 +600,53 @@ namespace Tests
 			Assert.Contains("'Cy'", script);
 			Assert.DoesNotContain("'Bob'", script);
 		}
+
+		[Fact]
+		public void Find_and_replace_work_on_the_query_text()
+		{
+			Start();
+			var box = NewQuery(null).QueryBox;
+			box.Text = "SELECT a FROM t\nWHERE a > 1";
+			box.Select(0, 0);
+			Call("ProcessCommand_Find");
+			var form = Application.OpenForms.OfType<FindReplaceForm>().Single();
+			FormTest.Field<TextBox>(form, "tbFind").Text = "a";
+			Call("ProcessCommand_FindNext");
+			Assert.Equal((7, "a"), (box.SelectionStart, box.SelectedText));
+			Call("ProcessCommand_FindNext");
+			Assert.Equal((22, "a"), (box.SelectionStart, box.SelectedText));
+			Call("ProcessCommand_FindReverse");
+			Assert.Equal(7, box.SelectionStart);
+
+			FormTest.Field<TextBox>(form, "tbReplace").Text = "b";
+			FormTest.Field<Button>(form, "btnReplaceAll").PerformClick();
+			Assert.Equal("SELECT b FROM t\nWHERE b > 1", box.Text);
+		}
+
+		[Fact]
+		public void Syntax_error_shows_the_servers_message_and_the_tab_stays_usable()
+		{
+			var queryUC = NewQuery(OpenDatabase());
+			queryUC.QueryBox.Text = "SELEC 1";
+			queryUC.ProcessCommand(Command.Query.Execute);
+			FormTest.WaitFor(() => new string(FormTest.Field<TextArea>(queryUC, "rtbMessages").Value.ToArray()).Contains("Error: #"));
+
+			Assert.Equal("1", RunForGrid(queryUC, "SELECT 1", 1)[0, 0].FormattedValue);
+		}
+
+		[Fact]
+		public void Closing_a_modified_query_tab_asks_to_save_it()
+		{
+			Start();
+			var queryUC = NewQuery(null);
+			queryUC.QueryBox.Text = "SELECT 1";
+			string question = null;
+			Answer(DialogResult.No, box => question = box.Text);
+
+			queryUC.ProcessCommand_Close();
+
+			Assert.NotNull(question);
+			Assert.Single(FormTest.Field<TabControl>(_form, "tcTabs").TabPages);
+		}
 	}
 }
