@@ -648,5 +648,18 @@ namespace Tests
 			Assert.NotNull(question);
 			Assert.Single(FormTest.Field<TabControl>(_form, "tcTabs").TabPages);
 		}
+
+		[Fact]
+		public void Long_result_shows_its_first_page_and_load_to_end_the_rest()
+		{
+			var queryUC = NewQuery(OpenDatabase());
+			var grid = RunForGrid(queryUC, "SELECT TOP 5000 a.name FROM sys.types a CROSS JOIN sys.types b CROSS JOIN sys.types c", 1);
+			FormTest.WaitFor(() => !FormTest.Field<bool>(queryUC, "_executing") || FormTest.Field<ToolStripButton>(queryUC, "btnLoadToEnd").Available);
+			Assert.InRange(grid.RowCount, 1, 4999);
+
+			FormTest.Field<ToolStripButton>(queryUC, "btnLoadToEnd").PerformClick();
+
+			FormTest.WaitFor(() => grid.RowCount >= 5000);
+		}
 	}
 }
