@@ -582,7 +582,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Generate_inserts_writes_an_insert_for_each_selected_row()
+		public void Generate_inserts_writes_an_insert_for_each_selected_row_and_rows_paste_into_the_new_row()
 		{
 			var database = OpenDatabase();
 			_db.Run("DELETE FROM shop.Orders; DELETE FROM shop.Customers; INSERT INTO shop.Customers (Name) VALUES (N'Ann'), (N'Bob'), (N'Cy')");
@@ -599,6 +599,12 @@ namespace Tests
 			Assert.Contains("'Ann'", script);
 			Assert.Contains("'Cy'", script);
 			Assert.DoesNotContain("'Bob'", script);
+
+			// copied rows paste (tab-separated) into the new row
+			Clipboard.SetText("'Ann'\tDan\n'Cy'\tEve");
+			grid.CurrentCell = grid[1, grid.RowCount - 1];
+			FormTest.Raise(grid, "OnKeyDown", new KeyEventArgs(Keys.V | Keys.Control));
+			Assert.Equal(new[] { "Dan", "Eve" }, new[] { grid[1, 3].Value, grid[1, 4].Value });
 		}
 
 		[Fact]
