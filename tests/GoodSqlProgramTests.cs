@@ -308,6 +308,9 @@ namespace Tests
 			return Grid();
 		}
 
+		/// <summary> Whether the tab's object differs from what was loaded or saved (what its modified flag shows). </summary>
+		private static bool Modified(UserControlBase uc) => (bool)uc.GetType().GetMethod("GetModifiedFlag", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(uc, null);
+
 		private static string[] Texts(TreeNode node) => node.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
 
 		[Fact]
@@ -666,6 +669,71 @@ namespace Tests
 			FormTest.Field<ToolStripButton>(queryUC, "btnLoadToEnd").PerformClick();
 
 			FormTest.WaitFor(() => grid.RowCount >= 5000);
+		}
+
+		[Fact]
+		public void New_schema_is_created_by_the_schema_editor()
+		{
+			var database = OpenDatabase();
+			ClickFor(Expand(Expand(database, "Security"), "Schemas"), "miSchemasNew");
+			var schemaUC = (SchemaUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+			FormTest.Field<TextBox>(schemaUC, "tbName").Text = "sales";
+			schemaUC.ValidateChildren();
+			Assert.True(Modified(schemaUC));
+
+			Assert.True(schemaUC.ProcessCommand_Save());
+
+			Assert.Contains(_db.Editor.GetSchemas(_db.Server, _db.Database), s => s.Name == "sales");
+			Assert.False(Modified(schemaUC));
+		}
+
+		[Fact]
+		public void Table_designer_creates_a_new_table_then_saves_its_edits()
+		{
+			var database = OpenDatabase();
+			var tables = Expand(database, "Tables");
+			ClickFor(tables, "miTablesNew");
+			var designer = (TableDesignerUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+			var table = FormTest.Field<TableUC>(designer, "ucTable").SelectedObject;
+			table.Name = "Products";
+			Column Add(string name, TypeDefinition type, bool nullable = false)
+			{
+				var column = new Column { Name = name, TypeWithLength = type, Nullable = nullable, Table = table };
+				table.Columns.Add(column);
+				return column;
+			}
+			var id = Add("Id", GoodSqlScriptTests.Type("int"));
+			var name = Add("Name", GoodSqlScriptTests.Type("nvarchar", 50));
+			var price = Add("Price", GoodSqlScriptTests.Type("decimal", 10, 2));
+			table.Identity = new Identity { Column = id };
+			table.Constraints.Add(new DefaultConstraint { Column = price, Definition = "((0))", Table = table });
+			var pk = new Index { Style = IndexStyle.PrimaryKey, Type = IndexType.ClusteredUnique, Table = table };
+			pk.Columns.Add(new Index.IndexedColumn(id, Direction.Ascending));
+			var ix = new Index { Style = IndexStyle.Generic, Type = IndexType.NonClusteredNonUnique, Table = table };
+			ix.Columns.Add(new Index.IndexedColumn(name, Direction.Ascending));
+			table.Indexes.Add(pk);
+			table.Indexes.Add(ix);
+			TELLAVEL.GoodSql.Data.Helpers.IndexHelper.EnsureIndexNames(table);
+			Assert.True(Modified(designer));
+			Assert.Contains("CREATE TABLE dbo.Products", (string)typeof(TableDesignerUC).GetMethod("GetSaveScript", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(designer, null));
+
+			Assert.True(designer.ProcessCommand_Save());
+			Call("ProcessCommand_Refresh");
+			var saved = _db.Editor.GetTable(_db.Server, _db.Database, new Table("Products", new Schema("dbo")));
+			Assert.Equal(new[] { "Id", "Name", "Price" }, saved.Columns.Select(c => c.Name));
+			Assert.Equal(new[] { "IX_Products_Name", "PK_Products" }, saved.Indexes.Select(i => i.Name).OrderBy(n => n));
+			Assert.False(Modified(designer));
+
+			// edited: a column inserted before the last, a length changed, a column removed
+			table = FormTest.Field<TableUC>(designer, "ucTable").SelectedObject;
+			table.Columns.Insert(2, new Column { Name = "Code", TypeWithLength = GoodSqlScriptTests.Type("varchar", 10), Nullable = true, Table = table });
+			table.Columns.Single(c => c.Name == "Name").TypeWithLength.MaxLength = 80;
+			Assert.True(Modified(designer));
+			Assert.True(designer.ProcessCommand_Save());
+			saved = _db.Editor.GetTable(_db.Server, _db.Database, new Table("Products", new Schema("dbo")));
+			Assert.Equal(new[] { "Id", "Name", "Code", "Price" }, saved.Columns.Select(c => c.Name));
+			Assert.Equal(80, saved.Columns.Single(c => c.Name == "Name").TypeWithLength.MaxLength);
+			_db.Run("DROP TABLE dbo.Products");
 		}
 	}
 }
