@@ -30,6 +30,7 @@ namespace Tests
 		public GoodSqlProgramTests(StandInDatabase db)
 		{
 			_db = db;
+			System.Data.SqlClient.SqlConnection.ClearAllPools(); // no session that another test killed is handed out again
 			SqlServerHelper.BrowserAddresses = new[] { "127.0.0.1" };
 			SettingsProvider.Load(SettingsStorageMode.AppDataFolder);
 			File.Delete(SettingsProvider.GetFilePath(typeof(Settings)));
@@ -300,6 +301,7 @@ namespace Tests
 		/// <summary> Runs the query in the tab and waits for the grid of its first result set to hold the rows. </summary>
 		private static DataGridView RunForGrid(QueryUC queryUC, string query, int rows)
 		{
+			FormTest.WaitFor(() => !FormTest.Field<bool>(queryUC, "_executing"));
 			queryUC.QueryBox.Text = query;
 			queryUC.ProcessCommand(Command.Query.Execute);
 			var results = FormTest.Field<TabControl>(queryUC, "tcResults");
@@ -414,6 +416,7 @@ namespace Tests
 			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
 			Assert.StartsWith("ALTER PROCEDURE [shop].[GetOrders] @CustomerId INT AS SELECT *", queryUC.QueryBox.Text);
 			queryUC.QueryBox.Text = queryUC.QueryBox.Text.Replace("SELECT *", "SELECT Id");
+			FormTest.WaitFor(() => FormTest.Field<System.Data.IDbConnection>(queryUC, "_connection")?.State == System.Data.ConnectionState.Open);
 			queryUC.ProcessCommand(Command.Query.Execute);
 
 			FormTest.WaitFor(() => _db.Editor.GetStoredProcs(_db.Server, _db.Database, true).Single(p => p.Name == "GetOrders").Text.Contains("SELECT Id"));
@@ -467,7 +470,6 @@ namespace Tests
 
 			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), watch.Elapsed.ToString());
 			_form.Close();
-			System.Data.SqlClient.SqlConnection.ClearAllPools(); // the killed session's connection goes back to the pool
 		}
 
 		[Fact]
