@@ -735,6 +735,15 @@ namespace Tests
 			saved = _db.Editor.GetTable(_db.Server, _db.Database, new Table("Products", new Schema("dbo")));
 			Assert.Equal(new[] { "Id", "Name", "Code", "Price" }, saved.Columns.Select(c => c.Name));
 			Assert.Equal(80, saved.Columns.Single(c => c.Name == "Name").TypeWithLength.MaxLength);
+
+			// closing with unsaved changes asks
+			table.Columns.Remove(table.Columns.Single(c => c.Name == "Code"));
+			typeof(UserControlBase).GetMethod("UpdateModifiedFlag", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(designer, null);
+			string question = null;
+			Answer(DialogResult.Cancel, box => question = box.Text);
+			designer.ProcessCommand_Close();
+			Assert.Equal("Close", question);
+			Assert.Equal(2, FormTest.Field<TabControl>(_form, "tcTabs").TabPages.Count);
 			_db.Run("DROP TABLE dbo.Products");
 		}
 	}

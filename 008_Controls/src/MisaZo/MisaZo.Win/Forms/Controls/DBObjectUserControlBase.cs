@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -16,6 +17,24 @@ namespace TELLAVEL.GoodSql.Controls
 		protected void btnSave_Click(object sender, EventArgs e)
 		{
 			ProcessCommand_Save();
+		}
+
+		/// <summary> Closing with unsaved changes asks whether to save them first (Yes), drop them (No) or keep the tab (Cancel). </summary>
+		protected override void OnClosing(CancelEventArgs e)
+		{
+			base.OnClosing(e);
+			if (!e.Cancel && Modified)
+			{
+				switch (MessageBox.Show(this, "Save the changes of " + GetTabPageText() + "?", "Close", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question))
+				{
+					case DialogResult.Yes:
+						e.Cancel = !ProcessCommand_Save();
+						break;
+					case DialogResult.Cancel:
+						e.Cancel = true;
+						break;
+				}
+			}
 		}
 	}
 }
