@@ -746,5 +746,56 @@ namespace Tests
 			Assert.Equal(2, FormTest.Field<TabControl>(_form, "tcTabs").TabPages.Count);
 			_db.Run("DROP TABLE dbo.Products");
 		}
+
+		[Fact]
+		public void Schema_comparison_lists_the_differences_and_its_script_makes_the_right_side_like_the_left()
+		{
+			var left = new Database("left_" + _db.Database.Name);
+			var right = new Database("right_" + _db.Database.Name);
+			foreach (var database in new[] { left, right })
+				_db.Editor.ExecuteReader(_db.Server, null, "CREATE DATABASE " + database.Name);
+			try
+			{
+				void Run(Database database, string script) => _db.Editor.ExecuteReader(_db.Server, database, script);
+				Run(left, "CREATE TABLE A (Id INT NOT NULL, Name NVARCHAR(20) NULL, Note NVARCHAR(50) NULL)");
+				Run(left, "CREATE TABLE B (Id INT NOT NULL)");
+				Run(left, "CREATE VIEW V AS SELECT Id FROM A");
+				Run(right, "CREATE TABLE A (Id INT NOT NULL, Name NVARCHAR(20) NULL)");
+				Run(right, "CREATE TABLE C (Id INT NOT NULL)");
+				Run(right, "CREATE VIEW V AS SELECT Id, Name FROM A");
+				Start();
+				WhenShown<TELLAVEL.GoodSql.Forms.CompareSchemaForm>(form =>
+				{
+					FormTest.Field<ConnectionStringUC>(form, "_ucLeft").Value = new ConnectionString(_db.Server) { Database = left.Name };
+					FormTest.Field<ConnectionStringUC>(form, "_ucRight").Value = new ConnectionString(_db.Server) { Database = right.Name };
+					FormTest.Field<Button>(form, "btnOk").PerformClick();
+				});
+				Click("miNewSchemaComparison");
+				var compare = (CompareSchemaUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+				string[] Listed(string list) => FormTest.Field<CompareSchemaObjectsUC>(compare, list).AllObjects.Select(o => ((ObjectBase)(o.Left ?? o.Right)).Name).OrderBy(n => n).ToArray();
+				FormTest.WaitFor(() => FormTest.Field<System.Threading.Thread>(compare, "_compareThread") == null && Listed("ucCreated").Length == 1);
+
+				Assert.Equal(new[] { "B" }, Listed("ucCreated"));
+				Assert.Equal(new[] { "C" }, Listed("ucDeleted"));
+				Assert.Equal(new[] { "A", "V" }, Listed("ucDifferent"));
+
+				foreach (var list in new[] { "ucCreated", "ucDeleted", "ucDifferent" })
+					foreach (ListViewItem item in FormTest.Field<ListView>(FormTest.Field<CompareSchemaObjectsUC>(compare, list), "lv").Items)
+						item.Checked = true;
+				var script = (string)typeof(CompareSchemaUC).GetMethod("GetSaveScript", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(compare, null);
+				foreach (var batch in script.Split(new[] { "\nGO" }, StringSplitOptions.RemoveEmptyEntries).Where(b => b.Trim().Length > 0))
+					Run(right, batch);
+				FormTest.Field<ToolStripButton>(compare, "btnReCompare").PerformClick();
+				FormTest.WaitFor(() => FormTest.Field<System.Threading.Thread>(compare, "_compareThread") == null && Listed("ucCreated").Length == 0 && Listed("ucDifferent").Length == 0);
+				Assert.Empty(Listed("ucDeleted"));
+			}
+			finally
+			{
+				_form?.Close();
+				System.Data.SqlClient.SqlConnection.ClearAllPools();
+				foreach (var database in new[] { left, right })
+					_db.Editor.ExecuteReader(_db.Server, null, "DROP DATABASE " + database.Name);
+			}
+		}
 	}
 }

@@ -87,6 +87,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
         /// <summary> The script that changes the original into the edited object: its text as ALTER (a synonym is dropped and created). </summary>
         public string GetProgObjectSaveScript(ProgObjectBase original, ProgObjectBase edited) =>
             original == null ? edited.Text
+            : original.Text == edited.Text ? "" // unchanged, as a table's save script is
             : edited is Synonym ? GetProgObjectDropScript(original) + "\r\n" + edited.Text
             : _rgxCreateAlter.Replace(edited.Text, "ALTER", 1);
 

@@ -54,7 +54,12 @@ namespace TELLAVEL.GoodSql.Business.Types
 				foreach (var part in table.Columns.Cast<ObjectBase>().Concat(table.Indexes).Concat(table.Constraints))
 					part.Id = 0;
 			var all = schemas.Cast<ObjectBase>().Concat(tables).Concat(progObjects).ToList();
-			all.ForEach(o => o.Id = 0);
+			foreach (var o in all)
+			{
+				o.Id = 0;
+				if (o is SecureObjectBase secured && secured.Schema != null)
+					secured.Schema.Id = 0;
+			}
 			return all;
 		}
 

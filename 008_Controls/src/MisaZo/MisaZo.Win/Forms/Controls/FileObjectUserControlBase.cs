@@ -42,7 +42,6 @@ namespace TELLAVEL.GoodSql.Controls
 
 		protected virtual void _fileSavingManager_FilePathChanged(object sender, ParameterEventArgs<string> e)
 		{
-			FilePath = e.Parameter;
 			UpdateTabPageText();
 		}
 
