@@ -42,6 +42,8 @@ namespace TELLAVEL.GoodSql.Controls
 
 		protected virtual void _fileSavingManager_FilePathChanged(object sender, ParameterEventArgs<string> e)
 		{
+			if (FilePath != e.Parameter) // a tab that reads its path from the manager has it already
+				FilePath = e.Parameter;
 			UpdateTabPageText();
 		}
 
