@@ -9,6 +9,7 @@ using MisaZo.Helpers;
 using MisaZo.Types;
 using MisaZo.Win.Forms.Controls;
 using MisaZo.Win.Forms.Forms;
+using MisaZo.Win.Forms.Types;
 using MisaZo.Win.Settings;
 using TELLAVEL.Databases.Objects;
 using TELLAVEL.GoodSql;
@@ -748,10 +749,11 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Schema_comparison_lists_the_differences_and_its_script_makes_the_right_side_like_the_left()
+		public void Schema_comparison_lists_the_differences_its_script_makes_the_right_side_like_the_left_and_it_reopens_from_its_file()
 		{
 			var left = new Database("left_" + _db.Database.Name);
 			var right = new Database("right_" + _db.Database.Name);
+			var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".gsqlsc");
 			foreach (var database in new[] { left, right })
 				_db.Editor.ExecuteReader(_db.Server, null, "CREATE DATABASE " + database.Name);
 			try
@@ -788,9 +790,24 @@ namespace Tests
 				FormTest.Field<ToolStripButton>(compare, "btnReCompare").PerformClick();
 				FormTest.WaitFor(() => FormTest.Field<System.Threading.Thread>(compare, "_compareThread") == null && Listed("ucCreated").Length == 0 && Listed("ucDifferent").Length == 0);
 				Assert.Empty(Listed("ucDeleted"));
+
+				// saved as a file, closed and opened again: the same sides, compared again
+				typeof(FileSavingManager<CompareSchemaUCState>).GetProperty("FilePath").SetValue(FormTest.Field<FileSavingManager<CompareSchemaUCState>>(compare, "_fileSavingManager"), path); // as the save dialog sets it
+				Assert.True(compare.ProcessCommand_Save());
+				compare.ProcessCommand_Close();
+				WhenShown<TELLAVEL.GoodSql.Forms.CompareSchemaForm>(form =>
+				{
+					Assert.Equal(right.Name, FormTest.Field<ConnectionStringUC>(form, "_ucRight").Value.Database);
+					FormTest.Field<Button>(form, "btnOk").PerformClick();
+				});
+				FormTest.Field<ToolStripMenuItem>(_form, "miFileRecentFiles").DropDownItems.Cast<ToolStripItem>().First(i => i.Text == path).PerformClick();
+				compare = (CompareSchemaUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+				FormTest.WaitFor(() => FormTest.Field<System.Threading.Thread>(compare, "_compareThread") == null && Listed("ucIdentical").Length > 0);
+				Assert.Equal(new[] { "A", "B", "V" }, Listed("ucIdentical").Where(n => n.Length == 1));
 			}
 			finally
 			{
+				File.Delete(path);
 				_form?.Close();
 				System.Data.SqlClient.SqlConnection.ClearAllPools();
 				foreach (var database in new[] { left, right })
