@@ -748,6 +748,59 @@ namespace Tests
 			_db.Run("DROP TABLE dbo.Products");
 		}
 
+		/// <summary> The rows of the tab's query, read back as the grid shows them. </summary>
+		private static string[][] Rows(DataGridView grid, params string[] columns)
+			=> grid.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow).Select(r => columns.Select(c => Convert.ToString(r.Cells[c].Value)).ToArray()).ToArray();
+
+		[Fact]
+		public void Job_saved_from_its_tab_runs_from_its_first_or_a_chosen_step_and_its_history_shows_each_steps_outcome()
+		{
+			_db.Run("CREATE TABLE dbo.JobRuns (Step INT NOT NULL)");
+			int Runs() { var n = 0; _db.Editor.ExecuteReader(_db.Server, _db.Database, "SELECT COUNT(*) FROM dbo.JobRuns", dr => { dr.Read(); n = Convert.ToInt32(dr[0]); }); return n; }
+			var job = new Job { Name = "job_" + _db.Database.Name };
+			try
+			{
+				OpenDatabase();
+				var jobs = Expand(Expand(Tree.Nodes[0], "SQL Agent"), "Jobs");
+				ClickFor(jobs, "miJobsNew");
+				var jobUC = (JobUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+				var edited = FormTest.Field<JobUC.State>(jobUC, "_state").Edited;
+				edited.Name = job.Name;
+				edited.Steps.Add(new Job.Step { Name = "One", Text = "SELECT 1", Database = _db.Database, OnSuccessAction = Job.Step.ActionType.GoToNextStep });
+				edited.Steps.Add(new Job.Step { Name = "Two", Text = "INSERT INTO dbo.JobRuns VALUES (2)", Database = _db.Database });
+				edited.Schedules.Add(new Job.Schedule { Name = "Daily", Schedule_ = { Day = new MisaZo.Types.Schedule.Frequency<int>(1), Time = new MisaZo.Types.Schedule.Frequency<TimeSpan>(TimeSpan.Zero, new MisaZo.Types.Range<TimeSpan>(TimeSpan.FromHours(2))) } });
+				typeof(JobUC).GetMethod("UpdateDisplay", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(jobUC, null); // the tab shows what the user entered
+				Assert.True(jobUC.ProcessCommand_Save());
+
+				jobs.GetTag().NeedsPopulation = true;
+				var populated = (System.Threading.Tasks.Task)Call("EnsurePopulated", jobs);
+				FormTest.WaitFor(() => populated.IsCompleted);
+				var node = jobs.Nodes.Cast<TreeNode>().Single(n => n.Text == job.Name);
+				ClickFor(node, "miJobStart");
+				FormTest.WaitFor(() => Runs() == 1);
+				ClickFor(node, "miJobHistory");
+				var historyTab = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+				var history = historyTab.QueryBox.Text;
+				DataGridView History(int rows) => RunForGrid(historyTab, history, rows);
+				FormTest.WaitFor(() => Rows(History(3), "step_name").Length == 3);
+				Assert.Equal(new[] { "(Job outcome)|1", "Two|1", "One|1" }, Rows(History(3), "step_name", "run_status").Select(r => string.Join("|", r)));
+
+				// Start from ... lists the steps as the job's menu opens; the second runs alone
+				Call("ShowNodeContextMenu_Job", node);
+				Answer(DialogResult.OK);
+				ClickFor(node, "miJobStartFrom");
+				FormTest.Field<ToolStripMenuItem>(_form, "miJobStartFrom").DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "Two").PerformClick();
+				FormTest.WaitFor(() => Runs() == 2 && Rows(History(5), "step_name").Length == 5);
+				Assert.Equal(new[] { "(Job outcome)|1", "Two|1", "(Job outcome)|1" }, Rows(History(5), "step_name", "run_status").Take(3).Select(r => string.Join("|", r)));
+			}
+			finally
+			{
+				_form?.Close();
+				_db.Run(_db.Editor.GetJobs().GetJobDropScript(job, JobReferenceMode.Name));
+				_db.Run("DROP TABLE dbo.JobRuns");
+			}
+		}
+
 		[Fact]
 		public void Schema_comparison_lists_the_differences_its_script_makes_the_right_side_like_the_left_and_it_reopens_from_its_file()
 		{

@@ -612,7 +612,24 @@ partial class Executor
             case "sp_dropsrvrolemember":
                 await ExecuteAsync($"REVOKE {Translator.Quote(Arg(args, "rolename", 1))} FROM {Translator.Quote(Arg(args, "loginame", 0))}");
                 break;
+            case "sp_start_job":
+                await StartJobAsync(args);
+                break;
+            case "sp_stop_job":
+                await StopJobAsync(args);
+                break;
             default:
+                // a procedure the stand-in keeps as a function of the database's dbo schema (msdb's SQL Agent procedures): its rows, if it returns any
+                if (await ScalarAsync($"SELECT proretset FROM pg_proc WHERE proname = {L(procedure)} AND pronamespace = 'dbo'::regnamespace") is bool returnsRows)
+                {
+                    var call = $"dbo.{procedure}(" + string.Join(", ", args.Select(a => (a.Key.StartsWith('#') ? "" : a.Key + " => ")
+                        + (a.Value == null ? "NULL" : L(Convert.ToString(a.Value, System.Globalization.CultureInfo.InvariantCulture))))) + ")";
+                    if (returnsRows)
+                        await QueryAsync("SELECT * FROM " + call);
+                    else
+                        await ExecuteAsync("SELECT " + call);
+                    break;
+                }
                 if (await ScalarAsync($"SELECT 1 FROM standin.modules WHERE lower(name) = lower({L(procedure)}) AND rtrim(type) = 'P'") != null)
                     throw new SqlError(50000, $"The stand-in keeps stored procedures but does not run them ('{procedure}').");
                 throw new SqlError(2812, $"Could not find stored procedure '{procedure}'.");

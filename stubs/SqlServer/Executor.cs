@@ -13,9 +13,16 @@ partial class Executor(Session session) : ITranslationContext
     private string _text;
     private bool _doomed;
 
-    public string Database => session.Database;
+    /// <summary> The connection of another database while a statement that names its objects runs (database.schema.name). </summary>
+    private NpgsqlConnection _elsewhere;
+
+    private NpgsqlConnection Connection => _elsewhere ?? session.Connection;
+
+    public string Database => Connection.Database;
     public int Spid => session.Spid;
     public SqlError CaughtError { get; private set; }
+    /// <summary> The error that ended the last batch; null when it ran to its end. </summary>
+    public SqlError Failure { get; private set; }
     public long RowCount { get; private set; }
     public int TranCount { get; private set; }
     public object Identity { get; private set; }
@@ -34,7 +41,7 @@ partial class Executor(Session session) : ITranslationContext
             using var command = new NpgsqlCommand(@"WITH n AS (SELECT oid, nspname FROM pg_namespace WHERE nspname NOT IN ('pg_catalog', 'information_schema', 'pg_toast'))
                 SELECT nspname::text, NULL FROM n UNION SELECT relname::text, NULL FROM pg_class JOIN n ON n.oid = relnamespace
                 UNION SELECT attname::text, relname::text FROM pg_attribute JOIN pg_class c ON c.oid = attrelid JOIN n ON n.oid = c.relnamespace WHERE attnum > 0 AND NOT attisdropped
-                UNION SELECT proname::text, NULL FROM pg_proc JOIN n ON n.oid = pronamespace", session.Connection);
+                UNION SELECT proname::text, NULL FROM pg_proc JOIN n ON n.oid = pronamespace", Connection);
             using var reader = command.ExecuteReader();
             while (reader.Read())
             {
@@ -65,7 +72,7 @@ partial class Executor(Session session) : ITranslationContext
         _variables.Clear();
         foreach (var parameter in parameters ?? new Dictionary<string, object>())
             _variables[parameter.Key] = parameter.Value;
-        CaughtError = null;
+        CaughtError = Failure = null;
         ushort status = 0;
         try
         {
@@ -73,6 +80,7 @@ partial class Executor(Session session) : ITranslationContext
         }
         catch (SqlError e)
         {
+            Failure = e;
             reply.Message(true, e.Number, e.State, e.Severity, e.Message, Session.ServerName, e.Line);
             status = TokenWriter.DoneError;
         }
@@ -123,8 +131,37 @@ partial class Executor(Session session) : ITranslationContext
                 await Guarded(module.Start, () => ModuleAsync(module));
                 break;
             case SimpleStmt simple:
-                await Guarded(simple.Start, () => SimpleAsync(simple.Tokens));
+                await Guarded(simple.Start, () => ElsewhereAsync(simple.Tokens));
                 break;
+        }
+    }
+
+    /// <summary> Runs a statement; one that names another database's objects (database.schema.name) runs on a connection to that database. </summary>
+    private async Task ElsewhereAsync(List<Token> t)
+    {
+        string database = null;
+        for (var i = 0; i + 3 < t.Count && database == null; i++)
+        {
+            var name = t[i].Kind == TokenKind.Name ? t[i].Value : t[i].Text;
+            var next = t[i + 2].IsName ? i + 3 : i + 2;
+            if (t[i].IsName && (i == 0 || !t[i - 1].IsSymbol(".")) && t[i + 1].IsSymbol(".") && next + 1 < t.Count && t[next].IsSymbol(".") && t[next + 1].IsName
+                    && !(next + 2 < t.Count && t[next + 2].IsSymbol(".")) && !string.Equals(name, Database, StringComparison.OrdinalIgnoreCase))
+                database = await ScalarAsync($"SELECT datname::text FROM pg_database WHERE lower(datname) = lower({Translator.Literal(name)})") as string;
+        }
+        if (database == null)
+        {
+            await SimpleAsync(t);
+            return;
+        }
+        await using var connection = await session.OpenAsync(database);
+        (_elsewhere, _names) = (connection, null);
+        try
+        {
+            await SimpleAsync(t);
+        }
+        finally
+        {
+            (_elsewhere, _names) = (null, null);
         }
     }
 
@@ -212,6 +249,9 @@ partial class Executor(Session session) : ITranslationContext
             case "DBCC":
                 await DbccAsync(t);
                 break;
+            case "BACKUP" or "RESTORE":
+                await BackupOrRestoreAsync(t);
+                break;
             case "BEGIN" or "COMMIT" or "ROLLBACK" or "SAVE":
                 await TransactionAsync(t);
                 break;
@@ -236,7 +276,7 @@ partial class Executor(Session session) : ITranslationContext
 
     // ---- running PostgreSQL commands
 
-    private NpgsqlCommand Command(string sql) => new(sql, session.Connection);
+    private NpgsqlCommand Command(string sql) => new(sql, Connection);
 
     private async Task<int> ExecuteAsync(string sql)
     {
@@ -256,7 +296,7 @@ partial class Executor(Session session) : ITranslationContext
     {
         await using var command = Command(sql);
         var (sets, affected) = await Results.ReadAsync(command, _cancel);
-        await Results.WriteAsync(sets, _reply, session.Connection, _cancel);
+        await Results.WriteAsync(sets, _reply, Connection, _cancel);
         if (sets.Count == 0)
             _reply.Done(TokenWriter.DoneMore | TokenWriter.DoneCount, 0, Math.Max(affected, 0));
         RowCount = sets.Count > 0 ? sets[^1].Rows.Count : Math.Max(affected, 0);

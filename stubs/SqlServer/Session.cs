@@ -23,13 +23,19 @@ class Session : IDisposable
         Spid = spid;
     }
 
+    /// <summary> A session without a client, of the stand-in's SQL Agent: it runs a job step as the login that started the job. </summary>
+    public Session(string user, string password, int spid)
+    {
+        (User, Password, Spid) = (user, password, spid);
+    }
+
     public int Spid { get; }
 
     public string User { get; private set; }
 
     public string Password { get; private set; }
 
-    public NpgsqlConnection Connection { get; private set; }
+    public NpgsqlConnection Connection { get; set; }
 
     public string Database => Connection?.Database;
 
@@ -213,6 +219,6 @@ class Session : IDisposable
     public void Dispose()
     {
         Connection?.Dispose();
-        _client.Dispose();
+        _client?.Dispose();
     }
 }

@@ -491,6 +491,7 @@ class Translator(ITranslationContext context)
             "SCHEMA_ID" => $"sys.schema_id({All()})",
             "DB_NAME" => "current_database()",
             "DB_ID" => "(SELECT oid::int FROM pg_database WHERE datname = current_database())",
+            "SUSER_SNAME" when args.Count == 1 => $"(SELECT rolname::text FROM pg_roles WHERE oid = ({Arg(0)})::oid)",
             "SUSER_SNAME" or "SUSER_NAME" or "USER_NAME" => "current_user",
             "SERVERPROPERTY" => ServerProperty(t[args[0].A].Value),
             "CHARINDEX" => $"strpos({Arg(1)}, {Arg(0)})",

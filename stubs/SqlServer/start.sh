@@ -1,6 +1,6 @@
 #!/bin/bash
 # Starts the SQL Server stand-in: Debian's PostgreSQL cluster, a SQL login sa (password $GOODSQL_SA_PASSWORD, or the one below),
-# SQL Server's fixed server roles and a master database, then the stand-in itself on 127.0.0.1:<port> (default 14330).
+# SQL Server's fixed server roles, the master and msdb databases, then the stand-in itself on 127.0.0.1:<port> (default 14330).
 # It also answers the SQL Server Browser protocol on 127.0.0.1 UDP 1434, as instance STANDIN on that port.
 # Does nothing that is already done; run as root.
 set -euo pipefail
@@ -23,7 +23,9 @@ DO \$\$DECLARE r text; BEGIN
   END LOOP;
 END\$\$;
 SQL
-su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname = 'master'\"" | grep -q 1 || su postgres -c "createdb -O sa master"
+for database in master msdb; do
+	su postgres -c "psql -tAc \"SELECT 1 FROM pg_database WHERE datname = '$database'\"" | grep -q 1 || su postgres -c "createdb -O sa $database"
+done
 
 if ! (exec 3<>/dev/tcp/127.0.0.1/"$port") 2>/dev/null; then
 	dotnet build -v q -nologo SqlServer.csproj -o bin/standin >/dev/null

@@ -620,6 +620,10 @@ namespace TELLAVEL.GoodSql
         private static T GetNodeProgObject<T>(TreeNode node) where T : ProgObjectBase, new()
             => GetNodeDatabaseEditor(node).GetProgObject(GetNodeConnection(node).String, GetNodeDatabase(node), GetNodeObject<T>(node));
 
+        /// <summary> The node's job, read again with its steps and schedules. </summary>
+        private static Job GetNodeJob(TreeNode node)
+            => GetNodeDatabaseEditor(node).GetJobs().GetJob(GetNodeConnection(node).String, GetNodeObject<Job>(node));
+
         /// <summary> The node's table, read again with its columns, keys, indexes and constraints. </summary>
         private static Table GetNodeTable(TreeNode node)
             => GetNodeDatabaseEditor(node).GetTable(GetNodeConnection(node).String, GetNodeDatabase(node), GetNodeObject<Table>(node));
@@ -700,6 +704,10 @@ namespace TELLAVEL.GoodSql
                         RunScript(node, GetDatabaseEditor(GetNodeConnection(node).Type).GetJobs().GetJobSaveScript(job, new Job(job) { Name = label }, new JobCompareOptions()));
                         job.Name = label;
                         break;
+                    case Database database:
+                        RunScript(node, GetDatabaseRenameScript(database, label));
+                        database.Name = label;
+                        break;
                     case User user:
                         RunScript(node, GetDatabaseEditor(GetNodeConnection(node).Type).GetRenameScript(user, label));
                         user.Name = label;
@@ -722,6 +730,9 @@ namespace TELLAVEL.GoodSql
                 ExceptionForm.Show(ex, " while renaming.");
             }
         }
+
+        private static string GetDatabaseRenameScript(Database database, string newName)
+            => $"EXEC sp_rename N'{database.Name.Replace("'", "''")}', N'{newName.Replace("'", "''")}', 'DATABASE';";
 
         /// <summary> Deletes what the selected node stands for, after asking: a folder or connection from the settings, a server object by its drop script. </summary>
         private void ProcessCommand_Delete()

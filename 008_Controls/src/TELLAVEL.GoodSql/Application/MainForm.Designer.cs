@@ -2017,7 +2017,7 @@ namespace TELLAVEL.GoodSql
             // 
             this.miLinkedServersNew.Name = "miLinkedServersNew";
             this.miLinkedServersNew.Size = new System.Drawing.Size(160, 22);
-            this.miLinkedServersNew.Text = "New database ...";
+            this.miLinkedServersNew.Text = "New linked server ...";
             this.miLinkedServersNew.Click += new System.EventHandler(this.miLinkedServersNew_Click);
             // 
             // MainForm

@@ -299,7 +299,7 @@ namespace TELLAVEL.GoodSql
 
         private void miJobStart_Click(object sender, EventArgs e)
         {
-            PerformForContextMenuNode(node => RunScript(node, GetNodeDatabaseEditor(node).GetJobs().GetJobStartScript(GetNodeObject<Job>(node))));
+            PerformForContextMenuNode(node => RunScript(node, GetNodeDatabaseEditor(node).GetJobs().GetJobStartScript(GetNodeJob(node))));
         }
 
         private void miJobStop_Click(object sender, EventArgs e)
@@ -340,24 +340,32 @@ namespace TELLAVEL.GoodSql
 
         private void miJobProperties_Click(object sender, EventArgs e)
         {
-            PerformForContextMenuNode(node => AddTab<JobUC>().Edit(GetNodeConnection(node), GetNodeObject<Job>(node)));
+            PerformForContextMenuNode(node => AddTab<JobUC>().Edit(GetNodeConnection(node), GetNodeJob(node)));
         }
 
         private void miJobStartStep_Click(object sender, EventArgs e)
         {
             PerformForContextMenuNode(node =>
             {
-                var job = GetNodeObject<Job>(node.Parent);
-                var step = GetNodeObject<Job.Step>(node);
+                var job = GetNodeObject<Job>(node);
+                var step = (Job.Step) ((ToolStripItem) sender).Tag;
                 RunScript(node, GetNodeDatabaseEditor(node).GetJobs().GetJobStartScript(job, step));
                 MessageBox.Show(this, $"Job '{job.Name}' started at step '{step.Name}'.", "Start job");
             });
         }
 
+        /// <summary> Lists the job's steps under "Start from", as the job's menu opens. </summary>
+        private void ShowNodeContextMenu_Job(TreeNode node)
+        {
+            miJobStartFrom.DropDownItems.Clear();
+            foreach (var step in GetNodeJob(node).Steps)
+                miJobStartFrom.DropDownItems.Add(new ToolStripMenuItem(step.Name, null, miJobStartStep_Click) { Tag = step });
+        }
+
         private void miJobScriptCreate_Click(ScriptTo scriptTo)
         {
             PerformForContextMenuNode(node =>
-                DoOutputScriptTo(GetNodeDatabaseEditor(node).GetJobs().GetJobCreateScript(GetNodeObject<Job>(node), new JobCompareOptions { JobReferenceMode = JobScriptReferenceMode }), scriptTo, node));
+                DoOutputScriptTo(GetNodeDatabaseEditor(node).GetJobs().GetJobCreateScript(GetNodeJob(node), new JobCompareOptions { JobReferenceMode = JobScriptReferenceMode }), scriptTo, node));
         }
 
         private void miJobScriptDrop_Click(ScriptTo scriptTo)
@@ -371,7 +379,7 @@ namespace TELLAVEL.GoodSql
             PerformForContextMenuNode(node =>
             {
                 var jobs = GetNodeDatabaseEditor(node).GetJobs();
-                var job = GetNodeObject<Job>(node);
+                var job = GetNodeJob(node);
                 var s = new StringBuilder();
                 s.AppendLine(jobs.GetJobDropScript(job, JobScriptReferenceMode));
                 s.AppendLine(jobs.GetJobCreateScript(job, new JobCompareOptions { JobReferenceMode = JobScriptReferenceMode }));
@@ -413,7 +421,15 @@ namespace TELLAVEL.GoodSql
 
         private void miDatabasesNew_Click(object sender, EventArgs e)
         {
-            PerformForContextMenuNode(node => AddQueryTab(node).Edit("CREATE DATABASE <Database_Name, sysname, Database_Name>;"));
+            PerformForContextMenuNode(node =>
+            {
+                object database = null;
+                if (OptionsForm.Edit(ref database, typeof(Database)))
+                {
+                    RunScript(node, $"CREATE DATABASE [{((Database) database).Name.Replace("]", "]]")}];");
+                    node.Nodes.Add(CreateNode((Database) database));
+                }
+            });
         }
 
         private void miDatabasesRestore_Click(object sender, EventArgs e)
@@ -441,15 +457,12 @@ namespace TELLAVEL.GoodSql
         {
             PerformForContextMenuNode(node =>
             {
-                object database = GetNodeObject<Database>(node);
-                OptionsForm.ReadOnly = true;
-                try
+                var original = GetNodeObject<Database>(node);
+                object edited = original;
+                if (OptionsForm.Edit(ref edited, typeof(Database)) && ((Database) edited).Name != original.Name)
                 {
-                    OptionsForm.Edit(ref database, typeof(Database));
-                }
-                finally
-                {
-                    OptionsForm.ReadOnly = false;
+                    RunScript(node, GetDatabaseRenameScript(original, ((Database) edited).Name));
+                    original.Name = node.Text = ((Database) edited).Name;
                 }
             });
         }
