@@ -801,6 +801,106 @@ namespace Tests
 			}
 		}
 
+		/// <summary> Fills the next object form as the user does and presses OK. </summary>
+		private static void WhenObjectFormShown<T>(Action<T> fill) => WhenShown<SingleObjectForm>(form =>
+		{
+			fill((T)form.CurrentObject);
+			FormTest.Field<Button>(form, "btnOk").PerformClick();
+		});
+
+		/// <summary> The query tab just opened, its text's placeholders filled in as the user does, then run. </summary>
+		private QueryUC RunOpenedQuery(params (string Placeholder, string Value)[] values)
+		{
+			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
+			FormTest.WaitFor(() => FormTest.Field<System.Data.IDbConnection>(queryUC, "_connection")?.State == System.Data.ConnectionState.Open);
+			queryUC.QueryBox.Text = values.Aggregate(queryUC.QueryBox.Text, (text, v) => text.Replace(v.Placeholder, v.Value));
+			queryUC.ProcessCommand(Command.Query.Execute);
+			return queryUC;
+		}
+
+		[Fact]
+		public void Database_is_created_from_its_form_and_backed_up_and_restored_as_another_with_the_same_tables()
+		{
+			var created = "new_" + _db.Database.Name;
+			var copy = "copy_" + _db.Database.Name;
+			var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bak");
+			try
+			{
+				var database = OpenDatabase();
+				var databases = database.Parent;
+				WhenObjectFormShown<Database>(d => d.Name = created);
+				ClickFor(databases, "miDatabasesNew");
+				Assert.Contains(created, Texts(databases));
+				Assert.Contains(_db.Editor.GetDatabases(_db.Server), d => d.Name == created);
+
+				ClickFor(database, "miDatabaseBackup");
+				var queryUC = RunOpenedQuery(("<Backup_File, nvarchar(260), Backup_File>", file));
+				string Messages() => new string(FormTest.Field<TextArea>(queryUC, "rtbMessages").Value.ToArray());
+				FormTest.WaitFor(() => Messages().Contains("BACKUP DATABASE successfully processed"));
+				ClickFor(databases, "miDatabasesRestore");
+				queryUC = RunOpenedQuery(("<Database_Name, sysname, Database_Name>", copy), ("<Backup_File, nvarchar(260), Backup_File>", file));
+				FormTest.WaitFor(() => Messages().Contains("RESTORE DATABASE successfully processed"));
+
+				string Script(Database db, Table table) => _db.Editor.GetTableCreateScript(_db.Editor.GetTable(_db.Server, db, table), new TableCreateOptions());
+				foreach (var table in _db.Editor.GetTables(_db.Server, _db.Database).Where(t => t.Schema.Name == "shop"))
+					Assert.Equal(Script(_db.Database, table), Script(new Database(copy), table));
+			}
+			finally
+			{
+				_form?.Close();
+				System.Data.SqlClient.SqlConnection.ClearAllPools();
+				foreach (var database in new[] { created, copy })
+					_db.Editor.ExecuteReader(_db.Server, null, $"IF DB_ID('{database}') IS NOT NULL DROP DATABASE {database}");
+				File.Delete(file);
+			}
+		}
+
+		[Fact]
+		public void Login_is_created_with_a_password_from_its_form_and_its_properties_change_its_default_database()
+		{
+			var login = "login_new_" + _db.Database.Name;
+			try
+			{
+				OpenDatabase();
+				var users = Expand(Expand(Tree.Nodes[0], "Security"), "Users");
+				WhenObjectFormShown<User>(u => (u.Name, u.AuthType, u.Password, u.DefaultDatabase) = (login, DatabaseAuthType.DBLogin, "Pw-1", new Database("master")));
+				ClickFor(users, "miUsersNew");
+				var node = users.Nodes.Cast<TreeNode>().Single(n => n.Text == login);
+				_db.Editor.ExecuteReader(new ConnectionString(_db.Server) { Username = login, Password = "Pw-1" }, null, "SELECT 1"); // it logs in
+
+				WhenObjectFormShown<User>(u => u.DefaultDatabase = new Database(_db.Database.Name));
+				ClickFor(node, "miUserProperties");
+				Assert.Equal(_db.Database.Name, _db.Editor.GetUser(_db.Server, _db.Editor.GetUsers(_db.Server).Single(u => u.Name == login)).DefaultDatabase.Name);
+			}
+			finally
+			{
+				System.Data.SqlClient.SqlConnection.ClearAllPools();
+				_db.Run(_db.Editor.GetUserDropScript(new User { Name = login }));
+			}
+		}
+
+		[Fact]
+		public void Linked_server_is_created_from_its_form_and_scripted()
+		{
+			var name = "LINKED_" + _db.Database.Name;
+			try
+			{
+				OpenDatabase();
+				var linkedServers = Expand(Expand(Tree.Nodes[0], "Server Objects"), "Linked Servers");
+				WhenObjectFormShown<LinkedServer>(l => (l.Name, l.Provider, l.DataSource) = (name, "SQLNCLI", "127.0.0.1,14330"));
+				ClickFor(linkedServers, "miLinkedServersNew");
+				Assert.Contains(_db.Editor.GetLinkedServers(_db.Server), l => l.Name == name && l.DataSource == "127.0.0.1,14330");
+
+				ClickFor(linkedServers.Nodes.Cast<TreeNode>().Single(n => n.Text == name), "miLinkedServerScript");
+				Call("miLinkedServerScriptCreate_Click", ScriptTo.QueryTab);
+				Assert.Contains($"@server = '{name}'", ((QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0]).QueryBox.Text);
+			}
+			finally
+			{
+				_db.Run(_db.Editor.GetLinkedServerDropScript(new LinkedServer(name)));
+			}
+		}
+
 		[Fact]
 		public void Schema_comparison_lists_the_differences_its_script_makes_the_right_side_like_the_left_and_it_reopens_from_its_file()
 		{

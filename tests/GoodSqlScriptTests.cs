@@ -233,7 +233,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Login_scripts_create_rename_change_password_and_roles_and_drop()
+		public void Login_scripts_create_rename_change_password_default_database_and_roles_and_drop()
 		{
 			var user = new User { Id = 5, Name = "alice", AuthType = DatabaseAuthType.DBLogin, Password = "pw'1", DefaultDatabase = new Database("master"), Roles = { new Role { Id = 3, Name = "sysadmin" } } };
 			var edited = new User { Id = 5, Name = "alice2", AuthType = DatabaseAuthType.DBLogin, Password = "new", DefaultDatabase = new Database("master"), Roles = { new Role { Id = 4, Name = "dbcreator" } } };
@@ -243,6 +243,7 @@ namespace Tests
 			Assert.Equal("CREATE LOGIN [dom\\bob] FROM WINDOWS WITH DEFAULT_DATABASE=[master];", Flat(Editor.GetUserCreateScript(new User { Name = "dom\\bob", AuthType = DatabaseAuthType.OS, DefaultDatabase = new Database("master") }, true)));
 			InOrder(Editor.GetUserSaveScript(user, edited), "ALTER LOGIN [alice] WITH NAME=[alice2];", "ALTER LOGIN [alice2] WITH PASSWORD=N'new'",
 				"sp_dropsrvrolemember @loginame = N'alice2', @rolename = N'sysadmin'", "sp_addsrvrolemember @loginame = N'alice2', @rolename = N'dbcreator'");
+			Assert.Equal("ALTER LOGIN [alice] WITH DEFAULT_DATABASE=[shop]", Flat(Editor.GetUserSaveScript(user, new User { Name = "alice", Password = "pw'1", DefaultDatabase = new Database("shop"), Roles = user.Roles })));
 			Assert.Equal("DROP LOGIN [alice2];", Editor.GetUserDropScript(edited));
 		}
 

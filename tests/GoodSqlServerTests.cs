@@ -252,10 +252,10 @@ namespace Tests
 
 			var linked = new LinkedServer("REMOTE_" + _db.Database.Name) { Provider = "SQLNCLI", DataSource = "remote.example", DatabaseName = "db", Username = "u", RpcOutEnabled = true };
 			Editor.ExecuteReader(_db.Server, _db.Database, Editor.GetLinkedServerCreateScript(linked));
-			var read = Editor.GetLinkedServers(new ConnectionString(_db.Server) { Database = _db.Database.Name }).Single();
+			var read = Editor.GetLinkedServers(_db.Server).Single(l => l.Name == linked.Name); // a server object, kept in master
 			Assert.Equal("REMOTE_" + _db.Database.Name + " SQLNCLI remote.example db u True False", $"{read.Name} {read.Provider} {read.DataSource} {read.DatabaseName} {read.Username} {read.RpcOutEnabled} {read.RpcEnabled}");
 			Editor.ExecuteReader(_db.Server, _db.Database, Editor.GetLinkedServerDropScript(linked));
-			Assert.Empty(Editor.GetLinkedServers(new ConnectionString(_db.Server) { Database = _db.Database.Name }));
+			Assert.DoesNotContain(Editor.GetLinkedServers(_db.Server), l => l.Name == linked.Name);
 		}
 
 		[Fact]

@@ -505,8 +505,9 @@ namespace TELLAVEL.GoodSql
                 object user = null;
                 if (OptionsForm.Edit(ref user, typeof(User)))
                 {
-                    RunScript(node, GetNodeDatabaseEditor(node).GetUserCreateScript((User) user, true));
-                    node.Nodes.Add(CreateNode((User) user));
+                    var editor = GetNodeDatabaseEditor(node);
+                    RunScript(node, editor.GetUserCreateScript((User) user, true));
+                    node.Nodes.Add(CreateNode(editor.GetUsers(GetNodeConnection(node).String).First(u => u.Name == ((User) user).Name))); // with its id, as the server gave it
                 }
             });
         }

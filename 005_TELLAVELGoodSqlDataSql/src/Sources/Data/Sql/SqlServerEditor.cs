@@ -204,7 +204,8 @@ SELECT r.principal_id, r.name
 						{
 							Id = dr.G<int>("principal_id").Value,
 							Name = dr.GC<string>("name"),
-							AuthType = dr.GC<string>("type") == "S" ? DatabaseAuthType.DBLogin : DatabaseAuthType.OS
+							AuthType = dr.GC<string>("type") == "S" ? DatabaseAuthType.DBLogin : DatabaseAuthType.OS,
+							DefaultDatabase = new Database(dr.GC<string>("default_database_name")),
 						};
 					}
 
@@ -297,12 +298,13 @@ CREATE LOGIN [{name}]", new Dictionary<string, object>
 			{
 				Original = original,
 				Edited = edited,
-				PasswordDifferent = string.IsNullOrEmpty(original.Password) && !string.IsNullOrEmpty(edited.Password) || !string.IsNullOrEmpty(original.Password) && !string.Equals(original.Password, edited.Password, StringComparison.InvariantCultureIgnoreCase)
+				PasswordDifferent = string.IsNullOrEmpty(original.Password) && !string.IsNullOrEmpty(edited.Password) || !string.IsNullOrEmpty(original.Password) && !string.Equals(original.Password, edited.Password, StringComparison.InvariantCultureIgnoreCase),
+				DefaultDatabaseDifferent = edited.DefaultDatabase != null && !string.Equals(original.DefaultDatabase?.Name, edited.DefaultDatabase.Name, StringComparison.InvariantCultureIgnoreCase)
 			};
 
 			GetUserSaveScript_Name(context);
 
-			if (context.PasswordDifferent)
+			if (context.PasswordDifferent || context.DefaultDatabaseDifferent)
 				GetUserSaveScript_Alter(context);
 
 
@@ -333,6 +335,10 @@ ALTER LOGIN [{name}]", new Dictionary<string, object>
 							{
 								{ "password", EscapeLiteral(context.Edited.Password) }
 							});
+
+			if (context.DefaultDatabaseDifferent)
+				context.StringBuilder.AppendFormat(context.PasswordDifferent ? ", DEFAULT_DATABASE=[{0}]" : @"
+	WITH DEFAULT_DATABASE=[{0}]", EscapeIdentifier(context.Edited.DefaultDatabase.Name));
 		}
 
 		void GetUserSaveScript_Roles(UserSaveContext context)
@@ -504,6 +510,7 @@ EXEC master..sp_dropsrvrolemember
 			public User Original;
 			public User Edited;
 			public bool PasswordDifferent;
+			public bool DefaultDatabaseDifferent;
 			public readonly StringBuilder StringBuilder = new StringBuilder();
 		}
 	}
