@@ -785,11 +785,12 @@ namespace Tests
 				FormTest.WaitFor(() => Rows(History(3), "step_name").Length == 3);
 				Assert.Equal(new[] { "(Job outcome)|1", "Two|1", "One|1" }, Rows(History(3), "step_name", "run_status").Select(r => string.Join("|", r)));
 
-				// Start from ... lists the steps as the job's menu opens; the second runs alone
+				// the job lists its steps, as does its Start from menu as it opens; started from the second, that one runs alone
+				Assert.Equal(new[] { "One", "Two" }, Texts(Expand(node, null)));
 				Call("ShowNodeContextMenu_Job", node);
+				Assert.Equal(new[] { "One", "Two" }, FormTest.Field<ToolStripMenuItem>(_form, "miJobStartFrom").DropDownItems.Cast<ToolStripItem>().Select(i => i.Text));
 				Answer(DialogResult.OK);
-				ClickFor(node, "miJobStartFrom");
-				FormTest.Field<ToolStripMenuItem>(_form, "miJobStartFrom").DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "Two").PerformClick();
+				ClickFor(node.Nodes[1], "miJobStepStart");
 				FormTest.WaitFor(() => Runs() == 2 && Rows(History(5), "step_name").Length == 5);
 				Assert.Equal(new[] { "(Job outcome)|1", "Two|1", "(Job outcome)|1" }, Rows(History(5), "step_name", "run_status").Take(3).Select(r => string.Join("|", r)));
 			}

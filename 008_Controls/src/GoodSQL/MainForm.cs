@@ -248,6 +248,8 @@ namespace TELLAVEL.GoodSql
         private ToolStripSeparator toolStripSeparator27;
         private ContextMenuStrip cmJobs;
         private ToolStripMenuItem miJobsNew;
+        private ContextMenuStrip cmJobStep;
+        private ToolStripMenuItem miJobStepStart;
         private ContextMenuStrip cmJobScript;
         private ToolStripMenuItem miJobScriptById;
         private ToolStripMenuItem miJobScriptByName;

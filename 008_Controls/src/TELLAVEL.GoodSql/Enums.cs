@@ -63,6 +63,7 @@ namespace TELLAVEL.GoodSql
 		Agent,
 		Jobs,
 		Job,
+		JobStep,
 	}
 
 	/// <summary> The keyboard commands, by the part of the window that processes them: each runs the ProcessCommand_ method of its name. </summary>

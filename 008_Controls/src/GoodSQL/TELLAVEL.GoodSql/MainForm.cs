@@ -435,6 +435,9 @@ namespace TELLAVEL.GoodSql
         private async Task<IEnumerable<TreeNode>> PopulateNode_Jobs(TreeNode node)
             => PopulateNode_ObjectsWithSystemFolder((await PopulateNode_Read(node, (e, cs, db) => e.GetJobs().GetJobs(cs))).Select(CreateJobTuple));
 
+        private async Task<IEnumerable<TreeNode>> PopulateNode_Job(TreeNode node)
+            => (await PopulateNode_Read(node, (e, cs, db) => e.GetJobs().GetJob(cs, GetNodeObject<Objects.Job>(node)))).Steps.Select(s => CreateNode(s.Name, NodeType.JobStep, s)).ToList();
+
         #endregion private Task<IEnumerable<TreeNode>> PopulateNode_*
 
         protected override void Dispose(bool disposing) {

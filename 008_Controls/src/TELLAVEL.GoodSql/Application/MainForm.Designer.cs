@@ -234,6 +234,8 @@ namespace TELLAVEL.GoodSql
             this.miAgentStartStop = new System.Windows.Forms.ToolStripMenuItem();
             this.cmJobs = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.miJobsNew = new System.Windows.Forms.ToolStripMenuItem();
+            this.cmJobStep = new System.Windows.Forms.ContextMenuStrip(this.components);
+            this.miJobStepStart = new System.Windows.Forms.ToolStripMenuItem();
             this.cmTriggers = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.miTriggersNew = new System.Windows.Forms.ToolStripMenuItem();
             this.cmLinkedServer = new System.Windows.Forms.ContextMenuStrip(this.components);
@@ -283,6 +285,7 @@ namespace TELLAVEL.GoodSql
             this.cmJob.SuspendLayout();
             this.cmAgent.SuspendLayout();
             this.cmJobs.SuspendLayout();
+            this.cmJobStep.SuspendLayout();
             this.cmTriggers.SuspendLayout();
             this.cmLinkedServer.SuspendLayout();
             this.cmLinkedServers.SuspendLayout();
@@ -1947,6 +1950,20 @@ namespace TELLAVEL.GoodSql
             this.miJobsNew.Text = "New job ...";
             this.miJobsNew.Click += new System.EventHandler(this.miJobsNew_Click);
             // 
+            // cmJobStep
+            // 
+            this.cmJobStep.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.miJobStepStart});
+            this.cmJobStep.Name = "cmJobStep";
+            this.cmJobStep.Size = new System.Drawing.Size(181, 26);
+            // 
+            // miJobStepStart
+            // 
+            this.miJobStepStart.Name = "miJobStepStart";
+            this.miJobStepStart.Size = new System.Drawing.Size(180, 22);
+            this.miJobStepStart.Text = "&Start from this step";
+            this.miJobStepStart.Click += new System.EventHandler(this.miJobStartStep_Click);
+            // 
             // cmTriggers
             // 
             this.cmTriggers.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
@@ -2075,6 +2092,7 @@ namespace TELLAVEL.GoodSql
             this.cmJob.ResumeLayout(false);
             this.cmAgent.ResumeLayout(false);
             this.cmJobs.ResumeLayout(false);
+            this.cmJobStep.ResumeLayout(false);
             this.cmTriggers.ResumeLayout(false);
             this.cmLinkedServer.ResumeLayout(false);
             this.cmLinkedServers.ResumeLayout(false);

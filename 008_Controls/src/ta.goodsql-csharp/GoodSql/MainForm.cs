@@ -347,8 +347,8 @@ namespace TELLAVEL.GoodSql
         {
             PerformForContextMenuNode(node =>
             {
-                var job = GetNodeObject<Job>(node);
-                var step = (Job.Step) ((ToolStripItem) sender).Tag;
+                var step = ((ToolStripItem) sender).Tag as Job.Step ?? GetNodeObject<Job.Step>(node); // from the job's "Start from" list or a step node
+                var job = step.Job;
                 RunScript(node, GetNodeDatabaseEditor(node).GetJobs().GetJobStartScript(job, step));
                 MessageBox.Show(this, $"Job '{job.Name}' started at step '{step.Name}'.", "Start job");
             });

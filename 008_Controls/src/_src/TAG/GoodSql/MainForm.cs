@@ -698,7 +698,7 @@ namespace TELLAVEL.GoodSql
 
     private TreeNode CreateNode(Job job)
     {
-      TreeNode node = this.CreateNode(job.Name, NodeType.Job, job);
+      TreeNode node = this.CreateExpandableNode(job.Name, NodeType.Job, job);
       return node;
     }
 
