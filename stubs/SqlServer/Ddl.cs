@@ -194,7 +194,7 @@ partial class Executor
             return;
         }
 
-        var column = t[a].Kind == TokenKind.Name ? t[a].Value : t[a].Text;
+        var column = t[a].Name;
         i = a + 1;
         if (t[i].Is("AS"))
         {
@@ -429,7 +429,7 @@ partial class Executor
     private async Task RenameAsync(string objectName, string newName, string objectType)
     {
         var parts = Lexer.Lex(objectName).Where(x => x.IsName || x.IsSymbol(".")).ToList();
-        var names = string.Join("", parts.Select(x => x.IsSymbol(".") ? "\u0001" : x.Kind == TokenKind.Name ? x.Value : x.Text)).Split('\u0001').ToList();
+        var names = string.Join("", parts.Select(x => x.IsSymbol(".") ? "\u0001" : x.Name)).Split('\u0001').ToList();
         switch (objectType?.ToUpperInvariant())
         {
             case "COLUMN":

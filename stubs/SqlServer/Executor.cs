@@ -142,7 +142,7 @@ partial class Executor(Session session) : ITranslationContext
         string database = null;
         for (var i = 0; i + 3 < t.Count && database == null; i++)
         {
-            var name = t[i].Kind == TokenKind.Name ? t[i].Value : t[i].Text;
+            var name = t[i].Name;
             var next = t[i + 2].IsName ? i + 3 : i + 2;
             if (t[i].IsName && (i == 0 || !t[i - 1].IsSymbol(".")) && t[i + 1].IsSymbol(".") && next + 1 < t.Count && t[next].IsSymbol(".") && t[next + 1].IsName
                     && !(next + 2 < t.Count && t[next + 2].IsSymbol(".")) && !string.Equals(name, Database, StringComparison.OrdinalIgnoreCase))
@@ -473,7 +473,7 @@ partial class Executor(Session session) : ITranslationContext
         var nameParts = new List<string>();
         for (; i < t.Count && (t[i].IsName || t[i].IsSymbol(".")); i++)
             if (t[i].IsName)
-                nameParts.Add(t[i].Kind == TokenKind.Name ? t[i].Value : t[i].Text);
+                nameParts.Add(t[i].Name);
         var procedure = nameParts[^1].ToLowerInvariant();
         var args = new Dictionary<string, object>();
         var position = 0;
@@ -503,7 +503,7 @@ partial class Executor(Session session) : ITranslationContext
             if (t[i].IsSymbol("."))
                 parts.Add("");
             else if (t[i].IsName)
-                parts.Add(t[i].Kind == TokenKind.Name ? t[i].Value : t[i].Text);
+                parts.Add(t[i].Name);
             else
                 break;
             i++;
@@ -522,7 +522,7 @@ partial class Executor(Session session) : ITranslationContext
     /// <summary> A name given as text ('schema.name', '[schema].[name]'). </summary>
     private static (string Schema, string Name, int Next) SplitName(string text)
     {
-        var parts = Lexer.Lex(text).Where(x => x.IsName).Select(x => x.Kind == TokenKind.Name ? x.Value : x.Text).ToList();
+        var parts = Lexer.Lex(text).Where(x => x.IsName).Select(x => x.Name).ToList();
         return (parts.Count > 1 ? parts[^2] : "dbo", parts[^1], 0);
     }
 

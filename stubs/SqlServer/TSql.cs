@@ -14,6 +14,9 @@ sealed record Token(TokenKind Kind, string Text, string Value, int Start, int En
 
     public bool IsName => Kind is TokenKind.Word or TokenKind.Name;
 
+    /// <summary> The name it stands for: a bracketed or quoted name without its brackets or quotes, else the word. </summary>
+    public string Name => Kind == TokenKind.Name ? Value : Text;
+
     public string Upper => Text.ToUpperInvariant();
 
     public override string ToString() => Text;

@@ -64,11 +64,11 @@ class Translator(ITranslationContext context)
     /// <summary> The T-SQL type at the position (name, then a length or precision and scale in brackets); the position left after it. </summary>
     public static SqlType Type(List<Token> t, ref int i)
     {
-        var name = (t[i].Kind == TokenKind.Name ? t[i].Value : t[i].Text).ToLowerInvariant();
+        var name = t[i].Name.ToLowerInvariant();
         if (i + 2 < t.Count && t[i + 1].IsSymbol(".") && name is "sys" or "dbo")
         {
             i += 2;
-            name = (t[i].Kind == TokenKind.Name ? t[i].Value : t[i].Text).ToLowerInvariant();
+            name = t[i].Name.ToLowerInvariant();
         }
         i++;
         var args = new List<string>();
@@ -213,7 +213,7 @@ class Translator(ITranslationContext context)
                 conditions.Add("(" + Range(t, on, i, false) + ")");
             }
         }
-        var aliasName = alias.Kind == TokenKind.Name ? alias.Value : alias.Text;
+        var aliasName = alias.Name;
         var target = items.FirstOrDefault(x => string.Equals(x.Alias, aliasName, StringComparison.OrdinalIgnoreCase));
         if (target.Table == null)
             target = items[0];
@@ -398,7 +398,7 @@ class Translator(ITranslationContext context)
                 parts.Add("");
             else
             {
-                parts.Add(t[i].IsSymbol("*") ? "*" : t[i].Kind == TokenKind.Name ? t[i].Value : t[i].Text);
+                parts.Add(t[i].IsSymbol("*") ? "*" : t[i].Name);
                 i++;
             }
             if (i + 1 < b && t[i].IsSymbol(".") && (t[i + 1].IsName || t[i + 1].IsSymbol("*") || t[i + 1].IsSymbol(".")))
