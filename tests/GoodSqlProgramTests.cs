@@ -84,6 +84,13 @@ namespace Tests
 			timer.Start();
 		}
 
+		/// <summary> Fills the next object form as the user does and presses OK. </summary>
+		private static void WhenObjectFormShown<T>(Action<T> fill) => WhenShown<SingleObjectForm>(form =>
+		{
+			fill((T)form.CurrentObject);
+			FormTest.Field<Button>(form, "btnOk").PerformClick();
+		});
+
 		/// <summary> Fills the connect dialog as a user does: the server picked from the list, the instance, the SQL login. </summary>
 		private static void FillConnectForm(ConnectForm form, string password)
 		{
@@ -203,11 +210,7 @@ namespace Tests
 		public void Options_edit_the_settings_and_save_them()
 		{
 			Start();
-			WhenShown<SingleObjectForm>(form =>
-			{
-				((Settings)form.CurrentObject).TextCompareFilePath = "/usr/bin/diff";
-				FormTest.Field<Button>(form, "btnOk").PerformClick();
-			});
+			WhenObjectFormShown<Settings>(settings => settings.TextCompareFilePath = "/usr/bin/diff");
 			Click("miOptions");
 
 			Assert.Equal("/usr/bin/diff", SettingsProvider<Settings>.Settings.TextCompareFilePath);
@@ -295,9 +298,13 @@ namespace Tests
 			Call("ProcessCommand_NewQuery");
 			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
 			if (node != null)
-				FormTest.WaitFor(() => FormTest.Field<System.Data.IDbConnection>(queryUC, "_connection")?.State == System.Data.ConnectionState.Open);
+				WaitConnected(queryUC);
 			return queryUC;
 		}
+
+		/// <summary> Waits for the query tab's connection to be open. </summary>
+		private static void WaitConnected(QueryUC queryUC)
+			=> FormTest.WaitFor(() => FormTest.Field<System.Data.IDbConnection>(queryUC, "_connection")?.State == System.Data.ConnectionState.Open);
 
 		/// <summary> Runs the query in the tab and waits for the grid of its first result set to hold the rows. </summary>
 		private static DataGridView RunForGrid(QueryUC queryUC, string query, int rows)
@@ -417,7 +424,7 @@ namespace Tests
 			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
 			Assert.StartsWith("ALTER PROCEDURE [shop].[GetOrders] @CustomerId INT AS SELECT *", queryUC.QueryBox.Text);
 			queryUC.QueryBox.Text = queryUC.QueryBox.Text.Replace("SELECT *", "SELECT Id");
-			FormTest.WaitFor(() => FormTest.Field<System.Data.IDbConnection>(queryUC, "_connection")?.State == System.Data.ConnectionState.Open);
+			WaitConnected(queryUC);
 			queryUC.ProcessCommand(Command.Query.Execute);
 
 			FormTest.WaitFor(() => _db.Editor.GetStoredProcs(_db.Server, _db.Database, true).Single(p => p.Name == "GetOrders").Text.Contains("SELECT Id"));
@@ -429,7 +436,7 @@ namespace Tests
 			Call("ProcessCommand_Execute");
 			var execute = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
 			Assert.Equal("EXEC shop.GetOrders @CustomerId = <CustomerId, INT,>", execute.QueryBox.Text);
-			FormTest.WaitFor(() => FormTest.Field<System.Data.IDbConnection>(execute, "_connection")?.State == System.Data.ConnectionState.Open);
+			WaitConnected(execute);
 		}
 
 		[Fact]
@@ -802,18 +809,11 @@ namespace Tests
 			}
 		}
 
-		/// <summary> Fills the next object form as the user does and presses OK. </summary>
-		private static void WhenObjectFormShown<T>(Action<T> fill) => WhenShown<SingleObjectForm>(form =>
-		{
-			fill((T)form.CurrentObject);
-			FormTest.Field<Button>(form, "btnOk").PerformClick();
-		});
-
 		/// <summary> The query tab just opened, its text's placeholders filled in as the user does, then run. </summary>
 		private QueryUC RunOpenedQuery(params (string Placeholder, string Value)[] values)
 		{
 			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
-			FormTest.WaitFor(() => FormTest.Field<System.Data.IDbConnection>(queryUC, "_connection")?.State == System.Data.ConnectionState.Open);
+			WaitConnected(queryUC);
 			queryUC.QueryBox.Text = values.Aggregate(queryUC.QueryBox.Text, (text, v) => text.Replace(v.Placeholder, v.Value));
 			queryUC.ProcessCommand(Command.Query.Execute);
 			return queryUC;
