@@ -5,6 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Reflection;
 using System.Security;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -557,8 +558,7 @@ namespace TELLAVEL.GoodSql
         {
             if (node.GetTag() is NodeTag tag)
             {
-                if (components.Components.OfType<ContextMenuStrip>().FirstOrDefault(c =>
-                    c.Name == $"cm{tag.Type}") is { } contextMenuStrip)
+                if (GetType().GetField($"cm{tag.Type}", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(this) is ContextMenuStrip contextMenuStrip)
                 {
                     FlowHelper.CallEnumMethod<MainForm, NodeType, Action<TreeNode>>(this, "ShowNodeContextMenu_", tag.Type, action => action(node), n => { });
                     _contextMenuNode = node; // available as needed for menu items

@@ -42,7 +42,7 @@ public class RichTextBoxEx : RichTextBox, ITextBoxEx
 		if(!string.Equals(_lastText , Text))
 		{
 			_historyPath.Current.Selection = _lastSelectionDirected;
-			_historyPath.Goto(new HistoryItem(Text));
+			_historyPath.Goto(new HistoryItem(Text), false);
 			_lastText = Text;
 			base.OnTextChanged(e);
 		}

@@ -12,8 +12,8 @@ namespace MisaZo.Helpers
     /// <typeparam name="TBaseClass"></typeparam>
     public class BaseBaseCaller<TDelegate, TBaseClass> where TBaseClass : new()
     {
-        static readonly TBaseClass _dummy = new TBaseClass();
         static MethodInfo _methodInfo;
+        static DynamicMethod _caller;
         /// <summary>
         /// Initialize the delegate with the given object
         /// </summary>
@@ -21,17 +21,20 @@ namespace MisaZo.Helpers
         /// <returns></returns>
         public static TDelegate Init(object obj)
         {
-            TDelegate del = (TDelegate)(object)Delegate.CreateDelegate(typeof(TDelegate), _dummy, _methodInfo);
-
-            var delegateType = del.GetType().BaseType.BaseType;
-            (delegateType.GetField("_target", BindingFlags.Instance | BindingFlags.NonPublic) ?? delegateType.GetField("m_target", BindingFlags.Instance | BindingFlags.NonPublic)).SetValue(del, obj); // .NET Framework, Mono
-            return del;
+            return (TDelegate)(object)_caller.CreateDelegate(typeof(TDelegate), obj);
         }
 
         static BaseBaseCaller()
         {
             string name = typeof(TDelegate).Name.Replace("Delegate", "");
             _methodInfo = typeof(TBaseClass).GetMethod(name, BindingFlags.Instance | BindingFlags.Public) ?? typeof(TBaseClass).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic);
+            // calls TBaseClass's own method on the object (OpCodes.Call, not the override that OpCodes.Callvirt would reach)
+            var parameterTypes = _methodInfo.GetParameters().Select(p => p.ParameterType).ToArray();
+            _caller = new DynamicMethod(name, _methodInfo.ReturnType, new[] { typeof(TBaseClass) }.Concat(parameterTypes).ToArray(), typeof(TBaseClass), true);
+            var il = _caller.GetILGenerator();
+            for (int i = 0; i <= parameterTypes.Length; i++) il.Emit(OpCodes.Ldarg, i);
+            il.Emit(OpCodes.Call, _methodInfo);
+            il.Emit(OpCodes.Ret);
         }
     }
 }

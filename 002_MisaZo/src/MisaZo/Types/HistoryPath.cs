@@ -22,12 +22,13 @@ namespace MisaZo.Types
 
 		public bool CanGoForward => _index < _items.Count - 1;
 
-		public void Goto(T item)
+		/// <summary> Adds a step after the current one and makes it current; CurrentChanged is raised unless the caller is already there (raiseCurrentChanged false). </summary>
+		public void Goto(T item, bool raiseCurrentChanged = true)
 		{
 			_items.RemoveRange(_index + 1, _items.Count - _index - 1);
 			_items.Add(item);
 			_index++;
-			OnCurrentChanged(EventArgs.Empty);
+			if (raiseCurrentChanged) OnCurrentChanged(EventArgs.Empty);
 		}
 
 		/// <summary> Moves back to the previous step (to the nearest one that matches, when a predicate is given); false at the start. </summary>

@@ -331,7 +331,8 @@ namespace TELLAVEL.GoodSql.Controls
 			if (tag.Index == 0)
 			{
 				tabs.TabPages.Insert(0, tpResults);
-				SaveQueryFocus(() => tabs.SelectedTab = tpResults);
+				// Mono's TabControl keeps showing the page that index 0 held before the insert: Messages is selected first, so the Results page is shown
+				SaveQueryFocus(() => { tabs.SelectedTab = tpMessages; tabs.SelectedTab = tpResults; });
 			}
 
 			var tabResult = ProcessCommand_Execute_Reader_CreateTab_GetNewOrUsed();
@@ -2355,14 +2356,14 @@ namespace TELLAVEL.GoodSql.Controls
 			this.miGenerateInserts.Name = "miGenerateInserts";
 			this.miGenerateInserts.Size = new System.Drawing.Size(173, 22);
 			this.miGenerateInserts.Text = "Generate INSERTs";
-			this.miGenerateInserts.DropDownOpened += new System.EventHandler(this.miAnyGenerate_DropDownOpened);
+			this.miGenerateInserts.DropDownOpening += new System.EventHandler(this.miAnyGenerate_DropDownOpened);
 			// 
 			// generateUPDATEsToolStripMenuItem
 			// 
 			this.generateUPDATEsToolStripMenuItem.Name = "generateUPDATEsToolStripMenuItem";
 			this.generateUPDATEsToolStripMenuItem.Size = new System.Drawing.Size(173, 22);
 			this.generateUPDATEsToolStripMenuItem.Text = "Generate UPDATEs";
-			this.generateUPDATEsToolStripMenuItem.DropDownOpened += new System.EventHandler(this.miAnyGenerate_DropDownOpened);
+			this.generateUPDATEsToolStripMenuItem.DropDownOpening += new System.EventHandler(this.miAnyGenerate_DropDownOpened);
 			// 
 			// tmrExecutionTime
 			// 

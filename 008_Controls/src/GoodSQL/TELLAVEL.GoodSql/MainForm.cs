@@ -42,6 +42,9 @@ namespace TELLAVEL.GoodSql
         public MainForm()
         {
             InitializeComponent();
+            // Mono raises a shared drop-down's (cmScriptTo's) DropDownOpened from its OwnerItem, which it leaves at the last item given it: the opening item takes it, as in .NET
+            foreach (var item in GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Select(f => f.GetValue(this)).OfType<ToolStripDropDownItem>())
+                item.DropDownOpening += (s, e) => item.DropDown.OwnerItem = item;
 
             _keyboardProcessorGlobal = new KeyboardProcessor<Command.Global>(UserSettings.Keyboard2.GetByKeyOrAdd(Keyboard.Category.Global, () => new ObservableList<KeyboardCommand>()).ToObservingTree());
             _keyboardProcessorGlobal.ProcessCommand += (s, e) => ProcessCommand(e.Parameter);

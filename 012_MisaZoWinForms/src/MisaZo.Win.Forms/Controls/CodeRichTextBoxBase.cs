@@ -1210,7 +1210,8 @@ namespace MisaZo.Win.Forms.Controls
         {
             if (!DesignMode)
             {
-                _paintToggle = !_paintToggle;
+                // Windows sends a dropped WM_PAINT again at once; X11 (Mono) does not, and the text would stay undrawn
+                _paintToggle = !_paintToggle && Environment.OSVersion.Platform != PlatformID.Unix;
                 if (_paintToggle)
                     return;
                 _paintWorker.Trigger(this);
