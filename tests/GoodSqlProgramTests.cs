@@ -63,11 +63,37 @@ namespace Tests
 		private void Click(string menuItem) => FormTest.Field<ToolStripMenuItem>(_form, menuItem).PerformClick();
 		private object Call(string method, params object[] args) => _form.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(_form, args);
 
-		/// <summary> Clicks a node's context menu item, as the menu shown for the node does. </summary>
+		/// <summary> Opens the node's context menu as a right click on it does, and clicks one of its items. </summary>
 		private void ClickFor(TreeNode node, string menuItem)
 		{
-			typeof(MainForm).GetField("_contextMenuNode", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(_form, node);
+			Call("ShowNodeContextMenu", node, Tree, System.Drawing.Point.Empty);
 			Click(menuItem);
+		}
+
+		/// <summary> Opens the node's menu and the drop-downs of the Script items as the mouse does, and clicks where the script goes (miQueryTab or miClipboard). </summary>
+		private void ScriptFor(TreeNode node, string target, params string[] items)
+		{
+			Call("ShowNodeContextMenu", node, Tree, System.Drawing.Point.Empty);
+			foreach (var item in items)
+				FormTest.Field<ToolStripMenuItem>(_form, item).ShowDropDown();
+			FormTest.Field<ToolStripMenuItem>(FormTest.Field<ScriptToCM>(_form, "cmScriptTo"), target).PerformClick();
+		}
+
+		/// <summary> Closes each error form the program shows and keeps its message. </summary>
+		private static System.Collections.Generic.List<string> Errors()
+		{
+			var errors = new System.Collections.Generic.List<string>();
+			var timer = new System.Windows.Forms.Timer { Interval = 50 };
+			timer.Tick += (s, e) =>
+			{
+				if (Application.OpenForms.OfType<ExceptionForm>().FirstOrDefault(f => f.Visible) is ExceptionForm form)
+				{
+					errors.Add(form.Message);
+					form.DialogResult = DialogResult.OK;
+				}
+			};
+			timer.Start();
+			return errors;
 		}
 
 		/// <summary> Acts on the next dialog of type T as soon as it is shown. </summary>
@@ -242,17 +268,7 @@ namespace Tests
 		public void Wrong_password_shows_the_login_error_when_the_connection_is_expanded()
 		{
 			SettingsProvider<Settings>.Settings.Items.Add(new Connection { Name = "bad", String = new ConnectionString { Server = "127.0.0.1", Instance = "STANDIN", AuthType = DatabaseAuthType.DBLogin, Username = "sa", Password = "wrong" } });
-			var errors = new System.Collections.Generic.List<string>();
-			using var timer = new System.Windows.Forms.Timer { Interval = 50 };
-			timer.Tick += (s, e) =>
-			{
-				if (Application.OpenForms.OfType<ExceptionForm>().FirstOrDefault(f => f.Visible) is ExceptionForm form)
-				{
-					errors.Add(form.Message);
-					form.DialogResult = DialogResult.OK;
-				}
-			};
-			timer.Start();
+			var errors = Errors();
 			Start();
 
 			Node("bad").Expand();
@@ -314,8 +330,18 @@ namespace Tests
 			queryUC.ProcessCommand(Command.Query.Execute);
 			var results = FormTest.Field<TabControl>(queryUC, "tcResults");
 			DataGridView Grid() => results.TabPages[0].Controls.Cast<Control>().SelectRecursive(c => c.Controls.Cast<Control>()).OfType<DataGridView>().Single();
-			FormTest.WaitFor(() => results.TabPages.Count == 1 && Grid().RowCount >= rows);
+			FormTest.WaitFor(() => results.TabPages.Count == 1 && Grid().RowCount >= rows && results.Visible); // the Results page is the one shown
 			return Grid();
+		}
+
+		/// <summary> Presses and releases the button over the cell (column -1: the row's header), as the mouse does. </summary>
+		private static void MouseClick(DataGridView grid, int column, int row, MouseButtons button)
+		{
+			var cell = grid.GetCellDisplayRectangle(column, row, false);
+			var e = new MouseEventArgs(button, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0);
+			FormTest.Raise(grid, "OnMouseDown", e);
+			FormTest.Raise(grid, "OnMouseUp", e);
+			FormTest.Raise(grid, "OnMouseClick", e);
 		}
 
 		/// <summary> Whether the tab's object differs from what was loaded or saved (what its modified flag shows). </summary>
@@ -369,16 +395,16 @@ namespace Tests
 			var orders = Expand(database, "Tables").Nodes.Cast<TreeNode>().Single(n => n.Text == "Orders");
 			var view = Expand(database, "Views").Nodes.Cast<TreeNode>().Single(n => n.Text == "BigOrders");
 
-			ClickFor(orders, "miTableScript");
-			Call("miTableScriptCreate_Click", ScriptTo.QueryTab);
+			var errors = Errors();
+
+			ScriptFor(orders, "miQueryTab", "miTableScript", "miTableScriptCreate");
 			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
 			Assert.Contains("CREATE TABLE shop.Orders", queryUC.QueryBox.Text);
-			ClickFor(view, "miViewScript");
-			Call("miViewScriptDrop_Click", ScriptTo.Clipboard);
+			ScriptFor(view, "miClipboard", "miViewScript", "miViewScriptDrop");
 			Assert.Contains("DROP VIEW shop.BigOrders", Clipboard.GetText());
-			ClickFor(orders, "miTableScript");
-			Call("miTableScriptSelect_Click", ScriptTo.Clipboard);
+			ScriptFor(orders, "miClipboard", "miTableScript", "miTableScriptSelect");
 			_db.Run(Clipboard.GetText());
+			Assert.Empty(errors);
 		}
 
 		[Fact]
@@ -522,10 +548,21 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Autocomplete_lists_a_schemas_tables_and_an_alias_columns()
+		public void Autocomplete_lists_a_schemas_tables_once_its_dot_is_typed_and_an_alias_columns()
 		{
 			var database = OpenDatabase();
 			var queryUC = NewQuery(database);
+			var box = queryUC.QueryBox;
+			box.Text = "SELECT * FROM shop";
+			box.Select(box.TextLength, 0);
+			// a typed key reaches the editor's ProcessCmdKey, then goes into the text at the caret
+			box.GetType().GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { new Message(), Keys.OemPeriod });
+			box.SelectedText = ".";
+			Assert.Equal(box.TextLength, box.SelectionStart);
+			var list = (ListView)typeof(CodeRichTextBoxBase).GetProperty("AutoCompleteListView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
+			FormTest.WaitFor(() => list.Visible && list.Items.Count > 0);
+			Assert.Equal(new[] { "BigOrders", "Clients", "Customers", "Orders", "OrdersOf" }, list.Items.Cast<ListViewItem>().Select(i => i.Text).Intersect(new[] { "BigOrders", "Clients", "Customers", "Orders", "OrdersOf", "Twice" }).OrderBy(c => c));
+
 			string[] Choices(string text)
 			{
 				var check = typeof(CodeRichTextBoxBase).GetMethod("CheckAutoComplete", BindingFlags.Instance | BindingFlags.NonPublic);
@@ -533,7 +570,6 @@ namespace Tests
 				return result.Choices.Select(c => c.Text).ToArray();
 			}
 
-			Assert.Equal(new[] { "BigOrders", "Clients", "Customers", "Orders", "OrdersOf" }, Choices("SELECT * FROM shop.").Intersect(new[] { "BigOrders", "Clients", "Customers", "Orders", "OrdersOf", "Twice" }).OrderBy(c => c));
 			Assert.Contains("CustomerId", Choices("SELECT * FROM shop.Orders o WHERE o."));
 		}
 
@@ -580,7 +616,10 @@ namespace Tests
 
 			Push(1, 0, "Anna");
 			Push(1, 2, "Cy");
-			FormTest.Raise(grid, "OnUserDeletingRow", new DataGridViewRowCancelEventArgs(grid.Rows[1]));
+			MouseClick(grid, -1, 1, MouseButtons.Left); // the first click on a row header makes the grid select rows by their headers
+			MouseClick(grid, -1, 1, MouseButtons.Left);
+			Assert.True(grid.Rows[1].Selected);
+			FormTest.Raise(grid, "ProcessDataGridViewKey", new KeyEventArgs(Keys.Delete));
 			var save = results.TabPages[0].Controls.OfType<SaveButtonUC>().Single();
 			Assert.True(save.Enabled);
 			FormTest.Raise(save.Controls.Cast<Control>().Single(c => c.Name == "btnSave"), "OnClick", EventArgs.Empty);
@@ -604,9 +643,12 @@ namespace Tests
 			grid.ClearSelection();
 			grid.Rows[0].Selected = grid.Rows[2].Selected = true;
 
-			typeof(QueryUC).GetMethod("dgv_RowContextMenuStripNeeded", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(queryUC, new object[] { grid, new DataGridViewRowContextMenuStripNeededEventArgs(0) });
-			typeof(QueryUC).GetMethod("miAnyGenerate_DropDownOpened", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(queryUC, new object[] { FormTest.Field<ToolStripMenuItem>(queryUC, "miGenerateInserts"), EventArgs.Empty });
-			var script = (string)typeof(QueryUC).GetMethod("GetSaveScript", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(queryUC, null);
+			// the grid's menu opens on a right click; its Generate INSERTs drop-down is shared with Generate UPDATEs
+			MouseClick(grid, 1, 0, MouseButtons.Right);
+			Assert.True(FormTest.Field<ContextMenuStrip>(queryUC, "cmDgv").Visible);
+			FormTest.Field<ToolStripMenuItem>(queryUC, "miGenerateInserts").ShowDropDown();
+			FormTest.Field<ToolStripMenuItem>(FormTest.Field<ToolStripMenuItem>(queryUC, "miGenerateInserts").DropDown, "miClipboard").PerformClick();
+			var script = Clipboard.GetText();
 
 			Assert.Equal(2, script.Split(new[] { "INSERT INTO" }, StringSplitOptions.None).Length - 1);
 			Assert.Contains("'Ann'", script);
@@ -800,6 +842,8 @@ namespace Tests
 				ClickFor(node.Nodes[1], "miJobStepStart");
 				FormTest.WaitFor(() => Runs() == 2 && Rows(History(5), "step_name").Length == 5);
 				Assert.Equal(new[] { "(Job outcome)|1", "Two|1", "(Job outcome)|1" }, Rows(History(5), "step_name", "run_status").Take(3).Select(r => string.Join("|", r)));
+				ScriptFor(node, "miClipboard", "miJobScript", "miJobScriptDrop", "miJobScriptByName");
+				Assert.Equal($"EXEC msdb.dbo.sp_delete_job @job_name = '{job.Name}';", Clipboard.GetText().Trim());
 			}
 			finally
 			{
@@ -892,8 +936,7 @@ namespace Tests
 				ClickFor(linkedServers, "miLinkedServersNew");
 				Assert.Contains(_db.Editor.GetLinkedServers(_db.Server), l => l.Name == name && l.DataSource == "127.0.0.1,14330");
 
-				ClickFor(linkedServers.Nodes.Cast<TreeNode>().Single(n => n.Text == name), "miLinkedServerScript");
-				Call("miLinkedServerScriptCreate_Click", ScriptTo.QueryTab);
+				ScriptFor(linkedServers.Nodes.Cast<TreeNode>().Single(n => n.Text == name), "miQueryTab", "miLinkedServerScript", "miLinkedServerScriptCreate");
 				Assert.Contains($"@server = '{name}'", ((QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0]).QueryBox.Text);
 			}
 			finally

@@ -27,6 +27,16 @@ namespace Tests
 			Assert.Equal(11, clamp(50));
 		}
 
+		public class Shape { public virtual string Describe(string prefix) => prefix + "shape"; }
+		public class Square : Shape { public override string Describe(string prefix) => prefix + "square"; }
+		public delegate string DescribeDelegate(string prefix);
+
+		[Fact]
+		public void BaseBaseCaller_calls_the_base_class_method_not_the_override()
+		{
+			Assert.Equal("a shape", BaseBaseCaller<DescribeDelegate, Shape>.Init(new Square())("a "));
+		}
+
 		public interface ICounter
 		{
 			int Add(int value);

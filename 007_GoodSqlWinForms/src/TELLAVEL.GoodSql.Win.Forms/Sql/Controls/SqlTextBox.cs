@@ -57,7 +57,8 @@ namespace TELLAVEL.GoodSql.Win.Forms.Sql.Controls
 		protected override bool NeedForceAutoComplete(Range<int> position)
 			=> position.End > 0 && position.End <= Text.Length && IsIdentifierChar(Text[position.End - 1]);
 
-		protected override bool IsAutoCompleteKey_SpecialChars(char keyChar) => keyChar == '@' || keyChar == '#' || keyChar == '_' || keyChar == '[';
+		/// <summary> Also the dot, once typed: the choices are read from the text that holds it (the dot's KeyDown comes before it is in the text). </summary>
+		protected override bool IsAutoCompleteKey_SpecialChars(char keyChar) => keyChar == '@' || keyChar == '#' || keyChar == '_' || keyChar == '[' || keyChar == '.';
 
 		protected override AutoCompleteResult CheckAutoComplete(string text, Keys keyCode, Keys modifiers, char keyChar, Range<int> range)
 		{
