@@ -368,8 +368,8 @@ namespace MisaZo.Win.Forms.Controls
 		}
 		public void PerformUpdate(Action action)
 		{
-			// Control drawing of this TextArea while updating.
-			_ejUpdateDisplay.Update(action, suppress: true);
+			// Control drawing of this TextArea while updating: drawn once, when done.
+			_ejUpdateDisplay.Update(action);
 		}
 
 		public void Copy()
