@@ -27,6 +27,7 @@ namespace Tests
 		private static readonly string Password = Environment.GetEnvironmentVariable("GOODSQL_SA_PASSWORD") ?? "GoodSql.Stand-in1";
 		private readonly StandInDatabase _db;
 		private MainForm _form;
+		private System.Windows.Forms.Timer _errorsTimer;
 
 		public GoodSqlProgramTests(StandInDatabase db)
 		{
@@ -40,6 +41,7 @@ namespace Tests
 
 		public void Dispose()
 		{
+			_errorsTimer?.Dispose();
 			if (_form != null && !_form.IsDisposed)
 			{
 				_form.Close(); // as the user does: the tabs close their connections
@@ -79,11 +81,11 @@ namespace Tests
 			FormTest.Field<ToolStripMenuItem>(FormTest.Field<ScriptToCM>(_form, "cmScriptTo"), target).PerformClick();
 		}
 
-		/// <summary> Closes each error form the program shows and keeps its message. </summary>
-		private static System.Collections.Generic.List<string> Errors()
+		/// <summary> Closes each error form the program shows during the test and keeps its message. </summary>
+		private System.Collections.Generic.List<string> Errors()
 		{
 			var errors = new System.Collections.Generic.List<string>();
-			var timer = new System.Windows.Forms.Timer { Interval = 50 };
+			var timer = _errorsTimer = new System.Windows.Forms.Timer { Interval = 50 };
 			timer.Tick += (s, e) =>
 			{
 				if (Application.OpenForms.OfType<ExceptionForm>().FirstOrDefault(f => f.Visible) is ExceptionForm form)
@@ -191,6 +193,7 @@ namespace Tests
 			var settings = SettingsProvider<Settings>.Settings;
 			var lab = (TreeFolder)settings.Items[0];
 			Assert.Equal(("Lab", 1), (lab.Name, lab.Items.Count));
+			Assert.Equal("127.0.0.1", ((Connection)settings.Items[1]).Name); // the name followed the server in the dialog's second use too
 
 			// F2 and the menu start a rename; the new name goes to the settings
 			var top = Tree.Nodes[1];
@@ -363,6 +366,7 @@ namespace Tests
 			var tables = database.Nodes.Cast<TreeNode>().Single(n => n.Text == "Tables");
 			Tree.SelectedNode = tables;
 			FormTest.WaitFor(() => FormTest.Field<ListView>(_form, "lv").Items.Count == 2);
+			Assert.True(FormTest.Field<ToolStripTextBox>(_form, "tbSearch").Width > 0); // seen, so that it can be typed in
 			FormTest.Field<ToolStripTextBox>(_form, "tbSearch").Text = "ord";
 			Assert.Equal(new[] { "Orders" }, FormTest.Field<ListView>(_form, "lv").Items.Cast<ListViewItem>().Select(i => i.Text));
 			Call("ProcessCommand_GoUp");
@@ -424,8 +428,15 @@ namespace Tests
 			var login = "login_" + _db.Database.Name;
 			_db.Run(_db.Editor.GetUserCreateScript(new User { Name = login, AuthType = DatabaseAuthType.DBLogin, Password = "pw1", DefaultDatabase = new Database("master") }, true));
 			var users = Expand(Expand(Tree.Nodes[0], "Security"), "Users");
-			FormTest.Raise(Tree, "OnAfterLabelEdit", new NodeLabelEditEventArgs(users.Nodes.Cast<TreeNode>().Single(n => n.Text == login), login + "_2"));
+			var loginNode = users.Nodes.Cast<TreeNode>().Single(n => n.Text == login);
+			FormTest.Raise(Tree, "OnAfterLabelEdit", new NodeLabelEditEventArgs(loginNode, login + "_2"));
 			Assert.Contains(_db.Editor.GetUsers(_db.Server), u => u.Name == login + "_2");
+			// a name the server refuses: its error, and the node keeps the login's name (the tree takes the typed one once the handler returns)
+			var errors = Errors();
+			FormTest.Raise(Tree, "OnAfterLabelEdit", new NodeLabelEditEventArgs(loginNode, "sa"));
+			loginNode.Text = "sa";
+			FormTest.WaitFor(() => errors.Count == 1);
+			Assert.Equal(login + "_2", loginNode.Text);
 			_db.Run(_db.Editor.GetUserDropScript(new User { Name = login + "_2" }));
 
 			var view = views.Nodes.Cast<TreeNode>().Single(n => n.Text == "ScratchView");
@@ -441,10 +452,19 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Modify_opens_the_procedure_as_an_alter_script_that_runs_from_the_query_tab_and_execute_its_call()
+		public void Enter_on_a_function_or_trigger_and_Modify_on_a_procedure_open_their_alter_scripts_that_run_from_the_query_tab_and_execute_its_call()
 		{
 			var database = OpenDatabase();
 			var procedure = Expand(Expand(database, "Programmability"), "Stored Procs").Nodes[0];
+
+			// Enter on a scalar function or a trigger opens its ALTER script
+			foreach (var (folder, name, kind) in new[] { ("Scalar Functions", "Twice", "FUNCTION"), ("Table Triggers", "OrdersChanged", "TRIGGER") })
+			{
+				Tree.SelectedNode = Expand(Expand(database, "Programmability"), folder).Nodes.Cast<TreeNode>().Single(n => n.Text == name);
+				FormTest.Raise(Tree, "OnKeyDown", new KeyEventArgs(Keys.Return));
+				FormTest.WaitFor(() => FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Text == name);
+				Assert.StartsWith("ALTER " + kind, ((QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0]).QueryBox.Text);
+			}
 
 			ClickFor(procedure, "miStoredProcModify");
 			var queryUC = (QueryUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
@@ -553,15 +573,19 @@ namespace Tests
 			var database = OpenDatabase();
 			var queryUC = NewQuery(database);
 			var box = queryUC.QueryBox;
+			void Key(Keys keys) => box.GetType().GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { new Message(), keys });
 			box.Text = "SELECT * FROM shop";
 			box.Select(box.TextLength, 0);
 			// a typed key reaches the editor's ProcessCmdKey, then goes into the text at the caret
-			box.GetType().GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(box, new object[] { new Message(), Keys.OemPeriod });
+			Key(Keys.OemPeriod);
 			box.SelectedText = ".";
 			Assert.Equal(box.TextLength, box.SelectionStart);
 			var list = (ListView)typeof(CodeRichTextBoxBase).GetProperty("AutoCompleteListView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box);
 			FormTest.WaitFor(() => list.Visible && list.Items.Count > 0);
 			Assert.Equal(new[] { "BigOrders", "Clients", "Customers", "Orders", "OrdersOf" }, list.Items.Cast<ListViewItem>().Select(i => i.Text).Intersect(new[] { "BigOrders", "Clients", "Customers", "Orders", "OrdersOf", "Twice" }).OrderBy(c => c));
+			// a character that is no part of a name (a quote) closes the list, so that the next comma inserts no choice
+			Key(Keys.OemQuotes);
+			Assert.False(list.Visible);
 
 			string[] Choices(string text)
 			{
@@ -889,12 +913,24 @@ namespace Tests
 				string Script(Database db, Table table) => _db.Editor.GetTableCreateScript(_db.Editor.GetTable(_db.Server, db, table), new TableCreateOptions());
 				foreach (var table in _db.Editor.GetTables(_db.Server, _db.Database).Where(t => t.Schema.Name == "shop"))
 					Assert.Equal(Script(_db.Database, table), Script(new Database(copy), table));
+
+				// renamed and deleted from its node, on the server rather than inside the database
+				var errors = Errors();
+				var node = databases.Nodes.Cast<TreeNode>().Single(n => n.Text == created);
+				FormTest.Raise(Tree, "OnAfterLabelEdit", new NodeLabelEditEventArgs(node, created + "_2"));
+				Assert.Contains(_db.Editor.GetDatabases(_db.Server), d => d.Name == created + "_2");
+				Answer(DialogResult.Yes);
+				Tree.SelectedNode = node;
+				ClickFor(node, "miDatabaseDelete");
+				FormTest.WaitFor(() => node.TreeView == null);
+				Assert.DoesNotContain(_db.Editor.GetDatabases(_db.Server), d => d.Name.StartsWith(created));
+				Assert.Empty(errors);
 			}
 			finally
 			{
 				_form?.Close();
 				System.Data.SqlClient.SqlConnection.ClearAllPools();
-				foreach (var database in new[] { created, copy })
+				foreach (var database in new[] { created, created + "_2", copy })
 					_db.Editor.ExecuteReader(_db.Server, null, $"IF DB_ID('{database}') IS NOT NULL DROP DATABASE {database}");
 				File.Delete(file);
 			}

@@ -203,6 +203,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Renamed_default_constraint_is_dropped_and_added_on_the_table_named_without_its_database()
+		{
+			var original = Orders();
+			original.Schema = new Schema("dbo", new Database("my db"));
+			var edited = new Table(original);
+			edited.Constraints.OfType<DefaultConstraint>().Single().Name = "DF_Orders_State";
+
+			InOrder(Editor.GetTableSaveScript(original, edited, new TableCompareOptions()),
+				"ALTER TABLE dbo.Orders DROP CONSTRAINT DF_Orders_Status;", "ALTER TABLE dbo.Orders ADD CONSTRAINT DF_Orders_State DEFAULT ((1)) FOR Status;");
+		}
+
+		[Fact]
 		public void Drop_table_script_drops_the_foreign_keys_that_reference_it_first()
 		{
 			var customers = new Table("Customers", new Schema("dbo"));

@@ -256,6 +256,11 @@ namespace Tests
 			Assert.Equal("REMOTE_" + _db.Database.Name + " SQLNCLI remote.example db u True False", $"{read.Name} {read.Provider} {read.DataSource} {read.DatabaseName} {read.Username} {read.RpcOutEnabled} {read.RpcEnabled}");
 			Editor.ExecuteReader(_db.Server, _db.Database, Editor.GetLinkedServerDropScript(linked));
 			Assert.DoesNotContain(Editor.GetLinkedServers(_db.Server), l => l.Name == linked.Name);
+			// the procedures as a user types them in a query on another database: the linked server is still the server's
+			_db.Run($"EXEC sp_addlinkedserver @server = N'{linked.Name}', @srvproduct = N'', @provider = N'SQLNCLI', @datasrc = N'otherhost'");
+			Assert.Contains(Editor.GetLinkedServers(_db.Server), l => l.Name == linked.Name);
+			_db.Run($"EXEC sp_dropserver @server = N'{linked.Name}'");
+			Assert.DoesNotContain(Editor.GetLinkedServers(_db.Server), l => l.Name == linked.Name);
 		}
 
 		[Fact]

@@ -26,6 +26,7 @@ namespace TELLAVEL.GoodSql
             InitializeComponent();
 
             this.uc.ServerComboBox.TextChanged += new EventHandler(ServerComboBox_TextChanged);
+            this.uc.ServerComboBox.SelectedIndexChanged += new EventHandler(ServerComboBox_TextChanged); // a server picked from the list: Mono raises no TextChanged when it picks one picked before
             this.tbName.TextChanged += new System.EventHandler(this.txtName_TextChanged);
         }
 
@@ -46,8 +47,8 @@ namespace TELLAVEL.GoodSql
 
         public Connection New()
         {
-            _nameFollowsServer = true;
             this.tbName.Text = "";
+            _nameFollowsServer = true; // after the name is cleared, whose TextChanged stops it following
             this.cbProduction.Checked = false;
             this.uc.Value = null;
 
@@ -67,9 +68,8 @@ namespace TELLAVEL.GoodSql
 
         public bool Edit(Connection value)
         {
-            _nameFollowsServer = string.Equals(value.Name, value.String.Server);
-
             this.tbName.Text = value.Name;
+            _nameFollowsServer = string.Equals(value.Name, value.String.Server);
             this.cbProduction.Checked = value.Production;
             this.uc.Value = value.String;
 

@@ -581,6 +581,12 @@ partial class Executor
 
     private async Task SystemProcedureAsync(string procedure, Dictionary<string, object> args)
     {
+        // linked servers are the server's, kept in master whatever the current database
+        if (procedure is "sp_addlinkedserver" or "sp_addlinkedsrvlogin" or "sp_serveroption" or "sp_dropserver" && !string.Equals(Database, "master", StringComparison.OrdinalIgnoreCase))
+        {
+            await InDatabaseAsync("master", () => SystemProcedureAsync(procedure, args));
+            return;
+        }
         switch (procedure)
         {
             case "sp_rename":

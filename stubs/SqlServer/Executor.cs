@@ -149,19 +149,24 @@ partial class Executor(Session session) : ITranslationContext
                 database = await ScalarAsync($"SELECT datname::text FROM pg_database WHERE lower(datname) = lower({Translator.Literal(name)})") as string;
         }
         if (database == null)
-        {
             await SimpleAsync(t);
-            return;
-        }
+        else
+            await InDatabaseAsync(database, () => SimpleAsync(t));
+    }
+
+    /// <summary> Runs on a connection to the database (the current one's names are read again after). </summary>
+    private async Task InDatabaseAsync(string database, Func<Task> run)
+    {
+        var elsewhere = _elsewhere;
         await using var connection = await session.OpenAsync(database);
         (_elsewhere, _names) = (connection, null);
         try
         {
-            await SimpleAsync(t);
+            await run();
         }
         finally
         {
-            (_elsewhere, _names) = (null, null);
+            (_elsewhere, _names) = (elsewhere, null);
         }
     }
 

@@ -490,6 +490,7 @@ class Translator(ITranslationContext context)
             "SCHEMA_NAME" => $"sys.schema_name({All()})",
             "SCHEMA_ID" => $"sys.schema_id({All()})",
             "DB_NAME" => "current_database()",
+            "DB_ID" when args.Count == 1 => $"(SELECT oid::int FROM pg_database WHERE lower(datname) = lower({Arg(0)}))",
             "DB_ID" => "(SELECT oid::int FROM pg_database WHERE datname = current_database())",
             "SUSER_SNAME" when args.Count == 1 => $"(SELECT rolname::text FROM pg_roles WHERE oid = ({Arg(0)})::oid)",
             "SUSER_SNAME" or "SUSER_NAME" or "USER_NAME" => "current_user",

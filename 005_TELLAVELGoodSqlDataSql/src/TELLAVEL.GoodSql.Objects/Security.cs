@@ -11,7 +11,8 @@ public class User : ObjectBase
 
     public string Password { get; set; }
 
-    public Database DefaultDatabase { get; set; }
+    /// <summary> The database the login starts in; master unless one is chosen, as on SQL Server. </summary>
+    public Database DefaultDatabase { get; set; } = new Database("master");
 
     public IList<Role> Roles { get; set; } = new List<Role>();
 }

@@ -707,7 +707,7 @@ namespace TELLAVEL.GoodSql
                         job.Name = label;
                         break;
                     case Database database:
-                        RunScript(node, GetDatabaseRenameScript(database, label));
+                        RunScript(node.Parent, GetDatabaseRenameScript(database, label)); // on the server: a database in use cannot be renamed
                         database.Name = label;
                         break;
                     case User user:
@@ -725,11 +725,16 @@ namespace TELLAVEL.GoodSql
             }
             catch (Exception ex)
             {
-                if (listViewItem != null)
-                    BeginInvoke(new Action(() => listViewItem.Text = node.Text));
-                else
-                    BeginInvoke(new Action(() => node.Text = tag.Data is Connection c ? GetNodeText(c) : node.Text));
-                ExceptionForm.Show(ex, " while renaming.");
+                // the name before the edit comes back once the tree has taken the typed one, that is after this returns (the error form's own loop would come first)
+                var text = tag.Data is Connection c ? GetNodeText(c) : node.Text;
+                BeginInvoke(new Action(() =>
+                {
+                    if (listViewItem != null)
+                        listViewItem.Text = text;
+                    else
+                        node.Text = text;
+                    ExceptionForm.Show(ex, " while renaming.");
+                }));
             }
         }
 
@@ -754,7 +759,7 @@ namespace TELLAVEL.GoodSql
                 else
                 {
                     var editor = GetDatabaseEditor(GetNodeConnection(node).Type);
-                    RunScript(node, tag.Data switch
+                    RunScript(tag.Data is Database ? node.Parent : node, tag.Data switch
                     {
                         Table table => editor.GetTableDropScript(table),
                         ProgObjectBase progObject => editor.GetProgObjectDropScript(progObject),

@@ -174,7 +174,7 @@ ALTER TABLE {table}
 		DEFAULT {def} FOR {column};
 ", new Dictionary<string, object>
 {
-  ["table"] = Sql.SchemaQualifiedName(obj as SecureObjectBase),
+  ["table"] = Sql.SchemaQualifiedName(obj as SecureObjectBase, false),
   ["object"] = subObject.Name,
   ["new"] = newName,
   ["def"] = df.Definition,

@@ -45,6 +45,7 @@ namespace TELLAVEL.GoodSql
             // Mono raises a shared drop-down's (cmScriptTo's) DropDownOpened from its OwnerItem, which it leaves at the last item given it: the opening item takes it, as in .NET
             foreach (var item in GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance).Select(f => f.GetValue(this)).OfType<ToolStripDropDownItem>())
                 item.DropDownOpening += (s, e) => item.DropDown.OwnerItem = item;
+            tbSearch.TextBox.MinimumSize = new Size(100, 0); // the designer's width: Mono sizes a tool strip's text box to its text, and empty it was never seen
 
             _keyboardProcessorGlobal = new KeyboardProcessor<Command.Global>(UserSettings.Keyboard2.GetByKeyOrAdd(Keyboard.Category.Global, () => new ObservableList<KeyboardCommand>()).ToObservingTree());
             _keyboardProcessorGlobal.ProcessCommand += (s, e) => ProcessCommand(e.Parameter);

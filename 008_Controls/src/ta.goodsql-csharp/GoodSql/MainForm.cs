@@ -461,7 +461,7 @@ namespace TELLAVEL.GoodSql
                 object edited = original;
                 if (OptionsForm.Edit(ref edited, typeof(Database)) && ((Database) edited).Name != original.Name)
                 {
-                    RunScript(node, GetDatabaseRenameScript(original, ((Database) edited).Name));
+                    RunScript(node.Parent, GetDatabaseRenameScript(original, ((Database) edited).Name));
                     original.Name = node.Text = ((Database) edited).Name;
                 }
             });

@@ -989,6 +989,10 @@ namespace MisaZo.Win.Forms.Controls
                     {
                         AutoCompleteCommit();
                     }
+                    else if (keyChar != '\0' && !IsAutoCompleteKey(_keyEventArgs.KeyCode, _keyEventArgs.Modifiers, keyChar))
+                    {
+                        AutoCompleteHide(); // a quote, say: the choices no longer fit, and the next commit character would insert one
+                    }
                     return false;
             }
             return true;
@@ -1170,7 +1174,8 @@ namespace MisaZo.Win.Forms.Controls
 
         private void WmNcCalcSize(ref Message m)
         {
-            if (ShowLineNumbers)
+            // the numbers are drawn on the window's frame (GetWindowDC), which X11 (Mono) does not give: there no strip is kept for them, that nothing would draw
+            if (ShowLineNumbers && Environment.OSVersion.Platform != PlatformID.Unix)
             {
                 if ((int)m.WParam == 0)
                 {

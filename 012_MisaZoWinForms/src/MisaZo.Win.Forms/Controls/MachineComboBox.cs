@@ -19,6 +19,18 @@ namespace MisaZo.Win.Forms.Controls
 
 		public IEnumerable<string> GetSavedMachines() => SettingsProvider<MachineSettings>.Settings.Machines;
 
+		/// <summary> Emptied, it selects no machine, as in .NET (Mono kept the index, and the same machine picked again raised no TextChanged). </summary>
+		public override string Text
+		{
+			get => base.Text;
+			set
+			{
+				base.Text = value;
+				if (string.IsNullOrEmpty(value))
+					SelectedIndex = -1;
+			}
+		}
+
 		/// <summary> Lists the machines, keeping the text typed. </summary>
 		public void Bind(IEnumerable<string> machines)
 		{

@@ -502,16 +502,16 @@ namespace TELLAVEL.GoodSql
       switch(((NodeTag)node.Tag).Type)
       {
         case NodeType.FunctionScalar:
-          miFunctionScalarModify_Click(this, EventArgs.Empty);
+          miFunctionScalarModify_Click(miFunctionScalarModify, EventArgs.Empty);
           break;
         case NodeType.FunctionTable:
-          miFunctionTableModify_Click(this, EventArgs.Empty);
+          miFunctionTableModify_Click(miFunctionTableModify, EventArgs.Empty);
           break;
         case NodeType.StoredProc:
           miStoredProcExecute_Click(this, EventArgs.Empty);
           break;
         case NodeType.Trigger:
-          miTriggerModify_Click(this, EventArgs.Empty);
+          miTriggerModify_Click(miTriggerModify, EventArgs.Empty);
           break;
         case NodeType.Table:
           miTableEdit_Click(this, EventArgs.Empty);
