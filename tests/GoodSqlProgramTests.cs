@@ -720,9 +720,15 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Closing_a_modified_query_tab_asks_to_save_it()
+		public void Closing_a_modified_query_tab_asks_to_save_it_and_close_all_closes_every_tab()
 		{
 			Start();
+			// the tabs' Close all closes every one
+			for (var i = 0; i < 3; i++)
+				NewQuery(null);
+			Click("miTabsCloseAll");
+			Assert.Single(FormTest.Field<TabControl>(_form, "tcTabs").TabPages);
+
 			var queryUC = NewQuery(null);
 			queryUC.QueryBox.Text = "SELECT 1";
 			string question = null;

@@ -95,7 +95,7 @@ namespace TELLAVEL.GoodSql
                         return;
                 }
             }
-            foreach (var tab in tabs)
+            foreach (var tab in tabs.ToList()) // closing a tab removes it from the tabs listed
             {
                 tab.GetUserControl().Close();
             }
