@@ -369,8 +369,12 @@ namespace Tests
 			Assert.True(FormTest.Field<ToolStripTextBox>(_form, "tbSearch").Width > 0); // seen, so that it can be typed in
 			FormTest.Field<ToolStripTextBox>(_form, "tbSearch").Text = "ord";
 			Assert.Equal(new[] { "Orders" }, FormTest.Field<ListView>(_form, "lv").Items.Cast<ListViewItem>().Select(i => i.Text));
+			FormTest.Field<ListView>(_form, "lv").Items[0].Selected = true;
+			Assert.True(FormTest.Field<ListView>(_form, "lv").LabelEdit); // a table is renamed in the list
 			Call("ProcessCommand_GoUp");
 			FormTest.WaitFor(() => FormTest.Field<ListView>(_form, "lv").Items.Cast<ListViewItem>().Any(i => i.Text == "Views"));
+			FormTest.Field<ListView>(_form, "lv").Items.Cast<ListViewItem>().Single(i => i.Text == "Views").Selected = true;
+			Assert.False(FormTest.Field<ListView>(_form, "lv").LabelEdit); // a folder is not: a click on it selected would have Mono's list fail on the refused edit
 			Call("ProcessCommand_GoBack");
 			FormTest.WaitFor(() => FormTest.Field<ListView>(_form, "lv").Items.Cast<ListViewItem>().Select(i => i.Text).SequenceEqual(new[] { "Orders" }));
 		}

@@ -198,6 +198,8 @@ namespace TELLAVEL.GoodSql
     private void lv_SelectedIndexChanged(object sender, EventArgs e)
     {
       _objectsHistory.Current.SelectedIndexes = lv.SelectedIndices.Cast<int>().ToArray();
+      // only an item that can be renamed offers its label for editing: Mono's list fails (NullReferenceException) on a click on the selected item whose edit is refused
+      lv.LabelEdit = lv.SelectedItems.Count == 1 && lv.SelectedItems[0].GetNode().GetTag() is NodeTag tag && tag.Type.CanBeRenamed();
     }
 
     private void lv_DragDrop(object sender, DragEventArgs e)
