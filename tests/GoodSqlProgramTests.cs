@@ -767,67 +767,116 @@ namespace Tests
 			schemaUC.ValidateChildren();
 			Assert.True(Modified(schemaUC));
 
-			Assert.True(schemaUC.ProcessCommand_Save());
+			// Generate script and Save within the 49 x 23 its designer gives the save button
+			var save = FormTest.Field<SaveButtonUC>(schemaUC, "ucSaveButton");
+			Assert.All(save.Controls.Cast<Control>(), c => Assert.True(save.ClientRectangle.Contains(c.Bounds) && c.Width > 0, c.Name));
+			FormTest.Raise(save.Controls["btnMore"], "OnClick", EventArgs.Empty);
+			FormTest.Field<ContextMenuStrip>(save, "cmMore").Items["miGenerateScript"].PerformClick();
+			FormTest.Field<ToolStripMenuItem>((ScriptToCM)typeof(UserControlBase).GetField("_cmScriptTo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(schemaUC), "miClipboard").PerformClick();
+			Assert.Equal("CREATE SCHEMA sales;", Clipboard.GetText().Trim());
+			FormTest.Raise(save.Controls["btnSave"], "OnClick", EventArgs.Empty);
 
 			Assert.Contains(_db.Editor.GetSchemas(_db.Server, _db.Database), s => s.Name == "sales");
 			Assert.False(Modified(schemaUC));
 		}
 
+		/// <summary> Types into a cell of the table designer's grid as the user does: the cell made current, its editor given the text (a type picked from the list, a check box ticked), the edit ended. </summary>
+		private static void TypeInto(DataGridView grid, int row, int column, string text)
+		{
+			grid.CurrentCell = grid[column, row];
+			grid.BeginEdit(true);
+			if (grid.EditingControl is ComboBox combo)
+				combo.SelectedIndex = combo.FindStringExact(text);
+			else if (grid.EditingControl != null)
+				grid.EditingControl.Text = text;
+			else
+				((IDataGridViewEditingCell)grid.CurrentCell).EditingCellFormattedValue = bool.Parse(text);
+			grid.NotifyCurrentCellDirty(true);
+			grid.EndEdit();
+		}
+
 		[Fact]
-		public void Table_designer_creates_a_new_table_then_saves_its_edits()
+		public void Table_designer_creates_a_new_table_from_what_is_typed_then_saves_its_edits()
 		{
 			var database = OpenDatabase();
 			var tables = Expand(database, "Tables");
 			ClickFor(tables, "miTablesNew");
-			var designer = (TableDesignerUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
-			var table = FormTest.Field<TableUC>(designer, "ucTable").SelectedObject;
-			table.Name = "Products";
-			Column Add(string name, TypeDefinition type, bool nullable = false)
-			{
-				var column = new Column { Name = name, TypeWithLength = type, Nullable = nullable, Table = table };
-				table.Columns.Add(column);
-				return column;
-			}
-			var id = Add("Id", GoodSqlScriptTests.Type("int"));
-			var name = Add("Name", GoodSqlScriptTests.Type("nvarchar", 50));
-			var price = Add("Price", GoodSqlScriptTests.Type("decimal", 10, 2));
-			table.Identity = new Identity { Column = id };
-			table.Constraints.Add(new DefaultConstraint { Column = price, Definition = "((0))", Table = table });
-			var pk = new Index { Style = IndexStyle.PrimaryKey, Type = IndexType.ClusteredUnique, Table = table };
-			pk.Columns.Add(new Index.IndexedColumn(id, Direction.Ascending));
+			var tabs = FormTest.Field<TabControl>(_form, "tcTabs");
+			var designer = (TableDesignerUC)tabs.SelectedTab.Controls[0];
+			var uc = FormTest.Field<TableUC>(designer, "ucTable");
+			var grid = FormTest.Field<DataGridView>(uc, "dgv");
+			var name = FormTest.Field<TextBox>(uc, "tbName");
+			name.Text = "Products";
+			name.DataBindings[0].WriteValue(); // as leaving the box does
+			foreach (var (row, cells) in new[] { (0, new[] { "Id", "int" }), (1, new[] { "Name", "nvarchar", "50" }), (2, new[] { "Price", "decimal", "10, 2", "False", "((0))" }) })
+				for (int column = 0; column < cells.Length; column++)
+					TypeInto(grid, row, column, cells[column]);
+			var identity = FormTest.Field<ComboBox>(uc, "cbIdentityColumn");
+			FormTest.Raise(identity, "OnDropDown", EventArgs.Empty);
+			identity.SelectedIndex = identity.FindStringExact("Id");
+			grid.CurrentCell = grid[0, 0];
+			FormTest.Field<ToolStripMenuItem>(uc, "miPrimaryKeySet").PerformClick();
+			var table = uc.SelectedObject;
 			var ix = new Index { Style = IndexStyle.Generic, Type = IndexType.NonClusteredNonUnique, Table = table };
-			ix.Columns.Add(new Index.IndexedColumn(name, Direction.Ascending));
-			table.Indexes.Add(pk);
+			ix.Columns.Add(new Index.IndexedColumn(table.Columns[1], Direction.Ascending));
 			table.Indexes.Add(ix);
 			TELLAVEL.GoodSql.Data.Helpers.IndexHelper.EnsureIndexNames(table);
+			string Script() => (string)typeof(TableDesignerUC).GetMethod("GetSaveScript", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(designer, null);
 			Assert.True(Modified(designer));
-			Assert.Contains("CREATE TABLE dbo.Products", (string)typeof(TableDesignerUC).GetMethod("GetSaveScript", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(designer, null));
+			var script = Script();
+			Assert.Contains("Id INT IDENTITY(1, 1) NOT NULL,", script);
+			Assert.Contains("Name NVARCHAR(50) NOT NULL,", script);
+			Assert.Contains("Price DECIMAL(10, 2) NOT NULL CONSTRAINT DF_Products_Price DEFAULT ((0)),", script);
+			Assert.Contains("PRIMARY KEY CLUSTERED (Id)", script);
 
 			Assert.True(designer.ProcessCommand_Save());
-			Call("ProcessCommand_Refresh");
 			var saved = _db.Editor.GetTable(_db.Server, _db.Database, new Table("Products", new Schema("dbo")));
 			Assert.Equal(new[] { "Id", "Name", "Price" }, saved.Columns.Select(c => c.Name));
 			Assert.Equal(new[] { "IX_Products_Name", "PK_Products" }, saved.Indexes.Select(i => i.Name).OrderBy(n => n));
-			Assert.False(Modified(designer));
 
-			// edited: a column inserted before the last, a length changed, a column removed
-			table = FormTest.Field<TableUC>(designer, "ucTable").SelectedObject;
-			table.Columns.Insert(2, new Column { Name = "Code", TypeWithLength = GoodSqlScriptTests.Type("varchar", 10), Nullable = true, Table = table });
-			table.Columns.Single(c => c.Name == "Name").TypeWithLength.MaxLength = 80;
+			// opened from the tree: unmodified, its identity column selected
+			designer.ProcessCommand_Close();
+			Tree.SelectedNode = tables;
+			Call("ProcessCommand_Refresh");
+			FormTest.WaitFor(() => tables.Nodes.Cast<TreeNode>().Any(n => n.Text == "Products"));
+			ClickFor(tables.Nodes.Cast<TreeNode>().Single(n => n.Text == "Products"), "miTableDesign");
+			designer = (TableDesignerUC)tabs.SelectedTab.Controls[0];
+			uc = FormTest.Field<TableUC>(designer, "ucTable");
+			grid = FormTest.Field<DataGridView>(uc, "dgv");
+			Assert.False(Modified(designer));
+			Assert.Equal("Id", FormTest.Field<ComboBox>(uc, "cbIdentityColumn").Text);
+
+			// edited: a column inserted before the last, a length changed, a foreign key added, a column removed
+			grid.CurrentCell = grid[0, 2];
+			grid.Rows[2].Selected = true;
+			FormTest.Field<ToolStripMenuItem>(uc, "miInsertBefore").PerformClick();
+			foreach (var (column, text) in new[] { (0, "CustomerId"), (1, "int"), (3, "True") })
+				TypeInto(grid, 2, column, text);
+			TypeInto(grid, 1, 2, "80");
+			table = uc.SelectedObject;
+			var customers = _db.Editor.GetTable(_db.Server, _db.Database, new Table("Customers", new Schema("shop")));
+			var fk = new ForeignKeyConstraint { Name = "FK_Products_Customers", Table = table, ReferencedTable = customers };
+			fk.ColumnPairs.Add(new ForeignKeyConstraint.ColumnPair { Local = table.Columns[2], Referenced = customers.Columns.First() });
+			table.Constraints.Add(fk);
+			MouseClick(grid, -1, 3, MouseButtons.Left);
+			MouseClick(grid, -1, 3, MouseButtons.Left);
+			FormTest.Raise(grid, "ProcessDataGridViewKey", new KeyEventArgs(Keys.Delete));
+			Assert.Equal(new[] { "Id", "Name", "CustomerId" }, uc.SelectedObject.Columns.Select(c => c.Name));
 			Assert.True(Modified(designer));
 			Assert.True(designer.ProcessCommand_Save());
 			saved = _db.Editor.GetTable(_db.Server, _db.Database, new Table("Products", new Schema("dbo")));
-			Assert.Equal(new[] { "Id", "Name", "Code", "Price" }, saved.Columns.Select(c => c.Name));
-			Assert.Equal(80, saved.Columns.Single(c => c.Name == "Name").TypeWithLength.MaxLength);
+			Assert.Equal(new[] { "Id", "Name", "CustomerId" }, saved.Columns.Select(c => c.Name));
+			Assert.Equal((80, true), (saved.Columns[1].TypeWithLength.MaxLength, saved.Columns[2].Nullable));
+			Assert.Equal("Id", saved.Identity?.Column.Name);
+			Assert.Equal("FK_Products_Customers", saved.Constraints.OfType<ForeignKeyConstraint>().Single().Name);
 
 			// closing with unsaved changes asks
-			table.Columns.Remove(table.Columns.Single(c => c.Name == "Code"));
-			typeof(UserControlBase).GetMethod("UpdateModifiedFlag", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(designer, null);
+			TypeInto(grid, 1, 2, "90");
 			string question = null;
 			Answer(DialogResult.Cancel, box => question = box.Text);
 			designer.ProcessCommand_Close();
 			Assert.Equal("Close", question);
-			Assert.Equal(2, FormTest.Field<TabControl>(_form, "tcTabs").TabPages.Count);
+			Assert.Equal(2, tabs.TabPages.Count);
 			_db.Run("DROP TABLE dbo.Products");
 		}
 

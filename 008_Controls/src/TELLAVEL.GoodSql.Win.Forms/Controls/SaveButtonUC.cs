@@ -4,18 +4,24 @@ using System.Windows.Forms;
 
 namespace TELLAVEL.GoodSql.Win.Forms.Controls
 {
-	/// <summary> The "Generate script" and "Save" buttons of an editing tab. </summary>
+	/// <summary>
+	/// The save button of an editing tab, small enough for the size its designers give it (49 × 23, a grid's corner):
+	/// "Save", and beside it an arrow whose menu offers "Generate script".
+	/// </summary>
 	public class SaveButtonUC : UserControl
 	{
+		private readonly ContextMenuStrip cmMore = new ContextMenuStrip();
+
 		public SaveButtonUC()
 		{
-			var btnGenerateScript = new Button { Text = "Generate script", Name = "btnGenerateScript", Location = new Point(0, 0), Size = new Size(100, 23) };
-			var btnSave = new Button { Text = "Save", Name = "btnSave", Location = new Point(102, 0), Size = new Size(60, 23) };
-			btnGenerateScript.Click += (s, e) => GenerateScript?.Invoke(this, e);
+			var btnSave = new Button { Text = "Save", Name = "btnSave", Dock = DockStyle.Fill, Padding = Padding.Empty };
+			var btnMore = new Button { Text = "▾", Name = "btnMore", Dock = DockStyle.Right, Width = 16, Padding = Padding.Empty };
+			cmMore.Items.Add(new ToolStripMenuItem("Generate script", null, (s, e) => GenerateScript?.Invoke(this, e)) { Name = "miGenerateScript" });
 			btnSave.Click += (s, e) => Save?.Invoke(this, e);
-			Controls.Add(btnGenerateScript);
+			btnMore.Click += (s, e) => cmMore.Show(btnMore, new Point(0, btnMore.Height));
 			Controls.Add(btnSave);
-			Size = new Size(162, 23);
+			Controls.Add(btnMore);
+			Size = new Size(49, 23);
 		}
 
 		public event EventHandler GenerateScript;

@@ -12,7 +12,7 @@ public class SecureObjectBase : ObjectBase
     public SecureObjectBase(string name, Schema schema = null) : this() => (Name, Schema) = (name, schema);
 
     public SecureObjectBase(SecureObjectBase obj) : base(obj) =>
-        Schema = obj.Schema != null ? new Schema(obj.Schema) : null;
+        (Schema, Create, Alter) = (obj.Schema != null ? new Schema(obj.Schema) : null, obj.Create, obj.Alter);
 
     public Schema Schema { get; set; }
 

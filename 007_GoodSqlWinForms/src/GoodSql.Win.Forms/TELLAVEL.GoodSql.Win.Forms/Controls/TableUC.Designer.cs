@@ -126,7 +126,7 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 			this.dgvcType.DisplayStyle = System.Windows.Forms.DataGridViewComboBoxDisplayStyle.ComboBox;
 			this.dgvcType.HeaderText = "Type";
 			this.dgvcType.Name = "dgvcType";
-			this.dgvcType.ValueMember = "Id";
+			this.dgvcType.ValueMember = "Name";
 			this.dgvcType.Width = 80;
 			// 
 			// bsSystemType

@@ -26,8 +26,14 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 		private CollectionForm _cfConstraints;
 		private TableIndexColumnsForm _tableIndexColumnsForm;
 
+		/// <summary>
+		/// Mono's grid bound to the columns neither adds, removes nor keeps its rows in step with them (and fails on its new row):
+		/// there its rows are virtual, one per column and one after them for a new column.
+		/// </summary>
+		private static readonly bool _unboundRows = Type.GetType("Mono.Runtime") != null;
+
 		private Table _table;
-		private Dictionary<int, SystemType> _types;
+		private Dictionary<string, SystemType> _types;
 		private IEnumerable<Schema> _schemas;
 		private IEnumerable<Table> _tables;
 
@@ -36,7 +42,28 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 			InitializeComponent();
 
 			dgv.AutoGenerateColumns = false;
-			dgv.DataSource = bsColumns;
+			if (_unboundRows)
+			{
+				dgv.AllowUserToAddRows = false;
+				bsColumns.ListChanged += (s, e) =>
+				{
+					dgv.RowCount = bsColumns.Count + 1;
+					foreach (DataGridViewRow row in dgv.Rows)
+						UpdateMaxLength(row);
+					dgv.Invalidate();
+				};
+			}
+			else
+				dgv.DataSource = bsColumns;
+			// the identity column is one of the columns the table has when the list drops down, those added since it was shown too
+			cbIdentityColumn.DropDown += (s, e) =>
+			{
+				var selected = cbIdentityColumn.SelectedItem;
+				cbIdentityColumn.Items.Clear();
+				cbIdentityColumn.Items.Add(new Column());
+				cbIdentityColumn.Items.AddRange(_table.Columns.Where(c => !string.IsNullOrEmpty(c.Name)).ToArray());
+				cbIdentityColumn.SelectedItem = selected;
+			};
 		}
 
 		public IDatabaseEditor DatabaseEditor { protected get; set; }
@@ -87,9 +114,10 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 				cbIdentityColumn.Items.AddRange(_table.Columns);
 				cbIdentityColumn.SelectedIndex = 0;
 				bsIdentity.SetSingleItem(_table.Identity ?? new Identity());
+				bsIdentity.ResetBindings(false); // the column and numbers of the identity shown (Mono pushes nothing when the binding resumes)
 				cbIdentityColumn.SelectedIndexChanged += cbIdentityColumn_SelectedIndexChanged;
 				
-				dgv.AllowUserToAddRows = true;
+				dgv.AllowUserToAddRows = !_unboundRows;
 			}
 		}
 
@@ -100,7 +128,7 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 
 		public void BindTypes(IEnumerable<SystemType> systemTypes)
 		{
-			_types = systemTypes.Distinct().ToDictionary(t => t.Id);
+			_types = systemTypes.Distinct().ToDictionary(t => t.Name);
 			bsSystemType.Clear();
 			bsSystemType.AddRange(systemTypes.OrderBy(t => t.Name));
 		}
@@ -117,8 +145,8 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 			bool variableLength = false;
 			if (row.Cells[1].Value != null)
 			{
-				int typeId = (int) row.Cells[1].Value;
-				SystemType type = _types[typeId];
+				string typeName = (string) row.Cells[1].Value;
+				SystemType type = _types[typeName];
 				variableLength = type.VariableLength;
 			}
 			row.Cells[2].Style.SelectionForeColor = variableLength ? Color.White : row.Cells[2].InheritedStyle.SelectionBackColor;
@@ -131,7 +159,7 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 			if (value == null)
 				value = dgv.Rows[rowIndex].Cells[2].Value;
 
-			Column column = (Column) dgv.Rows[rowIndex].DataBoundItem;
+			Column column = (Column) bsColumns[rowIndex];
 			bool isMax = String.Equals((string) value, "MAX", StringComparison.InvariantCultureIgnoreCase);
 			if (isMax)
 			{
@@ -153,16 +181,17 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 
 		private void UpdateAllowUserToAddRows()
 		{
+			if (_unboundRows) return; // there the row for a new column is always there
 			dgv.AllowUserToAddRows = dgv.Rows.Cast<DataGridViewRow>().Take(dgv.AllowUserToAddRows ? dgv.Rows.Count - 1 : dgv.Rows.Count).All(r => !r.IsNameEmpty());
 		}
 
 		private void EnsureNoEmptyColumnRows()
 		{
-			for (int i = 0; i < dgv.Rows.Count; i++)
+			for (int i = 0; i < bsColumns.Count; i++)
 			{
 				if (!dgv.Rows[i].IsNewRow && !dgv.Rows[i].Selected && dgv.Rows[i].IsNameEmpty())
 				{
-					dgv.Rows.RemoveAt(i);
+					bsColumns.RemoveAt(i); // the row goes with its column
 					i--;
 				}
 			}
@@ -171,11 +200,17 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 		private void dgv_CellValueNeeded(object sender, DataGridViewCellValueEventArgs e)
 		{
 			if (e.RowIndex >= _table.Columns.Count) return;
-			Column column = (Column) dgv.Rows[e.RowIndex].DataBoundItem;
+			Column column = (Column) bsColumns[e.RowIndex];
 			switch (e.ColumnIndex)
 			{
+				case 0: // the bound columns too where the rows are not bound
+					e.Value = column.Name;
+					break;
+				case 3:
+					e.Value = column.Nullable;
+					break;
 				case 1:
-					e.Value = column.TypeWithLength.Type == null ? (int?) null : column.TypeWithLength.Type.Id;
+					e.Value = column.TypeWithLength.Type?.Name; // the name as the value: Mono's combo cell shows and gives back the value, not the name of the item it stands for
 					break;
 				case 2:
 					if (column.TypeWithLength.Type != null)
@@ -216,11 +251,19 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 
 		private void dgv_CellValuePushed(object sender, DataGridViewCellValueEventArgs e)
 		{
-			Column column = (Column) dgv.Rows[e.RowIndex].DataBoundItem;
+			if (e.RowIndex == bsColumns.Count)
+				bsColumns.Add(new Column()); // the row after the columns where the rows are not bound
+			Column column = (Column) bsColumns[e.RowIndex];
 			switch (e.ColumnIndex)
 			{
+				case 0: // the bound columns too where the rows are not bound (and Mono pushes them here even where they are)
+					column.Name = (string) e.Value;
+					break;
+				case 3:
+					column.Nullable = Convert.ToBoolean(e.Value);
+					break;
 				case 1:
-					column.TypeWithLength = new TypeDefinition { Type = _types[(int) e.Value] };
+					column.TypeWithLength = new TypeDefinition { Type = _types[(string) e.Value] };
 					break;
 				case 2:
 					StoreMaxLength(e.RowIndex, e.Value);
@@ -272,10 +315,13 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 
 		private void dgv_UserDeletingRow(object sender, DataGridViewRowCancelEventArgs e)
 		{
-			Column column = (Column) e.Row.DataBoundItem;
+			if (e.Cancel = e.Row.Index == bsColumns.Count) return; // the row for a new column where the rows are not bound
+			Column column = (Column) bsColumns[e.Row.Index];
 			if (DatabaseEditor.CanRemoveColumn(_table, column))
 			{
 				DatabaseEditor.RemoveColumn(_table, column, false);
+				if (e.Cancel = _unboundRows)
+					bsColumns.RemoveAt(e.Row.Index); // the grid's rows follow the columns where they are not bound
 			}
 			else
 			{
@@ -482,7 +528,7 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 		{
 			_table.Indexes.RemoveWhere(i => i.Style == IndexStyle.PrimaryKey);
 			Index index = new Index { Table = _table, Type = IndexType.ClusteredUnique, Style = IndexStyle.PrimaryKey };
-			index.Columns.AddRange(dgv.SelectedRows.Cast<DataGridViewRow>().DefaultIfEmpty(dgv.CurrentRow).Select(r => (Column) r.DataBoundItem).Select(c => new Index.IndexedColumn { Column = c, Direction = Direction.Ascending }));
+			index.Columns.AddRange(dgv.SelectedRows.Cast<DataGridViewRow>().DefaultIfEmpty(dgv.CurrentRow).Select(r => (Column) bsColumns[r.Index]).Select(c => new Index.IndexedColumn { Column = c, Direction = Direction.Ascending }));
 			_table.Indexes.Add(index);
 			IndexHelper.EnsureIndexNames(_table);
 		}

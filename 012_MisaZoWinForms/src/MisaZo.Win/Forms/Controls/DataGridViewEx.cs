@@ -18,6 +18,7 @@ namespace MisaZo.Win.Forms.Controls
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
 			if (!_raiseRowEvents || e.Button != MouseButtons.Right) base.OnMouseDown(e);
+			if (_raiseRowEvents && !ContainsFocus) Focus(); // Mono's grid, ending an edit, hands the focus back to the control that had it before
 		}
 
 		protected override void OnMouseClick(MouseEventArgs e)
