@@ -501,12 +501,13 @@ namespace Tests
 
 			var results = FormTest.Field<TabControl>(queryUC, "tcResults");
 			DataGridView Grid(int i) => results.TabPages[i].Controls.Cast<Control>().SelectRecursive(c => c.Controls.Cast<Control>()).OfType<DataGridView>().Single();
-			string Messages() => new string(FormTest.Field<TextArea>(queryUC, "rtbMessages").Value.ToArray());
+			string Messages() => GoodSqlProgramTests.Messages(queryUC);
 			FormTest.WaitFor(() => Messages().Contains("Divide by zero"));
 			Assert.Equal(2, results.TabPages.Count);
 			Assert.Equal(new[] { "Ann", "Bob" }, Enumerable.Range(0, 2).Select(i => Grid(0)[0, i].FormattedValue));
 			Assert.Equal("42", Grid(1)[0, 0].FormattedValue);
 			Assert.Contains("done", Messages());
+			Assert.DoesNotContain("#50000", Messages()); // PRINT's message is no error
 			Assert.Contains("on line 3", Messages());
 			Assert.Single(Messages().Split(new[] { "done" }, StringSplitOptions.None).Skip(1));
 		}
@@ -521,6 +522,9 @@ namespace Tests
 			var cancel = FormTest.Field<ToolStripButton>(queryUC, "btnCancel");
 			FormTest.WaitFor(() => FormTest.Field<object>(queryUC, "_executeWorker") != null);
 			System.Threading.Thread.Sleep(500);
+			var time = FormTest.Field<ToolStripTextBox>(queryUC, "tbExecutionTime");
+			FormTest.WaitFor(() => time.Text.StartsWith("00:0"));
+			Assert.True(time.TextBox.Width >= 50, time.TextBox.Width.ToString()); // the elapsed time is seen
 
 			var watch = Stopwatch.StartNew();
 			cancel.PerformClick();
@@ -531,10 +535,14 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Open_query_tabs_come_back_with_their_text_and_connection_at_the_next_start()
+		public void Open_query_tabs_come_back_with_their_text_connection_and_messages_at_the_next_start()
 		{
 			var database = OpenDatabase();
-			NewQuery(database).QueryBox.Text = "SELECT 7";
+			var run = NewQuery(database);
+			run.QueryBox.Text = "PRINT 'kept'";
+			Call("SaveTabsState"); // as the window's timer does before the run: the next save has only the messages to tell apart
+			run.ProcessCommand(Command.Query.Execute);
+			FormTest.WaitFor(() => Messages(run).Contains("kept"));
 			_form.Close();
 			SettingsProvider.Load(SettingsStorageMode.AppDataFolder);
 
@@ -543,8 +551,36 @@ namespace Tests
 			var tabs = FormTest.Field<TabControl>(_form, "tcTabs");
 			FormTest.WaitFor(() => tabs.TabPages.Count == 2);
 			var queryUC = (QueryUC)tabs.TabPages[1].Controls[0];
-			Assert.Equal("SELECT 7", queryUC.QueryBox.Text);
+			Assert.Equal("PRINT 'kept'", queryUC.QueryBox.Text);
 			Assert.Equal(_db.Database.Name, queryUC.ContextDatabase.Name);
+			Assert.Contains("kept", Messages(queryUC));
+		}
+
+		private static string Messages(QueryUC queryUC) => new string(FormTest.Field<TextArea>(queryUC, "rtbMessages").Value.ToArray());
+
+		[Fact]
+		public void Database_typed_into_the_box_is_the_one_the_next_query_runs_in_and_its_errors_show()
+		{
+			var database = OpenDatabase();
+			var queryUC = NewQuery(database);
+			FormTest.Field<ToolStripButton>(queryUC, "btnCancel").PerformClick(); // nothing runs yet: nothing to cancel
+			// a command key runs its command once: Ctrl+R shows the results pane (and does not hide it again)
+			var pane = FormTest.Field<SplitContainer>(queryUC, "sc");
+			queryUC.QueryBox.GetType().GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(queryUC.QueryBox, new object[] { new Message(), Keys.R | Keys.Control });
+			FormTest.WaitFor(() => !pane.Panel2Collapsed);
+			var settled = DateTime.Now.AddSeconds(1);
+			FormTest.WaitFor(() => DateTime.Now > settled);
+			Assert.False(pane.Panel2Collapsed);
+			var box = FormTest.Field<ToolStripComboBox>(queryUC, "cbDatabase");
+			foreach (var typed in new[] { "m", "ma", "mas", "mast", "maste", "master" })
+				box.Text = typed; // a keystroke each
+			Assert.Equal("master", RunForGrid(queryUC, "SELECT DB_NAME() AS db", 1)[0, 0].FormattedValue);
+
+			// a query without results after one with them: the Messages page is the one shown, with the server's error
+			queryUC.QueryBox.Text = "SELECT 1 FROM";
+			queryUC.ProcessCommand(Command.Query.Execute);
+			FormTest.WaitFor(() => Messages(queryUC).Contains("Incorrect syntax"));
+			Assert.True(FormTest.Field<TabPage>(queryUC, "tpMessages").Visible);
 		}
 
 		[Fact]
@@ -595,8 +631,10 @@ namespace Tests
 			{
 				var check = typeof(CodeRichTextBoxBase).GetMethod("CheckAutoComplete", BindingFlags.Instance | BindingFlags.NonPublic);
 				var result = (CodeRichTextBoxBase.AutoCompleteResult)check.Invoke(queryUC.QueryBox, new object[] { text, Keys.None, Keys.None, '.', new Range<int>(text.Length) });
-				return result.Choices.Select(c => c.Text).ToArray();
+				return result?.Choices.Select(c => c.Text).ToArray() ?? new string[0];
 			}
+			Assert.Contains("o", Choices("SELECT * FROM shop.Orders o WHERE o")); // an alias is a choice of its own: typed again, it stays as typed
+			Assert.Empty(Choices("SELECT * FROM shop.Orders WHERE Name = 'fro")); // nothing is completed in a string
 
 			Assert.Contains("CustomerId", Choices("SELECT * FROM shop.Orders o WHERE o."));
 		}
@@ -963,7 +1001,7 @@ namespace Tests
 
 				ClickFor(database, "miDatabaseBackup");
 				var queryUC = RunOpenedQuery(("<Backup_File, nvarchar(260), Backup_File>", file));
-				string Messages() => new string(FormTest.Field<TextArea>(queryUC, "rtbMessages").Value.ToArray());
+				string Messages() => GoodSqlProgramTests.Messages(queryUC);
 				FormTest.WaitFor(() => Messages().Contains("BACKUP DATABASE successfully processed"));
 				ClickFor(databases, "miDatabasesRestore");
 				queryUC = RunOpenedQuery(("<Database_Name, sysname, Database_Name>", copy), ("<Backup_File, nvarchar(260), Backup_File>", file));

@@ -134,9 +134,11 @@ namespace Tests
 		public void ExceptionForm_shows_the_message_and_the_exception()
 		{
 			var form = ExceptionForm.One;
-			form.Shown += (s, e) => form.Close();
+			EventHandler close = (s, e) => form.Close();
+			form.Shown += close;
 
 			ExceptionForm.Show(new InvalidOperationException("disk full"), " while saving.");
+			form.Shown -= close; // the form is shared: the program's later errors must stay open
 
 			Assert.Equal("Error occurred while saving." + Environment.NewLine + "disk full", form.Message);
 			Assert.Contains("InvalidOperationException", form.Details);

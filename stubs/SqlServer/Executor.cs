@@ -406,7 +406,7 @@ partial class Executor(Session session) : ITranslationContext
         }
         if (severity > 10)
             throw new SqlError(50000, message, severity, state);
-        _reply.Message(false, 50000, state, severity, message, Session.ServerName, 1);
+        _reply.Message(false, 50000, state, severity == 10 ? (byte)0 : severity, message, Session.ServerName, 1); // SQL Server sends severity 10 as class 0, an informational message
     }
 
     private async Task TransactionAsync(List<Token> t)

@@ -76,6 +76,7 @@ namespace TELLAVEL.GoodSql.Controls
 		public QueryUC()
 		{
 			InitializeComponent();
+			tbExecutionTime.TextBox.MinimumSize = new Size(60, 0); // wide enough for mm:ss.f: Mono sizes a tool strip's text box to its text, and empty it was never seen
 
 			_keyboardProcessor = new KeyboardProcessor<Command.Query>(
 				SettingsProvider<Settings>.Settings.Keyboard2
@@ -215,7 +216,7 @@ namespace TELLAVEL.GoodSql.Controls
 		{
 			_state.ConnectionString = _connectionString;
 			_fileSavingManager_EditedUpdateNeeded(null, null);
-			_state.Messages = rtbMessages.Value.ToString();
+			_state.Messages = new string(rtbMessages.Value.ToArray());
 			_state.FilePath = _fileSavingManager.FilePath;
 
 			var state = new State();
@@ -721,6 +722,7 @@ namespace TELLAVEL.GoodSql.Controls
 						_unusedTPs.Push(tcResults.TabPages[0]);
 						tcResults.TabPages.RemoveAt(0);
 					}
+					tabs.SelectedTab = tpMessages; // before the Results page goes: Mono, removing the page it shows, shows none
 					tabs.TabPages.Remove(tpResults);
 				});
 		}
@@ -803,17 +805,15 @@ namespace TELLAVEL.GoodSql.Controls
 			UseConnection(
 				connection =>
 				{
-					if (connection != null && _state.Database != null)
+					// here, not in a task of its own, and not while a query runs or into the database the connection is in: the change never runs beside a query or another change on the same connection
+					if (connection != null && _state.Database != null && !_executing && !string.Equals(connection.Database, _state.Database.Name, StringComparison.OrdinalIgnoreCase))
 					{
-						Async.Call(() =>
+						try
 						{
-							try
-							{
-								connection.ChangeDatabase(_state.Database.Name);
-								rtbQuery.Database = _state.Database;
-							}
-							catch { }
-						});
+							connection.ChangeDatabase(_state.Database.Name);
+							rtbQuery.Database = _state.Database;
+						}
+						catch { }
 					}
 				}, null);
 		}
@@ -825,7 +825,7 @@ namespace TELLAVEL.GoodSql.Controls
 
 		private void btnCancel_Click(object sender, EventArgs e)
 		{
-			_executeWorker.Cancel();
+			_executeWorker?.Cancel(); // none yet while the connection is awaited
 		}
 		private void btnLoadToEnd_Click(object sender, EventArgs e)
 		{
@@ -2109,13 +2109,14 @@ namespace TELLAVEL.GoodSql.Controls
 			public int MaxRows = 1000;
 		}
 
+		/// <summary> The tab's state; what is compared to see whether the state changed (and is to be saved) is its properties. </summary>
 		private class State : ControlStateBase
 		{
-			public Database Database;
+			public Database Database { get; set; }
 			public ProgObjectBase OriginalProgObject;
-			public string Messages;
+			public string Messages { get; set; }
 			public IDatabaseEditor DatabaseEditor;
-			public ConnectionString ConnectionString;
+			public ConnectionString ConnectionString { get; set; }
 			public string FilePath;
 
 			public QueryUCState Query

@@ -15,7 +15,7 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 		public SaveButtonUC()
 		{
 			var btnSave = new Button { Text = "Save", Name = "btnSave", Dock = DockStyle.Fill, Padding = Padding.Empty };
-			var btnMore = new Button { Text = "▾", Name = "btnMore", Dock = DockStyle.Right, Width = 16, Padding = Padding.Empty };
+			var btnMore = new Button { Text = "▾", Name = "btnMore", Dock = DockStyle.Right, Width = 12, Padding = Padding.Empty };
 			cmMore.Items.Add(new ToolStripMenuItem("Generate script", null, (s, e) => GenerateScript?.Invoke(this, e)) { Name = "miGenerateScript" });
 			btnSave.Click += (s, e) => Save?.Invoke(this, e);
 			btnMore.Click += (s, e) => cmMore.Show(btnMore, new Point(0, btnMore.Height));

@@ -57,7 +57,7 @@ namespace MisaZo.Types
 			_node = _root;
 			if (!(next.Value?.Command is TCommand command))
 				return false;
-			var e = new ParameterEventArgs<TCommand>(command);
+			var e = new ParameterEventArgs<TCommand>(command) { Handled = true }; // a handler that does not take the command says so (one that returns nothing took it, and the key goes no further)
 			ProcessCommand?.Invoke(this, e);
 			return e.Handled;
 		}

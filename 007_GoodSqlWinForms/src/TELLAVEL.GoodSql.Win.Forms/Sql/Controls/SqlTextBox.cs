@@ -23,7 +23,7 @@ namespace TELLAVEL.GoodSql.Win.Forms.Sql.Controls
 			"FOREIGN", "FROM", "FULL", "FUNCTION", "GO", "GROUP", "HAVING", "IDENTITY", "IF", "IN", "INDEX", "INNER", "INSERT", "INTERSECT",
 			"INTO", "IS", "JOIN", "KEY", "LEFT", "LIKE", "NOCOUNT", "NOLOCK", "NOT", "NULL", "OFF", "ON", "OPEN", "OR", "ORDER", "OUTER",
 			"OUTPUT", "OVER", "PARTITION", "PRIMARY", "PRINT", "PROCEDURE", "RAISERROR", "REFERENCES", "RETURN", "RETURNS", "RIGHT",
-			"ROLLBACK", "SCHEMA", "SELECT", "SET", "TABLE", "THEN", "THROW", "TOP", "TRAN", "TRANSACTION", "TRIGGER", "TRUNCATE", "TRY",
+			"ROLLBACK", "SCHEMA", "SELECT", "SET", "TABLE", "THEN", "THROW", "TO", "TOP", "TRAN", "TRANSACTION", "TRIGGER", "TRUNCATE", "TRY",
 			"UNION", "UNIQUE", "UPDATE", "USE", "VALUES", "VIEW", "WHEN", "WHERE", "WHILE", "WITH",
 		};
 
@@ -41,7 +41,8 @@ namespace TELLAVEL.GoodSql.Win.Forms.Sql.Controls
 
 		protected override Regex PrecedingIdentifierRegex { get; } = new Regex(@"(?:\[(?<Identifier>[^\]]+)\]|(?<Identifier>[\w@#$]+))\s*\.\s*", RegexOptions.RightToLeft);
 
-		protected override Regex TextTokenRegex { get; } = new Regex(@"'(?:[^']|'')*'|--[^\n]*|/\*.*?\*/", RegexOptions.Singleline);
+		/// <summary> A string, a line comment or a block comment; End is the closing quote or */ (a string or block comment still being typed has none). </summary>
+		protected override Regex TextTokenRegex { get; } = new Regex(@"'(?:[^']|'')*(?<End>')?|--[^\n]*|/\*(?:(?!\*/).)*(?<End>\*/)?", RegexOptions.Singleline);
 
 		protected override Regex SymbolTokenRegex { get; } = new Regex(@"[(),;.=<>!+\-*/%&|^~]");
 
@@ -63,6 +64,9 @@ namespace TELLAVEL.GoodSql.Win.Forms.Sql.Controls
 		protected override AutoCompleteResult CheckAutoComplete(string text, Keys keyCode, Keys modifiers, char keyChar, Range<int> range)
 		{
 			var start = System.Math.Min(range.End, text.Length);
+			var before = text.Substring(0, start);
+			if (TextTokenRegex.Matches(before).Cast<Match>().Any(m => m.Index + m.Length == start && !m.Groups["End"].Success))
+				return null; // within a string or a comment: nothing there is a keyword or a name
 			while (start > 0 && IsIdentifierChar(text[start - 1]))
 				start--;
 			var word = new Range<int>(start);
@@ -74,8 +78,14 @@ namespace TELLAVEL.GoodSql.Win.Forms.Sql.Controls
 				return CheckAutoComplete_DBObjects(text, word, null, (database, schema, _) => AutoCompleteGetStoredProcs(database));
 			return CheckAutoComplete_DBObjects(text, word, Keywords,
 				(database, schema, _) => AutoCompleteGetFunctionsScalar(database).Cast<SecureObjectBase>().Concat(AutoCompleteGetFunctionsAggregate(database)),
+				getOtherChoicesNoPrefix: () => GetAliases(text).Select(alias => new AutoCompleteChoice(alias, "Alias")),
 				getOtherObjectsAfterPrefix: prefix => GetAliasColumns(text, prefix.Last()));
 		}
+
+		/// <summary> The aliases the text gives its tables ("FROM|JOIN [schema.]table [AS] alias"): typed again, an alias is a choice of its own and stays as typed. </summary>
+		private static IEnumerable<string> GetAliases(string text)
+			=> Regex.Matches(text, @"\b(?:FROM|JOIN)\s+(?:(?:\[[^\]]+\]|\w+)\s*\.\s*)*(?:\[[^\]]+\]|\w+)\s+(?:AS\s+)?(?<Alias>\w+)", RegexOptions.IgnoreCase)
+				.Cast<Match>().Select(m => m.Groups["Alias"].Value).Where(alias => !_keywords.Contains(alias.ToUpperInvariant())).Distinct();
 
 		/// <summary> The columns of the table that the alias (or table name) stands for in the text: "FROM [schema.]table [AS] alias". </summary>
 		private IEnumerable<ObjectBase> GetAliasColumns(string text, string alias)

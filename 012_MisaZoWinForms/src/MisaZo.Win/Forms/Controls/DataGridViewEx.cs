@@ -45,6 +45,7 @@ namespace MisaZo.Win.Forms.Controls
 			{
 				var deleting = new DataGridViewRowCancelEventArgs(row);
 				OnUserDeletingRow(deleting);
+				InvalidateRow(row.Index); // what the handler marked on the row (Mono repaints it no other way)
 				if (deleting.Cancel) continue;
 				Rows.Remove(row);
 				OnUserDeletedRow(new DataGridViewRowEventArgs(row));
