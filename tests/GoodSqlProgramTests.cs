@@ -635,6 +635,7 @@ namespace Tests
 			}
 			Assert.Contains("o", Choices("SELECT * FROM shop.Orders o WHERE o")); // an alias is a choice of its own: typed again, it stays as typed
 			Assert.Empty(Choices("SELECT * FROM shop.Orders WHERE Name = 'fro")); // nothing is completed in a string
+			Assert.Contains("INT", Choices("CREATE TABLE dbo.t (Id INT")); // a type is a choice: typed whole, it stays (not INTERSECT)
 
 			Assert.Contains("CustomerId", Choices("SELECT * FROM shop.Orders o WHERE o."));
 		}
@@ -1095,6 +1096,7 @@ namespace Tests
 				Run(right, "CREATE TABLE A (Id INT NOT NULL, Name NVARCHAR(20) NULL)");
 				Run(right, "CREATE TABLE C (Id INT NOT NULL)");
 				Run(right, "CREATE VIEW V AS SELECT Id, Name FROM A");
+				SettingsProvider<Settings>.Settings.Items.Add(new Connection { Name = "stand-in", String = new ConnectionString(_db.Server) { Database = null } });
 				Start();
 				WhenShown<TELLAVEL.GoodSql.Forms.CompareSchemaForm>(form =>
 				{
@@ -1114,9 +1116,14 @@ namespace Tests
 				foreach (var list in new[] { "ucCreated", "ucDeleted", "ucDifferent" })
 					foreach (ListViewItem item in FormTest.Field<ListView>(FormTest.Field<CompareSchemaObjectsUC>(compare, list), "lv").Items)
 						item.Checked = true;
-				var script = (string)typeof(CompareSchemaUC).GetMethod("GetSaveScript", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(compare, null);
-				foreach (var batch in script.Split(new[] { "\nGO" }, StringSplitOptions.RemoveEmptyEntries).Where(b => b.Trim().Length > 0))
-					Run(right, batch);
+				// Generate script > New query tab: the script's tab is on the right side's database, where F5 runs it
+				var scriptTo = (ScriptToCM)typeof(UserControlBase).GetProperty("ScriptToCM", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(compare);
+				FormTest.Field<ToolStripMenuItem>(scriptTo, "miQueryTab").PerformClick();
+				var query = RunOpenedQuery();
+				Assert.Equal(right.Name, query.ContextDatabase.Name);
+				FormTest.WaitFor(() => !FormTest.Field<bool>(query, "_executing") && Messages(query).Length > 0);
+				Assert.DoesNotContain("Error", Messages(query));
+				FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab = (TabPage)compare.Parent;
 				FormTest.Field<ToolStripButton>(compare, "btnReCompare").PerformClick();
 				FormTest.WaitFor(() => FormTest.Field<System.Threading.Thread>(compare, "_compareThread") == null && Listed("ucCreated").Length == 0 && Listed("ucDifferent").Length == 0);
 				Assert.Empty(Listed("ucDeleted"));

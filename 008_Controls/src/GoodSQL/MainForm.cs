@@ -548,7 +548,10 @@ namespace TELLAVEL.GoodSql
                     Clipboard.SetData(DataFormats.UnicodeText, script);
                     break;
                 case ScriptTo.QueryTab:
-                    QueryUC queryUC = AddQueryTab(node);
+                    var context = node == null ? SelectedUserControl : null; // a tab's script (a comparison's, a query's INSERTs) goes to that tab's server and database
+                    QueryUC queryUC = context?.ContextConnectionString == null ? AddQueryTab(node) : AddTab<QueryUC>();
+                    if (context?.ContextConnectionString != null)
+                        queryUC.Connect(context.DatabaseEditor, context.ContextConnectionString, context.ContextDatabase);
                     queryUC.Edit(script);
                     break;
             }

@@ -37,6 +37,9 @@ namespace TELLAVEL.GoodSql.Win.Forms.Sql.Controls
 		public SqlTextBox()
 		{
 			GlobalKeywords.AddRange(new[] { "GETDATE", "ISNULL", "COALESCE", "COUNT", "SUM", "MIN", "MAX", "AVG", "LEN", "SUBSTRING", "DATEADD", "DATEDIFF" });
+			// the built-in types: a typed INT stays INT (the first choice that holds what is typed is the one taken)
+			GlobalKeywords.AddRange(new[] { "BIGINT", "BIT", "CHAR", "DATE", "DATETIME", "DATETIME2", "DECIMAL", "FLOAT", "INT", "MONEY", "NCHAR", "NUMERIC", "NVARCHAR",
+				"REAL", "SMALLINT", "TIME", "TINYINT", "UNIQUEIDENTIFIER", "VARBINARY", "VARCHAR", "XML" });
 		}
 
 		protected override Regex PrecedingIdentifierRegex { get; } = new Regex(@"(?:\[(?<Identifier>[^\]]+)\]|(?<Identifier>[\w@#$]+))\s*\.\s*", RegexOptions.RightToLeft);
