@@ -441,6 +441,7 @@ namespace TELLAVEL.GoodSql.Controls
 				tabPage.Controls.Add(dgv);
 
 				var ucSave = new SaveButtonUC() { Location = new Point(1, 1) };
+				dgv.RowHeadersWidth = ucSave.Width + 1; // the button sits in the grid's corner, over no column's header
 				ucSave.GenerateScript += ucSave_GenerateScript;
 				ucSave.Save += ucSave_Save;
 
