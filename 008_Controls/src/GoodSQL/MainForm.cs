@@ -549,9 +549,14 @@ namespace TELLAVEL.GoodSql
                     break;
                 case ScriptTo.QueryTab:
                     var context = node == null ? SelectedUserControl : null; // a tab's script (a comparison's, a query's INSERTs) goes to that tab's server and database
-                    QueryUC queryUC = context?.ContextConnectionString == null ? AddQueryTab(node) : AddTab<QueryUC>();
-                    if (context?.ContextConnectionString != null)
-                        queryUC.Connect(context.DatabaseEditor, context.ContextConnectionString, context.ContextDatabase);
+                    QueryUC queryUC;
+                    if (context?.ContextConnectionString is ConnectionString connectionString)
+                    {
+                        queryUC = AddTab<QueryUC>();
+                        queryUC.Connect(context.DatabaseEditor, connectionString, context.ContextDatabase);
+                    }
+                    else
+                        queryUC = AddQueryTab(node);
                     queryUC.Edit(script);
                     break;
             }

@@ -59,11 +59,17 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 			cbIdentityColumn.DropDown += (s, e) =>
 			{
 				var selected = cbIdentityColumn.SelectedItem;
-				cbIdentityColumn.Items.Clear();
-				cbIdentityColumn.Items.Add(new Column());
-				cbIdentityColumn.Items.AddRange(_table.Columns.Where(c => !string.IsNullOrEmpty(c.Name)).ToArray());
+				FillIdentityColumns();
 				cbIdentityColumn.SelectedItem = selected;
 			};
+		}
+
+		/// <summary> The identity combo's items: a blank one (no identity), then the table's named columns. </summary>
+		private void FillIdentityColumns()
+		{
+			cbIdentityColumn.Items.Clear();
+			cbIdentityColumn.Items.Add(new Column());
+			cbIdentityColumn.Items.AddRange(_table.Columns.Where(c => !string.IsNullOrEmpty(c.Name)).ToArray());
 		}
 
 		public IDatabaseEditor DatabaseEditor { protected get; set; }
@@ -109,9 +115,7 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 
 				bsIdentity.Clear();
 				cbIdentityColumn.SelectedIndexChanged -= cbIdentityColumn_SelectedIndexChanged;
-				cbIdentityColumn.Items.Clear();
-				cbIdentityColumn.Items.Add(new Column());
-				cbIdentityColumn.Items.AddRange(_table.Columns);
+				FillIdentityColumns();
 				cbIdentityColumn.SelectedIndex = 0;
 				bsIdentity.SetSingleItem(_table.Identity ?? new Identity());
 				bsIdentity.ResetBindings(false); // the column and numbers of the identity shown (Mono pushes nothing when the binding resumes)
