@@ -561,26 +561,40 @@ namespace Tests
 		[Fact]
 		public void Database_typed_into_the_box_is_the_one_the_next_query_runs_in_and_its_errors_show()
 		{
-			var database = OpenDatabase();
-			var queryUC = NewQuery(database);
-			FormTest.Field<ToolStripButton>(queryUC, "btnCancel").PerformClick(); // nothing runs yet: nothing to cancel
-			// a command key runs its command once: Ctrl+R shows the results pane (and does not hide it again)
-			var pane = FormTest.Field<SplitContainer>(queryUC, "sc");
-			queryUC.QueryBox.GetType().GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(queryUC.QueryBox, new object[] { new Message(), Keys.R | Keys.Control });
-			FormTest.WaitFor(() => !pane.Panel2Collapsed);
-			var settled = DateTime.Now.AddSeconds(1);
-			FormTest.WaitFor(() => DateTime.Now > settled);
-			Assert.False(pane.Panel2Collapsed);
-			var box = FormTest.Field<ToolStripComboBox>(queryUC, "cbDatabase");
-			foreach (var typed in new[] { "m", "ma", "mas", "mast", "maste", "master" })
-				box.Text = typed; // a keystroke each
-			Assert.Equal("master", RunForGrid(queryUC, "SELECT DB_NAME() AS db", 1)[0, 0].FormattedValue);
+			var longer = new Database(_db.Database.Name + "2"); // a database whose name begins with another's
+			_db.Editor.ExecuteReader(_db.Server, null, "CREATE DATABASE " + longer.Name);
+			try
+			{
+				var database = OpenDatabase();
+				var queryUC = NewQuery(database);
+				FormTest.Field<ToolStripButton>(queryUC, "btnCancel").PerformClick(); // nothing runs yet: nothing to cancel
+				// a command key runs its command once: Ctrl+R shows the results pane (and does not hide it again)
+				var pane = FormTest.Field<SplitContainer>(queryUC, "sc");
+				queryUC.QueryBox.GetType().GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(queryUC.QueryBox, new object[] { new Message(), Keys.R | Keys.Control });
+				FormTest.WaitFor(() => !pane.Panel2Collapsed);
+				var settled = DateTime.Now.AddSeconds(1);
+				FormTest.WaitFor(() => DateTime.Now > settled);
+				Assert.False(pane.Panel2Collapsed);
+				var box = FormTest.Field<ToolStripComboBox>(queryUC, "cbDatabase");
+				box.Text = "master";
+				box.ComboBox.SelectAll();
+				foreach (var key in longer.Name) // the tab's database is chosen on the way
+					box.ComboBox.SelectedText = key.ToString(); // a keystroke each, in place of what is selected
+				Assert.Equal(longer.Name, box.Text);
+				Assert.Equal(longer.Name, RunForGrid(queryUC, "SELECT DB_NAME() AS db", 1)[0, 0].FormattedValue);
 
-			// a query without results after one with them: the Messages page is the one shown, with the server's error
-			queryUC.QueryBox.Text = "SELECT 1 FROM";
-			queryUC.ProcessCommand(Command.Query.Execute);
-			FormTest.WaitFor(() => Messages(queryUC).Contains("Incorrect syntax"));
-			Assert.True(FormTest.Field<TabPage>(queryUC, "tpMessages").Visible);
+				// a query without results after one with them: the Messages page is the one shown, with the server's error
+				queryUC.QueryBox.Text = "SELECT 1 FROM";
+				queryUC.ProcessCommand(Command.Query.Execute);
+				FormTest.WaitFor(() => Messages(queryUC).Contains("Incorrect syntax"));
+				Assert.True(FormTest.Field<TabPage>(queryUC, "tpMessages").Visible);
+			}
+			finally
+			{
+				_form?.Close();
+				System.Data.SqlClient.SqlConnection.ClearAllPools();
+				_db.Editor.ExecuteReader(_db.Server, null, "DROP DATABASE " + longer.Name);
+			}
 		}
 
 		[Fact]
@@ -721,6 +735,7 @@ namespace Tests
 			Assert.Contains("'Ann'", script);
 			Assert.Contains("'Cy'", script);
 			Assert.DoesNotContain("'Bob'", script);
+			Assert.Empty(FormTest.Field<System.Collections.IDictionary>(grid.Tag, "ModifiedRows")); // no row is marked for the grid's next save
 
 			// copied rows paste (tab-separated) into the new row
 			Clipboard.SetText("'Ann'\tDan\n'Cy'\tEve");
@@ -853,6 +868,8 @@ namespace Tests
 			var identity = FormTest.Field<ComboBox>(uc, "cbIdentityColumn");
 			FormTest.Raise(identity, "OnDropDown", EventArgs.Empty);
 			identity.SelectedIndex = identity.FindStringExact("Id");
+			grid.CurrentCell = grid[0, 3]; // the row for a new column, none selected: no column to key
+			FormTest.Field<ToolStripMenuItem>(uc, "miPrimaryKeySet").PerformClick();
 			grid.CurrentCell = grid[0, 0];
 			FormTest.Field<ToolStripMenuItem>(uc, "miPrimaryKeySet").PerformClick();
 			var table = uc.SelectedObject;
@@ -894,9 +911,23 @@ namespace Tests
 			TypeInto(grid, 1, 2, "80");
 			table = uc.SelectedObject;
 			var customers = _db.Editor.GetTable(_db.Server, _db.Database, new Table("Customers", new Schema("shop")));
-			var fk = new ForeignKeyConstraint { Name = "FK_Products_Customers", Table = table, ReferencedTable = customers };
-			fk.ColumnPairs.Add(new ForeignKeyConstraint.ColumnPair { Local = table.Columns[2], Referenced = customers.Columns.First() });
-			table.Constraints.Add(fk);
+			// the foreign key is added in the constraints dialog while its list shows foreign keys only: the item edited is the new key
+			WhenShown<CollectionForm>(form =>
+			{
+				MisaZo.Win.Forms.Events.EditPropertyEventArgs edited = null;
+				form.EditProperty += (s, e) => edited = e.Container == null ? e : edited;
+				T Own<T>(string name) => (T)typeof(CollectionFormBase).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+				Own<ComboBox>("cmbFilterTypes").SelectedItem = typeof(ForeignKeyConstraint);
+				var types = Own<ContextMenuStrip>("cmType"); // Add's menu of types, clicked as the mouse does
+				FormTest.Raise(types, "OnItemClicked", new ToolStripItemClickedEventArgs(types.Items.Cast<ToolStripItem>().Single(i => i.Text == nameof(ForeignKeyConstraint))));
+				var fk = Assert.IsType<ForeignKeyConstraint>(edited.Value);
+				(fk.Name, fk.ReferencedTable) = ("FK_Products_Customers", customers);
+				fk.ColumnPairs.Add(new ForeignKeyConstraint.ColumnPair { Local = table.Columns[2], Referenced = customers.Columns.First() });
+				edited.Value = fk;
+				FormTest.Field<Button>(form, "btnOk").PerformClick();
+			});
+			FormTest.Field<Button>(uc, "btnConstraints").PerformClick();
+			Assert.Equal("((0))", table.Constraints.OfType<DefaultConstraint>().Single().Definition);
 			MouseClick(grid, -1, 3, MouseButtons.Left);
 			MouseClick(grid, -1, 3, MouseButtons.Left);
 			FormTest.Raise(grid, "ProcessDataGridViewKey", new KeyEventArgs(Keys.Delete));
@@ -966,6 +997,13 @@ namespace Tests
 				Assert.Equal(new[] { "(Job outcome)|1", "Two|1", "(Job outcome)|1" }, Rows(History(5), "step_name", "run_status").Take(3).Select(r => string.Join("|", r)));
 				ScriptFor(node, "miClipboard", "miJobScript", "miJobScriptDrop", "miJobScriptByName");
 				Assert.Equal($"EXEC msdb.dbo.sp_delete_job @job_name = '{job.Name}';", Clipboard.GetText().Trim());
+
+				// the menu's item names what it does to the job: an enabled job's reads Disable, then Enable
+				var toggle = FormTest.Field<ToolStripMenuItem>(_form, "miJobEnableDisable");
+				ClickFor(node, "miJobEnableDisable");
+				Assert.Equal("Disa&ble", toggle.Text);
+				Call("ShowNodeContextMenu", node, Tree, System.Drawing.Point.Empty);
+				Assert.Equal("Ena&ble", toggle.Text);
 			}
 			finally
 			{
@@ -1091,6 +1129,8 @@ namespace Tests
 			{
 				void Run(Database database, string script) => _db.Editor.ExecuteReader(_db.Server, database, script);
 				Run(left, "CREATE TABLE A (Id INT NOT NULL, Name NVARCHAR(20) NULL, Note NVARCHAR(50) NULL)");
+				foreach (var (database, columns) in new[] { (left, "Id INT NOT NULL, Note INT NULL, Name INT NULL"), (right, "Id INT NOT NULL, Name INT NULL") })
+					Run(database, $"CREATE TABLE D ({columns}); CREATE INDEX IX_D_Name ON D (Name)"); // a column before another: D is made again, its new table and index renamed
 				Run(left, "CREATE TABLE B (Id INT NOT NULL)");
 				Run(left, "CREATE VIEW V AS SELECT Id FROM A");
 				Run(right, "CREATE TABLE A (Id INT NOT NULL, Name NVARCHAR(20) NULL)");
@@ -1111,7 +1151,7 @@ namespace Tests
 
 				Assert.Equal(new[] { "B" }, Listed("ucCreated"));
 				Assert.Equal(new[] { "C" }, Listed("ucDeleted"));
-				Assert.Equal(new[] { "A", "V" }, Listed("ucDifferent"));
+				Assert.Equal(new[] { "A", "D", "V" }, Listed("ucDifferent"));
 
 				foreach (var list in new[] { "ucCreated", "ucDeleted", "ucDifferent" })
 					foreach (ListViewItem item in FormTest.Field<ListView>(FormTest.Field<CompareSchemaObjectsUC>(compare, list), "lv").Items)
@@ -1140,7 +1180,7 @@ namespace Tests
 				FormTest.Field<ToolStripMenuItem>(_form, "miFileRecentFiles").DropDownItems.Cast<ToolStripItem>().First(i => i.Text == path).PerformClick();
 				compare = (CompareSchemaUC)FormTest.Field<TabControl>(_form, "tcTabs").SelectedTab.Controls[0];
 				FormTest.WaitFor(() => FormTest.Field<System.Threading.Thread>(compare, "_compareThread") == null && Listed("ucIdentical").Length > 0);
-				Assert.Equal(new[] { "A", "B", "V" }, Listed("ucIdentical").Where(n => n.Length == 1));
+				Assert.Equal(new[] { "A", "B", "D", "V" }, Listed("ucIdentical").Where(n => n.Length == 1));
 			}
 			finally
 			{

@@ -93,6 +93,45 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Login_whose_thread_is_aborted_as_the_editors_autocompletion_does_leaves_the_next_open_working()
+		{
+			// a relay to the stand-in that holds the server's first answer, so that the login waits in a read when its thread is aborted
+			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			var accepted = new ManualResetEventSlim();
+			Task.Run(async () =>
+			{
+				while (true)
+				{
+					var client = await listener.AcceptTcpClientAsync();
+					var server = new System.Net.Sockets.TcpClient();
+					var at = _db.Server.Server.Split(',');
+					await server.ConnectAsync(at[0], int.Parse(at[1]));
+					accepted.Set();
+					await Task.Delay(600);
+					_ = client.GetStream().CopyToAsync(server.GetStream());
+					_ = server.GetStream().CopyToAsync(client.GetStream());
+				}
+			});
+			var relayed = new ConnectionString(_db.Server) { Server = "127.0.0.1," + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port };
+			try
+			{
+				var thread = new Thread(() => Editor.ExecuteReader(relayed, null, "SELECT 1"));
+				thread.Start();
+				accepted.Wait(TimeSpan.FromSeconds(10));
+				Thread.Sleep(100);
+				thread.Abort();
+				thread.Join();
+
+				Editor.ExecuteReader(relayed, null, "SELECT 1"); // within the seconds a failed login would be answered again
+			}
+			finally
+			{
+				listener.Stop();
+			}
+		}
+
+		[Fact]
 		public void Databases_created_by_script_are_listed()
 		{
 			var name = _db.Database.Name + "_more";

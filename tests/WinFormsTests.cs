@@ -178,6 +178,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TextArea_shows_only_its_new_text_on_the_caret_line_where_a_longer_one_was()
+		{
+			using var form = new Form { Size = new Size(600, 300) };
+			var area = new TextArea { Dock = DockStyle.Fill, BackColor = Color.White, ForeColor = Color.Black };
+			form.Controls.Add(area);
+			form.Show();
+			area.Value = "Error: #0 on line 0 in '': a longer line";
+			area.Refresh();
+			area.Value = "ok"; // as the query tab's Messages page after another run
+			area.Refresh();
+
+			var shown = FormTest.Field<Bitmap>(area, "_b");
+			var right = Enumerable.Range(60, 300).SelectMany(x => Enumerable.Range(2, 8).Select(y => shown.GetPixel(x, y).ToArgb()));
+			Assert.All(right, pixel => Assert.Equal(Color.White.ToArgb(), pixel));
+		}
+
+		[Fact]
 		public void KeyboardHelper_gives_the_key_of_a_character_with_Shift_when_needed()
 		{
 			Assert.Equal(Keys.A, KeyboardHelper.ConvertCharToVirtualKey('a'));

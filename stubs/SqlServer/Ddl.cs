@@ -430,6 +430,9 @@ partial class Executor
     {
         var parts = Lexer.Lex(objectName).Where(x => x.IsName || x.IsSymbol(".")).ToList();
         var names = string.Join("", parts.Select(x => x.IsSymbol(".") ? "\u0001" : x.Name)).Split('\u0001').ToList();
+        var databaseAt = objectType?.ToUpperInvariant() is "COLUMN" or "INDEX" ? 4 : 3; // a name renames in the current database only
+        if (names.Count >= databaseAt && names[^databaseAt] != "" && !string.Equals(names[^databaseAt], Database, StringComparison.OrdinalIgnoreCase))
+            throw new SqlError(15333, $"The qualified @oldname references a database ({names[^databaseAt]}) other than the current database.", 11);
         switch (objectType?.ToUpperInvariant())
         {
             case "COLUMN":

@@ -27,7 +27,10 @@ namespace TELLAVEL.GoodSql.Data.Sql
 
 			using (var connection = CreateConnection(connectionString))
 			{
-				ConnectionOpenHelper.OpenConnectionAction(connectionString, connection);
+				// an abort of the thread (the editor's autocompletion ends its work so at the next key) waits for the login to end: under Mono
+				// an abort within the login is a login error, and the connection pool answers each open of the same string with it for seconds
+				try { }
+				finally { ConnectionOpenHelper.OpenConnectionAction(connectionString, connection); }
 
 				using (var command = connection.CreateCommand())
 				{

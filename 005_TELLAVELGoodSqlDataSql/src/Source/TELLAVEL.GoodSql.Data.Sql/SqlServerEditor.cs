@@ -116,7 +116,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
           if (subObject is Column)
           {
             objType = "COLUMN";
-            objName = Sql.SchemaQualifiedName(secureObject);
+            objName = Sql.SchemaQualifiedName(secureObject, false); // sp_rename renames in the current database only
           }
           else if (subObject is ConstraintBase)
           {
@@ -134,7 +134,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
         else
         {
           objType = "OBJECT";
-          objName = Sql.SchemaQualifiedName(secureObject);
+          objName = Sql.SchemaQualifiedName(secureObject, false);
         }
       }
       else if (database != null)
@@ -214,7 +214,7 @@ ALTER TABLE {table}
       else
       {
         objectType = "INDEX";
-        oldName = Sql.SchemaQualifiedName((SecureObjectBase)obj);
+        oldName = Sql.SchemaQualifiedName((SecureObjectBase)obj, false);
       }
     }
 

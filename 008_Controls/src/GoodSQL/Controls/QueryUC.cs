@@ -607,7 +607,7 @@ namespace TELLAVEL.GoodSql.Controls
 				{
 					var modifiedRowValues = context.Tag.Rows[modifiedRow.Key];
 					var rowValues = modifiedRowValues.ToArray();
-					var modification = context.Tag.ModifiedRows.GetByKeyOrAdd(modifiedRow.Key);
+					var modification = context.Tag.ModifiedRows.GetByKeyOrNull(modifiedRow.Key);
 					if (modification != null)
 					{
 						for (int writingCellIndex = 0; writingCellIndex < rowValues.Length; writingCellIndex++)
@@ -670,7 +670,7 @@ namespace TELLAVEL.GoodSql.Controls
 				{
 					var modifiedRowValues = context.Tag.Rows[modifiedRow.Key];
 					var rowValues = modifiedRowValues.ToArray();
-					var modification = context.Tag.ModifiedRows.GetByKeyOrAdd(modifiedRow.Key);
+					var modification = context.Tag.ModifiedRows.GetByKeyOrNull(modifiedRow.Key);
 					if (modification != null)
 					{
 						for (int writingCellIndex = 0; writingCellIndex < rowValues.Length; writingCellIndex++)
@@ -783,6 +783,7 @@ namespace TELLAVEL.GoodSql.Controls
 				if (string.Equals(((D_)lbi).DI.Name, cbDatabase.Text, StringComparison.InvariantCultureIgnoreCase))
 				{
 					cbDatabase.SelectedItem = lbi;
+					cbDatabase.Select(cbDatabase.Text.Length, 0); // the item's text is selected whole: what is typed stays, the next key goes after it
 					break;
 				}
 			}

@@ -357,6 +357,7 @@ namespace TELLAVEL.GoodSql
         /// <summary> Lists the job's steps under "Start from", as the job's menu opens. </summary>
         private void ShowNodeContextMenu_Job(TreeNode node)
         {
+            miJobEnableDisable.Text = GetNodeObject<Job>(node).Enabled ? "Disa&ble" : "Ena&ble"; // what the item does to the job
             miJobStartFrom.DropDownItems.Clear();
             foreach (var step in GetNodeJob(node).Steps)
                 miJobStartFrom.DropDownItems.Add(new ToolStripMenuItem(step.Name, null, miJobStartStep_Click) { Tag = step });

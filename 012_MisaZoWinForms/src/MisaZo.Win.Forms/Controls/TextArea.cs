@@ -210,7 +210,7 @@ namespace MisaZo.Win.Forms.Controls
 						gfx.FillRectangle(brEraseSelect, new RectangleF(size1.Width + 2 - _sbHorizontal.Value / 100f, pos_y, size2.Width, _averageLetterSize.Height));
 						gfx.DrawString(sPart2, this.Font, brDrawSelect, new PointF(size1.Width - _sbHorizontal.Value / 100f, pos_y));
 
-						gfx.FillRectangle(brErase, new RectangleF(size1.Width + size2.Width + 2 - _sbHorizontal.Value / 100f, pos_y, _sbHorizontal.Maximum / 100f, _averageLetterSize.Height));
+						gfx.FillRectangle(brErase, new RectangleF(size1.Width + size2.Width + 2 - _sbHorizontal.Value / 100f, pos_y, this.Width + _sbHorizontal.Value / 100f, _averageLetterSize.Height)); // to the control's right edge
 						gfx.DrawString(sPart3, this.Font, brDraw, new PointF(size1.Width + size2.Width - _sbHorizontal.Value / 100f, pos_y));
 					}
 					else

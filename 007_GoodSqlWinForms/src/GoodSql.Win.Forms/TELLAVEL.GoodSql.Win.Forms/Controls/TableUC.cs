@@ -530,9 +530,12 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 
 		private void miPrimaryKeySet_Click(object sender, EventArgs e)
 		{
+			// the row for a new column (the last one, where the rows are not bound) is no column
+			var columns = dgv.SelectedRows.Cast<DataGridViewRow>().DefaultIfEmpty(dgv.CurrentRow).Where(r => r != null && r.Index < bsColumns.Count).Select(r => (Column) bsColumns[r.Index]).ToList();
+			if (columns.Count == 0) return;
 			_table.Indexes.RemoveWhere(i => i.Style == IndexStyle.PrimaryKey);
 			Index index = new Index { Table = _table, Type = IndexType.ClusteredUnique, Style = IndexStyle.PrimaryKey };
-			index.Columns.AddRange(dgv.SelectedRows.Cast<DataGridViewRow>().DefaultIfEmpty(dgv.CurrentRow).Select(r => (Column) bsColumns[r.Index]).Select(c => new Index.IndexedColumn { Column = c, Direction = Direction.Ascending }));
+			index.Columns.AddRange(columns.Select(c => new Index.IndexedColumn { Column = c, Direction = Direction.Ascending }));
 			_table.Indexes.Add(index);
 			IndexHelper.EnsureIndexNames(_table);
 		}

@@ -20,6 +20,7 @@ namespace MisaZo.Win.Forms.Forms
 		protected System.Windows.Forms.Button btnMoveUp;
 		protected System.Windows.Forms.Button btnMoveDown;
 		private readonly ArrayList _list = new ArrayList();
+		private readonly List<int> _shown = new List<int>(); // the index in _list of each item of the list box, which shows only the type filter's items and those added since
 		private System.ComponentModel.IContainer components;
 		public CollectionForm()
 		{
@@ -175,9 +176,13 @@ namespace MisaZo.Win.Forms.Forms
 		protected override void PopulateListBox()
 		{
 			this.lb.Items.Clear();
-			foreach (var o in this._list)
-				if (this.TypeFilter == null || o.GetType().Equals(this.TypeFilter))
-					this.lb.AddItem(o);
+			this._shown.Clear();
+			for (var i = 0; i < this._list.Count; i++)
+				if (this.TypeFilter == null || this._list[i].GetType().Equals(this.TypeFilter))
+				{
+					this.lb.AddItem(this._list[i]);
+					this._shown.Add(i);
+				}
 		}
 
 		protected override object DoCreateNew(ToolStripItem toolStripItem)
@@ -188,22 +193,27 @@ namespace MisaZo.Win.Forms.Forms
 
 		protected override void DoAddDataItem(object dataItem)
 		{
-			this._list.Add(dataItem);
+			this._shown.Add(this._list.Add(dataItem));
 		}
 
 		protected override void DoRemove(int index)
 		{
-			this._list.RemoveAt(index);
+			var listIndex = this._shown[index];
+			this._list.RemoveAt(listIndex);
+			this._shown.RemoveAt(index);
+			for (var i = 0; i < this._shown.Count; i++)
+				if (this._shown[i] > listIndex)
+					this._shown[i]--;
 		}
 
 		protected override object DoGetItem(int index)
 		{
-			return this._list[index];
+			return this._list[this._shown[index]];
 		}
 
 		protected override void DoSetItem(int index, object item)
 		{
-			this._list[index] = item;
+			this._list[this._shown[index]] = item;
             this.lb.SetItem(index, item);
 		}
 
