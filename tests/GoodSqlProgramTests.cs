@@ -902,10 +902,10 @@ namespace Tests
 			Assert.False(Modified(designer));
 			Assert.Equal("Id", FormTest.Field<ComboBox>(uc, "cbIdentityColumn").Text);
 
-			// edited: a column inserted before the last, a length changed, a foreign key added, a column removed
+			// edited: a column inserted before the last (its cell current, no row selected), a length changed, a foreign key added, a column removed
 			grid.CurrentCell = grid[0, 2];
-			grid.Rows[2].Selected = true;
 			FormTest.Field<ToolStripMenuItem>(uc, "miInsertBefore").PerformClick();
+			Assert.Equal(new object[] { "Name", null, "Price" }, new[] { 1, 2, 3 }.Select(row => grid[0, row].Value));
 			foreach (var (column, text) in new[] { (0, "CustomerId"), (1, "int"), (3, "True") })
 				TypeInto(grid, 2, column, text);
 			TypeInto(grid, 1, 2, "80");

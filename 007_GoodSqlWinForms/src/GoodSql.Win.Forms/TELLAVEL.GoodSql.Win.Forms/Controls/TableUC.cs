@@ -547,7 +547,7 @@ namespace TELLAVEL.GoodSql.Win.Forms.Controls
 
 		private void miInsertBefore_Click(object sender, EventArgs e)
 		{
-			bsColumns.Insert(dgv.SelectedRows[0].Index, new Column());
+			bsColumns.Insert(dgv.SelectedRows.Cast<DataGridViewRow>().DefaultIfEmpty(dgv.CurrentRow).First().Index, new Column());
 		}
 
 		private void cbIdentityColumn_SelectedIndexChanged(object sender, EventArgs e)
