@@ -93,8 +93,9 @@ namespace TELLAVEL.Expressions.Business.Types
                 var binary = expression.Item2();
                 bool negate = expression.Item3;
                 context.Grouped.Push(binary);
-                var right = Parse(context);
-                context.Grouped.Pop();
+                IExpression right;
+                try { right = Parse(context); }
+                finally { context.Grouped.Pop(); }
 
                 SetProperty(binary, b => b.Left, left);
                 SetProperty(binary, b => b.Right, right);
@@ -138,8 +139,9 @@ namespace TELLAVEL.Expressions.Business.Types
                 }
 
                 context.Grouped.Push(multiple);
-                var right = Parse(context);
-                context.Grouped.Pop();
+                IExpression right;
+                try { right = Parse(context); }
+                finally { context.Grouped.Pop(); }
 
                 if (right == null)
                 {
