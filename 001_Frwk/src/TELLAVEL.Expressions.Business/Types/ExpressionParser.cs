@@ -497,7 +497,7 @@ namespace TELLAVEL.Expressions.Business.Types
 					}
 				case ExpressionTokenType.DecimalNumber:
 					{
-						res = new Literal<double>(double.Parse(token.Text));
+						res = new Literal<double>(double.Parse(token.Text, System.Globalization.CultureInfo.InvariantCulture));
 						break;
 					}
 
@@ -639,7 +639,7 @@ namespace TELLAVEL.Expressions.Business.Types
 			var genType = typeof(Switch<>).MakeGenericType(type);
 			var genCaseType = typeof(Switch<>.Case).MakeGenericType(type);
 			var res = (ISwitch)Activator.CreateInstance(genType);
-			res.Operand = (IExpression<object>)switchOn;
+			res.Operand = switchOn.EnsureCast<object>();
 			this.SetProperty(res, _ => _.Default, def);
 			foreach (var item in items)
 			{
