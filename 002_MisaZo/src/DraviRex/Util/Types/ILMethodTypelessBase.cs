@@ -66,7 +66,7 @@ namespace MisaZo.Types
                 case Int32 i: return PrimitiveInt(i);
                 case String s: return PrimitiveString(s);
                 case Boolean b: return PrimitiveBool(b);
-                case Char c: return PrimitiveInt(c);
+                case Char c: return PrimitiveChar(c);
                 case Enum e: return PrimitiveEnum(e);
                 case Type t: return PrimitiveType(t);
                 default: throw new NotImplementedException("Primitive method does not implement this value type");
@@ -297,7 +297,7 @@ namespace MisaZo.Types
                 var endlabel = _il.DefineLabel();
                 var truelabel = _il.DefineLabel();
                 ((ILValue) left).Action(ILGetValueMode.ByValue);
-                _il.Emit(OpCodes.Brfalse_S, endlabel); // if left is false, result is false
+                _il.Emit(OpCodes.Brfalse, endlabel); // if left is false, result is false
                 ((ILValue) right).Action(ILGetValueMode.ByValue);
                 _il.Emit(OpCodes.Brfalse_S, endlabel); // if right is false, result is false
                 _il.Emit(OpCodes.Ldc_I4_1); // both are true, store true
@@ -317,7 +317,7 @@ namespace MisaZo.Types
                 var endlabel = _il.DefineLabel();
                 var truelabel = _il.DefineLabel();
                 ((ILValue) left).Action(ILGetValueMode.ByValue);
-                _il.Emit(OpCodes.Brtrue_S, endlabel); // if left is true, result is true
+                _il.Emit(OpCodes.Brtrue, endlabel); // if left is true, result is true
                 ((ILValue) right).Action(ILGetValueMode.ByValue);
                 _il.Emit(OpCodes.Brtrue_S, endlabel); // if right is true, result is true
                 _il.Emit(OpCodes.Ldc_I4_0); // both are false, store false
@@ -468,6 +468,8 @@ namespace MisaZo.Types
             _il.VerifyOwner(value);
             return new ILValue(_il, typeof(bool), getValueMode => {
                 ((ILValue) value).Action(ILGetValueMode.ByValue);
+                _il.Emit(OpCodes.Ldnull); // A reference type is compared with null
+                _il.Emit(OpCodes.Cgt_Un); // pop1 > pop2 unsigned or unordered
             }, $"{value} != null");
         }
 
