@@ -54,6 +54,7 @@ namespace MisaZo.Types
             {
                 _argument = argument;
                 _DoRaise();
+                _argument = null;
             }
             else
             {
@@ -65,8 +66,8 @@ namespace MisaZo.Types
         public void Update(Action operation, bool suppress = false)
         {
             this.BeginUpdate();
-            operation();
-            this.EndUpdate(suppress);
+            try { operation(); }
+            finally { this.EndUpdate(suppress); }
         }
 
         private void _DoRaise()
