@@ -62,6 +62,7 @@ namespace MisaZo.Types
         public void Idle()
         {
             Dispose();
+            _currentFilePath = null;
         }
 
 
