@@ -351,6 +351,10 @@ namespace MisaZo.Json
             {
                 ReadToken_Other_Digit(ref minusDone);
             }
+            else
+            {
+                throw new JsonException("Unexpected character or end of input: '" + c.ToString() + "'");
+            }
         }
 
 
@@ -567,6 +571,7 @@ namespace MisaZo.Json
                 i = -i;
 
             // Fraction part
+            object result = i;
             if ((char)_tr.PeekChar() == '.')
             {
                 _tr.Read();
@@ -577,12 +582,34 @@ namespace MisaZo.Json
                     f += (_tr.Read() - '0') * d;
                     d /= 10;
                 }
-                return f;
+                result = f;
             }
-            else
+
+            // Exponent part
+            char e = (char)_tr.PeekChar();
+            if (e == 'e' || e == 'E')
             {
-                return i;
+                _tr.Read();
+                bool negativeExp = false;
+                char s = (char)_tr.PeekChar();
+                if (s == '+' || s == '-')
+                {
+                    negativeExp = s == '-';
+                    _tr.Read();
+                }
+                int exp = 0;
+                bool hasExpDigits = false;
+                while (char.IsDigit((char)_tr.PeekChar()))
+                {
+                    hasExpDigits = true;
+                    exp = exp * 10 + _tr.Read() - '0';
+                }
+                if (!hasExpDigits)
+                    throw new JsonException("expected a digit in exponent but found '" + (char)_tr.PeekChar() + "'");
+                result = Convert.ToDouble(result) * Math.Pow(10, negativeExp ? -exp : exp);
             }
+
+            return result;
         }
 
         private void Expect(char p)
