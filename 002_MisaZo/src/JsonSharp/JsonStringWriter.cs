@@ -52,6 +52,12 @@ namespace MisaZo.Json
                     _textWriter.Write(value);
                     break;
                 default:
+                    if (value < ' ')
+                    {
+                        _textWriter.Write("\\u");
+                        _textWriter.Write(((int)value).ToString("x4"));
+                        break;
+                    }
                     _textWriter.Write(value);
                     break;
             }
