@@ -81,7 +81,7 @@ namespace MisaZo.Oauth
 			foreach (var kvp in context.res) parameters["oauth_" + kvp.Key] = kvp.Value;
 
 			var parameterParts = context.requestUri.Query.TrimStart('?').Split(new[] { "&" }, StringSplitOptions.RemoveEmptyEntries);
-			var queryParameters = parameterParts.Select(s => s.Split('=')).Select(parts => new KeyValuePair<string, string>(parts[0], parts.Length > 1 ? parts[1] : ""));
+			var queryParameters = parameterParts.Select(s => s.Split('=')).Select(parts => new KeyValuePair<string, string>(Uri.UnescapeDataString(parts[0]), parts.Length > 1 ? Uri.UnescapeDataString(parts[1]) : ""));
 			foreach (var kvp in queryParameters) { parameters[kvp.Key] = kvp.Value; }
 
 			if (context.formData != null) { foreach (var kvp in context.formData) { parameters[kvp.Key] = kvp.Value; } }
@@ -89,7 +89,7 @@ namespace MisaZo.Oauth
 			return parameters;
 		}
 
-		private string GetParameters_Signature_BaseString_BaseUrl(GPContext context) => context.requestUri.Scheme + "://" + context.requestUri.Host + context.requestUri.AbsolutePath;
+		private string GetParameters_Signature_BaseString_BaseUrl(GPContext context) => context.requestUri.Scheme + "://" + context.requestUri.Host + (context.requestUri.IsDefaultPort ? "" : ":" + context.requestUri.Port) + context.requestUri.AbsolutePath;
 
 		private string GetParameters_Signature_Key(GPContext context) => UrlEscape(context.authentication.ConsumerSecret) + "&" + (context.authentication.TokenSecret != null ? UrlEscape(context.authentication.TokenSecret) : "");
 
