@@ -269,7 +269,7 @@ namespace MisaZo.Expressions
 				switch (expression.Part)
 				{
 					case DateTimePartType.Year:
-						return (TResult)(object)new DateTime(dateTime.Year + number, dateTime.Month, dateTime.Day);
+						return (TResult)(object)dateTime.AddYears(number);
 					case DateTimePartType.Month:
 						return (TResult)(object)dateTime.AddMonths(number);
 					case DateTimePartType.DayOfWeek:
@@ -1561,7 +1561,7 @@ namespace MisaZo.Expressions
 					}
 					else if (type == typeof(TimeSpan))
 					{
-						doConvert = o => o is DaySpan t ? (TimeSpan)t : TimeSpan.Zero;
+						doConvert = o => o is DaySpan t ? (TimeSpan)t : o is string s ? TimeSpan.Parse(s) : (TimeSpan)o;
 					}
 					else
 					{
