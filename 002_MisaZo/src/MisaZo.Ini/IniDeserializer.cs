@@ -34,6 +34,11 @@ namespace MisaZo.Ini
                         break;
                     case IniState.SettingName:
                         setting = new IniFile.Setting() { Key = reader.Value };
+                        if (section == null)
+                        {
+                            section = new IniFile.Section() { Name = string.Empty };
+                            iniFile.Sections.Add(section);
+                        }
                         section.Settings.Add(setting);
                         after = setting;
                         break;

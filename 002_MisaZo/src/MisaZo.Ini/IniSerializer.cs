@@ -18,7 +18,8 @@ namespace MisaZo.Ini
 
             foreach (var sec in iniFile.Sections)
             {
-                writer.Section(sec.Name);
+                if (sec.Name.Length > 0) // the settings before the first section have none
+                    writer.Section(sec.Name);
 
                 Serialize_CheckComment(writer, iniFile, sec);
 
