@@ -412,7 +412,7 @@ namespace MisaZo.Json
         public void Value(decimal value)
         {
             Value_Begin();
-            _write(value.ToString());
+            _write(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
             Value_End();
         }
 
@@ -423,7 +423,7 @@ namespace MisaZo.Json
         public void Value(double value)
         {
             Value_Begin();
-            _write(value.ToString());
+            _write(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
             Value_End();
         }
 
@@ -434,7 +434,7 @@ namespace MisaZo.Json
         public void Value(float value)
         {
             Value_Begin();
-            _write(value.ToString());
+            _write(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
             Value_End();
         }
 
