@@ -70,7 +70,7 @@ public static class _IEnumerable_T_Extensions
 		var key = default(TKey);
 		foreach (var item in This)
 		{
-			if (!Equals( key, keySelector( item ) ))
+			if (!equalityComparer.Equals( key, keySelector( item ) ))
 			{
 				if (groupingList.Count > 0)
 				{
@@ -278,7 +278,7 @@ public static class _IEnumerable_T_Extensions
 	public static IEnumerable<IndexedItem<T>> SelectIndexed<T>(this IEnumerable<T> This)
 	{
 		var index = -1;
-		return This.Select( x => new IndexedItem<T>( x, ++index ) );
+		return This.Select( ( x, i ) => new IndexedItem<T>( x, i ) );
 	}
 	#endregion SelectIndexed
 
@@ -413,20 +413,36 @@ public static class _IEnumerable_T_Extensions
 	#region SequenceEqualAnyOrder
 	public static bool SequenceEqualAnyOrder<T>(this IEnumerable<T> This, IEnumerable<T> that, IEqualityComparer<T> comparer = null)
 	{
-		var sortedItems = comparer != null ? new HashSet<T>( comparer ) : new HashSet<T>();
+		var sortedItems = comparer != null ? new Dictionary<T, int>( comparer ) : new Dictionary<T, int>();
+		var nullCount = 0;
 		foreach (var item in This)
-			sortedItems.Add( item );
+		{
+			if (item == null) { nullCount++; continue; }
+			sortedItems.TryGetValue( item, out var count );
+			sortedItems[item] = count + 1;
+		}
 
 		foreach (var item in that)
 		{
-			if (!sortedItems.Contains( item ))
+			if (item == null)
+			{
+				if (nullCount == 0)
+					return false;
+				nullCount--;
+				continue;
+			}
+
+			if (!sortedItems.TryGetValue( item, out var count ))
 				return false;
 
-			sortedItems.Remove( item );
+			if (count == 1)
+				sortedItems.Remove( item );
+			else
+				sortedItems[item] = count - 1;
 		}
 
 		// all of the items are accounted for
-		return sortedItems.Count == 0;
+		return sortedItems.Count == 0 && nullCount == 0;
 	}
 	#endregion SequenceEqualAnyOrder
 
