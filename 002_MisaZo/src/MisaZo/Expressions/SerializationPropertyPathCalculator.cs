@@ -105,7 +105,6 @@ namespace MisaZo.Expressions
                             var fullPath = operandPropertyPath.Concat(lambdaVariableAndPath.Path);
                             yield return Calculate_CheckGetType(getTypeExpressions, propertyExpression, fullPath);
                         }
-                        yield break;
                     }
                     yield break;
                 }
