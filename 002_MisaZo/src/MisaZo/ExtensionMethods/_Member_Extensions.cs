@@ -11,8 +11,11 @@ public static class _Member_Extensions
 
     public static object[] GetCustomAttributesCached(this MemberInfo This, Type attributeType, bool inherit)
     {
-        return _cache
-            .GetByKeyOrAdd(This)
-            .GetByKeyOrAdd(Tuple.Create(attributeType, inherit), () => This.GetCustomAttributes(attributeType, inherit));
+        lock (_cache)
+        {
+            return _cache
+                .GetByKeyOrAdd(This)
+                .GetByKeyOrAdd(Tuple.Create(attributeType, inherit), () => This.GetCustomAttributes(attributeType, inherit));
+        }
     }
 }
