@@ -16,9 +16,8 @@ public static class _StreamReaderExtensions
     {
         if (!rThis.BaseStream.CanSeek)
             throw new System.InvalidOperationException("Can not perform 'unbuffering' because the underlying Stream can't Seek.");
-        int bytesRead = (int)_fiCharLen.GetValue(rThis);
-        int posDiff = (int)_fiCharPos.GetValue(rThis);
-        rThis.BaseStream.Seek(posDiff - bytesRead, SeekOrigin.Current);
+        int unreadBytes = rThis.GetBufferedData().Length;
+        rThis.BaseStream.Seek(-unreadBytes, SeekOrigin.Current);
         rThis.DiscardBufferedData();
     }
 
