@@ -27,8 +27,12 @@ namespace MisaZo
 		{
 			HashableEnumerable<Range<char>> hashableRange = new HashableEnumerable<Range<char>>(charRanges);
 
-			if (!_rangeArrayToCharArray.TryGetValue(hashableRange, out char[] charArray))
-				_rangeArrayToCharArray[hashableRange] = charArray = charRanges.SelectMany(r => CharHelper.Range(r.Start, r.End)).ToArray();
+			char[] charArray;
+			lock (_rangeArrayToCharArray)
+			{
+				if (!_rangeArrayToCharArray.TryGetValue(hashableRange, out charArray))
+					_rangeArrayToCharArray[hashableRange] = charArray = charRanges.SelectMany(r => CharHelper.Range(r.Start, r.End)).ToArray();
+			}
 
 			return This.PickNext(charArray);
 		}
