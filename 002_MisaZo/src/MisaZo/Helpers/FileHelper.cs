@@ -33,7 +33,7 @@ namespace MisaZo.Helpers
             string originalFilePath = null;
             return (s, e) =>
             {
-                if (originalFilePath == null)
+                if (originalFilePath == null || e.NumTries <= 1)
                 {
                     originalFilePath = e.FilePath;
                 }
@@ -71,7 +71,7 @@ namespace MisaZo.Helpers
             string originalFilePath = null;
             return (s, e) =>
             {
-                if (originalFilePath == null)
+                if (originalFilePath == null || e.NumTries <= 1)
                 {
                     originalFilePath = e.FilePath;
                 }
