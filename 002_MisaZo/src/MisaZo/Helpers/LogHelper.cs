@@ -105,14 +105,17 @@ namespace MisaZo.Helpers
 
       protected override bool Action()
       {
-        if (_loggers.Count == 0)
+        ILogger[] loggers;
+        lock (_loggers)
+          loggers = _loggers.ToArray();
+        if (loggers.Length == 0)
           return false;
 
         if (!_queue.TryDequeue(out Entry entry))
         {
           if (DateTime.UtcNow - _lastWriteDT >= TimeSpan.FromMinutes(5))
           {
-            foreach (var logger in _loggers)
+            foreach (var logger in loggers)
             {
               try
               {
@@ -130,7 +133,7 @@ namespace MisaZo.Helpers
 
         var success = false;
 
-        foreach (var logger in _loggers)
+        foreach (var logger in loggers)
         {
           try
           {
