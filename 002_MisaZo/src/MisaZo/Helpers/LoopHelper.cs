@@ -68,7 +68,7 @@ namespace MisaZo.Helpers
 
     public static Boolean HasSubstring(String str, Int32 index, Int32 len, Int32 direction)
     {
-      if (index < 0 || index >= str.Length || index + len * direction < 0 || index + len * direction >= str.Length)
+      if (index < 0 || index >= str.Length || index + (len - 1) * direction < 0 || index + (len - 1) * direction >= str.Length)
       {
         return false;
       }
