@@ -83,6 +83,7 @@ namespace MisaZo.Helpers
               if (sb.Length == 0)
                 throw new Exception("Found '..' when path is empty.");
               index = 0;
+              first = true;
             }
             else
             {
@@ -99,7 +100,7 @@ namespace MisaZo.Helpers
         {
           if (first)
             first = false;
-          else
+          else if (sb.Length == 0 || sb[sb.Length - 1] != delim)
             sb.Append(delim);
           sb.AppendSubstring(path, beg, len - beg);
         }
