@@ -57,6 +57,10 @@ namespace MisaZo.Types
                 bool defaultReturned = CheckIfReturned(defaultBlock);
                 allReturned &= defaultReturned;
             }
+            else
+            {
+                allReturned = false;
+            }
 
             IL.MarkLabel(doneLabel);
 
