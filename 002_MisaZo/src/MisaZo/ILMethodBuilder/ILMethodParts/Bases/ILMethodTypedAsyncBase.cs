@@ -72,6 +72,7 @@ namespace MisaZo.Types
             }
 
             defaultBlock?.Invoke();
+            Returned = false;
 
             _il.MarkLabel(doneLabel);
         }
