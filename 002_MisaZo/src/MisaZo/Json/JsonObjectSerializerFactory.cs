@@ -116,7 +116,7 @@ namespace MisaZo.Json
 			else if(type==typeof(float))		{ ilMethod.CallInstanceVoid( ilMethod.GetArgument0(), _ => _.Value(0F), value.ToTyped<float>() ); }
 			else if(type==typeof(string))		{ ilMethod.CallInstanceVoid( ilMethod.GetArgument0(), _ => _.Value("",false,null), value.ToTyped<string>(),ilMethod.PrimitiveBool(false),ilMethod.PrimitiveNullStruct<JsonStringQuoteType>() ); }
 			else if(type==typeof(char))			{ ilMethod.CallInstanceVoid( ilMethod.GetArgument0(), _ => _.Value(' ',null), value.ToTyped<char>(),ilMethod.PrimitiveNullStruct<JsonStringQuoteType>() ); }
-			else if(type==typeof(ulong))		{ ilMethod.CallInstanceVoid( ilMethod.GetArgument0(), _ => _.Value(0UL), value.ToTyped<string>() ); }
+			else if(type==typeof(ulong))		{ ilMethod.CallInstanceVoid( ilMethod.GetArgument0(), _ => _.Value(0UL), value.ToTyped<ulong>() ); }
 			else if(type==typeof(Guid))			{ ilMethod.CallInstanceVoid( ilMethod.GetArgument0(), _ => _.Value(new Guid()), value.ToTyped<Guid>() ); }
 			else if(type==typeof(int))			{ ilMethod.CallInstanceVoid( ilMethod.GetArgument0(), _ => _.Value(0L), ilMethod.ConvertToLong(value.ToTyped<int>()) ); }
 			else if(type==typeof(byte))			{ ilMethod.CallInstanceVoid( ilMethod.GetArgument0(), _ => _.Value(0L), ilMethod.ConvertToLong(value.ToTyped<byte>()) ); }
