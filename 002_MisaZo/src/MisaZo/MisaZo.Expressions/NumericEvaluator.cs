@@ -117,15 +117,15 @@ namespace MisaZo.Expressions {
         }
 
         protected virtual Boolean NumericOperation_IsInt(Object value) {
-            return value is SByte || value is Byte || value is Int16 || value is UInt16 || value is Int32 || value is UInt32;
+            return value is SByte || value is Byte || value is Int16 || value is UInt16 || value is Int32 || (value is UInt32 u && u <= Int32.MaxValue);
         }
 
         protected virtual Boolean NumericOperation_IsLong(Object value) {
-            return value is SByte || value is Byte || value is Int16 || value is UInt16 || value is Int32 || value is UInt32 || value is Int64 || value is UInt64;
+            return value is SByte || value is Byte || value is Int16 || value is UInt16 || value is Int32 || value is UInt32 || value is Int64 || (value is UInt64 ul && ul <= Int64.MaxValue);
         }
 
         protected virtual Boolean NumericOperation_IsDouble(Object value) {
-            return value is Single || value is Double;
+            return value is Single || value is Double || (value is UInt64 ul && ul > Int64.MaxValue);
         }
     }
 }
