@@ -32,7 +32,7 @@ namespace MisaZo.Helpers
             var parameterTypes = _methodInfo.GetParameters().Select(p => p.ParameterType).ToArray();
             _caller = new DynamicMethod(name, _methodInfo.ReturnType, new[] { typeof(TBaseClass) }.Concat(parameterTypes).ToArray(), typeof(TBaseClass), true);
             var il = _caller.GetILGenerator();
-            for (int i = 0; i <= parameterTypes.Length; i++) il.Emit(OpCodes.Ldarg, i);
+            for (int i = 0; i <= parameterTypes.Length; i++) il.Emit(OpCodes.Ldarg, (short)i);
             il.Emit(OpCodes.Call, _methodInfo);
             il.Emit(OpCodes.Ret);
         }

@@ -68,7 +68,9 @@ namespace MisaZo.Proxies
             MethodInfo proxyBaseMethod = methodContext.InterfaceMethodInfo.ReturnType == typeof(void)
 				? _proxyBaseMethodActionMethodInfo
 				: _proxyBaseMethodFuncMethodInfo.MakeGenericMethod(
-					methodContext.InterfaceMethodInfo.ReturnType);
+					Create_Implementor_Method_ResolveTypeGenerics(methodContext,
+						methodContext.methodGenericTypeParameterBuilders,
+						methodContext.InterfaceMethodInfo.ReturnType));
 
 			Type closureType = methodContext.ClosureType.Type;
 			ConstructorInfo closureConstructor = methodContext.ClosureCtor.Builder;
@@ -90,7 +92,7 @@ namespace MisaZo.Proxies
 
 			for (int i = 0; i < methodContext.Parameters.Length; i++)
 			{
-				methodContext.IL.Emit(OpCodes.Ldarg, i + 1);
+				methodContext.IL.Emit(OpCodes.Ldarg, (short)(i + 1));
 			}
 
 			methodContext.IL.Emit(OpCodes.Newobj, closureConstructor);
