@@ -525,7 +525,7 @@ public abstract class ILMethodTypedBase : ILMethodCommonBase
             Label falseLabel = _il.DefineLabel();
             Label afterLabel = _il.DefineLabel();
             left.Action(ILGetValueMode.ByValue);
-            _il.Emit(OpCodes.Brfalse_S, falseLabel);
+            _il.Emit(OpCodes.Brfalse, falseLabel);
             right.Action(ILGetValueMode.ByValue);
             _il.Emit(OpCodes.Brfalse_S, falseLabel);
             _il.Emit(OpCodes.Ldc_I4_1);
@@ -544,7 +544,7 @@ public abstract class ILMethodTypedBase : ILMethodCommonBase
             Label trueLabel = _il.DefineLabel();
             Label afterLabel = _il.DefineLabel();
             left.Action(ILGetValueMode.ByValue);
-            _il.Emit(OpCodes.Brtrue_S, trueLabel);
+            _il.Emit(OpCodes.Brtrue, trueLabel);
             right.Action(ILGetValueMode.ByValue);
             _il.Emit(OpCodes.Brtrue_S, trueLabel);
             _il.Emit(OpCodes.Ldc_I4_0);
@@ -593,7 +593,7 @@ public abstract class ILMethodTypedBase : ILMethodCommonBase
         return new ILValue<byte>(_il, m =>
         {
             value.Action(ILGetValueMode.ByValue);
-            _il.Emit(OpCodes.Conv_I1);
+            _il.Emit(OpCodes.Conv_U1);
         }, $"(byte){value}");
     }
     public IILValue<float> ConvertToFloat(IILValue<double> value)
@@ -625,6 +625,8 @@ public abstract class ILMethodTypedBase : ILMethodCommonBase
         return new ILValue<bool>(_il, getValueMode =>
         {
             value.Action(ILGetValueMode.ByValue);
+            _il.Emit(OpCodes.Ldnull);
+            _il.Emit(OpCodes.Cgt_Un);
         }, $"{value} != null");
     }
     public IILValue<T> Cast<T>(IILValue<object> value)
@@ -723,7 +725,7 @@ public abstract class ILMethodTypedBase : ILMethodCommonBase
     }
     protected internal void CreateTryCatchReturn()
     {
-        if (!_returnLabel.HasValue && ReturnType != null)
+        if (!_returnLabel.HasValue)
         {
             _returnLabel = _il.DefineLabel();
             if (ReturnType != null)
@@ -779,8 +781,6 @@ public abstract class ILMethodTypedBase : ILMethodCommonBase
                 _il.WriteSetLocal(_returnValueLocal);
             }
             _il.Emit(OpCodes.Leave, _returnLabel.Value);
-            _returnLabel = null;
-            _returnValueLocal = null;
         }
         else
         {
