@@ -313,7 +313,7 @@ namespace MisaZo.Xml
 
 			foreach( PropertyInfo p in o.GetType().GetPropertiesCached( BindingFlags.Instance | BindingFlags.Public ) )
 			{
-				if( p.CanRead && p.CanWrite && !p.IsXmlIgnore() && p.GetCustomAttributes( typeof( ObsoleteAttribute ), true ).Length == 0 )
+				if( p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0 && !p.IsXmlIgnore() && p.GetCustomAttributes( typeof( ObsoleteAttribute ), true ).Length == 0 )
 				{
 					if( isPropertySerialized != null && !isPropertySerialized( p ) )
 						continue;
