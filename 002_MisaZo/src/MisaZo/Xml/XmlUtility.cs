@@ -11,7 +11,7 @@ namespace MisaZo.Xml
 		public static string GetTypeNameForXml( Type type )
 		{
 			string typeName;
-			if( type.IsGenericType )
+			if( type.IsGenericType && type.Name.IndexOf( "`" ) >= 0 )
 			{
 				typeName = type.Name.Substring( 0, type.Name.IndexOf( "`" ) );
 			}
