@@ -275,8 +275,6 @@ namespace MisaZo
         {
             return new ILValue(This, propertyInfo.PropertyType, (getValueMode) =>
             {
-                if (getValueMode == Enums.ILGetValueMode.ByRef) throw new ArgumentException("Property cannot be got ByRef.");
-
                 This.Emit(OpCodes.Call, propertyInfo.GetGetMethod(true));
 
                 This.EnsureValueTypeByRef(getValueMode, propertyInfo.PropertyType);
