@@ -91,6 +91,7 @@ namespace MisaZo {
         private PropertyInfo GetNextPropertyInfo(string parentPath, string onePart) {
             var parentAccessor = _accessors[parentPath];
             if (!parentAccessor.GetProperties().TryGetValue(onePart, out var propertyInfo)) {
+                if (string.IsNullOrEmpty(parentPath)) throw new ArgumentOutOfRangeException($"The property '{onePart}' was not found on accessor '{parentAccessor.GetType().Name.Replace("Accessor", "")}'.");
                 var parentPropertyType = GetPropertyInfo(parentPath).PropertyType;
                 IEnumerable<Type> types;
                 if (parentPropertyType.IsInterface) {
