@@ -50,8 +50,8 @@ namespace System {
 
         public override int GetHashCode() {
             return (int)234325984
-                ^ _item1.GetHashCode()
-                ^ _item2.GetHashCode();
+                ^ (_item1 == null ? 0 : _item1.GetHashCode())
+                ^ (_item2 == null ? 0 : _item2.GetHashCode());
         }
     }
 
