@@ -9,7 +9,13 @@ public static class _BinaryReader_Extensions
     {
         int length = This.ReadInt32();
         var bytes = new byte[length];
-        This.Read(bytes, 0, length);
+        int read = 0;
+        while (read < length)
+        {
+            int n = This.Read(bytes, read, length - read);
+            if (n == 0) throw new EndOfStreamException();
+            read += n;
+        }
         return bytes;
     }
 }
