@@ -46,8 +46,14 @@ namespace MisaZo.VarianceWrappers
             var oldC = context.ConvertDelegateFieldBuilder;
             context.ConvertDelegateFieldBuilder = Convert;
             Create_Implementor_Method_Parameters(context, childInvokeMethod, baseInvokeMethod, il2);
-            context.ConvertDelegateFieldBuilder = oldC;
             il2.Emit(OpCodes.Call, childInvokeMethod);
+            if (childInvokeMethod.ReturnType != typeof(void))
+            {
+                var result = il2.DeclareLocal(childInvokeMethod.ReturnType);
+                il2.Emit(OpCodes.Stloc, result);
+                Create_Implementor_Method_Conversion(context, il2, () => il2.Emit(OpCodes.Ldloc, result), childInvokeMethod.ReturnType, baseInvokeMethod.ReturnType);
+            }
+            context.ConvertDelegateFieldBuilder = oldC;
             il2.Emit(OpCodes.Ret);
 
             typeBuilder.CreateType();
@@ -102,7 +108,7 @@ namespace MisaZo.VarianceWrappers
                 ilGetG.Emit(OpCodes.Ret);
                 var getFieldDynamicDelegateType = typeof(Func<,>).MakeGenericType(baseType, fieldInfo.FieldType);
                 var getFieldDynamicDelegate = getFieldDM.CreateDelegate(getFieldDynamicDelegateType);
-                var getFieldDynamicDelegateFieldBuilder = context.ImplementorTypeBuilder.DefineField("_getFieldDM" + baseType.FullName.RemoveNonAlphaNumericSymbols() + fieldInfo.Name.RemoveNonAlphaNumericSymbols(), getFieldDynamicDelegateType, FieldAttributes.Private | FieldAttributes.FamANDAssem | FieldAttributes.Static);
+                var getFieldDynamicDelegateFieldBuilder = context.ImplementorTypeBuilder.DefineField("_getFieldDM" + baseType.FullName.RemoveNonAlphaNumericSymbols() + fieldInfo.Name.RemoveNonAlphaNumericSymbols() + context.DynamicMethods.Count, getFieldDynamicDelegateType, FieldAttributes.Private | FieldAttributes.FamANDAssem | FieldAttributes.Static);
                 context.DynamicMethods.Add(Tuple.Create(getFieldDynamicDelegate, getFieldDynamicDelegateFieldBuilder));
 
                 var setFieldDM = new DynamicMethod("SetField" + childTypeField.Name, null, new[] {childType, childTypeField.FieldType});
@@ -113,7 +119,7 @@ namespace MisaZo.VarianceWrappers
                 ilSetG.Emit(OpCodes.Ret);
                 var setFieldDynamicDelegateType = typeof(Action<,>).MakeGenericType(childType, childTypeField.FieldType);
                 var setFieldDynamicDelegate = setFieldDM.CreateDelegate(setFieldDynamicDelegateType);
-                var setFieldDynamicDelegateFieldBuilder = context.ImplementorTypeBuilder.DefineField("_setFieldDM" + childType.FullName.RemoveNonAlphaNumericSymbols() + childTypeField.Name.RemoveNonAlphaNumericSymbols(), setFieldDynamicDelegateType, FieldAttributes.Private | FieldAttributes.FamANDAssem | FieldAttributes.Static);
+                var setFieldDynamicDelegateFieldBuilder = context.ImplementorTypeBuilder.DefineField("_setFieldDM" + childType.FullName.RemoveNonAlphaNumericSymbols() + childTypeField.Name.RemoveNonAlphaNumericSymbols() + context.DynamicMethods.Count, setFieldDynamicDelegateType, FieldAttributes.Private | FieldAttributes.FamANDAssem | FieldAttributes.Static);
                 context.DynamicMethods.Add(Tuple.Create(setFieldDynamicDelegate, setFieldDynamicDelegateFieldBuilder));
 
                 il.Emit(OpCodes.Ldsfld, setFieldDynamicDelegateFieldBuilder);
