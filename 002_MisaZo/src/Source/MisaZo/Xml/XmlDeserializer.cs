@@ -241,6 +241,7 @@ namespace MisaZo.Xml
 			}
 			if (!typeof(IList).IsAssignableFrom(type))
 			{
+				if (res == null) res = (IEnumerable)CreateInstance(type)!;
 				MethodInfo mClear = res.GetType().GetMethod("Clear")!;
 				mClear.Invoke(res, null);
 				MethodInfo mAdd = res.GetType().GetMethod("Add")!;
@@ -258,6 +259,7 @@ namespace MisaZo.Xml
 		{
 			dict.Clear();
 			DoObject_Init(dict, out Dictionary<string, MemberInfo> members);
+			Type[] kvTypes = GetDictionaryTypes(dict.GetType());
 			context.Stack.Add(dict);
 			int index = 0;
 			while (context.Reader.IsStartElement())
@@ -267,9 +269,9 @@ namespace MisaZo.Xml
 					context.Stack.Add(index);
 					context.Reader.ReadStartElement();
 					if (!context.Reader.IsStartElement("Key")) throw new XmlException();
-					object? key = ReadStartElement(context, dict.GetType().GetGenericArguments()[0], null);
+					object? key = ReadStartElement(context, kvTypes[0], null);
 					if (!context.Reader.IsStartElement("Value")) throw new XmlException();
-					object? value = ReadStartElement(context, dict.GetType().GetGenericArguments()[1], null);
+					object? value = ReadStartElement(context, kvTypes[1], null);
 					context.Reader.ReadEndElement();
 					if (key == null && dict.GetType().IsGenericType && dict.GetType().GetGenericArguments()[0] == typeof(string))
 					{
@@ -285,6 +287,12 @@ namespace MisaZo.Xml
 				}
 			}
 			context.Stack.RemoveAt(context.Stack.Count - 1);
+		}
+
+		private static Type[] GetDictionaryTypes(Type type)
+		{
+			Type? iface = type.GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IDictionary<,>));
+			return iface != null ? iface.GetGenericArguments() : new[] { typeof(object), typeof(object) };
 		}
 
 		private object DoObject(ContextInternal context, object res)
