@@ -2017,11 +2017,11 @@ namespace MisaZo.Helpers
 			{
 				if (then.Type.IsAssignableFrom(els.Type))
 				{
-					then
+					els
 						= Expression.Convert
 						(
-							then,
-							els.Type
+							els,
+							then.Type
 						);
 				}
 				else
@@ -2132,12 +2132,21 @@ namespace MisaZo.Helpers
 			{
 				if (def.Type.IsAssignableFrom(statementType))
 				{
-					def
-						= Expression.Convert
-						(
-							def,
-							statementType
-						);
+					cases
+						= cases
+							.Select
+							(
+								c => new k<System.Linq.Expressions.Expression, ConstantExpression>
+								(
+									Expression.Convert
+									(
+										c.Statement,
+										def.Type
+									),
+									c.Constant
+								)
+							)
+							.ToList();
 				}
 				else
 				{
