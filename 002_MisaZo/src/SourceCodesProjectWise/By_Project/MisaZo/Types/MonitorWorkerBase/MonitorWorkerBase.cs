@@ -137,10 +137,16 @@ namespace MisaZo.Types
             bool result;
             if (_commandsQueue.TryDequeue(out CommandRequest commandRequest))
             {
-                FlowHelper.CallEnumMethod<MonitorWorkerBase, Command, Action<CommandRequest>>(this, "Action_Working_", commandRequest.Command, a => a(commandRequest), null);
-                lock (_processedCommands)
+                try
                 {
-                    _processedCommands.Add(commandRequest);
+                    FlowHelper.CallEnumMethod<MonitorWorkerBase, Command, Action<CommandRequest>>(this, "Action_Working_", commandRequest.Command, a => a(commandRequest), null);
+                }
+                finally
+                {
+                    lock (_processedCommands)
+                    {
+                        _processedCommands.Add(commandRequest);
+                    }
                 }
                 result = true;
             }
