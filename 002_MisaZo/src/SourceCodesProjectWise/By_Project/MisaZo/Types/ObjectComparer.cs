@@ -48,9 +48,9 @@ namespace MisaZo.Types
         {
             void CompareObject(object left, object right, string propName)
             {
-                if (path != null)
-                    path[path.Count - 1] = propName;
+                path?.Add(propName);
                 Compare_Recursive(processed, res, path, left, right);
+                path?.RemoveLastItem();
             }
 
             var e = new CompareObjectNeededEventArgs(first, second, CompareObject);
