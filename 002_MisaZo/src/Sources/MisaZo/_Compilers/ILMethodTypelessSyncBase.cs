@@ -62,7 +62,7 @@ namespace MisaZo.Types
                     _il.MarkLabel(endIf);
             }
             
-            if(thenReturned)
+            if(thenReturned && elseBlock != null)
                 Returned = true;
         }
 
@@ -84,7 +84,7 @@ namespace MisaZo.Types
         {
             var type = collection.Type;
             
-            var genericEnumerableType = type.GetInterfaces().FirstOrDefault(i => typeof(IEnumerable<>).IsGenericDefinitionOf(i));
+            var genericEnumerableType = new[] { type }.Concat(type.GetInterfaces()).FirstOrDefault(i => typeof(IEnumerable<>).IsGenericDefinitionOf(i));
 
             if (genericEnumerableType == null)
                 genericEnumerableType = typeof(IEnumerable);
@@ -109,7 +109,8 @@ namespace MisaZo.Types
                 });
             }, finallyBlock: () =>
             {
-                CallInstanceVoid(GetLocal(enumeratorLocal), disposeMethod);
+                if (typeof(IDisposable).IsAssignableFrom(enumeratorType))
+                    CallInstanceVoid(GetLocal(enumeratorLocal), disposeMethod);
             });
         }
 
