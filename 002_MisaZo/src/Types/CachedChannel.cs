@@ -22,7 +22,7 @@ namespace MisaZo.Types
             MethodCallExpression methodCallExpression = action.Body as MethodCallExpression;
             string encodedMethodCall = ((MemberExpression)methodCallExpression.Object).Member.Name
                 + "_" + methodCallExpression.Method.Name
-                + string.Concat(methodCallExpression.Arguments.Select(e => "_" + e));
+                + string.Concat(methodCallExpression.Arguments.Select(e => "_" + Expression.Lambda<Func<object>>(Expression.Convert(e, typeof(object))).Compile().Invoke()));
 
             object result;
 
