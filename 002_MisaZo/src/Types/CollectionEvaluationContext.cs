@@ -11,7 +11,10 @@ namespace MisaZo.Types
         
         public virtual ICollectionEvaluationContext Clone()
         {
-            return new CollectionEvaluationContext();
+            var clone = new CollectionEvaluationContext();
+            foreach (var pair in _lambdaVariables)
+                clone._lambdaVariables[pair.Key] = pair.Value;
+            return clone;
         }
     }
 }
