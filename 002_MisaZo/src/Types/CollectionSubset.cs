@@ -43,7 +43,12 @@ namespace MisaZo.Types
 
         public override bool Remove(T item)
         {
-            _underlyingCollection.Remove(item);
+            int index = IndexOf(item);
+            if (index < 0)
+                return false;
+            _underlyingCollection.RemoveAt((_index >= 0)
+                ? (_index + _underlyingCollection.Count - _originalCount - this.Count + index)
+                : (_underlyingCollection.Count + _index + 1 - this.Count + index));
             return base.Remove(item);
         }
     }
