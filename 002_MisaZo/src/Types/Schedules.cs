@@ -183,7 +183,7 @@ namespace MisaZo.Types
 		{
 			if (context.calendarShiftNeeded)
 			{
-				context.res = context.res.AddYears(1);
+				context.res = context.res.AddYears(context.direction.GetCoefficient());
 			}
 		}
 
