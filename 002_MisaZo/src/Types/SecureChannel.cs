@@ -87,6 +87,7 @@ namespace MisaZo.Types
 						{
 							throw new Exceptions.UserException();
 						}
+						throw;
 					}
 				}
 				else
@@ -104,11 +105,17 @@ namespace MisaZo.Types
 				SessionTokenManager = null;
 				string sessionToken;
 				bool validatable;
-				if (LoginProvider != null)
-					LoginProvider.Login(out sessionToken, out validatable);
-				else
-					AnonymousLoginProvider.AnonymousLogin(out sessionToken, out validatable);
-				SessionTokenManager = sessionTokenManager;
+				try
+				{
+					if (LoginProvider != null)
+						LoginProvider.Login(out sessionToken, out validatable);
+					else
+						AnonymousLoginProvider.AnonymousLogin(out sessionToken, out validatable);
+				}
+				finally
+				{
+					SessionTokenManager = sessionTokenManager;
+				}
 				SessionTokenManager.SetSessionToken(sessionToken, validatable);
 			}
 		}
