@@ -147,6 +147,12 @@ namespace MisaZo.Types
 		{
 			var length = BitConverter.GetBytes(0);
 			var bytes = _socket.Receive(length);
+			while (bytes > 0 && bytes < length.Length)
+			{
+				var read = _socket.Receive(length, bytes, length.Length - bytes, SocketFlags.None);
+				if (read == 0) break;
+				bytes += read;
+			}
 			if (bytes == length.Length)
 			{
 				var byteLength = BitConverter.ToInt32(length, 0);
