@@ -100,7 +100,7 @@ namespace MisaZo.Types
 			try
 			{
 				OnStarting(EventArgs.Empty);
-				while (!_stopRequested)
+				while (!_stopRequested && Thread == Thread.CurrentThread)
 				{
 					if (_state.Internal == WorkerState.Paused)
 					{
@@ -144,7 +144,8 @@ namespace MisaZo.Types
 				}
 				finally
 				{
-					_state.Internal = WorkerState.Finished;
+					if (Thread == Thread.CurrentThread)
+						_state.Internal = WorkerState.Finished;
 				}
 			}
 		}
