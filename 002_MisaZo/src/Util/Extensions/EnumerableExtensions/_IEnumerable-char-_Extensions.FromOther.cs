@@ -101,6 +101,7 @@ public static partial class _IEnumerable_Char_Extensions
                 numAhead--;
                 if (!aheadEnd)
                     enumerator.MovePrevious();
+                aheadEnd = false;
             }
             if (numAhead == 0)
             {
