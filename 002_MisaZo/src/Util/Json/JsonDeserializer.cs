@@ -49,7 +49,7 @@ namespace MisaZo.Json
 
 	        foreach (var deserializer in DeserializersGlobal) if (deserializer.IsDeserializable(reader, type)) return deserializer.Deserialize(this, reader, type);
 
-	        if (typeof(IDictionary).IsAssignableFrom(type))            return Deserialize_Dictionary(reader, type);
+	        if (typeof(IDictionary).IsAssignableFrom(type) || typeof(IDictionary<,>).IsGenericDefinitionOf(type))            return Deserialize_Dictionary(reader, typeof(IDictionary<,>).IsGenericDefinitionOf(type) ? typeof(Dictionary<,>).MakeGenericType(type.GetGenericArguments()) : type);
 	        if (type == typeof(object) && reader.TokenType == JsonToken.StartObject)            return Deserialize_Dictionary(reader, typeof(Dictionary<string, object>));
 	        if (type == typeof(object) && reader.TokenType == JsonToken.StartArray )           return Deserialize_Enumerable(reader, typeof(List<object>));
 
@@ -121,14 +121,17 @@ namespace MisaZo.Json
 	        if      (typeof(IList<>).IsGenericDefinitionOf(type)) type = typeof(List<>).MakeGenericType(itemType);
 	        else if (typeof(ISet<> ).IsGenericDefinitionOf(type)) type = typeof(  Set<>).MakeGenericType(itemType);
 
-	        var result = (IList)(type.IsArray ? new ArrayList() : NewObjectHelper.Create(type));
+	        var created = type.IsArray ? new ArrayList() : NewObjectHelper.Create(type);
+	        var result = created as IList;
+	        var addMethod = result == null ? type.GetMethod("Add", new[] { itemType }) : null;
 
 	        while (reader.TokenType != JsonToken.EndArray)
 	        {
 		        var item = this.Deserialize(reader, itemType);
 		        reader.Read();
 
-		        result.Add(item);
+		        if (result != null) result.Add(item);
+		        else addMethod.Invoke(created, new[] { item });
 	        }
 
 	        reader.Expect(JsonToken.EndArray);
@@ -138,7 +141,7 @@ namespace MisaZo.Json
 		        var arrayList = (ArrayList)result;
 		        return arrayList.ToArray(itemType);
 	        }
-	        return result;
+	        return created;
         }
 
         protected virtual object Deserialize_Object(IJsonReader reader, Type type)
@@ -212,7 +215,7 @@ namespace MisaZo.Json
 	        PropertyNameNeeded?.Invoke(this, propertyNameArgs);
 	        if (propertyNameArgs.Handled) propertyName = propertyNameArgs.Value;
 	        else propertyName = jsonPropertyName;
-	        if (propertyName == null) return null;
+	        if (propertyName == null) { reader.Read(); return null; }
 
 	        var p = propertiesDict.GetByKeyOrDefault(Options.PropertyNamesCaseInsensitive ? propertyName.ToLower() : propertyName);
 	        reader.Read();
