@@ -179,7 +179,7 @@
 
         public static void TrimEnd(this StringBuilder This, params string[] trimStrings)
         {
-            trimStrings = trimStrings.OrderBy(s => s.Length).ToArray();
+            trimStrings = trimStrings.OrderByDescending(s => s.Length).ToArray();
 
             while (true)
             {
