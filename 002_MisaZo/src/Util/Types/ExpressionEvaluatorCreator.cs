@@ -239,14 +239,14 @@ namespace MisaZo.Types
 		{
 		    return CreateEvaluator_Collection<TResult, SumTempResult>(expression, 
                 CreateEvaluator_Sum_PerformIteration<TResult>, 
-		        tempResult => tempResult != null ? (TResult)Convert.ChangeType(tempResult.Value, tempResult.Type) : default(TResult));
+		        tempResult => tempResult != null && tempResult.Type != null ? (TResult)Convert.ChangeType(tempResult.Value, tempResult.Type) : default(TResult));
 		}
 
         private static void CreateEvaluator_Sum_PerformIteration<TResult>(ref SumTempResult tempResult, object item)
         {
             if (tempResult == null)
             {
-                tempResult = new SumTempResult { Value = new decimal(), Type = typeof(decimal) };
+                tempResult = new SumTempResult { Value = new decimal(), Type = null };
             }
             if (item != null)
             {
