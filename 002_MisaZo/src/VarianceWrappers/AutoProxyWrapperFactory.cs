@@ -137,7 +137,7 @@ namespace MisaZo.VarianceWrappers
 			foreach (var oneBaseParam in baseMethodInfo.GetParameters())
 			{
 				var argIndex = i;
-				Create_Implementor_Method_Conversion(context, il, () => il.Emit(OpCodes.Ldarg, argIndex + 1), oneBaseParam.ParameterType, childParams[i].ParameterType);
+				Create_Implementor_Method_Conversion(context, il, () => il.Emit(OpCodes.Ldarg, (short)(argIndex + 1)), oneBaseParam.ParameterType, childParams[i].ParameterType);
 				i++;
 			}
 		}
@@ -266,18 +266,18 @@ namespace MisaZo.VarianceWrappers
 				var childField = childType.GetField(baseField.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
 				//getter for the base field
-				var getFieldMethod = new DynamicMethod("GetField" + baseField.Name, baseField.FieldType, new Type[] { baseType });
+				var getFieldMethod = new DynamicMethod("GetField" + baseField.Name, baseField.FieldType, new Type[] { baseType }, true);
 				var getFieldIL = getFieldMethod.GetILGenerator();
 				getFieldIL.Emit(OpCodes.Ldarg_0);
 				getFieldIL.Emit(OpCodes.Ldfld, baseField);
 				getFieldIL.Emit(OpCodes.Ret);
 				var getFieldDynamicDelegateType = typeof(Func<,>).MakeGenericType(new Type[] { baseType, baseField.FieldType });
 				var getFieldDelegate = getFieldMethod.CreateDelegate(getFieldDynamicDelegateType);
-				var getFieldDynamicDelegateField = new ILField(context.ImplementorType, "_getFieldDM" + baseType.FullName.RemoveNonAlphaNumericSymbols() + baseField.Name.RemoveNonAlphaNumericSymbols(), getFieldDynamicDelegateType, FieldAttributes.Assembly | FieldAttributes.Static);
+				var getFieldDynamicDelegateField = new ILField(context.ImplementorType, "_getFieldDM" + baseType.FullName.RemoveNonAlphaNumericSymbols() + baseField.Name.RemoveNonAlphaNumericSymbols() + context.DynamicMethods.Count, getFieldDynamicDelegateType, FieldAttributes.Assembly | FieldAttributes.Static);
 				context.DynamicMethods.Add(Tuple.Create(getFieldDelegate, getFieldDynamicDelegateField));
 
 				//setter for the child field
-				var setFieldMethod = new DynamicMethod("SetField" + childField.Name, null, new Type[] { childType, childField.FieldType });
+				var setFieldMethod = new DynamicMethod("SetField" + childField.Name, null, new Type[] { childType, childField.FieldType }, true);
 				var setFieldIL = setFieldMethod.GetILGenerator();
 				setFieldIL.Emit(OpCodes.Ldarg_0);
 				setFieldIL.Emit(OpCodes.Ldarg_1);
@@ -285,7 +285,7 @@ namespace MisaZo.VarianceWrappers
 				setFieldIL.Emit(OpCodes.Ret);
 				var setFieldDynamicDelegateType = typeof(Action<,>).MakeGenericType(new Type[] { childType, childField.FieldType });
 				var setFieldDelegate = setFieldMethod.CreateDelegate(setFieldDynamicDelegateType);
-				var setFieldDynamicDelegateField = new ILField(context.ImplementorType, "_setFieldDM" + childType.FullName.RemoveNonAlphaNumericSymbols() + childField.Name.RemoveNonAlphaNumericSymbols(), setFieldDynamicDelegateType, FieldAttributes.Assembly | FieldAttributes.Static);
+				var setFieldDynamicDelegateField = new ILField(context.ImplementorType, "_setFieldDM" + childType.FullName.RemoveNonAlphaNumericSymbols() + childField.Name.RemoveNonAlphaNumericSymbols() + context.DynamicMethods.Count, setFieldDynamicDelegateType, FieldAttributes.Assembly | FieldAttributes.Static);
 				context.DynamicMethods.Add(Tuple.Create(setFieldDelegate, setFieldDynamicDelegateField));
 
 				il.Emit(OpCodes.Ldsfld, setFieldDynamicDelegateField.BuilderOrInfo);
