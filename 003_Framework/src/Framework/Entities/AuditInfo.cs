@@ -82,6 +82,7 @@ namespace TELLAVEL.Entities {
                 Deleted = source.Deleted;
             }
         }
+        [DataMember]
         public bool Deleted { get; set; }
     }
 
@@ -93,6 +94,7 @@ namespace TELLAVEL.Entities {
                 Deleted = source.Deleted;
             }
         }
+        [DataMember]
         public bool Deleted { get; set; }
     }
 
