@@ -12,6 +12,7 @@ namespace TELLAVEL.Entities {
             Name = source.Name;
         }
 
+        [DataMemberAttribute]
         public string Name { get; set; }
 
         public override string ToString() {
