@@ -315,7 +315,7 @@ namespace Tests
 					new JoinedTable(JoinType.Inner, new X.AliasedItem(new X.Table("Recent"), "r"), new Equals(new X.Column("r", "Id"), new X.Column("o", "Id"))),
 					new JoinedTable(JoinType.LeftOuter, new X.AliasedItem(new X.Table(new Table("Customers", new Schema("dbo"))), "c"), new Equals(new X.Column("c", "Id"), new X.Column("o", "CustomerId"))),
 				},
-				Where = new And { new X.In(new X.Column("o", "Status"), new Literal<object>(new List<object>())), new X.IsNotNull(new X.Column("o", "CustomerId")) },
+				Where = new And { new X.In(new X.Column("o", "Status"), new Literal<object>(new List<object>())), new X.IsNotNull(new X.Column("o", "CustomerId")), new X.NotIn(new X.Column("o", "Kind"), new Literal<object>(new List<object>())) },
 				Group = new List<Grouping> { new Grouping(new X.Column("c", "Name")) },
 				Order = { new Ordering(new X.Column("c", "Name")) },
 				Unions = { new X.Query.Union { Type = X.Query.Union.Types.All, Query = new X.Query { SelectList = { new X.AliasedItem(new Literal<object>("none")), new X.AliasedItem(new Literal<object>(0)), new X.AliasedItem(new Literal<object>(0)) } } } },
@@ -335,7 +335,7 @@ namespace Tests
 				"WITH Recent AS (SELECT Id FROM dbo.Orders WHERE Total > 100) "
 				+ "SELECT TOP (10) [c].Name, COUNT(*) AS [Orders], ROW_NUMBER() OVER ( ORDER BY [c].Name DESC) AS [Rank] FROM dbo.Orders AS [o] "
 				+ "INNER JOIN Recent AS [r] ON [r].Id = [o].Id LEFT JOIN dbo.Customers AS [c] ON [c].Id = [o].CustomerId "
-				+ "WHERE [o].Status IN (NULL) AND [o].CustomerId IS NOT NULL GROUP BY [c].Name UNION ALL SELECT 'none', 0, 0 ORDER BY [c].Name ASC;",
+				+ "WHERE [o].Status IN (NULL) AND [o].CustomerId IS NOT NULL AND [o].Kind NOT IN (SELECT NULL WHERE 1 = 0) GROUP BY [c].Name UNION ALL SELECT 'none', 0, 0 ORDER BY [c].Name ASC;",
 				"INSERT INTO dbo.Archive (Id) SELECT Id FROM dbo.Orders WHERE Total > 100;",
 				"INSERT INTO dbo.Log (Text, At) VALUES ('it''s', GETDATE());",
 				"UPDATE o SET Status = 2 FROM dbo.Orders AS [o] INNER JOIN dbo.Archive AS [a] ON [a].Id = [o].Id;",

@@ -252,7 +252,7 @@ namespace TELLAVEL.Databases.Service
 			}
 			else
 			{
-				if (columnsArray.Length != valuesArray[0].Count())
+				if (columnsArray.Length != (valuesArray.FirstOrDefault()?.Count() ?? 0))
 				{
 					throw new ArgumentException("The number of columns and values is not the same.");
 				}
@@ -264,7 +264,7 @@ namespace TELLAVEL.Databases.Service
 				outputClause,
 				() =>
 				{
-					if (valuesArray[0].Any())
+					if (valuesArray.Length > 0 && valuesArray[0].Any())
 					{
 						Append("VALUES");
 						Indent(
@@ -484,7 +484,7 @@ namespace TELLAVEL.Databases.Service
 			// fix the in (null) issue with SQL Server
 			Action after = null;
 			Expression.Literal<object> literal = @in.Right as Expression.Literal<object>;
-			if (literal?.Value is IEnumerable<object> && !(literal.Value as IEnumerable<object>).Any())
+			if (literal?.Value is IEnumerable values && !(values is string) && !(values is byte[]) && !values.Cast<object>().Any())
 			{
 				object saveRightLiteralValue = literal.Value;
 				literal.Value = new List<object> {null};
@@ -496,6 +496,13 @@ namespace TELLAVEL.Databases.Service
 
 		private void Output(Expressions.NotIn notIn)
 		{
+			Expression.Literal<object> literal = notIn.Right as Expression.Literal<object>;
+			if (literal?.Value is IEnumerable values && !(values is string) && !(values is byte[]) && !values.Cast<object>().Any())
+			{
+				OutputEnclosed(notIn.Precedence, notIn.Left);
+				Write(" NOT IN (SELECT NULL WHERE 1 = 0)");
+				return;
+			}
 			Output(notIn, "NOT IN");
 		}
 
@@ -1087,7 +1094,7 @@ namespace TELLAVEL.Databases.Service
 			Write(query.SelectList[0].Alias.NullIf("") ?? ((Expressions.Column)query.SelectList[0].Item).Name);
 			Write(" FROM (");
 			Output(toDelimitedString.Source);
-			Write(") AS t FOR XML PATH(''), TYPE ).value('.', 'varchar(max)'), 1, 2, '')");
+			Write(") AS t FOR XML PATH(''), TYPE ).value('.', 'varchar(max)'), 1, " + (toDelimitedString.Delimiter?.Length ?? 0) + ", '')");
 		}
 
 		private void OutputEnclosed<TResult>(int precedence, Expression.IExpression<TResult> expression)
