@@ -880,10 +880,10 @@ namespace Tests
 			string Script() => (string)typeof(TableDesignerUC).GetMethod("GetSaveScript", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(designer, null);
 			Assert.True(Modified(designer));
 			var script = Script();
-			Assert.Contains("Id INT IDENTITY(1, 1) NOT NULL,", script);
-			Assert.Contains("Name NVARCHAR(50) NOT NULL,", script);
-			Assert.Contains("Price DECIMAL(10, 2) NOT NULL CONSTRAINT DF_Products_Price DEFAULT ((0)),", script);
-			Assert.Contains("PRIMARY KEY CLUSTERED (Id)", script);
+			Assert.Contains("[Id] INT IDENTITY(1, 1) NOT NULL,", script);
+			Assert.Contains("[Name] NVARCHAR(50) NOT NULL,", script);
+			Assert.Contains("[Price] DECIMAL(10, 2) NOT NULL CONSTRAINT [DF_Products_Price] DEFAULT ((0)),", script);
+			Assert.Contains("PRIMARY KEY CLUSTERED ([Id])", script);
 
 			Assert.True(designer.ProcessCommand_Save());
 			var saved = _db.Editor.GetTable(_db.Server, _db.Database, new Table("Products", new Schema("dbo")));

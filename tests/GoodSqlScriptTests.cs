@@ -93,11 +93,11 @@ namespace Tests
 			var script = Editor.GetTableCreateScript(table, new TableCreateOptions());
 
 			Assert.Equal(
-				"CREATE TABLE dbo.Orders ( Id INT IDENTITY(1, 1) NOT NULL, Number NVARCHAR(20) NOT NULL, CustomerId INT NOT NULL, "
-				+ "Status TINYINT NOT NULL CONSTRAINT DF_Orders_Status DEFAULT ((1)), Price DECIMAL(10, 2) NOT NULL, Total AS ([Price]*(2)), "
-				+ "CONSTRAINT PK_Orders PRIMARY KEY CLUSTERED (Id), CONSTRAINT UQ_Orders_Number UNIQUE NONCLUSTERED (Number), "
-				+ "CONSTRAINT FK_Orders_Customers FOREIGN KEY (CustomerId) REFERENCES dbo.Customers (Id) ON DELETE CASCADE, "
-				+ "CONSTRAINT CK_Orders_Status CHECK (([Status]<(10))) ); "
+				"CREATE TABLE dbo.Orders ( [Id] INT IDENTITY(1, 1) NOT NULL, [Number] NVARCHAR(20) NOT NULL, [CustomerId] INT NOT NULL, "
+				+ "[Status] TINYINT NOT NULL CONSTRAINT [DF_Orders_Status] DEFAULT ((1)), [Price] DECIMAL(10, 2) NOT NULL, [Total] AS ([Price]*(2)), "
+				+ "CONSTRAINT [PK_Orders] PRIMARY KEY CLUSTERED ([Id]), CONSTRAINT [UQ_Orders_Number] UNIQUE NONCLUSTERED ([Number]), "
+				+ "CONSTRAINT [FK_Orders_Customers] FOREIGN KEY ([CustomerId]) REFERENCES dbo.Customers ([Id]) ON DELETE CASCADE, "
+				+ "CONSTRAINT [CK_Orders_Status] CHECK (([Status]<(10))) ); "
 				+ "CREATE NONCLUSTERED INDEX IX_Orders_Customer ON dbo.Orders ( CustomerId DESC ) INCLUDE ( Status ) WHERE ([Status]>(0));",
 				Flat(script));
 			Assert.Equal(3, table.Indexes.Count);
@@ -110,7 +110,7 @@ namespace Tests
 			var options = new TableCreateOptions { InlinePrimaryKey = false, ForeignKeys = TableObjectMode.Separate, Defaults = TableObjectMode.Separate, Checks = TableObjectMode.None, Indexes = false };
 			var script = Editor.GetTableCreateScript(Orders(), options);
 
-			InOrder(script, "Status TINYINT NOT NULL,", "CONSTRAINT UQ_Orders_Number UNIQUE NONCLUSTERED (Number) );",
+			InOrder(script, "[Status] TINYINT NOT NULL,", "CONSTRAINT [UQ_Orders_Number] UNIQUE NONCLUSTERED ([Number]) );",
 				"ALTER TABLE dbo.Orders ADD CONSTRAINT FK_Orders_Customers FOREIGN KEY (CustomerId) REFERENCES dbo.Customers (Id) ON DELETE CASCADE;",
 				"ALTER TABLE dbo.Orders ADD CONSTRAINT DF_Orders_Status DEFAULT ((1)) FOR Status;");
 			Assert.DoesNotContain("PK_Orders", script);
@@ -182,8 +182,8 @@ namespace Tests
 			var script = Editor.GetTableSaveScript(original, edited, new TableCompareOptions());
 
 			InOrder(script, "BEGIN TRY BEGIN TRANSACTION;",
-				"CREATE TABLE dbo.Tmp_Orders ( Id INT IDENTITY(1, 2) NOT NULL,",
-				"CONSTRAINT Tmp_PK_Orders PRIMARY KEY CLUSTERED (Id),",
+				"CREATE TABLE dbo.Tmp_Orders ( [Id] INT IDENTITY(1, 2) NOT NULL,",
+				"CONSTRAINT [Tmp_PK_Orders] PRIMARY KEY CLUSTERED ([Id]),",
 				"SET IDENTITY_INSERT dbo.Tmp_Orders ON;",
 				"INSERT INTO dbo.Tmp_Orders (Id, Number, CustomerId, Status, Price) SELECT Id, Number, CustomerId, Status, Price FROM dbo.Orders;",
 				"SET IDENTITY_INSERT dbo.Tmp_Orders OFF;",

@@ -58,9 +58,9 @@ namespace TELLAVEL.Databases.Service
 		private static string Column(Table table, Column column, TableWriteOptions options)
 		{
 			if (!string.IsNullOrEmpty(column.Formula))
-				return column.Name + " AS " + column.Formula;
+				return Sql.EscapeName(column.Name) + " AS " + column.Formula;
 
-			var result = new StringBuilder(column.Name + " " + Common.Type(column.TypeWithLength));
+			var result = new StringBuilder(Sql.EscapeName(column.Name) + " " + Common.Type(column.TypeWithLength));
 			if (table.Identity != null && table.Identity.Column?.Name == column.Name)
 				result.Append(" IDENTITY(" + table.Identity.Start + ", " + table.Identity.Step + ")");
 			result.Append(" " + Common.Nullable(column.Nullable));
@@ -76,14 +76,14 @@ namespace TELLAVEL.Databases.Service
 			table.Indexes.Remove(index);
 			var clustered = index.Type == IndexType.ClusteredUnique || index.Type == IndexType.ClusteredNonUnique;
 			return Named(index.Name) + kind + (clustered ? " CLUSTERED (" : " NONCLUSTERED (")
-				+ string.Join(", ", index.Columns.Select(c => c.Column.Name + (c.Direction == Direction.Descending ? " DESC" : ""))) + ")";
+				+ string.Join(", ", index.Columns.Select(c => Sql.EscapeName(c.Column.Name) + (c.Direction == Direction.Descending ? " DESC" : ""))) + ")";
 		}
 
 		private static string ForeignKey(ForeignKeyConstraint foreignKey)
 		{
-			var result = "FOREIGN KEY (" + string.Join(", ", foreignKey.ColumnPairs.Select(p => p.Local.Name)) + ") REFERENCES "
+			var result = "FOREIGN KEY (" + string.Join(", ", foreignKey.ColumnPairs.Select(p => Sql.EscapeName(p.Local.Name))) + ") REFERENCES "
 				+ Common.SchemaQualifiedName(foreignKey.ReferencedTable, false)
-				+ " (" + string.Join(", ", foreignKey.ColumnPairs.Select(p => p.Referenced.Name)) + ")";
+				+ " (" + string.Join(", ", foreignKey.ColumnPairs.Select(p => Sql.EscapeName(p.Referenced.Name))) + ")";
 			string On(string change, ForeignKeyConstraint.ActionType action) =>
 				action == ForeignKeyConstraint.ActionType.NoAction ? "" : " ON " + change + " " + string.Join(" ", action.ToString().SplitByCaps()).ToUpper();
 			return result + On("UPDATE", foreignKey.UpdateAction) + On("DELETE", foreignKey.DeleteAction);
@@ -95,6 +95,6 @@ namespace TELLAVEL.Databases.Service
 			return Named(constraint.Name) + definition;
 		}
 
-		private static string Named(string name) => string.IsNullOrEmpty(name) ? "" : "CONSTRAINT " + name + " ";
+		private static string Named(string name) => string.IsNullOrEmpty(name) ? "" : "CONSTRAINT " + Sql.EscapeName(name) + " ";
 	}
 }
