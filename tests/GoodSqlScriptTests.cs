@@ -160,15 +160,18 @@ namespace Tests
 			ix.Filter = null;
 			edited.Indexes.Single(i => i.Name == "UQ_Orders_Number").Name = "UQ_Orders_Code";
 			edited.Columns.Add(new Column { Name = "Count", TypeWithLength = Type("int"), Table = edited });
+			original.Columns.Single(c => c.Name == "Price").Nullable = true; // made NOT NULL by the edit
 
 			var script = Editor.GetTableSaveScript(original, edited, new TableCompareOptions { NotNullColumnAdd = NotNullColumnAddMode.Nullable });
 
 			InOrder(script,
 				"DROP INDEX IX_Orders_Customer ON dbo.Orders;",
+				"ALTER TABLE dbo.Orders ALTER COLUMN Price DECIMAL(10, 2) NOT NULL;",
 				"ALTER TABLE dbo.Orders ADD Count INT NULL;",
 				"EXEC(' UPDATE dbo.Orders SET Count = 0; '); ALTER TABLE dbo.Orders ALTER COLUMN Count INT NOT NULL",
 				"EXEC sp_rename @objname = 'UQ_Orders_Number', @newname = 'UQ_Orders_Code', @objtype = 'OBJECT';",
 				"CREATE NONCLUSTERED INDEX IX_Orders_Customer ON dbo.Orders ( CustomerId DESC ) INCLUDE ( Status );");
+			Assert.DoesNotContain("SET Price", script);
 		}
 
 		[Fact]

@@ -346,9 +346,9 @@ DBCC CHECKIDENT ('{table}', RESEED, {start});", new Dictionary<string, object>
         }
       }
 
-      if (typeChanged && typeConvertible || nullabilityChanged)
+      if ((typeChanged || nullabilityChanged) && (!typeChanged || typeConvertible))
       {
-        if (originalColumn.Nullable && !editedColumn.Nullable)
+        if (originalColumn.Nullable && !editedColumn.Nullable && new[] { "InsertDT", "InsertIP", "InsertUserId", "UpdateDT", "UpdateIP", "UpdateUserId" }.Contains(editedColumn.Name))
         {
           context.StringBuilder.AppendFormatEx(@"UPDATE {table}
 	SET {column} = {defaultExpression}
