@@ -93,7 +93,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
 					type = "datetime2";
 					break;
 				case DbType.DateTimeOffset:
-					type = "datetime";
+					type = "datetimeoffset";
 					break;
 				case DbType.Date:
 					type = "date";
@@ -149,7 +149,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
 					while (dr.Read())
 						res.Add(new UserType
 						{
-							Id = dr.G<int>("system_type_id").Value,
+							Id = dr.G<int>("user_type_id").Value,
 							Name = dr.GC<string>("name"),
 							System = false,
 							TableType = dr.G<bool>("is_table_type").Value,
@@ -298,7 +298,7 @@ CREATE LOGIN [{name}]", new Dictionary<string, object>
 			{
 				Original = original,
 				Edited = edited,
-				PasswordDifferent = string.IsNullOrEmpty(original.Password) && !string.IsNullOrEmpty(edited.Password) || !string.IsNullOrEmpty(original.Password) && !string.Equals(original.Password, edited.Password, StringComparison.InvariantCultureIgnoreCase),
+				PasswordDifferent = string.IsNullOrEmpty(original.Password) && !string.IsNullOrEmpty(edited.Password) || !string.IsNullOrEmpty(original.Password) && !string.Equals(original.Password, edited.Password, StringComparison.Ordinal),
 				DefaultDatabaseDifferent = edited.DefaultDatabase != null && !string.Equals(original.DefaultDatabase?.Name, edited.DefaultDatabase.Name, StringComparison.InvariantCultureIgnoreCase)
 			};
 
