@@ -82,7 +82,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
 	FROM {ServerDatabasePrefix(database)}sys.objects AS o WITH (NOLOCK)
 		LEFT JOIN {ServerDatabasePrefix(database)}sys.schemas AS s WITH (NOLOCK) ON s.schema_id = o.schema_id
 	WHERE	
-		o.name = '{obj.Name?.Replace("'", "''")}' AND {(secureObject != null && secureObject.Schema != null ? $" s.name = '{secureObject.Schema.Name?.Replace("'", "''")}' AND " : "")} 
+		o.name = '{obj.Name?.Replace("'", "''")}' AND {(secureObject != null && secureObject.Schema != null && !String.IsNullOrEmpty(secureObject.Schema.Name) ? $" s.name = '{secureObject.Schema.Name.Replace("'", "''")}' AND " : "")} 
 		type IN ({types.ToDelimitedString(", ", (sb, t) => { sb.Append("'"); sb.Append(t?.Replace("'", "''")); sb.Append("'"); })});", 
 				dr =>
 				{
