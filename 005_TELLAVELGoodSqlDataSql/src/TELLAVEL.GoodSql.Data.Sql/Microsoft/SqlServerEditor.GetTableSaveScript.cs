@@ -173,7 +173,7 @@ DROP INDEX {old} ON {table};
                                 GetTableSaveScript_Alter_Constraints_ForeignKeys_Alter_Name(context, originalForeignKey, editedForeignKey);
 
                             // Alter active state
-                            else if (originalForeignKey.Active != editedForeignKey.Active)
+                            if (originalForeignKey.Active != editedForeignKey.Active)
                                 GetTableSaveScript_Alter_Constraints_ForeignKeys_Alter_Active(context, editedForeignKey);
                         }
 
