@@ -66,7 +66,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
         /// <summary> The object (found by its id, or by its name and schema) with its text. </summary>
         public T GetProgObject<T>(ConnectionString connectionString, Database database, T progObject) where T : ProgObjectBase, new()
         {
-            var codes = progObject is View ? new[] { "V" } : progObject is StoredProc ? new[] { "P" } : progObject is Trigger ? new[] { "TR" } : new[] { "FN", "IF", "TF" };
+            var codes = progObject is View ? new[] { "V" } : progObject is StoredProc ? new[] { "P" } : progObject is Trigger ? new[] { "TR" } : new[] { "FN", "IF", "TF", "AF" };
             EnsureObjectIdAndSchema(connectionString, database, progObject, codes);
             return GetProgObjects<T>(connectionString, database, true, codes).FirstOrDefault(o => o.Id == progObject.Id);
         }
