@@ -7,7 +7,7 @@ namespace SqlServerStandIn;
 static class Catalog
 {
     /// <summary> Raised with each change to Catalog.sql, so that databases made with an older one get it again. </summary>
-    private const int Version = 5;
+    private const int Version = 6;
 
     private static readonly string Script = new StreamReader(typeof(Catalog).Assembly.GetManifestResourceStream("Catalog.sql")).ReadToEnd();
 

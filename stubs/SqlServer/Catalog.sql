@@ -99,7 +99,8 @@ FROM (
 CREATE VIEW sys.views AS SELECT object_id, name, schema_id, parent_object_id, 'V '::char(2) AS type, create_date, modify_date, 0 AS is_ms_shipped FROM sys.modules WHERE rtrim(type) = 'V';
 CREATE VIEW sys.procedures AS SELECT object_id, name, schema_id, parent_object_id, 'P '::char(2) AS type, create_date, modify_date, 0 AS is_ms_shipped FROM sys.modules WHERE rtrim(type) = 'P';
 CREATE VIEW sys.sql_modules AS SELECT object_id, definition, 1 AS uses_ansi_nulls, 1 AS uses_quoted_identifier, 0 AS is_schema_bound FROM sys.modules WHERE rtrim(type) <> 'SN';
-CREATE VIEW sys.assembly_modules AS SELECT NULL::int AS object_id, NULL::text AS assembly_class, NULL::text AS assembly_method WHERE false;
+CREATE VIEW sys.assembly_modules AS SELECT NULL::int AS object_id, NULL::int AS assembly_id, NULL::text AS assembly_class, NULL::text AS assembly_method WHERE false;
+CREATE VIEW sys.assemblies AS SELECT NULL::int AS assembly_id, NULL::text AS name WHERE false;
 -- procedures and functions are kept as text, not compiled: their parameters are not known
 CREATE VIEW sys.parameters AS SELECT NULL::int AS object_id, NULL::text AS name, NULL::int AS parameter_id, NULL::int AS system_type_id, NULL::int AS user_type_id,
     NULL::int AS max_length, NULL::int AS precision, NULL::int AS scale, NULL::int AS is_output WHERE false;

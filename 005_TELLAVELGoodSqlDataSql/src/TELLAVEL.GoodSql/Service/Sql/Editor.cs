@@ -12,11 +12,12 @@ namespace TELLAVEL.GoodSql.Data.Sql
 		protected void DescribeCallableObjects<T>(ConnectionString connectionString, Database database, string typeCode, bool secureObject, bool getText, List<T> res)
 			where T : ProgObjectBase, new()
 		{
-			ExecuteReader(connectionString, database, $@"select o.name, s.name as schema_name, o.object_id, s.schema_id, m.definition, o.create_date, o.modify_date, ac.assembly_class
+			ExecuteReader(connectionString, database, $@"select o.name, s.name as schema_name, o.object_id, s.schema_id, m.definition, o.create_date, o.modify_date, ac.assembly_class, ac.assembly_method, a.name as assembly_name
 from sys.objects as o
 inner join sys.schemas as s on o.schema_id = s.schema_id
 left join sys.sql_modules as m on m.object_id = o.object_id
 left join sys.assembly_modules as ac on ac.object_id = o.object_id
+left join sys.assemblies as a on a.assembly_id = ac.assembly_id
 where o.type = '{typeCode}' and o.is_ms_shipped = 0",
 			dr =>
 			{
@@ -52,7 +53,7 @@ where o.type = '{typeCode}' and o.is_ms_shipped = 0",
 						else
 						{
 							t.Text =
-"CREATE PROCEDURE " + Sql.SchemaQualifiedName(t, true) + "\r\nAS\r\nEXTERNAL NAME " + dr.GC<string>("assembly_class") + "." + dr.GC<string>("assembly_class");
+"CREATE " + (typeCode == "PC" ? "PROCEDURE " : typeCode == "TA" ? "TRIGGER " : "FUNCTION ") + Sql.SchemaQualifiedName(t, true) + "\r\nAS\r\nEXTERNAL NAME [" + dr.GC<string>("assembly_name") + "].[" + dr.GC<string>("assembly_class") + "].[" + dr.GC<string>("assembly_method") + "]";
 						}
 					}
 					res.Add(t);
