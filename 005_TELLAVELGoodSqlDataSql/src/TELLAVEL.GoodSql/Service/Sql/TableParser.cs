@@ -358,7 +358,8 @@ namespace TELLAVEL.GoodSql.Data.Sql
 							case "clustered":
 								break;
 						}
-						Expect(context.query, "(", ref context.pos);
+						if (token.Value.Text != "(")
+							Expect(context.query, "(", ref context.pos);
 						var i = new Index()
 							{
 								Style = IndexStyle.Constraint,
