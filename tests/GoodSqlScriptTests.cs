@@ -271,6 +271,7 @@ namespace Tests
 			job.Steps.Add(new Job.Step { Name = "Clean", Text = "DELETE FROM t;", Database = new Database("db") });
 			job.Steps[0].OnFailStep = job.Steps[1];
 			job.Schedules.Add(new Job.Schedule { Name = "Daily", Schedule_ = { Day = new MisaZo.Types.Schedule.Frequency<int>(1), Time = new MisaZo.Types.Schedule.Frequency<TimeSpan>(TimeSpan.Zero, new MisaZo.Types.Range<TimeSpan>(TimeSpan.FromHours(2))) } });
+			job.Schedules.Add(new Job.Schedule { Name = "Often", Schedule_ = { Day = new MisaZo.Types.Schedule.Frequency<int>(1), Time = new MisaZo.Types.Schedule.Frequency<TimeSpan>(TimeSpan.FromMinutes(90), new MisaZo.Types.Range<TimeSpan>(TimeSpan.Zero, TimeSpan.FromHours(23))) } });
 
 			InOrder(jobs.GetJobCreateScript(job, new JobCompareOptions { JobReferenceMode = JobReferenceMode.Name }),
 				"BEGIN TRANSACTION;EXEC msdb.dbo.sp_add_job @job_name = 'Nightly';",
@@ -278,6 +279,7 @@ namespace Tests
 				"EXEC msdb.dbo.sp_add_jobstep @job_name = 'Nightly', @step_id = 1, @step_name = 'Load', @subsystem = 'Tsql', @command = 'EXEC dbo.Load;', @on_success_action = 1, @on_fail_action = 4, @database_name = 'db', @on_fail_step_id = 2;",
 				"@step_id = 2, @step_name = 'Clean'",
 				"EXEC msdb.dbo.sp_add_jobschedule @job_name = 'Nightly', @name = 'Daily', @freq_type = 4, @freq_interval = 1, @freq_subday_type = 1, @active_start_time = '020000';",
+				"EXEC msdb.dbo.sp_add_jobschedule @job_name = 'Nightly', @name = 'Often', @freq_type = 4, @freq_interval = 1, @active_start_time = '000000', @active_end_time = '230000', @freq_subday_type = 4, @freq_subday_interval = 90;",
 				"COMMIT TRANSACTION;");
 
 			var edited = new Job(job) { Name = "Nightly2", Enabled = false };

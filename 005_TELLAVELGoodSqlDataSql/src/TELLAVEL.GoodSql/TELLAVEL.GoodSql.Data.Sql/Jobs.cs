@@ -424,17 +424,17 @@ namespace TELLAVEL.GoodSql.Data.Sql
             if (schedule.Schedule_.Time.RepeatInterval.Seconds != 0)
             {
                 parameters.Add(new AliasedItem(new Literal<object>(2), "freq_subday_type"));
-                parameters.Add(new AliasedItem(new Literal<object>(schedule.Schedule_.Time.RepeatInterval.Seconds), "freq_subday_interval"));
+                parameters.Add(new AliasedItem(new Literal<object>((int)schedule.Schedule_.Time.RepeatInterval.TotalSeconds), "freq_subday_interval"));
             }
             else if (schedule.Schedule_.Time.RepeatInterval.Minutes != 0)
             {
                 parameters.Add(new AliasedItem(new Literal<object>(4), "freq_subday_type"));
-                parameters.Add(new AliasedItem(new Literal<object>(schedule.Schedule_.Time.RepeatInterval.Minutes), "freq_subday_interval"));
+                parameters.Add(new AliasedItem(new Literal<object>((int)schedule.Schedule_.Time.RepeatInterval.TotalMinutes), "freq_subday_interval"));
             }
-            else if (schedule.Schedule_.Time.RepeatInterval.Hours != 0)
+            else if ((int)schedule.Schedule_.Time.RepeatInterval.TotalHours != 0)
             {
                 parameters.Add(new AliasedItem(new Literal<object>(8), "freq_subday_type"));
-                parameters.Add(new AliasedItem(new Literal<object>(schedule.Schedule_.Time.RepeatInterval.Hours), "freq_subday_interval"));
+                parameters.Add(new AliasedItem(new Literal<object>((int)schedule.Schedule_.Time.RepeatInterval.TotalHours), "freq_subday_interval"));
             }
         }
 
@@ -509,6 +509,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
 
         private TimeSpan GetTimeFromScheduleString(string timeStr)
         {
+            timeStr = (timeStr ?? "").PadLeft(6, '0');
             if (timeStr.Length >= 5)
             {
                 var h = int.Parse(timeStr.Substring(0, timeStr.Length - 2 - 2));
@@ -850,7 +851,7 @@ SELECT TOP 1 * FROM msdb.dbo.sysjobactivity WHERE job_id = '" + job.Id.ToString(
                             {
                                 Job = new Job(),
                                 State = JobExecution.States.Running,
-                                StartDT = new DateTime(int.Parse(run_date.Substring(0, 4)), int.Parse(run_date.Substring(4, 2)), int.Parse(run_date.Substring(6, 2)),
+                                StartDT = (run_date == null || run_date.Length < 8) ? default(DateTime) : new DateTime(int.Parse(run_date.Substring(0, 4)), int.Parse(run_date.Substring(4, 2)), int.Parse(run_date.Substring(6, 2)),
                                         int.Parse(run_time.Substring(0, 2)), int.Parse(run_time.Substring(2, 2)), int.Parse(run_time.Substring(4, 2))),
                             };
                             res.Add(execution);
@@ -884,7 +885,7 @@ SELECT TOP 1 * FROM msdb.dbo.sysjobactivity WHERE job_id = '" + job.Id.ToString(
                         var execution = new JobExecution
                         {
                             Job = new Job(),
-                            State = (dr.G<bool>("run_status").Value) ? JobExecution.States.Success : JobExecution.States.Failed,
+                            State = (dr.G<int>("run_status").Value == 1) ? JobExecution.States.Success : JobExecution.States.Failed,
                             StartDT = new DateTime(int.Parse(run_date.Substring(0, 4)), int.Parse(run_date.Substring(4, 2)), int.Parse(run_date.Substring(6, 2)),
                                 int.Parse(run_time.Substring(0, 2)), int.Parse(run_time.Substring(2, 2)), int.Parse(run_time.Substring(4, 2))),
                             Duration = run_duration,
