@@ -61,6 +61,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void Top_in_brackets_not_in_not_between_text_lists_and_date_functions_are_parsed_and_written_back()
+		{
+			var query = Parse("SELECT TOP (5) Id, DATEDIFF(day, At, GETDATE()) AS Age FROM t WHERE Code IN ('a', 'b') AND Id NOT IN (1, 2) AND Total NOT BETWEEN 1 AND 2");
+
+			Assert.Equal(new[] { typeof(X.In), typeof(X.NotIn), typeof(Not) }, ((And)query.Where).Operands.Select(o => o.GetType()));
+			Assert.Equal("SELECT TOP (5) Id, datediff(day, At, GETDATE()) AS [Age] FROM t "
+				+ "WHERE Code IN ('a' , 'b') AND Id NOT IN (1 , 2) AND NOT (Total BETWEEN 1 AND 2);", Write(query));
+		}
+
+		[Fact]
 		public void Comparisons_bind_tighter_than_and()
 		{
 			var where = (And)Parse("SELECT a FROM t WHERE y = 2 AND z >= 3").Where;

@@ -49,8 +49,15 @@ namespace TELLAVEL.GoodSql.Data.Sql
                     };
             }
             else if (source.Item is Query query)
-                foreach (var starTable in ExpandStar_StarTable(query.From, connectionString, database))
-                    yield return starTable;
+                foreach (var item in ExpandStars(query, connectionString, database))
+                    yield return new AliasedItem
+                    {
+                        Item = new Column
+                        {
+                            Name = item.Alias ?? (item.Item as Column)?.Name,
+                            Prefix = source.Alias
+                        }
+                    };
         }
         private void ParseAliasedItem_Alias(string query, ref int position, ContextType? context, AliasedItem res, ref int pos, ParseToken<TokenType>? token)
         {
@@ -177,13 +184,9 @@ namespace TELLAVEL.GoodSql.Data.Sql
                 case "datediff":
                     Expect(query, "(", ref pos);
 
-                    ParseToken<TokenType>? token;
-                    do
-                        token = Read(query, Direction.Forwards, ref pos);
-                    while (token.Value.Text != ")");
-
-                    position = pos;
-                    return new FunctionCall(keyword);
+                    return Parse_Identifier_OpenBracket(query, ref position, contextType, null, new List<string> {
+                        keyword
+                    }, pos);
 
                 case "right":
                 case "left":
@@ -213,6 +216,12 @@ namespace TELLAVEL.GoodSql.Data.Sql
                     Expect(query, ")", ref pos);
                     position = pos;
                     return fromQuery;
+
+                case ContextType.SelectTop:
+                    var top = Parse(query, ref pos, ContextType.Select, null);
+                    Expect(query, ")", ref pos);
+                    position = pos;
+                    return top;
 
                 case ContextType.Where:
                 case ContextType.Select:
@@ -1500,8 +1509,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
                         for (;;)
                         {
                             var right = Parse(query, ref pos, context);
-                            var lit = (Literal<object>)right;
-                            arr.Add(lit.Value);
+                            arr.Add(right is Literal<object> lit ? lit.Value : ((Literal<string>)right).Value);
                             token = Read(query, Direction.Forwards, ref pos);
                             if (token == null)
                                 break;
@@ -1537,6 +1545,19 @@ namespace TELLAVEL.GoodSql.Data.Sql
                 case "like":
                     Read(query, Direction.Forwards, ref pos);
                     return Parse_TryExpression_Not_Like(query, ref position, context, grouped, left, pos);
+
+                case "in":
+                    Read(query, Direction.Forwards, ref pos);
+                    var notInRight = Parse(query, ref pos, ContextType.In).EnsureCast<object>();
+                    return Parse_TryExpression(query, ref position, context, grouped, new NotIn(left.EnsureCast<object>(), notInRight), pos);
+
+                case "between":
+                    Read(query, Direction.Forwards, ref pos);
+                    var notBetween = new Between();
+                    var min = Parse(query, ref pos, context, notBetween);
+                    Expect(query, "and", ref pos);
+                    var max = Parse(query, ref pos, context, notBetween);
+                    return Parse_TryExpression(query, ref position, context, grouped, new Not((IExpression<bool>)new Between((IExpression<object>)left, (IExpression<object>)min, (IExpression<object>)max)), pos);
 
                 default:
                     throw new NotImplementedException();
