@@ -31,7 +31,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
 			string additionToOrder;
 			if(ids!=null)
 			{
-				additionToOrder="IN ("+ids.ToDelimitedString(", ",(sb,x)=>sb.Append(x))+")";
+				additionToOrder=ids.Length>0?"IN ("+ids.ToDelimitedString(", ",(sb,x)=>sb.Append(x))+")":"IN (0)";
 			}
 			else
 			{
