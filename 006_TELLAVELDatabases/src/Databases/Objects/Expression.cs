@@ -372,7 +372,7 @@ namespace TELLAVEL.Databases.Objects
 
 			public override IExpression<object> Clone() => new Convert(this);
 
-			protected override IEnumerable<IExpression> Dependencies => NoDependencies;
+			protected override IEnumerable<IExpression> Dependencies => new[] { Item };
 			protected override int GetHashCode_Other() => (Item != null ? Item.GetHashCode() : 0) ^ (TypeWithLength != null ? TypeWithLength.GetHashCode() : 0) ^ Style.GetHashCode();
 			protected override bool Equals_Other(Base<object> obj)
 			{
@@ -578,6 +578,9 @@ namespace TELLAVEL.Databases.Objects
 				Into = source.Into;
 				Unions = source.Unions.Select(c => new Union(c)).ToList();
 				Having = source.Having.IfNotNullClone();
+				Group = source.Group?.ToList();
+				Pivot_ = source.Pivot_;
+				CTEs = source.CTEs?.Select(c => c.Clone()).ToList();
 			}
 
 			public IList<AliasedItem> SelectList { get; set; }
@@ -592,7 +595,7 @@ namespace TELLAVEL.Databases.Objects
 			{
 				get
 				{
-					var res = new List<IExpression>() { Top, Where, From };
+					var res = new List<IExpression>() { Top, Where, From, Having };
 					res.AddRange(JoinedTables.SelectMany(t => new IExpression[] { t.Condition, t.Source }));
 					res.AddRange(
 						(Order?.Select(o => (IExpression)o.By) ?? new IExpression[0])
@@ -856,8 +859,8 @@ namespace TELLAVEL.Databases.Objects
 			{
 				Orderings = new List<Ordering>();
 			}
-			public WindowFunctionCall(Function function) : base(function) { }
-			public WindowFunctionCall(string name) : base(name) { }
+			public WindowFunctionCall(Function function) : base(function) { Orderings = new List<Ordering>(); }
+			public WindowFunctionCall(string name) : base(name) { Orderings = new List<Ordering>(); }
 			public WindowFunctionCall(WindowFunctionCall source) : base(source)
 			{
 				PartitionBy = source.PartitionBy.Clone();
