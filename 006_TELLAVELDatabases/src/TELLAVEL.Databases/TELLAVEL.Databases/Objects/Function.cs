@@ -15,6 +15,7 @@ public class Function : ProgObjectBase
 
     public Function(Function source) : base(source)
     {
+        Type = source.Type;
     }
 
     public FunctionType Type { get; set; }
