@@ -126,13 +126,21 @@ public class Index : TableObjectBase
     public bool PrimaryKey
     {
         get => Style == IndexStyle.PrimaryKey;
-        set => Style = IndexStyle.PrimaryKey;
+        set
+        {
+            if (value) Style = IndexStyle.PrimaryKey;
+            else if (Style == IndexStyle.PrimaryKey) Style = default;
+        }
     }
 
     [Obsolete]
     public bool UniqueConstraint
     {
         get => Style == IndexStyle.Constraint;
-        set => Style = IndexStyle.Constraint;
+        set
+        {
+            if (value) Style = IndexStyle.Constraint;
+            else if (Style == IndexStyle.Constraint) Style = default;
+        }
     }
 }
