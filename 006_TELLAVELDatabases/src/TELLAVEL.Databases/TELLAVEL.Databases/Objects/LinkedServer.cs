@@ -12,6 +12,13 @@ public class LinkedServer : ObjectBase
 
     public LinkedServer(LinkedServer source) : base(source)
     {
+        Provider = source.Provider;
+        DataSource = source.DataSource;
+        DatabaseName = source.DatabaseName;
+        Username = source.Username;
+        Password = source.Password;
+        RpcOutEnabled = source.RpcOutEnabled;
+        RpcEnabled = source.RpcEnabled;
     }
 
     public string Provider { get; set; }
