@@ -20,13 +20,7 @@ public class SecureObjectBase : ObjectBase
 
     public AuditInfoPartUsername Alter { get; set; }
 
-    public override int GetHashCode()
-    {
-        var id = base.GetHashCode();
-        if (!string.IsNullOrEmpty(Name) && Schema != null)
-            id ^= Schema.GetHashCode();
-        return id;
-    }
+    public override int GetHashCode() => base.GetHashCode();
 
     public override bool Equals(ObjectBase<int> obj) =>
         Equals(obj as SecureObjectBase);
