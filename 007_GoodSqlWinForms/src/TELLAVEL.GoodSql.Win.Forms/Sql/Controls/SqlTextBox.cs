@@ -93,12 +93,12 @@ namespace TELLAVEL.GoodSql.Win.Forms.Sql.Controls
 		/// <summary> The columns of the table that the alias (or table name) stands for in the text: "FROM [schema.]table [AS] alias". </summary>
 		private IEnumerable<ObjectBase> GetAliasColumns(string text, string alias)
 		{
-			var match = Regex.Match(text, @"(?:(?:\[(?<Schema>[^\]]+)\]|(?<Schema>\w+))\s*\.\s*)?(?:\[(?<Table>[^\]]+)\]|(?<Table>\w+))(?:\s+(?:AS\s+)?" + Regex.Escape(alias) + @")?\b",
+			var match = Regex.Match(text, @"(?:(?:\[(?<Schema>[^\]]+)\]|(?<Schema>\w+))\s*\.\s*)?(?:\[(?<Table>[^\]]+)\]|(?<Table>\w+))(?:\s+(?:AS\s+)?(?<Alias>" + Regex.Escape(alias) + @"))?\b",
 				RegexOptions.IgnoreCase);
 			for (; match.Success; match = match.NextMatch())
 			{
 				var name = match.Groups["Table"].Value;
-				if (!text.Substring(match.Index, match.Length).TrimEnd().EndsWith(alias, System.StringComparison.OrdinalIgnoreCase) || _keywords.Contains(name.ToUpperInvariant()))
+				if (!(match.Groups["Alias"].Success || name.Equals(alias, System.StringComparison.OrdinalIgnoreCase)) || _keywords.Contains(name.ToUpperInvariant()))
 					continue;
 				var schema = match.Groups["Schema"].Success ? new Schema(match.Groups["Schema"].Value, Database) : null;
 				var table = AutoCompleteGetTable(new Table(name, schema));
