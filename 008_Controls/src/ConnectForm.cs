@@ -72,6 +72,9 @@ namespace TELLAVEL.GoodSql
             _nameFollowsServer = string.Equals(value.Name, value.String.Server);
             this.cbProduction.Checked = value.Production;
             this.uc.Value = value.String;
+            foreach (RadioButton rb in pnlType.Controls)
+                if (rb.Text == value.Type)
+                    rb.Checked = true;
 
             this.uc.ServerComboBox.Focus();
 
@@ -79,6 +82,8 @@ namespace TELLAVEL.GoodSql
                 return false;
 
             value.Name = tbName.Text;
+            value.Type = this.SelectedType;
+            value.String = this.uc.Value;
             value.Production = this.cbProduction.Checked;
 
             return true;
