@@ -115,7 +115,7 @@ namespace TELLAVEL.GoodSql.Controls
 			{
 				_state.Table = _originalTable != null ?
 					new Table(_originalTable) :
-					new Table() { Schema = schemas.Where(s => s.Name == "dbo").DefaultIfEmpty(schemas.First(s => !s.System)).First() };
+					new Table() { Schema = schemas.FirstOrDefault(s => s.Name == "dbo") ?? schemas.FirstOrDefault(s => !s.System) };
 			}
 
 			ucTable.SelectedObject = _state.Table;
