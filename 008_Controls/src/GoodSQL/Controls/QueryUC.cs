@@ -594,6 +594,7 @@ namespace TELLAVEL.GoodSql.Controls
 
 			var context = new GSSContext() { DGV = _contextMenuDGV };
 			context.Tag = (ResultsDGVTag)context.DGV.Tag;
+			if (context.Tag.ExpandedQuery == null) return "";
 			context.MainTable = (ExpressionTable)context.Tag.ExpandedQuery.From.Item;
 			context.UniqueIndex = GetScript_GetUniqueIndex(context.MainTable.Name);
 			context.ResultRows.AddRange(context.Tag.Rows);
@@ -1391,6 +1392,7 @@ namespace TELLAVEL.GoodSql.Controls
 				where: ucSave_GetSaveScript_Edit_Where(context, modifiedRow)
 			);
 
+			context.ResultRows[modifiedRow.Key] = (object[])context.ResultRows[modifiedRow.Key].Clone();
 			foreach (var columnModification in modifiedRow.Value.Columns)
 			{
 				context.ResultRows[modifiedRow.Key][columnModification.Key] = columnModification.Value.Value;
@@ -1436,7 +1438,7 @@ namespace TELLAVEL.GoodSql.Controls
 		}
 		private IExpression<bool> ucSave_GetSaveScript_Edit_Where_PK_OneEquality(GSSContext context, KeyValuePair<int, RowModification> modifiedRow, int indexedColumnIndex)
 		{
-			var i = context.Tag.ExpandedQuery.SelectList.IndexWhere(c => string.Equals(((Column)c.Item).Name, context.UniqueIndex.Columns[indexedColumnIndex].Column.Name, StringComparison.InvariantCultureIgnoreCase));
+			var i = context.Tag.ExpandedQuery.SelectList.IndexWhere(c => c.Item is Column col && string.Equals(col.Name, context.UniqueIndex.Columns[indexedColumnIndex].Column.Name, StringComparison.InvariantCultureIgnoreCase));
 			return new Equals(new Column(context.UniqueIndex.Columns[indexedColumnIndex].Column), new Literal<object>(context.Tag.Rows[modifiedRow.Key][i]), true);
 		}
 
