@@ -434,6 +434,7 @@ namespace TELLAVEL.GoodSql
             }
             else
             {
+                if (lv.SelectedItems.Count == 0) return;
                 var listViewItem = lv.SelectedItems[0];
                 node = listViewItem.GetNode();
                 selectedObject = listViewItem;
@@ -451,16 +452,21 @@ namespace TELLAVEL.GoodSql
             {
                 node = tvConnections.SelectedNode;
             }
+            else if (tvServer.ContainsFocus)
+            {
+                node = tvServer.SelectedNode;
+            }
             else
             {
-                node = _objectsHistory.Current.Node;
+                node = _objectsHistory?.Current.Node;
             }
+            if (node == null) return;
             NodeTag tag = node.GetTag();
             tag.NeedsPopulation = true;
             try
             {
                 await EnsurePopulated(node);
-                if (_objectsHistory.Current.Node == node)
+                if (_objectsHistory?.Current.Node == node)
                 {
                     int saveTopItemIndex = lv.TopItem != null ? lv.TopItem.Index : -1;
                     var saveSelectedItemTexts = new HashSet<string>(lv.SelectedItems.Cast<ListViewItem>().Select(lvi => lvi.Text));
