@@ -166,6 +166,7 @@ namespace TELLAVEL.GoodSql.Controls
 
     public virtual void Close()
     {
+      ((MainForm)ParentForm).ProcessKeyboard -= new EventHandler<ParameterEventArgs<Tuple<Keys, Keys>>>(ParentForm_ProcessKeyboard);
       ((MainForm)ParentForm).CloseTab(TabPage);
       _modified = false;
     }
