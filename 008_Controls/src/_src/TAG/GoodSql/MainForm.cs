@@ -530,7 +530,7 @@ namespace TELLAVEL.GoodSql
       {
         var point = new Point(e.X, e.Y) - new Size(tvConnections.GetLocationRelativeTo(null));
         var node = tvConnections.GetNodeAt(point);
-        if(node == null || node.GetTag().Type == NodeType.Folder)
+        if(node == null || node.GetTag()?.Type == NodeType.Folder)
         {
           e.Effect = (e.KeyState & 8) == 8 ? DragDropEffects.Copy : DragDropEffects.Move;
         }
