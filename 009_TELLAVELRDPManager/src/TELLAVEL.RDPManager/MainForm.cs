@@ -453,6 +453,7 @@ namespace TELLAVEL.RDPManager
             SendKeys(rdp =>
             {
                 ConnState cs = rdp.Tag.CastTo<ConnState>();
+                if (cs.Credential == null) return;
                 rdp.SendChars(cs.Credential.Password.ToCharArray());
                 rdp.SendKeys(Keys.Return);
             });
@@ -539,7 +540,11 @@ namespace TELLAVEL.RDPManager
             if (Math.Abs(newRdpSize.Width - rdp.DesktopWidth) < 10 && Math.Abs(newRdpSize.Height - rdp.DesktopHeight) < 10) return;
             rdp.OnDisconnected -= r_OnDisconnected;
             rdp.Disconnect();
-            Thread.Sleep(100);
+            while (rdp.Connected != 0)
+            {
+                Thread.Sleep(100);
+                Application.DoEvents();
+            }
             Application.DoEvents();
             rdp.OnDisconnected += r_OnDisconnected;
             rdp.DesktopWidth = newRdpSize.Width;
