@@ -15,12 +15,14 @@ namespace MisaZo.Helpers {
 
         static readonly Dictionary<Type, Dictionary<InclusionCollection<string>, Action<object, object>>> _actions = new Dictionary<Type, Dictionary<InclusionCollection<string>, Action<object, object>>>();
         static readonly Dictionary<Type, Dictionary<InclusionCollection<string>, Action<object, object>>> _actionsFlattened = new Dictionary<Type, Dictionary<InclusionCollection<string>, Action<object, object>>>();
+        static readonly Dictionary<Type, Dictionary<InclusionCollection<string>, Action<object, object>>> _actionsRecursive = new Dictionary<Type, Dictionary<InclusionCollection<string>, Action<object, object>>>();
+        static readonly Dictionary<Type, Dictionary<InclusionCollection<string>, Action<object, object>>> _actionsFlattenedRecursive = new Dictionary<Type, Dictionary<InclusionCollection<string>, Action<object, object>>>();
 
         public static void MemberwiseCopy(object source, object dest, bool flattenHierarchy = false, InclusionCollection<string> fields = null, bool recursive = false) {
             if(flattenHierarchy)
-                MemberwiseCopy(source, dest, flattenHierarchy, fields, recursive, _actionsFlattened);
+                MemberwiseCopy(source, dest, flattenHierarchy, fields, recursive, recursive ? _actionsFlattenedRecursive : _actionsFlattened);
             else
-                MemberwiseCopy(source, dest, flattenHierarchy, fields, recursive, _actions);
+                MemberwiseCopy(source, dest, flattenHierarchy, fields, recursive, recursive ? _actionsRecursive : _actions);
 
         }
 
@@ -182,6 +184,9 @@ namespace MisaZo.Helpers {
             else if(fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(ISet<>))
                 concreteType = typeof(HashSet<>).MakeGenericType(fieldType.GetGenericArguments());
 
+            if(concreteType.IsInterface || concreteType.IsAbstract || !concreteType.IsGenericType)
+                return;
+
             var collectionConstructor = concreteType.GetConstructors()[0];
             var collectionAddMethod = concreteType.GetMethod(nameof(List<object>.Add));
             var itemType = concreteType.GetGenericArguments()[0];
@@ -237,6 +242,8 @@ namespace MisaZo.Helpers {
 
                 // Call add on the IEnumerable<T> with the new item
                 il.Emit(OpCodes.Call, collectionAddMethod);
+                if(collectionAddMethod.ReturnType != typeof(void))
+                    il.Emit(OpCodes.Pop);
 
                 // Jump back to the move next
                 il.Emit(OpCodes.Br, iterateLabel);
@@ -276,6 +283,8 @@ namespace MisaZo.Helpers {
 
         static readonly Dictionary<InclusionCollection<string>, Action<T, T>> _copyDict = new Dictionary<InclusionCollection<string>, Action<T, T>>();
         static readonly Dictionary<InclusionCollection<string>, Action<T, T>> _copyFlattenedDict = new Dictionary<InclusionCollection<string>, Action<T, T>>();
+        static readonly Dictionary<InclusionCollection<string>, Action<T, T>> _copyRecursiveDict = new Dictionary<InclusionCollection<string>, Action<T, T>>();
+        static readonly Dictionary<InclusionCollection<string>, Action<T, T>> _copyFlattenedRecursiveDict = new Dictionary<InclusionCollection<string>, Action<T, T>>();
 
         /// <summary>
         /// Copies the source object to the destination object.
@@ -284,9 +293,9 @@ namespace MisaZo.Helpers {
         public static void MemberwiseCopy(T source, T dest, bool flattenHierarchy = false, InclusionCollection<string> fields = null, bool recursive = false) {
 
             if(flattenHierarchy)
-                MemberwiseCopy(source, dest, flattenHierarchy, fields, recursive, _copyFlattenedDict);
+                MemberwiseCopy(source, dest, flattenHierarchy, fields, recursive, recursive ? _copyFlattenedRecursiveDict : _copyFlattenedDict);
             else
-                MemberwiseCopy(source, dest, flattenHierarchy, fields, recursive, _copyDict);
+                MemberwiseCopy(source, dest, flattenHierarchy, fields, recursive, recursive ? _copyRecursiveDict : _copyDict);
         }
 
         /// <summary>
