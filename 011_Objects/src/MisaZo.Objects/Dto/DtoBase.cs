@@ -31,8 +31,7 @@ public abstract class DtoBase<TDto, TEntity>
   {
     if (field == null)
     {
-      field = (TSubDto)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(TSubDto));
-      field._entity = getSubEntity();
+      field = DtoBase<TSubDto, TSubEntity>.Create(getSubEntity());
     }
     return field;
   }
@@ -42,6 +41,6 @@ public abstract class DtoBase<TDto, TEntity>
     where TSubEntity : class
   {
     field = value;
-    setSubEntity(value._entity);
+    setSubEntity(value?._entity);
   }
 }
