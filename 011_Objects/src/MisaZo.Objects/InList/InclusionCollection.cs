@@ -61,7 +61,7 @@ public class InclusionCollection<T>
     => Equals(obj as InclusionCollection<T>);
 
   public virtual bool Equals(InclusionCollection<T> obj)
-    => obj != null && List.SequenceEqual(obj.List) && Mode == obj.Mode;
+    => obj != null && new HashSet<T>(List).SetEquals(obj.List) && Mode == obj.Mode;
 
-  public override int GetHashCode() => Mode.GetHashCode() ^ List.GetCollectionHashCode();
+  public override int GetHashCode() => Mode.GetHashCode() ^ List.Aggregate(0, (hash, item) => hash ^ (item?.GetHashCode() ?? 0));
 }
