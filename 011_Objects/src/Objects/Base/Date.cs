@@ -114,7 +114,13 @@ public struct Date : IFormattable, IComparable, IComparable<Date>
 
   public Date AddYears(int number)
   {
-    return new Date(Year + number, Month, Day);
+    int year = Year + number;
+    int day = Day;
+    if (year >= 1 && year <= 9999)
+    {
+      day = Math.Min(day, DateTime.DaysInMonth(year, Month));
+    }
+    return new Date(year, Month, day);
   }
 
   public int DiffYears(Date date) => Year - date.Year;
@@ -148,7 +154,9 @@ public struct Date : IFormattable, IComparable, IComparable<Date>
 
   public override int GetHashCode()
   {
-    return ((DateTime)this).GetHashCode();
+    if (Year <= 9999)
+      return ((DateTime)this).GetHashCode();
+    return _value.GetHashCode();
   }
 
   public int CompareTo(object obj)
