@@ -320,7 +320,7 @@ namespace MisaZo.Types
                     if (typeof(TOperand) == typeof(object))
                         res.AddOperand(new Wrapper(item));
                     else
-                        res.AddOperand(new CastImplicit<TOperand>((IExpression<object>)item));
+                        res.AddOperand(new CastImplicit<TOperand>(item as IExpression<object> ?? new Wrapper(item)));
                 }
             }
 
