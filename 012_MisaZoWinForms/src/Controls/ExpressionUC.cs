@@ -19,6 +19,7 @@ namespace MisaZo.Win.Forms.Controls
         #region ExpressionFullUC attach / detach
 
         ExpressionFullUC _expressionFullUC;
+        EditPropertyForm _fullForm;
 
         #endregion
 
@@ -101,6 +102,7 @@ namespace MisaZo.Win.Forms.Controls
                 if (ea.Handled == false)
                 {
                     var form = new EditPropertyForm();
+                    _fullForm = form;
                     var container = new PanelEx() { Location = new Point(0, 0), Size = new Size(form.ClientSize.Width, form.ClientSize.Height - 40) };
                     form.Controls.Add(container);
                     ea.Value = new ExpressionFullContainer(container, () => form.ShowDialog());
@@ -119,11 +121,19 @@ namespace MisaZo.Win.Forms.Controls
                     ea.Value.Save?.Invoke();
                 });
                 this._expressionFullUC.Edit(_baseType, _value, fieldUC);
+                this._expressionFullUC.Advanced = advanced;
+                this._expressionFullUC.Parent.Visible = true;
                 ea.Value.Load?.Invoke();
             }
             else
             {
                 this._expressionFullUC.Parent.Visible = false;
+                if (_fullForm != null && !_fullForm.Visible)
+                {
+                    this._expressionFullUC.Advanced = advanced;
+                    this._expressionFullUC.Parent.Visible = true;
+                    _fullForm.ShowDialog();
+                }
             }
             this._expressionFullUC.Advanced = advanced;
             this._expressionFullUC.Parent.Visible = true;
@@ -138,6 +148,7 @@ namespace MisaZo.Win.Forms.Controls
                 if (parent != null)
                     parent.Controls.Remove(_expressionFullUC);
                 _expressionFullUC = null;
+                _fullForm = null;
             }
         }
 
