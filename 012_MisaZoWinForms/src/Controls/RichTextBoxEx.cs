@@ -166,7 +166,7 @@ public class RichTextBoxEx : RichTextBox, ITextBoxEx
 	public void SelectWord( Point location )
 	{
 		int index = GetCharIndexFromPosition( location );
-		SelectionStart = ((ITextBoxEx)this).GetFirstCharIndexOfWord( index );
+		SelectionStart = ((ITextBoxEx)this).GetFirstCharIndexOfWord( index + 1 );
 		SelectionLength = ((ITextBoxEx)this).GetLastCharIndexOfWord( index ) - SelectionStart;
 	}
 
