@@ -47,7 +47,7 @@ public class TextComparer<TTextBox> where TTextBox: TextBoxBase, IScrollableCont
       Range<int>? rightLineRange = GetLineRange(rightText, ref rightPos);
 
       if(leftLineRange == null) {
-        Mark(_rightTextBox, new Range<int>(rightLineRange.Value.Start, rightText.Length), TextState.Added);
+        if(rightLineRange != null) Mark(_rightTextBox, new Range<int>(rightLineRange.Value.Start, rightText.Length), TextState.Added);
         break;
       }
 
@@ -74,6 +74,10 @@ public class TextComparer<TTextBox> where TTextBox: TextBoxBase, IScrollableCont
             leftPos = leftLinePos;
             break;
           }
+        } else {
+          Mark(_rightTextBox, rightLineRange.Value, TextState.Added);
+          leftPos = leftLineRange.Value.Start;
+          break;
         }
 
         Range<int>? rightLinePosLR = GetLineRange(rightText, ref rightLinePos);
@@ -116,7 +120,9 @@ public class TextComparer<TTextBox> where TTextBox: TextBoxBase, IScrollableCont
       i++;
     }
 
-    return start==i ? null : new Range<int>(start, i);
+    Range<int>? range = start==i ? null : new Range<int>(start, i);
+    if(i<text.Length) i++;
+    return range;
   }
 
   private bool LinesMatch(string leftText, Range<int> leftLineRange, string rightText, Range<int> rightLineRange) {
@@ -130,7 +136,7 @@ public class TextComparer<TTextBox> where TTextBox: TextBoxBase, IScrollableCont
     StringHelper.SkipWhitespace(leftText, leftPos, Direction.Backward, ref leftEnd);
     StringHelper.SkipWhitespace(rightText, rightPos, Direction.Backward, ref rightEnd);
     
-    while(leftPos < leftEnd || rightPos < rightEnd) {
+    while(leftPos <= leftEnd && rightPos <= rightEnd) {
       char left = leftText[leftPos];
       char right = rightText[rightPos];
 
@@ -145,7 +151,7 @@ public class TextComparer<TTextBox> where TTextBox: TextBoxBase, IScrollableCont
       rightPos++;
     }
 
-    return leftPos == leftEnd && rightPos == rightEnd;
+    return leftPos > leftEnd && rightPos > rightEnd;
   }
 
 
