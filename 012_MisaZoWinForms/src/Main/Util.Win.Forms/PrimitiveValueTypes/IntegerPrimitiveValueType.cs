@@ -14,8 +14,8 @@ namespace MisaZo.Win.Forms.PrimitiveValueTypes
             _nud = new NumericUpDown
             {
                 Dock = DockStyle.Fill,
-                Maximum = int.MaxValue,
-                Minimum = int.MinValue,
+                Maximum = long.MaxValue,
+                Minimum = long.MinValue,
             };
             container.Controls.Add(_nud);
 
