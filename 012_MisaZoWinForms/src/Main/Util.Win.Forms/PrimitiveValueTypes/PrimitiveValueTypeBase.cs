@@ -57,7 +57,7 @@ namespace MisaZo.Win.Forms.PrimitiveValueTypes
 
         public PrimitiveValueTypeBase()
         {
-            _valueChangedEventJoiner = new EventJoiner(() => _valueChanged(this, EventArgs.Empty));
+            _valueChangedEventJoiner = new EventJoiner(() => _valueChanged?.Invoke(this, EventArgs.Empty));
         }
 
         protected virtual void SetInitial(object initialValue)
