@@ -44,6 +44,7 @@ namespace MisaZo.Win.Forms.Settings
             return (s, e) =>
             {
                 if ((e.OperationType == FileOperationType.Write) &&
+                    File.Exists(e.FilePath) &&
                     File.GetAttributes(e.FilePath).HasFlag(FileAttributes.ReadOnly) &&
                     (MessageBox.Show($"The file could not be written because it was marked read only.\r\n\r\nFile name: {e.FilePath}\r\nError: {e.Exception.Message}\r\n\r\nDo you want to overwrite it anyways?",
                          "File error",
