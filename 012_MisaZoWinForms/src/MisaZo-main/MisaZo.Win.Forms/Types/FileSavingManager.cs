@@ -186,8 +186,9 @@ namespace MisaZo.Win.Forms.Types
     {
       if (Closing())
       {
+        ICloneable obj = _readFile(filePath);
         FilePath = filePath;
-        Original = _readFile(_filePath);
+        Original = obj;
         if (EditAfterOpen)
         {
           Edit();
@@ -466,8 +467,9 @@ namespace MisaZo.Win.Forms.Types
     {
       if (Closing())
       {
+        T obj = _readFile(filePath);
         FilePath = filePath;
-        Original = _readFile(_filePath);
+        Original = obj;
         if (EditAfterOpen)
         {
           Edit();
