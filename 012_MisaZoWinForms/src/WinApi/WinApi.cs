@@ -39,6 +39,9 @@ namespace WinApi
 		public static extern IntPtr GetWindowDC(IntPtr hWnd);
 
 		[DllImport("user32.dll")]
+		public static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
+
+		[DllImport("user32.dll")]
 		public static extern uint MapVirtualKey(uint uCode, Enums.MapVK uMapType);
 	}
 

@@ -211,26 +211,30 @@ namespace MisaZo.Win.Forms.Controls
 
             public void Trigger(CodeRichTextBoxBase textBox)
             {
-                _textBox = textBox;
-                _text = _textBox.Text;
-                _leftTopCharIndex = _textBox.GetCharIndexFromPosition(new Point(4, 4));
-                _topLineLeftCharPosition = new Point(0, _textBox.GetPositionFromCharIndex(_leftTopCharIndex).Y);
-                _height = _textBox.Height;
-
-                int charIndex = _text.IndexOf("\n", _leftTopCharIndex) + 1;
-                if (charIndex != 0)
+                lock (this)
                 {
-                    _deltaY = _textBox.GetPositionFromCharIndex(charIndex).Y - _textBox.GetPositionFromCharIndex(_leftTopCharIndex).Y;
-                }
-                _handle = _textBox.Handle;
+                    _textBox = textBox;
+                    _text = _textBox.Text;
+                    _leftTopCharIndex = _textBox.GetCharIndexFromPosition(new Point(4, 4));
+                    _topLineLeftCharPosition = new Point(0, _textBox.GetPositionFromCharIndex(_leftTopCharIndex).Y);
+                    _height = _textBox.Height;
 
-                _aev.Set();
+                    int charIndex = _text.IndexOf("\n", _leftTopCharIndex) + 1;
+                    if (charIndex != 0)
+                    {
+                        _deltaY = _textBox.GetPositionFromCharIndex(charIndex).Y - _textBox.GetPositionFromCharIndex(_leftTopCharIndex).Y;
+                    }
+                    _handle = _textBox.Handle;
+
+                    _aev.Set();
+                }
             }
 
 
             protected override bool Action()
             {
                 if (_aev.WaitOne(1))
+                lock (this)
                 {
                     var text = _text;
                     var height = _height;
@@ -276,9 +280,16 @@ namespace MisaZo.Win.Forms.Controls
                     }
 
                     var hdc = WinApi.Fn.GetWindowDC(_handle);
-                    var graphics = Graphics.FromHdc(hdc);
-                    graphics.DrawImage(_textBox.LineNumbersBitmap, 2, 2, new Rectangle(0, 0, _textBox.LineNumbersWidth, _textBox.Height - 4),
-                        GraphicsUnit.Pixel);
+                    try
+                    {
+                        using (var graphics = Graphics.FromHdc(hdc))
+                            graphics.DrawImage(_textBox.LineNumbersBitmap, 2, 2, new Rectangle(0, 0, _textBox.LineNumbersWidth, _textBox.Height - 4),
+                                GraphicsUnit.Pixel);
+                    }
+                    finally
+                    {
+                        WinApi.Fn.ReleaseDC(_handle, hdc);
+                    }
 
                 }
                 return true;
@@ -1118,8 +1129,11 @@ namespace MisaZo.Win.Forms.Controls
             else
             {
                 EnsureWorkersStopped();
-                _bmpLineNumbers?.Dispose();
-                _bmpLineNumbers = null;
+                lock (_paintWorker)
+                {
+                    _bmpLineNumbers?.Dispose();
+                    _bmpLineNumbers = null;
+                }
             }
 
             EnsureFormClosedAttached();
