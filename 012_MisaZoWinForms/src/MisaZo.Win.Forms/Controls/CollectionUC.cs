@@ -58,12 +58,21 @@ namespace MisaZo.Win.Forms.Controls
 		}
 
 		protected override void DoAddDataItem(object dataItem) => _items.Add(dataItem);
-		protected override void DoRemove(int index) => _items.RemoveAt(index);
-		protected override object DoGetItem(int index) => _items[index];
+		protected override void DoRemove(int index) => _items.RemoveAt(ToItemIndex(index));
+		protected override object DoGetItem(int index) => _items[ToItemIndex(index)];
+
+		private int ToItemIndex(int index)
+		{
+			if (TypeFilter == null) return index;
+			for (int i = 0; i < _items.Count; i++)
+				if (_items[i].GetType() == TypeFilter && index-- == 0)
+					return i;
+			return -1;
+		}
 
 		protected override void DoSetItem(int index, object item)
 		{
-			_items[index] = item;
+			_items[ToItemIndex(index)] = item;
 			lb.SetItem(index, item);
 		}
 	}
