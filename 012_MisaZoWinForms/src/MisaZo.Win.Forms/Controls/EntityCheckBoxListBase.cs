@@ -77,6 +77,7 @@ public abstract class EntityCheckBoxListBase<TValue> : EntityControlBase<IEnumer
         checkBox.Text = e.Parameter.ToString();
         checkBox.Tag = e.Parameter;
         checkBox.Margin = new Padding(0);
+        checkBox.Checked = false;
         checkBox.CheckedChanged += this.checkBox_CheckedChanged;
 
 		_checkBoxesByValues[e.Parameter] = checkBox;
