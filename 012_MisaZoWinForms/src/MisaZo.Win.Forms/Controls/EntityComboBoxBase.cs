@@ -45,7 +45,8 @@ public abstract class EntityComboBoxBase<TValue> : EntityControlBase<TValue, Com
     /// <inheritdoc/>
     protected override TValue GetValue()
         {
-        return (TValue)Child.GetSelectedItem();
+        object selectedItem = Child.GetSelectedItem();
+        return selectedItem == null ? default(TValue) : (TValue)selectedItem;
         }
 
     /// <inheritdoc/>
