@@ -58,7 +58,10 @@ public abstract class EntityRadioButtonListBase<TValue> : EntityControlBase<TVal
         {
         this._valueChangedEventJoiner.Update(() =>
             {
-            _radioButtonsByValues[value].Checked = true;
+            foreach (var radioButton in _radioButtonsByValues.Values)
+                {
+                radioButton.Checked = Equals(radioButton.Tag, value);
+                }
             });
         }
 
@@ -75,6 +78,7 @@ public abstract class EntityRadioButtonListBase<TValue> : EntityControlBase<TVal
         radioButton.Tag = e.Parameter;
         radioButton.Margin = new Padding(0);
         radioButton.AutoSize = true;
+        radioButton.Checked = false;
         radioButton.CheckedChanged += this.checkBox_CheckedChanged;
 
         _radioButtonsByValues[e.Parameter] = radioButton;
