@@ -47,6 +47,10 @@ namespace MisaZo.Win.Forms.Controls
                 {
                     rbCalendar1Day.Checked = true;
                 }
+                if (_selectedObject.Day == null)
+                {
+                    _selectedObject.Day = new Schedule.Frequency<int>();
+                }
 
                 // calendar 2
                 if (_selectedObject.Day != null)
