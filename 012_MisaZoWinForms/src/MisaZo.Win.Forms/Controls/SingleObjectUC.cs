@@ -129,7 +129,9 @@ namespace MisaZo.Win.Forms.Controls
             _containerPanels.Clear();
             if (SelectedObjects == null || SelectedObjects.Length == 0) return;
             var type = SelectedObjects[0].GetType();
-            var typeProperties = _propsByType.GetByKeyOrAdd(type, () => CreatePropertiesAndPropertiesByCategory(type));
+            var typeProperties = !ReadOnly && ExcludedProperties.Count == 0
+                ? _propsByType.GetByKeyOrAdd(type, () => CreatePropertiesAndPropertiesByCategory(type))
+                : CreatePropertiesAndPropertiesByCategory(type);
             var props = typeProperties.Properties;
             var categories = typeProperties.Categories;
             if (categories.All(g => g.Key == "Misc"))
