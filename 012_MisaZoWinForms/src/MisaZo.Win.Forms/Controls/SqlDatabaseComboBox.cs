@@ -88,6 +88,8 @@ namespace MisaZo.Win.Forms.Controls
         {
             try
             {
+                var server = _server;
+                var instance = _instance;
                 if (!Visible) return;
                 BeginInvoke(new System.Action(()=>
                 {
@@ -98,8 +100,8 @@ namespace MisaZo.Win.Forms.Controls
                 var bound = DataBindings["Text"]?.BindingManagerBase?.Current as ConnectionString; // the login of the connection string edited with this box
                 var dbs = SqlServerHelper.GetDatabases(new ConnectionString
                 {
-                    Server = _server,
-                    Instance = _instance,
+                    Server = server,
+                    Instance = instance,
                     AuthType = bound?.AuthType ?? DatabaseAuthType.OS,
                     Username = bound?.Username,
                     Password = bound?.Password
@@ -109,6 +111,7 @@ namespace MisaZo.Win.Forms.Controls
                 if (!Visible) return;
                 BeginInvoke(new System.Action(()=>
                 {
+                    if (server != _server || instance != _instance) return;
                     Items.EnsureRange(databaseNames.ToArray());
                     GetDatabasesByInstance().EnsureRange(databaseNames);
                     SettingsProvider.Save();
