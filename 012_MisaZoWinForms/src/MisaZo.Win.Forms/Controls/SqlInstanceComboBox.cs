@@ -87,11 +87,13 @@ namespace MisaZo.Win.Forms.Controls
                     Items.AddRange(GetInstancesByServer().ToArray());
                 }));
 
-                var instances = SqlServerHelper.GetInstances(_server);
+                var server = _server;
+                var instances = SqlServerHelper.GetInstances(server);
 
                 if (!Visible) return;
                 BeginInvoke(new System.Action(()=>
                 {
+                    if (server != _server) return;
                     Items.EnsureRange(instances.ToArray());
                     GetInstancesByServer().EnsureRange(instances);
                     SettingsProvider.Save();
