@@ -353,7 +353,9 @@ namespace MisaZo.Win.Forms.Controls
 						case '\r':
 							break;
 						case '\n':
-							this.Lines.Insert(iLine + 1, new StringBuilder());
+							string rest = this.Lines[iLine].ToString(characterIndex, this.Lines[iLine].Length - characterIndex);
+							this.Lines[iLine].Remove(characterIndex, this.Lines[iLine].Length - characterIndex);
+							this.Lines.Insert(iLine + 1, new StringBuilder(rest));
 							iLine++;
 							characterIndex = 0;
 							break;
@@ -490,6 +492,16 @@ namespace MisaZo.Win.Forms.Controls
 				else
 				{
 					_current = null;
+					if (_range != null && _iLine == _range.Value.End.Line)
+						return false;
+					if (_range == null)
+					{
+						if (!_lineEnumerator.MoveNext())
+							return false;
+						_current = _lineEnumerator.Current;
+						_iLine++;
+						_iCharacter = -1;
+					}
 					_iNewline = 0;
 					return true;
 				}
