@@ -15,7 +15,7 @@ namespace MisaZo.Win.Forms.EditProperty
         Controls.PathUC pathUC = null;
         EventHandler pathUC_ValueChanged = ( object s_, EventArgs e_ ) =>
         {
-          e.Value = new DirectoryInfo( pathUC.Value );
+          e.Value = string.IsNullOrEmpty( pathUC.Value ) ? null : new DirectoryInfo( pathUC.Value );
         };
         EditPropertyHelper.TryEditProperty_Control( e, Types.ControlPool<Controls.PathUC>.Default, null,
           p =>
