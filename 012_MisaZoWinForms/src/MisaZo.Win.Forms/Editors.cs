@@ -103,6 +103,7 @@ namespace TELLAVEL.Win.Utils.Design
 
         protected virtual object SetValue(ITypeDescriptorContext context, IServiceProvider provider, object value, string[] p)
         {
+            if (value is string[]) return (string[])p.Clone();
             var l = (IList<string>)value;
             l.Clear();
             foreach (var s in p)
