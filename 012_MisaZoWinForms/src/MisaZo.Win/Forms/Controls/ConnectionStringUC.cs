@@ -305,6 +305,7 @@ namespace MisaZo.Win.Forms.Controls
 			this.ucPassword.Size = new System.Drawing.Size(210, 20);
 			this.ucPassword.TabIndex = 22;
 			this.ucPassword.Value = "";
+			this.ucPassword.ValueChanged += new System.EventHandler(this.txtPassword_TextChanged);
 			// 
 			// bs
 			// 
