@@ -82,10 +82,27 @@ namespace MisaZo.Win.Forms.Controls
 
 		public override void Save()
 		{
-			_selectedObject.Clear();
-			foreach (KeyValuePair item in _items)
+			var original = new List<DictionaryEntry>();
+			foreach (DictionaryEntry entry in _selectedObject)
 			{
-				_selectedObject.Add(item.Key, item.Value);
+				original.Add(entry);
+			}
+			_selectedObject.Clear();
+			try
+			{
+				foreach (KeyValuePair item in _items)
+				{
+					_selectedObject.Add(item.Key, item.Value);
+				}
+			}
+			catch
+			{
+				_selectedObject.Clear();
+				foreach (DictionaryEntry entry in original)
+				{
+					_selectedObject.Add(entry.Key, entry.Value);
+				}
+				throw;
 			}
 		}
 
