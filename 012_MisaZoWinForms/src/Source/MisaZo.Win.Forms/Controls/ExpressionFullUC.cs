@@ -238,8 +238,10 @@ namespace MisaZo.Win.Forms.Controls
             {
                 cbType.Width = 66;
                 cbConvertType.Visible = true;
-                cbConvertType.SelectedIndex = -1;
-                cbConvertType.SelectedIndex = 0;
+                if (cbConvertType.SelectedIndex == -1)
+                    cbConvertType.SelectedIndex = 0;
+                else
+                    cbConvertType_SelectedIndexChanged(null, null);
             }
             else
             {
@@ -249,7 +251,7 @@ namespace MisaZo.Win.Forms.Controls
 
             if (type == typeof(void) || type == null)
                 SetValueField(null);
-            else
+            else if (type != typeof(Convert<object>))
             {
                 if (_valuesByType.Count == 0)
                     SetAdvancedVisibility(false);
