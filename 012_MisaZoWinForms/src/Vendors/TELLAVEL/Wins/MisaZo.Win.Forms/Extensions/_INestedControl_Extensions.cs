@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using MisaZo.Helpers;
 using MisaZo.Win.Forms.Events;
 using MisaZo.Win.Forms.Interfaces;
@@ -8,7 +9,7 @@ using MisaZo.Win.Forms.Interfaces;
 public static class _INestedControl_Extensions
 {
     #region Methods
-    private static readonly Dictionary<string, Dictionary<INestedControl, Action<EventArgs>>> _methods = new Dictionary<string, Dictionary<INestedControl, Action<EventArgs>>>();
+    private static readonly Dictionary<string, ConditionalWeakTable<INestedControl, Action<EventArgs>>> _methods = new Dictionary<string, ConditionalWeakTable<INestedControl, Action<EventArgs>>>();
 
     public static void RaiseEventUpTree(this INestedControl This, string eventName, EventArgs ea)
     {
@@ -17,7 +18,7 @@ public static class _INestedControl_Extensions
         Action<EventArgs> callEvent =
         _methods
         .GetByKeyOrAdd(eventName)
-        .GetByKeyOrAdd(This, () =>
+        .GetValue(This, _ =>
         {
             MethodInfo method = This.GetType().GetMethod("On" + eventName, BindingFlags.Instance | BindingFlags.NonPublic);
             if (method != null)
