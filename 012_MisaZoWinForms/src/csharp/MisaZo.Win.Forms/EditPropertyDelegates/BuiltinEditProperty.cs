@@ -38,7 +38,7 @@ namespace MisaZo.Win.Forms.EditProperty
                             {
                                 try
                                 {
-                                    e.Value = Convert.ChangeType(textBox.Text, type);
+                                    e.Value = Convert.ChangeType(textBox.Text, Nullable.GetUnderlyingType(type) ?? type);
                                 }
                                 catch (FormatException)
                                 {
