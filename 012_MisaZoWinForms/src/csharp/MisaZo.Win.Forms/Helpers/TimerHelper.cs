@@ -10,7 +10,7 @@ namespace MisaZo.Win.Forms.Helpers
             var timer = new Timer
             {
                 Enabled = true,
-                Interval = (int) delay.TotalMilliseconds
+                Interval = Math.Max(1, (int) delay.TotalMilliseconds)
             };
             EventHandler timer_Tick = null;
             timer.Tick += timer_Tick = (s, e) =>
