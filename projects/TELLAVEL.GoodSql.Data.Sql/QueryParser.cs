@@ -1557,7 +1557,7 @@ namespace TELLAVEL.GoodSql.Data.Sql
                     var min = Parse(query, ref pos, context, notBetween);
                     Expect(query, "and", ref pos);
                     var max = Parse(query, ref pos, context, notBetween);
-                    return Parse_TryExpression(query, ref position, context, grouped, new Not((IExpression<bool>)new Between((IExpression<object>)left, (IExpression<object>)min, (IExpression<object>)max)), pos);
+                    return Parse_TryExpression(query, ref position, context, grouped, new Not(new Between((IExpression<object>)left, (IExpression<object>)min, (IExpression<object>)max)), pos);
 
                 default:
                     throw new NotImplementedException();
