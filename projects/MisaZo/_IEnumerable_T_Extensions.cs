@@ -277,7 +277,6 @@ public static class _IEnumerable_T_Extensions
 	#region SelectIndexed
 	public static IEnumerable<IndexedItem<T>> SelectIndexed<T>(this IEnumerable<T> This)
 	{
-		var index = -1;
 		return This.Select( ( x, i ) => new IndexedItem<T>( x, i ) );
 	}
 	#endregion SelectIndexed
