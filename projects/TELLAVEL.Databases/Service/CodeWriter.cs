@@ -484,7 +484,7 @@ namespace TELLAVEL.Databases.Service
 			// fix the in (null) issue with SQL Server
 			Action after = null;
 			Expression.Literal<object> literal = @in.Right as Expression.Literal<object>;
-			if (literal?.Value is IEnumerable values && !(values is string) && !(values is byte[]) && !values.Cast<object>().Any())
+			if (IsEmptyList(literal))
 			{
 				object saveRightLiteralValue = literal.Value;
 				literal.Value = new List<object> {null};
@@ -494,10 +494,12 @@ namespace TELLAVEL.Databases.Service
 			after?.Invoke();
 		}
 
+		private static bool IsEmptyList(Expression.Literal<object> literal)
+			=> literal?.Value is IEnumerable values && !(values is string) && !(values is byte[]) && !values.Cast<object>().Any();
+
 		private void Output(Expressions.NotIn notIn)
 		{
-			Expression.Literal<object> literal = notIn.Right as Expression.Literal<object>;
-			if (literal?.Value is IEnumerable values && !(values is string) && !(values is byte[]) && !values.Cast<object>().Any())
+			if (IsEmptyList(notIn.Right as Expression.Literal<object>))
 			{
 				OutputEnclosed(notIn.Precedence, notIn.Left);
 				Write(" NOT IN (SELECT NULL WHERE 1 = 0)");
