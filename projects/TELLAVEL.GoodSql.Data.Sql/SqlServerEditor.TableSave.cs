@@ -348,7 +348,18 @@ DBCC CHECKIDENT ('{table}', RESEED, {start});", new Dictionary<string, object>
 
       if ((typeChanged || nullabilityChanged) && (!typeChanged || typeConvertible))
       {
-        if (originalColumn.Nullable && !editedColumn.Nullable && new[] { "InsertDT", "InsertIP", "InsertUserId", "UpdateDT", "UpdateIP", "UpdateUserId" }.Contains(editedColumn.Name))
+        // the audit columns made NOT NULL get a value where they have none; other columns are altered as they are
+        string defaultExpression = editedColumn.Name switch
+        {
+          "InsertDT" => "GETUTCDATE()",
+          "InsertIP" => "0x7f000001",
+          "InsertUserId" => "" + 1,
+          "UpdateDT" => "GETUTCDATE()",
+          "UpdateIP" => "0x7f000001",
+          "UpdateUserId" => "" + 1,
+          _ => "",
+        };
+        if (originalColumn.Nullable && !editedColumn.Nullable && defaultExpression != "")
         {
           context.StringBuilder.AppendFormatEx(@"UPDATE {table}
 	SET {column} = {defaultExpression}
@@ -357,16 +368,7 @@ DBCC CHECKIDENT ('{table}', RESEED, {start});", new Dictionary<string, object>
 {
   ["table"] = Sql.SchemaQualifiedName(context.Edited, false),
   ["column"] = editedColumn.Name,
-  ["defaultExpression"] = editedColumn.Name switch
-  {
-    "InsertDT" => "GETUTCDATE()",
-    "InsertIP" => "0x7f000001",
-    "InsertUserId" => "" + 1,
-    "UpdateDT" => "GETUTCDATE()",
-    "UpdateIP" => "0x7f000001",
-    "UpdateUserId" => "" + 1,
-    _ => "",
-  }
+  ["defaultExpression"] = defaultExpression,
 });
         }
 
