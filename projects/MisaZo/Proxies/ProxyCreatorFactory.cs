@@ -67,10 +67,7 @@ namespace MisaZo.Proxies
 
             MethodInfo proxyBaseMethod = methodContext.InterfaceMethodInfo.ReturnType == typeof(void)
 				? _proxyBaseMethodActionMethodInfo
-				: _proxyBaseMethodFuncMethodInfo.MakeGenericMethod(
-					Create_Implementor_Method_ResolveTypeGenerics(methodContext,
-						methodContext.methodGenericTypeParameterBuilders,
-						methodContext.InterfaceMethodInfo.ReturnType));
+				: _proxyBaseMethodFuncMethodInfo.MakeGenericMethod(actionOrFuncType.GetGenericArguments());
 
 			Type closureType = methodContext.ClosureType.Type;
 			ConstructorInfo closureConstructor = methodContext.ClosureCtor.Builder;
