@@ -91,16 +91,17 @@ namespace MisaZo {
         private PropertyInfo GetNextPropertyInfo(string parentPath, string onePart) {
             var parentAccessor = _accessors[parentPath];
             if (!parentAccessor.GetProperties().TryGetValue(onePart, out var propertyInfo)) {
-                if (string.IsNullOrEmpty(parentPath)) throw new ArgumentOutOfRangeException($"The property '{onePart}' was not found on accessor '{parentAccessor.GetType().Name.Replace("Accessor", "")}'.");
-                var parentPropertyType = GetPropertyInfo(parentPath).PropertyType;
-                IEnumerable<Type> types;
-                if (parentPropertyType.IsInterface) {
-                    types = parentPropertyType.GetImplementingClasses(AppDomain.CurrentDomain.GetAssemblies());
-                } else {
-                    types = parentPropertyType.GetNonAbstractSubClasses(AppDomain.CurrentDomain.GetAssemblies());
+                if (!string.IsNullOrEmpty(parentPath)) { // the root's own properties are all there are
+                    var parentPropertyType = GetPropertyInfo(parentPath).PropertyType;
+                    IEnumerable<Type> types;
+                    if (parentPropertyType.IsInterface) {
+                        types = parentPropertyType.GetImplementingClasses(AppDomain.CurrentDomain.GetAssemblies());
+                    } else {
+                        types = parentPropertyType.GetNonAbstractSubClasses(AppDomain.CurrentDomain.GetAssemblies());
+                    }
+                    var e = types.SelectMany(t => t.GetPropertiesCached());
+                    propertyInfo = e.FirstOrDefault(p => p.Name == onePart);
                 }
-                var e = types.SelectMany(t => t.GetPropertiesCached());
-                propertyInfo = e.FirstOrDefault(p => p.Name == onePart);
                 if (propertyInfo == null) throw new ArgumentOutOfRangeException($"The property '{onePart}' was not found on accessor '{parentAccessor.GetType().Name.Replace("Accessor", "")}'.");
             }
             return propertyInfo;
