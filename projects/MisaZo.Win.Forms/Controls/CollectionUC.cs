@@ -47,7 +47,7 @@ namespace MisaZo.Win.Forms.Controls
 		{
 			lb.Items.Clear();
 			foreach (var item in _items)
-				if (TypeFilter == null || item.GetType() == TypeFilter)
+				if (IsShown(item))
 					lb.AddItem(item);
 		}
 
@@ -61,11 +61,14 @@ namespace MisaZo.Win.Forms.Controls
 		protected override void DoRemove(int index) => _items.RemoveAt(ToItemIndex(index));
 		protected override object DoGetItem(int index) => _items[ToItemIndex(index)];
 
+		private bool IsShown(object item) => TypeFilter == null || item.GetType() == TypeFilter;
+
+		/// <summary> The index in the items of the list box's item at this index. </summary>
 		private int ToItemIndex(int index)
 		{
 			if (TypeFilter == null) return index;
 			for (int i = 0; i < _items.Count; i++)
-				if (_items[i].GetType() == TypeFilter && index-- == 0)
+				if (IsShown(_items[i]) && index-- == 0)
 					return i;
 			return -1;
 		}
