@@ -65,6 +65,10 @@ namespace Tests
 
 			var ex = Assert.Throws<XmlDeserializeException>(() => Deserialize(xml));
 			Assert.Contains("Triangle", ex.Message);
+
+			var foreign = Serialize(new Drawing { Favourite = new Circle() });
+			foreign = foreign.Replace(foreign.Substring(foreign.IndexOf("Tests.MisaZoXmlTests+Circle")).Split('"')[0], typeof(Uri).AssemblyQualifiedName);
+			Assert.Contains("is not a Shape", Assert.Throws<XmlDeserializeException>(() => Deserialize(foreign)).Message);
 		}
 	}
 }

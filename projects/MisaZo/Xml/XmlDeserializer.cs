@@ -166,6 +166,7 @@ namespace MisaZo.Xml
 					if (args.Handled) return args.Value;
 					throw new XmlDeserializeException("Type '" + typeName + "' not resolved.");
 				}
+				if (defaultType != null && !defaultType.IsAssignableFrom(result)) throw new XmlDeserializeException("Type '" + typeName + "' is not a " + defaultType.Name + ".");
 				return result;
 			}
 			if (typeof(IList<>).IsGenericDefinitionOf(defaultType)) return typeof(List<>).MakeGenericType(defaultType.GetGenericArguments());
