@@ -370,6 +370,7 @@ namespace Tests
 		public void Objects_are_equal_by_type_and_id_or_by_name_where_one_has_no_id()
 		{
 			Assert.Equal(new Role { Id = 3, Name = "a" }, new Role { Id = 3, Name = "b" });
+			Assert.Single(new HashSet<Role> { new Role { Id = 3, Name = "a" }, new Role { Id = 3, Name = "b" } });
 			Assert.NotEqual<ObjectBase>(new Role { Id = 3 }, new User { Id = 3 });
 			Assert.Equal(new Schema("dbo"), new Schema("dbo"));
 			Assert.Equal(new Schema("dbo"), new Schema("dbo") { Id = 1 });

@@ -22,15 +22,8 @@ public class ObjectBase<TId> : NamedItem<TId> where TId : struct
             ? Name == obj.Name
             : base.Equals((IHasId<TId>)obj));
 
-    public override int GetHashCode()
-    {
-        var id = base.GetType().GetHashCode();
-        if (!string.IsNullOrEmpty(Name))
-            id ^= Name.GetHashCode();
-        else if (!Equals(Id, default(TId)))
-            id ^= Id.GetHashCode();
-        return id;
-    }
+    /// <summary> Of the type alone: one id joins two names, and one name two ids, so neither can go into it. </summary>
+    public override int GetHashCode() => base.GetType().GetHashCode();
 }
 
 public class ObjectBase : ObjectBase<int>
