@@ -107,6 +107,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ScheduleUC_writes_typed_times_into_a_schedule_that_had_none()
+		{
+			var schedule = new Schedule { Day = new Schedule.Frequency<int>(1), Time = null };
+			using var form = new Form();
+			var uc = new ScheduleUC();
+			form.Controls.Add(uc);
+
+			uc.SelectedObject = schedule;
+			uc.SelectRecursive().OfType<TextBox>().Single(t => t.Name == "tbTimes").Text = "09:00";
+
+			Assert.Equal(TimeSpan.FromHours(9), schedule.Time.Ranges.Single().Start);
+		}
+
+		[Fact]
 		public void CollectionForm_adds_an_item_of_a_chosen_subclass_and_removes_one()
 		{
 			var list = new List<Item> { new Host { Name = "old" } };

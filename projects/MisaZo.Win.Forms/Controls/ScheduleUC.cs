@@ -51,6 +51,10 @@ namespace MisaZo.Win.Forms.Controls
                 {
                     _selectedObject.Day = new Schedule.Frequency<int>();
                 }
+                if (_selectedObject.Time == null)
+                {
+                    _selectedObject.Time = new Schedule.Frequency<TimeSpan>();
+                }
 
                 // calendar 2
                 if (_selectedObject.Day != null)
