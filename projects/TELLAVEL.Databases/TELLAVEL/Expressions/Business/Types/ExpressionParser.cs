@@ -769,8 +769,12 @@ namespace TELLAVEL.Expressions.Business.Types
 
 		protected virtual IExpression Parse_Symbol_Minus(Context context)
 		{
+			var minus = new Minus();
+			context.Grouped.Push(minus);
 			var value = this.Parse(context);
-			return new Minus(value.EnsureCast<object>());
+			context.Grouped.Pop();
+			minus.Operand = value.EnsureCast<object>();
+			return this.Parse_CheckFollowing(context, minus);
 		}
 
         public class Context
