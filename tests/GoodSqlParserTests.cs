@@ -45,6 +45,10 @@ namespace Tests
 			Assert.Equal("SELECT [o].Id AS [OrderId], [c].Name AS [Customer], [x].Total FROM dbo.Orders AS [o] WITH (NOLOCK) "
 				+ "INNER JOIN dbo.Customers AS [c] ON [c].Id = [o].CustomerId LEFT JOIN Notes AS [n] ON [n].OrderId = [o].Id CROSS APPLY dbo.Totals(o.Id) AS [x] "
 				+ "WHERE [o].Status IN (1 , 2) AND [o].Total BETWEEN 10 AND 20 AND [c].Name LIKE 'O''A%' AND [n].Text IS NULL;", Write(query));
+
+			Assert.Equal(Parse("SELECT TOP 1 a FROM t WHERE b = 1"), Parse("SELECT TOP 1 a FROM t WHERE b = 1"));
+			Assert.NotEqual(Parse("SELECT a FROM t WHERE b = 1"), Parse("SELECT a FROM t WHERE b = 2"));
+			Assert.NotEqual(Parse("SELECT a FROM t"), Parse("SELECT b FROM u"));
 		}
 
 		[Fact]
@@ -135,6 +139,7 @@ namespace Tests
 			Assert.Equal("a.B + 2 * c", sum.ToString());
 			Assert.IsType<Property>(sum.Operands[0]);
 			Assert.IsType<Multiply>(sum.Operands[1]);
+			Assert.IsType<Minus>(((Add)parser.Parse("-a + 2")).Operands[0]);
 
 			var where = (Where)parser.Parse("a.Items.Where(x => x.Price > 2)");
 			Assert.Equal("x", where.VariableName);

@@ -681,7 +681,12 @@ namespace TELLAVEL.Databases.Objects
 			{
 				return obj != null && 
 					this.Distinct == obj.Distinct && 
+					Object.Equals(this.Top, obj.Top) &&
+					this.SelectList.SequenceEqual(obj.SelectList) &&
+					Object.Equals(this.From, obj.From) &&
 					this.JoinedTables.SequenceEqual(obj.JoinedTables) && 
+					Object.Equals(this.Where, obj.Where) &&
+					Object.Equals(this.Having, obj.Having) &&
 					this.Order.SequenceEqual(obj.Order) && 
 					this.Into == obj.Into &&
 					Object.Equals(this.Pivot_, obj.Pivot_) &&
