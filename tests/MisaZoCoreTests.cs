@@ -152,6 +152,14 @@ namespace Tests
 		}
 
 		[Fact]
+		public void PathHelper_fits_a_mask_from_the_path_start()
+		{
+			Assert.True(PathHelper.FitsMask("notes.txt", "*.txt"));
+			Assert.True(PathHelper.FitsMask("file.txt", "f?le.txt"));
+			Assert.False(PathHelper.FitsMask("myfile.txt", "file.txt"));
+		}
+
+		[Fact]
 		public void ShellHelper_runs_a_command_and_returns_its_output()
 		{
 			var result = ShellHelper.Run("echo", "hello world");

@@ -140,7 +140,7 @@ namespace MisaZo.Helpers
     {
       var regexPattern = _maskRegexes.GetOrAdd(fileMask, dummy =>
       {
-        var sb = new StringBuilder();
+        var sb = new StringBuilder("^");
 
         foreach (var c in fileMask)
         {
