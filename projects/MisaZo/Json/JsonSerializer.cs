@@ -198,8 +198,14 @@ namespace MisaZo.Json
                 {
                     if (exclusivePropertyNames != null && !exclusivePropertyNames.Contains(propInfo.Name))
                         continue;
+                    if (Options.IgnoreDelegateProperties && typeof(Delegate).IsAssignableFrom(propInfo.PropertyType))
+                        continue;
+                    if (Options.IgnoreMemberInfoProperties && typeof(MemberInfo).IsAssignableFrom(propInfo.PropertyType))
+                        continue;
 
                     object value = propInfo.GetValue(obj, null);
+                    if (value == null && Options.IgnoreNullProperties)
+                        continue;
                     if (!Serialize_Object_Property_Name(context.writer, obj, propInfo))
                         continue;
 
