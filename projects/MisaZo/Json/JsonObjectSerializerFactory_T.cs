@@ -131,7 +131,7 @@ namespace MisaZo.Json
 
 			ilMethod.Typeless.ForEach(value, item =>
 				{
-					Recursive(ilMethod,processedTypes,ilMethod.Typeless.GetProperty(item,item.Type.GetPropertiesCached().First(p=>p.Name=="Key")));
+					ilMethod.CallInstanceVoid(ilMethod.GetArgument0(), _=>_.PropertyName(""), ilMethod.CallInstanceReturn<object,string>(ilMethod.Typeless.BoxIfValueTyped(ilMethod.Typeless.GetProperty(item,item.Type.GetPropertiesCached().First(p=>p.Name=="Key"))).ToTyped<object>(),_ => _.ToString()));
 					Recursive(ilMethod,processedTypes,ilMethod.Typeless.GetProperty(item,item.Type.GetPropertiesCached().First(p=>p.Name=="Value")));
 				});
 
